@@ -1,0 +1,9 @@
+/// <summary>
+/// Has no data; the type alone tells receivers memory is low.
+/// </summary>
+public class MemoryWarningMessage : UIMessage
+{
+
+    public MemoryWarningMessage()
+    { }
+}

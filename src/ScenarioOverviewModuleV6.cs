@@ -1,0 +1,145 @@
+using System;
+using System.Collections.Generic;
+using GolemArcana;
+using UnityEngine;
+
+/// <summary>
+/// Full-screen overview of the scenario and each non-world army's points and objectives; the HUD is
+/// hidden while it shows.
+/// </summary>
+public class ScenarioOverviewModuleV6 : UIModule
+{
+	private static readonly string prefabName = "UIPrefabs/ScenarioOverviewModuleV6";
+
+	[SerializeField]
+	private PlayerInfoWidgetAnchorV6[] playerAnchors;
+
+	[SerializeField]
+	private UILabel scenarioLabel;
+
+	[SerializeField]
+	private UILabel scenarioNameLabel;
+
+	[SerializeField]
+	private UILabel[] vpLabels;
+
+	[SerializeField]
+	private UILabel scenarioDescriptionLabel;
+
+	[SerializeField]
+	private UILabel[] armyLabels;
+
+	[SerializeField]
+	private UILabel[] playerLabels;
+
+	[SerializeField]
+	private UILabel[] objectivesLabels;
+
+	[SerializeField]
+	private UILabel[] objectivesListLabels;
+
+	private GameRoot gameRoot;
+
+	private GameModel gameModel;
+
+	public static ScenarioOverviewModuleV6 CreateMe()
+	{
+		ScenarioOverviewModuleV6 moduleByType = UIModule.GetModuleByType<ScenarioOverviewModuleV6>(prefabName);
+		moduleByType.Initialize();
+		return moduleByType;
+	}
+
+	private void Initialize()
+	{
+		isFullscreen = true;
+	}
+
+	/// <summary>
+	/// Refresh runs only when the representation has just turned on while visible.
+	/// </summary>
+	protected override void HandleVisibility()
+	{
+		bool flag = SetRepresentationActive(Visible);
+		if (flag && Visible)
+		{
+			Refresh();
+		}
+		if (flag && representationOn)
+		{
+			StartCoroutine(HandleVisibilityTriggers());
+		}
+	}
+
+	public override void OnSleep()
+	{
+		if (gameRoot != null)
+		{
+			gameRoot.GetHudScreenBranch().HUDModule.Hidden = false;
+		}
+		// The loading background is hidden only once the game has started, so pre-game screens
+		// keep it.
+		if (gameModel != null && gameModel.GameStarted)
+		{
+			BackgroundManager.HideLoadingBackground();
+		}
+	}
+
+	private void Refresh()
+	{
+		gameRoot = LazySingletonBehavior<UIManager>.Instance.Root as GameRoot;
+		gameModel = gameRoot.GetGameModel();
+		if (gameRoot != null)
+		{
+			gameRoot.GetHudScreenBranch().HUDModule.Hidden = true;
+		}
+		Scenario activeScenario = gameModel.activeScenario;
+		List<Army> armies = gameModel.Armies;
+		int num = 0;
+		int i = 0;
+		// num counts shown armies and indexes the label arrays; armies past the last anchor are
+		// dropped, and the label arrays are indexed by num so they need at least as many entries
+		// as playerAnchors.
+		for (int count = armies.Count; i < count; i++)
+		{
+			if (num >= playerAnchors.Length)
+			{
+				break;
+			}
+			Army army = armies[i];
+			// The world army is skipped and uses no slot.
+			if (army == gameModel.WorldArmy)
+			{
+				continue;
+			}
+			PlayerInfoWidgetAnchorV6 playerInfoWidgetAnchorV = playerAnchors[num];
+			if (!playerInfoWidgetAnchorV.ObjectCreated)
+			{
+				playerInfoWidgetAnchorV.CreateObject();
+			}
+			playerInfoWidgetAnchorV.Widget.SetData(army);
+			vpLabels[num].text = army.VictoryPoints.ToString();
+			armyLabels[num].text = Localize.Strings.T("ARMY");
+			playerLabels[num].text = army.ArmyName;
+			objectivesLabels[num].text = Localize.Strings.T("OBJECTIVES");
+			string text = string.Empty;
+			// Objectives are looked up by display slot, not by army index, since the world army is
+			// skipped; a slot with no rule shows an empty list.
+			if (activeScenario.victoryPointRules.ContainsKey(num))
+			{
+				VictoryPointRule victoryPointRule = activeScenario.victoryPointRules[num];
+				for (int j = 0; j < victoryPointRule.descriptions.Length; j++)
+				{
+					text += string.Format("- {0}\n", victoryPointRule.descriptions[j]);
+				}
+			}
+			// Drops the newline after the last objective.
+			text = text.TrimEnd('\n');
+			objectivesListLabels[num].text = text;
+			num++;
+		}
+		scenarioLabel.text = Localize.Strings.T("SCENARIO");
+		scenarioNameLabel.text = Localize.Strings.T(activeScenario.uiRep.name);
+		scenarioDescriptionLabel.text = Localize.Strings.T(activeScenario.uiRep.description);
+		BackgroundManager.ShowMapBackground();
+	}
+}
