@@ -1,0 +1,16 @@
+// Stands in for the NGUI UI toolkit: tweens the object's local position from one point to another.
+using UnityEngine;
+
+public class TweenPosition : UITweener {
+	public Vector3 from;
+	public Vector3 to;
+
+	public Vector3 value {
+		get { return transform.localPosition; }
+		set { transform.localPosition = value; }
+	}
+
+	protected override void OnUpdate( float factor ) {
+		value = from * ( 1f - factor ) + to * factor;
+	}
+}

@@ -1,0 +1,131 @@
+// Stand-in for the game engine: Input and Screen. No device is attached and there is no window:
+// the screen has a fixed size, and no key, button or touch is ever down.
+using System;
+
+namespace UnityEngine
+{
+	public enum KeyCode
+	{
+		None = 0,
+		Backspace = 8,
+		Tab = 9,
+		Return = 13,
+		Escape = 27,
+		Space = 32,
+		Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
+		A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
+		Delete = 127,
+		Keypad0 = 256, Keypad1, Keypad2, Keypad3, Keypad4, Keypad5, Keypad6, Keypad7, Keypad8, Keypad9,
+		KeypadEnter = 271,
+		UpArrow = 273,
+		DownArrow = 274,
+		RightArrow = 275,
+		LeftArrow = 276,
+		RightShift = 303,
+		LeftShift = 304,
+		RightControl = 305,
+		LeftControl = 306,
+		RightAlt = 307,
+		LeftAlt = 308,
+		Mouse0 = 323,
+		Mouse1 = 324,
+		Mouse2 = 325
+	}
+
+	public enum TouchPhase
+	{
+		Began = 0,
+		Moved = 1,
+		Stationary = 2,
+		Ended = 3,
+		Canceled = 4
+	}
+
+	public enum DeviceOrientation
+	{
+		Unknown = 0,
+		Portrait = 1,
+		PortraitUpsideDown = 2,
+		LandscapeLeft = 3,
+		LandscapeRight = 4,
+		FaceUp = 5,
+		FaceDown = 6
+	}
+
+	public enum ScreenOrientation
+	{
+		Unknown = 0,
+		Portrait = 1,
+		PortraitUpsideDown = 2,
+		LandscapeLeft = 3,
+		LandscapeRight = 4,
+		AutoRotation = 5
+	}
+
+	public struct Touch
+	{
+		public int fingerId;
+		public Vector2 position;
+		public Vector2 deltaPosition;
+		public float deltaTime;
+		public int tapCount;
+		public TouchPhase phase;
+	}
+
+	public static class Input
+	{
+		static readonly Touch[] noTouches = new Touch[0];
+
+		public static bool GetKey(KeyCode key) { return false; }
+		public static bool GetKeyDown(KeyCode key) { return false; }
+		public static bool GetKeyUp(KeyCode key) { return false; }
+		public static bool GetKey(string name) { return false; }
+		public static bool GetKeyDown(string name) { return false; }
+		public static bool GetKeyUp(string name) { return false; }
+		public static bool GetMouseButton(int button) { return false; }
+		public static bool GetMouseButtonDown(int button) { return false; }
+		public static bool GetMouseButtonUp(int button) { return false; }
+		public static bool GetButton(string buttonName) { return false; }
+		public static bool GetButtonDown(string buttonName) { return false; }
+		public static bool GetButtonUp(string buttonName) { return false; }
+		public static float GetAxis(string axisName) { return 0f; }
+		public static float GetAxisRaw(string axisName) { return 0f; }
+
+		public static bool anyKey { get { return false; } }
+		public static bool anyKeyDown { get { return false; } }
+		public static Vector3 mousePosition { get { return Vector3.zero; } }
+		public static int touchCount { get { return noTouches.Length; } }
+		public static Touch[] touches { get { return noTouches; } }
+		public static bool multiTouchEnabled { get; set; } = true;
+
+		public static Touch GetTouch(int index)
+		{
+			return noTouches[index];
+		}
+
+		// lying still, face up
+		public static Vector3 acceleration { get { return new Vector3(0f, 0f, -1f); } }
+		public static DeviceOrientation deviceOrientation { get { return DeviceOrientation.Unknown; } }
+	}
+
+	public static class SleepTimeout
+	{
+		public const int NeverSleep = -1;
+		public const int SystemSetting = -2;
+	}
+
+	public static class Screen
+	{
+		public static int width { get { return 1024; } }
+		public static int height { get { return 768; } }
+		public static float dpi { get { return 132f; } }
+		public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
+		public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
+		public static bool autorotateToPortrait { get; set; }
+		public static bool autorotateToPortraitUpsideDown { get; set; }
+		public static bool autorotateToLandscapeLeft { get; set; } = true;
+		public static bool autorotateToLandscapeRight { get; set; } = true;
+		public static bool fullScreen { get; set; }
+		public static bool showCursor { get; set; } = true;
+	}
+}

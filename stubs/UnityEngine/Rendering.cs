@@ -1,0 +1,512 @@
+// Stand-in for the game engine: cameras, renderers, materials, shaders, meshes and text meshes.
+// There is no window: they hold their settings and draw nothing.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public enum CameraClearFlags
+	{
+		Skybox = 1,
+		Color = 2,
+		SolidColor = 2,
+		Depth = 3,
+		Nothing = 4
+	}
+
+	public class Camera : Behaviour
+	{
+		static readonly List<Camera> cameras = new List<Camera>();
+
+		public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
+		public float depth;
+		public float fieldOfView = 60f;
+		public float nearClipPlane = 0.3f;
+		public float farClipPlane = 1000f;
+		public bool orthographic;
+		public float orthographicSize = 5f;
+		public int cullingMask = -1;
+		public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
+		public Rect rect = new Rect(0f, 0f, 1f, 1f);
+
+		internal override void OnEnabled()
+		{
+			cameras.Add(this);
+		}
+
+		internal override void OnDisabled()
+		{
+			cameras.Remove(this);
+		}
+
+		// the enabled camera tagged MainCamera
+		public static Camera main
+		{
+			get
+			{
+				foreach (Camera c in cameras)
+				{
+					if (c != null && c.gameObject.tag == "MainCamera")
+						return c;
+				}
+				return null;
+			}
+		}
+
+		public static Camera current
+		{
+			get { return null; }
+		}
+
+		public static Camera[] allCameras
+		{
+			get { return cameras.FindAll(c => c != null).ToArray(); }
+		}
+
+		public float aspect
+		{
+			get { return pixelHeight == 0 ? 1f : (float)pixelWidth / pixelHeight; }
+		}
+
+		public int pixelWidth
+		{
+			get { return (int)(Screen.width * rect.width); }
+		}
+
+		public int pixelHeight
+		{
+			get { return (int)(Screen.height * rect.height); }
+		}
+
+		public Rect pixelRect
+		{
+			get { return new Rect(Screen.width * rect.x, Screen.height * rect.y, pixelWidth, pixelHeight); }
+		}
+
+		public Matrix4x4 projectionMatrix
+		{
+			get
+			{
+				if (orthographic)
+					return Matrix4x4.Ortho(-orthographicSize * aspect, orthographicSize * aspect, -orthographicSize, orthographicSize, nearClipPlane, farClipPlane);
+				return Matrix4x4.Perspective(fieldOfView, aspect, nearClipPlane, farClipPlane);
+			}
+		}
+
+		public Matrix4x4 worldToCameraMatrix
+		{
+			get
+			{
+				// camera looks down its -z in view space
+				Matrix4x4 inv = Matrix4x4.TRS(Vector3.zero, Quaternion.Inverse(transform.rotation), Vector3.one);
+				Matrix4x4 move = Matrix4x4.identity;
+				Vector3 p = transform.position;
+				move.m03 = -p.x;
+				move.m13 = -p.y;
+				move.m23 = -p.z;
+				Matrix4x4 flip = Matrix4x4.identity;
+				flip.m22 = -1f;
+				return flip * inv * move;
+			}
+		}
+
+		// screen pixels (origin bottom left) and depth along the view to a world point
+		public Vector3 ScreenToWorldPoint(Vector3 position)
+		{
+			Vector2 ndc = new Vector2((position.x - pixelRect.x) / pixelWidth * 2f - 1f, (position.y - pixelRect.y) / pixelHeight * 2f - 1f);
+			Vector3 local;
+			if (orthographic)
+				local = new Vector3(ndc.x * orthographicSize * aspect, ndc.y * orthographicSize, position.z);
+			else
+			{
+				float h = (float)Math.Tan(fieldOfView * Mathf.Deg2Rad / 2f) * position.z;
+				local = new Vector3(ndc.x * h * aspect, ndc.y * h, position.z);
+			}
+			return transform.position + transform.rotation * local;
+		}
+
+		public Vector3 WorldToScreenPoint(Vector3 position)
+		{
+			Vector3 local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
+			Vector2 ndc;
+			if (orthographic)
+				ndc = new Vector2(local.x / (orthographicSize * aspect), local.y / orthographicSize);
+			else
+			{
+				float h = (float)Math.Tan(fieldOfView * Mathf.Deg2Rad / 2f) * local.z;
+				ndc = h == 0f ? Vector2.zero : new Vector2(local.x / (h * aspect), local.y / h);
+			}
+			return new Vector3(pixelRect.x + (ndc.x + 1f) / 2f * pixelWidth, pixelRect.y + (ndc.y + 1f) / 2f * pixelHeight, local.z);
+		}
+
+		public Vector3 ScreenToViewportPoint(Vector3 position)
+		{
+			return new Vector3((position.x - pixelRect.x) / pixelWidth, (position.y - pixelRect.y) / pixelHeight, position.z);
+		}
+
+		public Vector3 WorldToViewportPoint(Vector3 position)
+		{
+			return ScreenToViewportPoint(WorldToScreenPoint(position));
+		}
+
+		public Ray ScreenPointToRay(Vector3 position)
+		{
+			Vector3 near = ScreenToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
+			if (orthographic)
+				return new Ray(near, transform.forward);
+			return new Ray(transform.position, near - transform.position);
+		}
+
+		public Ray ViewportPointToRay(Vector3 position)
+		{
+			return ScreenPointToRay(new Vector3(pixelRect.x + position.x * pixelWidth, pixelRect.y + position.y * pixelHeight, position.z));
+		}
+
+		// No window: nothing is drawn.
+		public void Render()
+		{
+		}
+	}
+
+	public class Shader : Object
+	{
+		static readonly Dictionary<string, Shader> shaders = new Dictionary<string, Shader>();
+
+		// Shaders are known by name; the same name gives the same shader.
+		public static Shader Find(string name)
+		{
+			Shader s;
+			if (!shaders.TryGetValue(name, out s))
+			{
+				s = new Shader();
+				s.name = name;
+				shaders[name] = s;
+			}
+			return s;
+		}
+
+		public static int PropertyToID(string name)
+		{
+			return name.GetHashCode();
+		}
+	}
+
+	public class Material : Object
+	{
+		readonly Dictionary<string, object> properties = new Dictionary<string, object>();
+
+		public Material(Shader shader)
+		{
+			this.shader = shader;
+			name = shader == null ? "" : shader.name;
+		}
+
+		public Material(Material source)
+		{
+			shader = source.shader;
+			name = source.name;
+			properties = new Dictionary<string, object>(source.properties);
+			renderQueue = source.renderQueue;
+		}
+
+		internal Material()
+		{
+		}
+
+		internal override Object CloneAsset()
+		{
+			Material m = new Material(this);
+			m.name = name + "(Clone)";
+			return m;
+		}
+
+		public Shader shader { get; set; }
+		public int renderQueue { get; set; } = -1;
+
+		public Color color
+		{
+			get { return GetColor("_Color"); }
+			set { SetColor("_Color", value); }
+		}
+
+		public Texture mainTexture
+		{
+			get { return GetTexture("_MainTex"); }
+			set { SetTexture("_MainTex", value); }
+		}
+
+		public Vector2 mainTextureOffset
+		{
+			get { return GetTextureOffset("_MainTex"); }
+			set { SetTextureOffset("_MainTex", value); }
+		}
+
+		public Vector2 mainTextureScale
+		{
+			get { return GetTextureScale("_MainTex"); }
+			set { SetTextureScale("_MainTex", value); }
+		}
+
+		T Get<T>(string key, T fallback)
+		{
+			object v;
+			return properties.TryGetValue(key, out v) && v is T ? (T)v : fallback;
+		}
+
+		public bool HasProperty(string propertyName) { return properties.ContainsKey(propertyName) || properties.ContainsKey(propertyName + "#tex"); }
+		public void SetColor(string propertyName, Color color) { properties[propertyName] = color; }
+		public Color GetColor(string propertyName) { return Get(propertyName, Color.white); }
+		public void SetFloat(string propertyName, float value) { properties[propertyName] = value; }
+		public float GetFloat(string propertyName) { return Get(propertyName, 0f); }
+		public void SetInt(string propertyName, int value) { properties[propertyName] = (float)value; }
+		public void SetVector(string propertyName, Vector4 value) { properties[propertyName] = value; }
+		public Vector4 GetVector(string propertyName) { return Get(propertyName, Vector4.zero); }
+		public void SetTexture(string propertyName, Texture texture) { properties[propertyName + "#tex"] = texture; }
+		public Texture GetTexture(string propertyName) { return Get<Texture>(propertyName + "#tex", null); }
+		public void SetTextureOffset(string propertyName, Vector2 offset) { properties[propertyName + "#offset"] = offset; }
+		public Vector2 GetTextureOffset(string propertyName) { return Get(propertyName + "#offset", Vector2.zero); }
+		public void SetTextureScale(string propertyName, Vector2 scale) { properties[propertyName + "#scale"] = scale; }
+		public Vector2 GetTextureScale(string propertyName) { return Get(propertyName + "#scale", Vector2.one); }
+	}
+
+	public class Renderer : Component
+	{
+		Material[] sharedMats = new Material[0];
+		bool ownMaterials;
+		bool isEnabled = true;
+
+		public bool enabled
+		{
+			get { return isEnabled; }
+			set { isEnabled = value; }
+		}
+
+		public bool isVisible
+		{
+			get { return false; }
+		}
+
+		public int sortingOrder { get; set; }
+
+		public Bounds bounds
+		{
+			get { return new Bounds(transform.position, Vector3.zero); }
+		}
+
+		public Material sharedMaterial
+		{
+			get { return sharedMats.Length > 0 ? sharedMats[0] : null; }
+			set
+			{
+				sharedMats = new Material[] { value };
+				ownMaterials = false;
+			}
+		}
+
+		public Material[] sharedMaterials
+		{
+			get { return (Material[])sharedMats.Clone(); }
+			set
+			{
+				sharedMats = (Material[])value.Clone();
+				ownMaterials = false;
+			}
+		}
+
+		// Reading material gives this renderer its own copies of its shared materials.
+		public Material material
+		{
+			get
+			{
+				MakeOwn();
+				return sharedMaterial;
+			}
+			set
+			{
+				sharedMats = new Material[] { value };
+				ownMaterials = true;
+			}
+		}
+
+		public Material[] materials
+		{
+			get
+			{
+				MakeOwn();
+				return (Material[])sharedMats.Clone();
+			}
+			set
+			{
+				sharedMats = (Material[])value.Clone();
+				ownMaterials = true;
+			}
+		}
+
+		void MakeOwn()
+		{
+			if (sharedMats.Length == 0)
+				sharedMats = new Material[] { new Material(Shader.Find("Diffuse")) };
+			if (ownMaterials)
+				return;
+			for (int i = 0; i < sharedMats.Length; i++)
+			{
+				if (sharedMats[i] != null)
+				{
+					Material copy = new Material(sharedMats[i]);
+					copy.name = sharedMats[i].name + " (Instance)";
+					sharedMats[i] = copy;
+				}
+			}
+			ownMaterials = true;
+		}
+	}
+
+	public class MeshRenderer : Renderer
+	{
+	}
+
+	public class SkinnedMeshRenderer : Renderer
+	{
+	}
+
+	public class LineRenderer : Renderer
+	{
+	}
+
+	public class Mesh : Object
+	{
+		public Vector3[] vertices { get; set; } = new Vector3[0];
+		public int[] triangles { get; set; } = new int[0];
+		public Vector2[] uv { get; set; } = new Vector2[0];
+		public Color[] colors { get; set; } = new Color[0];
+		public Vector3[] normals { get; set; } = new Vector3[0];
+
+		public Bounds bounds
+		{
+			get
+			{
+				if (vertices.Length == 0)
+					return new Bounds(Vector3.zero, Vector3.zero);
+				Bounds b = new Bounds(vertices[0], Vector3.zero);
+				foreach (Vector3 v in vertices)
+					b.Encapsulate(v);
+				return b;
+			}
+		}
+
+		public void Clear()
+		{
+			vertices = new Vector3[0];
+			triangles = new int[0];
+			uv = new Vector2[0];
+			colors = new Color[0];
+			normals = new Vector3[0];
+		}
+
+		public void RecalculateBounds()
+		{
+		}
+
+		public void RecalculateNormals()
+		{
+			normals = new Vector3[vertices.Length];
+		}
+	}
+
+	public class MeshFilter : Component
+	{
+		Mesh meshValue;
+
+		public Mesh sharedMesh { get; set; }
+
+		public Mesh mesh
+		{
+			get
+			{
+				if (meshValue == null)
+				{
+					meshValue = sharedMesh == null ? new Mesh() : (Mesh)sharedMesh.CloneAsset();
+					sharedMesh = meshValue;
+				}
+				return meshValue;
+			}
+			set
+			{
+				meshValue = value;
+				sharedMesh = value;
+			}
+		}
+	}
+
+	public class Skybox : Behaviour
+	{
+		public Material material;
+	}
+
+	public enum TextAnchor
+	{
+		UpperLeft = 0,
+		UpperCenter = 1,
+		UpperRight = 2,
+		MiddleLeft = 3,
+		MiddleCenter = 4,
+		MiddleRight = 5,
+		LowerLeft = 6,
+		LowerCenter = 7,
+		LowerRight = 8
+	}
+
+	public enum TextAlignment
+	{
+		Left = 0,
+		Center = 1,
+		Right = 2
+	}
+
+	public enum FontStyle
+	{
+		Normal = 0,
+		Bold = 1,
+		Italic = 2,
+		BoldAndItalic = 3
+	}
+
+	public class Font : Object
+	{
+		public Material material { get; set; }
+	}
+
+	public class TextMesh : Component
+	{
+		public string text = "";
+		public Color color = Color.white;
+		public float characterSize = 1f;
+		public int fontSize;
+		public FontStyle fontStyle;
+		public TextAnchor anchor;
+		public TextAlignment alignment;
+		public Font font;
+	}
+
+	public class Light : Behaviour
+	{
+		public Color color = Color.white;
+		public float intensity = 1f;
+		public float range = 10f;
+	}
+
+	public static class RenderSettings
+	{
+		public static Material skybox { get; set; }
+		public static Color ambientLight { get; set; } = new Color(0.2f, 0.2f, 0.2f, 1f);
+		public static bool fog { get; set; }
+		public static Color fogColor { get; set; } = Color.grey;
+	}
+
+	public static class QualitySettings
+	{
+		public static int antiAliasing { get; set; }
+		public static int vSyncCount { get; set; } = 1;
+		public static int masterTextureLimit { get; set; }
+	}
+}

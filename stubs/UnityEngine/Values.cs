@@ -1,0 +1,399 @@
+// Stand-in for the game engine: colour, rectangle, bounds, ray, plane, matrix and layer-mask values.
+using System;
+
+namespace UnityEngine
+{
+	[Serializable]
+	public struct Color
+	{
+		public float r;
+		public float g;
+		public float b;
+		public float a;
+
+		public Color(float r, float g, float b, float a)
+		{
+			this.r = r;
+			this.g = g;
+			this.b = b;
+			this.a = a;
+		}
+
+		public Color(float r, float g, float b) : this(r, g, b, 1f)
+		{
+		}
+
+		public static Color white { get { return new Color(1f, 1f, 1f, 1f); } }
+		public static Color black { get { return new Color(0f, 0f, 0f, 1f); } }
+		public static Color red { get { return new Color(1f, 0f, 0f, 1f); } }
+		public static Color green { get { return new Color(0f, 1f, 0f, 1f); } }
+		public static Color blue { get { return new Color(0f, 0f, 1f, 1f); } }
+		public static Color yellow { get { return new Color(1f, 0.921568632f, 0.0156862754f, 1f); } }
+		public static Color cyan { get { return new Color(0f, 1f, 1f, 1f); } }
+		public static Color magenta { get { return new Color(1f, 0f, 1f, 1f); } }
+		public static Color grey { get { return new Color(0.5f, 0.5f, 0.5f, 1f); } }
+		public static Color gray { get { return grey; } }
+		public static Color clear { get { return new Color(0f, 0f, 0f, 0f); } }
+
+		public static Color Lerp(Color a, Color b, float t)
+		{
+			t = Mathf.Clamp01(t);
+			return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
+		}
+
+		public static Color operator +(Color a, Color b) { return new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a); }
+		public static Color operator -(Color a, Color b) { return new Color(a.r - b.r, a.g - b.g, a.b - b.b, a.a - b.a); }
+		public static Color operator *(Color a, Color b) { return new Color(a.r * b.r, a.g * b.g, a.b * b.b, a.a * b.a); }
+		public static Color operator *(Color a, float d) { return new Color(a.r * d, a.g * d, a.b * d, a.a * d); }
+		public static Color operator *(float d, Color a) { return new Color(a.r * d, a.g * d, a.b * d, a.a * d); }
+		public static Color operator /(Color a, float d) { return new Color(a.r / d, a.g / d, a.b / d, a.a / d); }
+		public static bool operator ==(Color a, Color b) { return a.r == b.r && a.g == b.g && a.b == b.b && a.a == b.a; }
+		public static bool operator !=(Color a, Color b) { return !(a == b); }
+		public static implicit operator Vector4(Color c) { return new Vector4(c.r, c.g, c.b, c.a); }
+		public static implicit operator Color(Vector4 v) { return new Color(v.x, v.y, v.z, v.w); }
+
+		public override bool Equals(object other) { return other is Color && this == (Color)other; }
+		public override int GetHashCode() { return r.GetHashCode() ^ (g.GetHashCode() << 2) ^ (b.GetHashCode() >> 2) ^ (a.GetHashCode() >> 1); }
+		public override string ToString() { return string.Format("RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a); }
+	}
+
+	[Serializable]
+	public struct Color32
+	{
+		public byte r;
+		public byte g;
+		public byte b;
+		public byte a;
+
+		public Color32(byte r, byte g, byte b, byte a)
+		{
+			this.r = r;
+			this.g = g;
+			this.b = b;
+			this.a = a;
+		}
+
+		static byte ToByte(float f)
+		{
+			return (byte)Math.Round(Mathf.Clamp01(f) * 255f);
+		}
+
+		public static implicit operator Color32(Color c) { return new Color32(ToByte(c.r), ToByte(c.g), ToByte(c.b), ToByte(c.a)); }
+		public static implicit operator Color(Color32 c) { return new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f); }
+
+		public override string ToString() { return string.Format("RGBA({0}, {1}, {2}, {3})", r, g, b, a); }
+	}
+
+	[Serializable]
+	public struct Rect
+	{
+		public float x;
+		public float y;
+		public float width;
+		public float height;
+
+		public Rect(float x, float y, float width, float height)
+		{
+			this.x = x;
+			this.y = y;
+			this.width = width;
+			this.height = height;
+		}
+
+		public float xMin { get { return x; } set { float xMax = this.xMax; x = value; width = xMax - x; } }
+		public float yMin { get { return y; } set { float yMax = this.yMax; y = value; height = yMax - y; } }
+		public float xMax { get { return x + width; } set { width = value - x; } }
+		public float yMax { get { return y + height; } set { height = value - y; } }
+		public Vector2 position { get { return new Vector2(x, y); } set { x = value.x; y = value.y; } }
+		public Vector2 size { get { return new Vector2(width, height); } set { width = value.x; height = value.y; } }
+		public Vector2 center
+		{
+			get { return new Vector2(x + width / 2f, y + height / 2f); }
+			set { x = value.x - width / 2f; y = value.y - height / 2f; }
+		}
+
+		public bool Contains(Vector2 point)
+		{
+			return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
+		}
+
+		public bool Contains(Vector3 point)
+		{
+			return Contains(new Vector2(point.x, point.y));
+		}
+
+		public bool Overlaps(Rect other)
+		{
+			return other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
+		}
+
+		public static bool operator ==(Rect a, Rect b) { return a.x == b.x && a.y == b.y && a.width == b.width && a.height == b.height; }
+		public static bool operator !=(Rect a, Rect b) { return !(a == b); }
+		public override bool Equals(object other) { return other is Rect && this == (Rect)other; }
+		public override int GetHashCode() { return x.GetHashCode() ^ (width.GetHashCode() << 2) ^ (y.GetHashCode() >> 2) ^ (height.GetHashCode() >> 1); }
+		public override string ToString() { return string.Format("(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height); }
+	}
+
+	[Serializable]
+	public struct Bounds
+	{
+		Vector3 m_Center;
+		Vector3 m_Extents;
+
+		public Bounds(Vector3 center, Vector3 size)
+		{
+			m_Center = center;
+			m_Extents = size * 0.5f;
+		}
+
+		public Vector3 center { get { return m_Center; } set { m_Center = value; } }
+		public Vector3 size { get { return m_Extents * 2f; } set { m_Extents = value * 0.5f; } }
+		public Vector3 extents { get { return m_Extents; } set { m_Extents = value; } }
+		public Vector3 min { get { return m_Center - m_Extents; } }
+		public Vector3 max { get { return m_Center + m_Extents; } }
+
+		public void Encapsulate(Vector3 point)
+		{
+			Vector3 lo = Vector3.Min(min, point), hi = Vector3.Max(max, point);
+			m_Center = (lo + hi) * 0.5f;
+			m_Extents = (hi - lo) * 0.5f;
+		}
+
+		public void Encapsulate(Bounds b)
+		{
+			Encapsulate(b.min);
+			Encapsulate(b.max);
+		}
+
+		public bool Contains(Vector3 p)
+		{
+			Vector3 lo = min, hi = max;
+			return p.x >= lo.x && p.x <= hi.x && p.y >= lo.y && p.y <= hi.y && p.z >= lo.z && p.z <= hi.z;
+		}
+
+		public bool Intersects(Bounds b)
+		{
+			return min.x <= b.max.x && max.x >= b.min.x && min.y <= b.max.y && max.y >= b.min.y && min.z <= b.max.z && max.z >= b.min.z;
+		}
+
+		public override string ToString() { return "Center: " + m_Center + ", Extents: " + m_Extents; }
+	}
+
+	public struct Ray
+	{
+		Vector3 m_Origin;
+		Vector3 m_Direction;
+
+		public Ray(Vector3 origin, Vector3 direction)
+		{
+			m_Origin = origin;
+			m_Direction = direction.normalized;
+		}
+
+		public Vector3 origin { get { return m_Origin; } set { m_Origin = value; } }
+		public Vector3 direction { get { return m_Direction; } set { m_Direction = value.normalized; } }
+
+		public Vector3 GetPoint(float distance)
+		{
+			return m_Origin + m_Direction * distance;
+		}
+	}
+
+	public struct Plane
+	{
+		Vector3 m_Normal;
+		float m_Distance;
+
+		public Plane(Vector3 inNormal, Vector3 inPoint)
+		{
+			m_Normal = inNormal.normalized;
+			m_Distance = -Vector3.Dot(m_Normal, inPoint);
+		}
+
+		public Plane(Vector3 inNormal, float d)
+		{
+			m_Normal = inNormal.normalized;
+			m_Distance = d;
+		}
+
+		public Vector3 normal { get { return m_Normal; } set { m_Normal = value; } }
+		public float distance { get { return m_Distance; } set { m_Distance = value; } }
+
+		public float GetDistanceToPoint(Vector3 point)
+		{
+			return Vector3.Dot(m_Normal, point) + m_Distance;
+		}
+
+		public bool GetSide(Vector3 point)
+		{
+			return GetDistanceToPoint(point) > 0f;
+		}
+
+		public bool Raycast(Ray ray, out float enter)
+		{
+			float vdot = Vector3.Dot(ray.direction, m_Normal);
+			float ndot = -Vector3.Dot(ray.origin, m_Normal) - m_Distance;
+			if (Mathf.Approximately(vdot, 0f))
+			{
+				enter = 0f;
+				return false;
+			}
+			enter = ndot / vdot;
+			return enter > 0f;
+		}
+	}
+
+	// A 4x4 matrix, stored by column as the engine does (m<row><column>).
+	public struct Matrix4x4
+	{
+		public float m00, m10, m20, m30;
+		public float m01, m11, m21, m31;
+		public float m02, m12, m22, m32;
+		public float m03, m13, m23, m33;
+
+		public static Matrix4x4 identity
+		{
+			get
+			{
+				Matrix4x4 m = new Matrix4x4();
+				m.m00 = m.m11 = m.m22 = m.m33 = 1f;
+				return m;
+			}
+		}
+
+		public float this[int row, int column]
+		{
+			get
+			{
+				switch (row + column * 4)
+				{
+					case 0: return m00; case 1: return m10; case 2: return m20; case 3: return m30;
+					case 4: return m01; case 5: return m11; case 6: return m21; case 7: return m31;
+					case 8: return m02; case 9: return m12; case 10: return m22; case 11: return m32;
+					case 12: return m03; case 13: return m13; case 14: return m23; case 15: return m33;
+				}
+				throw new IndexOutOfRangeException();
+			}
+			set
+			{
+				switch (row + column * 4)
+				{
+					case 0: m00 = value; break; case 1: m10 = value; break; case 2: m20 = value; break; case 3: m30 = value; break;
+					case 4: m01 = value; break; case 5: m11 = value; break; case 6: m21 = value; break; case 7: m31 = value; break;
+					case 8: m02 = value; break; case 9: m12 = value; break; case 10: m22 = value; break; case 11: m32 = value; break;
+					case 12: m03 = value; break; case 13: m13 = value; break; case 14: m23 = value; break; case 15: m33 = value; break;
+					default: throw new IndexOutOfRangeException();
+				}
+			}
+		}
+
+		public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
+		{
+			Matrix4x4 r = new Matrix4x4();
+			for (int i = 0; i < 4; i++)
+			{
+				for (int j = 0; j < 4; j++)
+				{
+					float s = 0f;
+					for (int k = 0; k < 4; k++)
+						s += a[i, k] * b[k, j];
+					r[i, j] = s;
+				}
+			}
+			return r;
+		}
+
+		public Vector3 MultiplyPoint(Vector3 v)
+		{
+			float x = m00 * v.x + m01 * v.y + m02 * v.z + m03;
+			float y = m10 * v.x + m11 * v.y + m12 * v.z + m13;
+			float z = m20 * v.x + m21 * v.y + m22 * v.z + m23;
+			float w = m30 * v.x + m31 * v.y + m32 * v.z + m33;
+			return w == 0f ? new Vector3(x, y, z) : new Vector3(x / w, y / w, z / w);
+		}
+
+		public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
+		{
+			Matrix4x4 m = identity;
+			Vector3 cx = q * new Vector3(s.x, 0f, 0f), cy = q * new Vector3(0f, s.y, 0f), cz = q * new Vector3(0f, 0f, s.z);
+			m.m00 = cx.x; m.m10 = cx.y; m.m20 = cx.z;
+			m.m01 = cy.x; m.m11 = cy.y; m.m21 = cy.z;
+			m.m02 = cz.x; m.m12 = cz.y; m.m22 = cz.z;
+			m.m03 = pos.x; m.m13 = pos.y; m.m23 = pos.z;
+			return m;
+		}
+
+		public static Matrix4x4 Perspective(float fov, float aspect, float zNear, float zFar)
+		{
+			float f = 1f / (float)Math.Tan(fov * Mathf.Deg2Rad / 2f);
+			Matrix4x4 m = new Matrix4x4();
+			m.m00 = f / aspect;
+			m.m11 = f;
+			m.m22 = (zFar + zNear) / (zNear - zFar);
+			m.m23 = 2f * zFar * zNear / (zNear - zFar);
+			m.m32 = -1f;
+			return m;
+		}
+
+		public static Matrix4x4 Ortho(float left, float right, float bottom, float top, float zNear, float zFar)
+		{
+			Matrix4x4 m = identity;
+			m.m00 = 2f / (right - left);
+			m.m11 = 2f / (top - bottom);
+			m.m22 = -2f / (zFar - zNear);
+			m.m03 = -(right + left) / (right - left);
+			m.m13 = -(top + bottom) / (top - bottom);
+			m.m23 = -(zFar + zNear) / (zFar - zNear);
+			return m;
+		}
+	}
+
+	[Serializable]
+	public struct LayerMask
+	{
+		// the layers the engine's project settings define
+		static readonly string[] layerNames = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
+
+		int m_Mask;
+
+		public int value { get { return m_Mask; } set { m_Mask = value; } }
+
+		public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
+		public static implicit operator LayerMask(int intVal) { LayerMask m = new LayerMask(); m.m_Mask = intVal; return m; }
+
+		// Layers beyond the built-in ones are numbered in the order the game first names them.
+		static readonly System.Collections.Generic.List<string> userLayers = new System.Collections.Generic.List<string>();
+
+		public static int NameToLayer(string layerName)
+		{
+			int i = Array.IndexOf(layerNames, layerName);
+			if (i >= 0 && layerName.Length > 0)
+				return i;
+			if (string.IsNullOrEmpty(layerName))
+				return -1;
+			lock (userLayers)
+			{
+				int u = userLayers.IndexOf(layerName);
+				if (u < 0)
+				{
+					if (userLayers.Count >= 32 - 8)
+						return -1;
+					userLayers.Add(layerName);
+					u = userLayers.Count - 1;
+				}
+				return 8 + u;
+			}
+		}
+
+		public static string LayerToName(int layer)
+		{
+			if (layer >= 0 && layer < layerNames.Length)
+				return layerNames[layer];
+			lock (userLayers)
+			{
+				int u = layer - 8;
+				return u >= 0 && u < userLayers.Count ? userLayers[u] : "";
+			}
+		}
+	}
+}
