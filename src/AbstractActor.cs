@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using ZENVORIA.Logging;
 using ZENVORIA;
-using ZENVORIA.Collections;
 using Localize;
 using UnityEngine;
 using GolemArcana;
@@ -347,7 +346,7 @@ public abstract class AbstractActor : IOIDCodeSource
     /// </summary>
     private void RemovePrefixSuffixActions(Ability ability)
     {
-        if (ability.type == Ability.Ability_Type.Ability_Passive)
+        if (ability.type == AbilityType.AbilityType_GolemPassive)
         {
             return;
         }
@@ -429,7 +428,7 @@ public abstract class AbstractActor : IOIDCodeSource
     /// <param name="ability"></param>
     public void ApplyPrefixSuffixActions(Ability ability)
     {
-        if (ability.type == Ability.Ability_Type.Ability_Passive)
+        if (ability.type == AbilityType.AbilityType_GolemPassive)
         {
             return;
         }

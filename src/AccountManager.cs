@@ -4,16 +4,12 @@ using System.IO;
 using System.Collections.Generic;
 using System.Text;
 using Parse;
-using ZENVORIA.Collections;
-using ZENVORIA.IL;
 using ZENVORIA.Logging;
 using Ionic.Zip;
 using System.Text.RegularExpressions;
 using System.Security;
 using System.Security.Cryptography;
 using Localize;
-using UnityEngine.SocialPlatforms;
-using UnityEngine.SocialPlatforms.GameCenter;
 
 /// <summary>
 /// Scene-independent singleton that owns the loaded accounts, the primary account and at most one
@@ -129,7 +125,7 @@ public class AccountManager : LazySingletonBehavior<AccountManager>
             }
         }
         // Temporarily enable dev state after building data for any dev accounts.
-        if (account != null && account == primaryAccount && account.CurrentDevState != DebugModule.ActiveDevelopmentStates.NONE )
+        if (account != null && account == primaryAccount && account.CurrentDevState != (int)GolemArcana.ServerConstants.DevState.NONE )
         {
             DebugModule.activeDevelopmentStates = account.CurrentDevState;
         }

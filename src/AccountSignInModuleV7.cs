@@ -19,6 +19,7 @@ public class AccountSignInModuleV7 : UIModule {
 		VIEW_ACCOUNT,
 		EDIT_ACCOUNT,
 		FORGOT_PASSWORD,
+		CREATE_LOCAL_PLAYER,
 	}
 
 	private SUB_STATES subState = SUB_STATES.NONE;

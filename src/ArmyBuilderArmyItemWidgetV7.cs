@@ -188,7 +188,7 @@ public class ArmyBuilderArmyItemWidgetV7 : MonoBehaviour
 
         if (golem != null)
         {
-            for (int i = 0; i < golem.knights.Length; ++i)
+            for (int i = 0; i < golem.knights.Count; ++i)
             {
                 Knight knight = golem.knights[i];
                 knightFigureNumber = knight.FigureNumber;
@@ -360,7 +360,7 @@ public class ArmyBuilderArmyItemWidgetV7 : MonoBehaviour
 
                 // The knight group is flagged updated if any single knight's figure number is
                 // updated for the army's selected version numbers.
-                if (parentModule.CheckUpdated(parentModule.selectedArmy.data.Makeup.selectedVersionNumbers, golem.GetKnight(i).FigureNumber))
+                if (parentModule.CheckUpdated(((GolemArcana.ArmyReference)parentModule.selectedArmy.data).Makeup.selectedVersionNumbers, golem.GetKnight(i).FigureNumber))
                 {
                     updated = true;
                 }
@@ -404,7 +404,7 @@ public class ArmyBuilderArmyItemWidgetV7 : MonoBehaviour
 
             g_relicAPLabel.text = golem.CarriedRelic.TotalBuildPoints.ToString();
 
-            bool updated = parentModule.CheckUpdated(parentModule.selectedArmy.data.Makeup.selectedVersionNumbers, golem.CarriedRelic.FigureNumber);
+            bool updated = parentModule.CheckUpdated(((GolemArcana.ArmyReference)parentModule.selectedArmy.data).Makeup.selectedVersionNumbers, golem.CarriedRelic.FigureNumber);
             SetIsRelicUpdated(updated);
 
             return golem.CarriedRelic.TotalBuildPoints;

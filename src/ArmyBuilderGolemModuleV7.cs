@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Localization;
 
 public class ArmyBuilderGolemModuleV7 : UIModule
 {
@@ -2184,7 +2183,7 @@ public class ArmyBuilderGolemModuleV7 : UIModule
         // hidden.
         if (golemTabManager.activeTab == 1)
         {
-            if (tempFaction == Faction.Unassigned)
+            if (tempFaction == Faction.Faction_None)
             {
                 if (parentModule.faction == Faction.Faction_Durani_Empire && gmd.Codex == Codex.Codex_Durani)
                 {
@@ -2218,7 +2217,7 @@ public class ArmyBuilderGolemModuleV7 : UIModule
         else if (golemTabManager.activeTab == 2)
         {
             // Tabs 2 and 3 show a single codex, for golems of the army faction or unassigned.
-            if (gmd.Codex == Codex.Codex_Urugal && (gmd.Faction == parentModule.faction || gmd.Faction == Faction.Unassigned))
+            if (gmd.Codex == Codex.Codex_Urugal && (gmd.Faction == parentModule.faction || gmd.Faction == Faction.Faction_None))
             {
                 return true;
             }
@@ -2226,7 +2225,7 @@ public class ArmyBuilderGolemModuleV7 : UIModule
         }
         else if (golemTabManager.activeTab == 3)
         {
-            if (gmd.Codex == Codex.Codex_Zikia && (gmd.Faction == parentModule.faction || gmd.Faction == Faction.Unassigned))
+            if (gmd.Codex == Codex.Codex_Zikia && (gmd.Faction == parentModule.faction || gmd.Faction == Faction.Faction_None))
             {
                 return true;
             }
@@ -2237,17 +2236,17 @@ public class ArmyBuilderGolemModuleV7 : UIModule
             // On other tabs, an army with no faction sees every golem. Unassigned golems are
             // hidden when their codex belongs to the opposing faction, and for Mercenary Kings
             // when it belongs to either faction.
-            if (parentModule.faction == Faction.Unassigned)
+            if (parentModule.faction == Faction.Faction_None)
             {
                 return true;
             }
             
-            if (tempFaction != Faction.Unassigned && tempFaction == parentModule.faction)
+            if (tempFaction != Faction.Faction_None && tempFaction == parentModule.faction)
             {
                 return true;
             }
 
-            if (tempFaction == Faction.Unassigned)
+            if (tempFaction == Faction.Faction_None)
             {
                 if (parentModule.faction == Faction.Faction_Durani_Empire)
                 {
@@ -2392,13 +2391,13 @@ public class ArmyBuilderGolemModuleV7 : UIModule
             // unassigned or the army's, unless the army has no faction.
             if (kmd.Codex == golem.codex || kmd.Codex == Codex.Codex_Generic)
             {
-                if (parentModule.faction == Faction.Unassigned)
+                if (parentModule.faction == Faction.Faction_None)
                 {
                     return true;
                 }
                 else
                 {
-                    if (kmd.Faction == Faction.Unassigned || kmd.Faction == parentModule.faction)
+                    if (kmd.Faction == Faction.Faction_None || kmd.Faction == parentModule.faction)
                     {
                         return true;
                     }

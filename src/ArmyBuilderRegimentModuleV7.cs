@@ -1,8 +1,6 @@
 using System.Collections.Generic;
-using Zensanor;
 using UnityEngine;
 using Parse;
-using JetBrains.Annotations;
 
 public class ArmyBuilderRegimentModuleV7 : UIModule
 {

@@ -409,7 +409,7 @@ public class ArmyDeploymentModuleV6 : UIModule
 			}
 			Region spawnLocation = gameModel.activeMap.GetSpawnLocationForGolem(g);
 			log.Info("Golem "+g.ToString()+" spawning at "+spawnLocation.ToString());
-			if(spawnLocation.CurrentTerrainType == Region.TerrainType.TerrainType_Unset)
+			if(spawnLocation.CurrentTerrainType == TerrainType.TerrainType_Invalid)
 			{
 				log.Warn("Failed to find a region to spawn golem on! " + g.ToString());
 				return;
@@ -626,7 +626,7 @@ public class ArmyDeploymentModuleV6 : UIModule
 			OIDCode code = oidMessage.Code;
 			// Several golems can share one root code. A single match is selected directly, even if
 			// it belongs to another army; SelectGolem then rejects it.
-			if(code.CodeType == OIDCode.OIDCodeType.OIDCodeType_Root)
+			if(code.CodeType == OIDCodeType.OIDCode_Golem)
 			{
 				List<Golem> matches = gameModel.GetAllGolemsMatchingOID(code.RootCode);
 				

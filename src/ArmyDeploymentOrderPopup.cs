@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using I2.Loc;
 
 using GolemArcana;
 
@@ -76,7 +75,7 @@ public class ArmyDeploymentOrderPopup : UIModule
 
         // @HACK hide the rename/MaxAP bar
         GameRoot gameRoot = LazySingletonBehavior<UIManager>.Instance.Root.GetGameRoot();
-        HudScreenBranch hudBranch = gameRoot.GetHudScreenBranch();
+        HUDBranch hudBranch = gameRoot.GetHudScreenBranch();
         // Hides the player info bar from the HUD while this popup is up; nothing here shows it
         // again.
         hudBranch.PlayerInfoBarWidget.Hide();

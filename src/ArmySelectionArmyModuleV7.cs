@@ -56,7 +56,7 @@ public class ArmySelectionArmyModuleV7 : UIModule
     private ActionEngine.ActionEnvironment environment;
 
     public int armyPointValue = 0;
-    public GolemArcana.Faction faction = GolemArcana.Faction.None;
+    public GolemArcana.Faction faction = GolemArcana.Faction.Faction_None;
 
     private string playerId = "-1";
     private int armyIndex = -1;

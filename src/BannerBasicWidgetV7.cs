@@ -8,6 +8,8 @@ using GolemArcana;
 /// </summary>
 public class BannerBasicWidgetV7 : UIModuleWidget
 {
+    private static ZENVORIA.Logging.ILog log = ZENVORIA.Logging.Logger.GetLogger("BannerBasicWidgetV7");
+
     [SerializeField]
     private UISprite bannerFrame;
     
@@ -78,7 +80,7 @@ public class BannerBasicWidgetV7 : UIModuleWidget
         // requested.
         if(this.sigilIndex >= 0)
             BannerUtils.GetBannerData(sigilIndex, BannerPart.BannerPart_Sigil, SigilDataLoaded);
-        else if (armyFaction != Faction.Faction_NULL)
+        else if (armyFaction != Faction.Faction_None)
         {
             int factionSigilIndex = (int)armyFaction + BannerUtils.FACTION_INDEX_OFFSET;
             this.sigilIndex = factionSigilIndex;

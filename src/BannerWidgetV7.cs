@@ -107,7 +107,7 @@ public class BannerWidgetV7 : UIModuleWidget {
         {
             BannerUtils.GetBannerData(sigilIndex, BannerPart.BannerPart_Sigil, SigilDataLoaded);
         }
-        else if(armyFaction != Faction.Faction_Undeclared)
+        else if(armyFaction != Faction.Faction_None)
         {
             // With no explicit sigil, the faction sigil is used by offsetting the faction value,
             // and the stored index is updated so CurrentBannerData reports it.

@@ -1,5 +1,4 @@
 using ZENVORIA.Scripting;
-using ZENVORIA.Util;
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
@@ -281,7 +280,7 @@ public class DebugModule : UIModule
             return;
         }
 
-        Account account = GolemArcana.AccountManager.PrimaryAccount;
+        Account account = AccountManager.PrimaryAccount;
         OnGUIScaleHack.ScaleGUIMatrix();
         // Very limited debug tools for when not in debug mode!
         const float BUTTON_SIZE_PCT = 0.15f;
@@ -403,20 +402,20 @@ public class DebugModule : UIModule
                     }
                     GUILayout.EndHorizontal();
                 }
-                bool useDebugLoc = GolemArcana.Localize.Strings.useDebugLocalization;
-                GolemArcana.Localize.Strings.useDebugLocalization =
-                    GUILayout.Toggle(GolemArcana.Localize.Strings.useDebugLocalization, "Use Debug Localization");
-                if (GolemArcana.Localize.Strings.useDebugLocalization != useDebugLoc)
+                bool useDebugLoc = Localize.Strings.useDebugLocalization;
+                Localize.Strings.useDebugLocalization =
+                    GUILayout.Toggle(Localize.Strings.useDebugLocalization, "Use Debug Localization");
+                if (Localize.Strings.useDebugLocalization != useDebugLoc)
                 {
-                    GolemArcana.UIManager.Instance.DeployMessage(new LanguageChangedMessage(Application.systemLanguage));
+                    UIManager.Instance.DeployMessage(new LanguageChangedMessage(Application.systemLanguage));
                 }
 
-                GolemArcana.Localize.Strings.dontLocalizeFormattedStrings = GUILayout.Toggle(GolemArcana.Localize.Strings.dontLocalizeFormattedStrings, "Don't Localize Formatted Strings"); ;
+                Localize.Strings.dontLocalizeFormattedStrings = GUILayout.Toggle(Localize.Strings.dontLocalizeFormattedStrings, "Don't Localize Formatted Strings"); ;
 
                 GUILayout.BeginHorizontal();
                 {
-                    GUI.enabled = GolemArcana.ContentManager.Instance.CanDoContentUpdate();
-                    string serverManifest = GolemArcana.ContentManager.SERVER_MANIFEST_NAME;
+                    GUI.enabled = ContentManager.Instance.CanDoContentUpdate();
+                    string serverManifest = ContentManager.SERVER_MANIFEST_NAME;
                     if (GUILayout.Toggle(serverManifest == "Manifest.txt", "Live Manifest"))
                     {
                         serverManifest = "Manifest.txt";
@@ -429,9 +428,9 @@ public class DebugModule : UIModule
                     {
                         serverManifest = "DEV_Manifest.txt";
                     }
-                    if (GolemArcana.ContentManager.SERVER_MANIFEST_NAME != serverManifest)
+                    if (ContentManager.SERVER_MANIFEST_NAME != serverManifest)
                     {
-                        GolemArcana.ContentManager.SERVER_MANIFEST_NAME = serverManifest;
+                        ContentManager.SERVER_MANIFEST_NAME = serverManifest;
                         if (null != account)
                         {
                             account.SetServerManifest(serverManifest);
@@ -508,8 +507,8 @@ public class DebugModule : UIModule
                 GUILayout.EndHorizontal();
                 GUILayout.BeginHorizontal();
                 {
-                    GolemArcana.UIManager.Instance.LogMessageHandling =
-                        GUILayout.Toggle(GolemArcana.UIManager.Instance.LogMessageHandling, "[Log] UI Messages");
+                    UIManager.Instance.LogMessageHandling =
+                        GUILayout.Toggle(UIManager.Instance.LogMessageHandling, "[Log] UI Messages");
                     Modification.QUIET_LOGS =
                         !GUILayout.Toggle(!Modification.QUIET_LOGS, "[Log] Stat Mods");
                     UIGestures.ShowLogs =
@@ -870,7 +869,7 @@ public class DebugModule : UIModule
         {
             OnDisplayToggle();
         }
-        GolemArcana.OIDManager.ForceOIDCode(FakePen.FAKE_PEN_DEVICE_NAME, code);
+        OIDManager.ForceOIDCode(FakePen.FAKE_PEN_DEVICE_NAME, code);
         fakeOIDCode = string.Empty;
     }
     [RPC]
@@ -937,7 +936,7 @@ public class DebugModule : UIModule
                 {
                     for (int j = 0; j < regions.GetLength(1); ++j)
                     {
-                        GolemArcana.Region region = regions[i, j];
+                        Region region = regions[i, j];
                         if (region != null)
                         {
                             region.GameRep.RenderDebugText = isRenderingRegionInfo;
@@ -1143,7 +1142,7 @@ public class DebugModule : UIModule
             {
                 for (int j = 0; j < regions.GetLength(1); ++j)
                 {
-                    GolemArcana.Region region = regions[i, j];
+                    Region region = regions[i, j];
                     if (region != null)
                     {
                         region.GameRep.DebugText = regionTextDelegate(region);

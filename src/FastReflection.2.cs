@@ -3,8 +3,6 @@ using System.Xml.Serialization;
 using System.Collections.Generic;
 using UnityEngine;
 using GolemArcana;
-using UnityEngine.Serialization;
-using NCalc; 
 
 public partial class FastReflection : ActionEngine.FastReflectionBase
 {
@@ -1420,5 +1418,10 @@ public partial class FastReflection : ActionEngine.FastReflectionBase
         {
             return null;
         }
+        public override object Get(object instance, int index)
+        {
+            return (instance as global::Region).CurrentLocation;
+        }
+        public override void Set(object instance, int index, object value) { }
     }
 }

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 
 using ActionEngine;
-using ActionEngine.CoreMath;
 
 public partial class FastReflection : FastReflectionBase
 {

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using GolemArcana;
 using ZENVORIA.Logging;
-using ActionEngine.UIObjects;
 
 public partial class GameModel : MonoBehaviour
 {
@@ -167,7 +166,7 @@ public partial class GameModel : MonoBehaviour
         for (int j = 0; j < armies.Count; j++)
         {
             ability = golem.passiveAbility;
-            if (ability != null && ability.type != Ability.AbilityType.AbilityType_None)
+            if (ability != null && ability.type != AbilityType.AbilityType_None)
             {
                 armies[j].RemoveStatusEffectsFromSource(ability);
             }
@@ -175,7 +174,7 @@ public partial class GameModel : MonoBehaviour
             for (int i = 0; i < golem.AbilityCount; i++)
             {
                 ability = golem.GetAbility(i);
-                if (ability == null || ability.type == Ability.AbilityType.AbilityType_None)
+                if (ability == null || ability.type == AbilityType.AbilityType_None)
                 {
                     continue;
                 }

@@ -11,9 +11,6 @@ using Invoker = System.Action<string>;
 
 using GolemArcana;
 using ActionEngine;
-using ActionDragon;
-using GolemCore;
-using UnityEngine.UI;
 using Localize;
 
 public partial class GameModel : MonoBehaviour

@@ -7,8 +7,6 @@ using System.Security.Cryptography;
 using ZENVORIA.Logging;
 
 using GolemArcana;
-using ActionEngine.Lib;
-using ActionEngine.ActionCapture;
 
 public partial class GameModel : MonoBehaviour {
 
@@ -313,7 +311,7 @@ public partial class GameModel : MonoBehaviour {
         // These flags are set before FinishGameInit and the UI init, which run next.
         GameStarted = GameInitialized = gameInitializedDone = true;
         FinishGameInit();
-        FinishUIInitialization(loadFromSave: true);
+        FinishUIInitialization(setPlayerData: true);
 
         GameRoot _gameRoot = LazySingletonBehavior<UIManager>.Instance.Root as GameRoot;
         if (_gameRoot == null) {

@@ -788,7 +788,7 @@ public partial class GameModel : MonoBehaviour
             if (factionID == 0)
             {
                 log.Warn("ARMY WAS MISSING FACTION, SETTING VALUE TO MERCS!");
-                factionID = (int)Faction.Faction_Mercs;
+                factionID = (int)Faction.Faction_Mercenary_Kings;
             }
 
             army.SetFaction((Faction)factionID);

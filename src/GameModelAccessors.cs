@@ -3,8 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using ActionEngine;
-using ActionEngine.CoreMath;
+using static ActionEngine.CoreMath;
 using GolemArcana;
+using ZENVORIA.FX;
 
 
 [ActionExposed]

@@ -211,7 +211,7 @@ public class GameSuperviewModuleV7 : UIModule
     public void FocusCameraOnRegion(Region r)
     {
         fullLog.SetActive(false);
-        gameModel.SendObjectSelectMessage(r, FakePen.FAKE_PEN_DEVICE_NAME);
+        gameModel.SendObjectSelectMessage(r, FakePen.FAKE_PEN_DEVICE_NAME, null);
         gameModel.BroadcastRegionSelected(r);
     }
 
@@ -350,7 +350,7 @@ public class GameSuperviewModuleV7 : UIModule
 
         if (region == null)
         {
-            log.Error("Region is null");
+            Debug.LogError("Region is null");
         }
 
         BattleLogInfo item = new BattleLogInfo();

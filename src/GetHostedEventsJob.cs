@@ -12,7 +12,7 @@ public class GetHostedEventsJob : BackendJob
 	private OnFinish callback;
 	private List<GolemEvent> golemEvents = new List<GolemEvent>();
 
-	public GetHostedEventsJob(OnFinish callback)
+	public GetHostedEventsJob(OnFinish callback = null)
 	{
 		this.callback = callback;
 	}

@@ -89,7 +89,7 @@ public class GetSavedArmiesJob : BackendJob {
                 }
 
                 // The last cloud sync time is set to MinValue for freshly downloaded armies.
-                GolemArcana.ArmyReference savedArmy = new GolemArcana.ArmyReference(armyMakeup, serverID, modifiedAt, DateTime.MinValue);
+                GolemArcana.ArmyReference savedArmy = new GolemArcana.ArmyReference(armyMakeup, serverID, modifiedAt, DateTime.MinValue, null);
                 cloudArmies.Add(savedArmy);
                 
             } catch(System.Exception e) {

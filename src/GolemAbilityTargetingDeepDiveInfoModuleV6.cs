@@ -963,7 +963,7 @@ public class GolemAbilityTargetingDeepDiveInfoModuleV6 : UIModule
             GameModel gameModel = rootGame.GetGameModel();
             if( gameModel != null )
             {
-                GolemArcana.Scenario playableScenario = gameModel.activeScenario;
+                Scenario playableScenario = gameModel.activeScenario;
                 if( playableScenario != null )
                 {
                     closeButtonObject.SetActive( playableScenario.AllowScreenTaps );

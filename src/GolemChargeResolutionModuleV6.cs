@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using ActionEngine;
 using GolemArcana;
-using GolemArcana.Pathing;
+using static Pathing;
 using Localize;
 using UnityEngine;
 
@@ -564,7 +564,7 @@ public class GolemChargeResolutionModuleV6 : UIModule
     #region Charging
     void ChargeRegionSelected(Region region)
     {
-        if (region == null || region.CurrentTerrainType == Region.TerrainType.WATER)
+        if (region == null || region.CurrentTerrainType == TerrainType.TerrainType_Deeps)
         {
             return;
         }

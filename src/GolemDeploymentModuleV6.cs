@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 
 using GolemArcana;
-using NCalc;
 
 /// <summary>
 /// Side-panel card for placing an undeployed golem: floods the board, previews the chosen spawn

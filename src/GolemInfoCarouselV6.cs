@@ -1,7 +1,6 @@
 using ZENVORIA.Logging;
 
 using GolemArcana;
-using GolemArcana.MetaData;
 
 using UnityEngine;
 

@@ -531,7 +531,7 @@ public class GolemMovementModuleV6 : UIModule
     {
         // Blank terrain, a golem the player does not control, or a move that cannot be afforded
         // are all ignored, so nothing is selected or moved.
-        if (region == null || region.CurrentTerrainType == Terrain.Terrain_None || !gameModel.CanControl(golem) || !CanAfford())
+        if (region == null || region.CurrentTerrainType == TerrainType.TerrainType_Invalid || !gameModel.CanControl(golem) || !CanAfford())
             return;
 
         mapFlood.ClearArrowPath(null);

@@ -3,8 +3,6 @@ using System.Linq;
 using System.Reflection;
 using System.Collections;
 using ZENVORIA.Logging;
-using Abilities;
-using InControl;
 
 
 public class JSONInterpreter_Simple

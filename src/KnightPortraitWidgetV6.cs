@@ -1,5 +1,4 @@
 using UnityEngine;
-using GAPacketManager;
 using GolemArcana;
 
 /// <summary>

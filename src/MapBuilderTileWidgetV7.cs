@@ -1,6 +1,6 @@
 using UnityEngine;
 using GolemArcana;
-using MapBuilderModuleV7;
+using static MapBuilderModuleV7;
 
 /// <summary>
 /// List entry for one map tile; a rightward drag that starts on it drops a copy of the tile onto

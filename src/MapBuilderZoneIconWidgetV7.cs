@@ -1,6 +1,6 @@
 using UnityEngine;
 using GolemArcana;
-using MapBuilderModuleV7;
+using static MapBuilderModuleV7;
 
 /// <summary>
 /// List entry for one zone marker; drags onto the map the same way tile entries do.

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using GolemArcana;
-using GolemNova;
 
 /// <summary>
 /// Full-screen top-down overview that floods deployment zones, marks other armies and labels tiles;

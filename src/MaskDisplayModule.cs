@@ -1,5 +1,4 @@
 using System;
-using Assets.Scripts.Legacy.Dependency;
 using UnityEngine;
 using System.Collections.Generic;
 

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using MiniJSON;
 using System;
 using System.Reflection;
 using System.Text.RegularExpressions;
@@ -666,7 +665,7 @@ public class NewRuntimeManifest
         Dictionary<string, string> headers = new Dictionary<string, string>();
         headers.Add("If-None-Match", headerEtag);
 
-        WWW grabServerManifest = new WWW(Utilities.CombineAsPath("http://static.content-host.example/1.2.4/" + ContentManager.SERVER_MANIFEST_NAME), null, headers);
+        WWW grabServerManifest = new WWW(ContentManager.ContentServerURL + "1.2.4/" + ContentManager.SERVER_MANIFEST_NAME, null, headers);
 
         yield return grabServerManifest;
 
@@ -919,7 +918,7 @@ public class NewRuntimeManifest
         foreach (FileEntry fileEntry in filesToDownload)
         {
             log.Debug("Starting " + fileEntry.ServerFileName + " (" + fileEntry.FileSize + " bytes)");
-            WWW fileDownload = new WWW("http://static.content-host.example/" + WWW.EscapeURL(fileEntry.ServerFileName));
+            WWW fileDownload = new WWW(ContentManager.ContentServerURL + WWW.EscapeURL(fileEntry.ServerFileName));
 
             int fileSize = 1;
             Int32.TryParse(fileEntry.FileSize, out fileSize);

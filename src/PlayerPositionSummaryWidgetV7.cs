@@ -1,9 +1,6 @@
 using System;
 using UnityEngine;
-using Assets.Scripts.Constants;
 using Localize;
-using Assets.NonStandardAssets.Plastic;
-using Assets.Scripts.Legacy.Dependency;
 
 /// <summary>
 /// Summary row for one player slot. It shows a title, a body text that depends on State and whether

@@ -1,5 +1,3 @@
-using Assets.Scripts.Cerberus;
-using Assets.Scripts.Legacy.Dependency;
 using CielaSpike.Unity.Barcode;
 using Localize;
 using UnityEngine;
@@ -14,6 +12,14 @@ using System.Text;
 public class QRCodeGeneratorModule : UIModule
 {
     private const string PREFAB_NAME = "UIPrefabs/QRCodeGeneratorModule";
+
+    /// <summary>
+    /// The stream channels that codes are written on (QRCODE_READER_MODE).
+    /// </summary>
+    public static class Type
+    {
+        public const int Event = QRCODE_READER_MODE.SCANNING_EVENT_CODE;
+    }
 
     [SerializeField]
     private QrCodeErrorCorrectionLevel errorCorrectionLevel = QrCodeErrorCorrectionLevel.High;

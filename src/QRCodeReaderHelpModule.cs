@@ -1,4 +1,3 @@
-using Assets.Scripts.Cerberus;
 using UnityEngine;
 
 /// <summary>

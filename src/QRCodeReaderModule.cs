@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Text;
 using GolemArcana;
-using HutongGames.PlayMaker;
 using Localize;
 using UnityEngine;
 
@@ -106,7 +105,7 @@ public class QRCodeReaderModule : UIModule
         QRCodeReaderModuleDone onDoneCallback,
         int channel,
         string whatToScanSummary,
-        bool useSecurityCode,
+        bool useSecurityCode = false,
         string predeterminedSecurityKey = null
     )
     {
@@ -355,9 +354,9 @@ public class QRCodeReaderModule : UIModule
             lastScanStatus = Strings.T("EXPECTING {0} CODE.", QRStreamChannelHelper.GetChannelName(qrStreamReader.channel));
         }
 
-        // Any non-GOOD status, including one with no message set above, shows the previous
+        // Any non-OK status, including one with no message set above, shows the previous
         // lastScanStatus text in the popup.
-        if (result != QRCodeStreamReader.READ_STATUS.GOOD)
+        if (result != QRCodeStreamReader.READ_STATUS.OK)
         {
             ignoreScans = true;
             SoundManager.PlaySound(SoundConstants.NEGATIVE);

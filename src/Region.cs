@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 
 using ZENVORIA.Logging;
-using Ionic.Zip.CF;
-using ZENVORIA.Util;
 
 using UnityEngine;
 
@@ -32,7 +30,7 @@ public class Region : AbstractActor, IStatModSource, ICombatParticipant
   	[NonSerialized]
 	private Vector3 tileOffsetVec = new Vector3(50f, 0f, 50f);
 
-	private RegionReference regionRef = null;
+	private RegionReference regionRef;
 	private Statistic<RegionCover> _regionCover = new Statistic<RegionCover>(RegionCover.RegionCover_None);
 	private Statistic<TerrainType> _terrainType = new Statistic<TerrainType>(TerrainType.TerrainType_Invalid);
 	private Statistic<RegionState> _regionState = new Statistic<RegionState>(RegionState.RegionState_Normal);

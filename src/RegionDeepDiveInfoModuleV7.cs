@@ -1,6 +1,5 @@
 using System;
 using GolemArcana;
-using HutongGames.PlayMaker;
 using Localize;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using GolemArcana;
-using HutongGames.PlayMaker;
 using Localize;
 using UnityEngine;
 

@@ -65,7 +65,7 @@ public class RegionStatusDeepDiveInfoWidgetV7 : UIModuleWidget {
       case RegionStatusWidgetV7.RegionStatusType.RegionStatusType_ManaWell: {
         // A well with less than 1 mana, or one switched off, reads as exhausted even when its
         // state is not off.
-        if(region.ManaWell.CurrentMana < 1 || region.ManaWell.CurrentState == ManaWell.MANA_WELL_STATE.OFF) {
+        if(region.ManaWell.CurrentMana < 1 || region.ManaWell.CurrentState == ManaWell.ManaWellState.ManaWellState_Off) {
           descriptionLabel.text = Localize.Strings.T("Mana Well Exhausted");
         }
         else {

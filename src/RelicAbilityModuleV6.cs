@@ -239,7 +239,7 @@ public class RelicAbilityModuleV6 : UIModule
 			// When a targeting-info child exists, its end callback refreshes the carousel instead.
 			if (targetingInfoModule == null)
 			{
-				GolemInfoCarouselV6 firstChild = LazySingletonBehavior<UIManager>.Instance.GetFirstChild<GolemInfoCarouselV6>();
+				GolemInfoCarouselV6 firstChild = (GolemInfoCarouselV6)LazySingletonBehavior<UIManager>.Instance.GetFirstChild<GolemInfoCarouselV6>();
 				if (firstChild != null)
 				{
 					firstChild.SetData(golem, new OIDCode(golem.OIDCode));
@@ -481,7 +481,7 @@ public class RelicAbilityModuleV6 : UIModule
 						Refresh();
 						targetingInfoModule.Pool();
 						targetingInfoModule = null;
-						GolemInfoCarouselV6 firstChild = LazySingletonBehavior<UIManager>.Instance.GetFirstChild<GolemInfoCarouselV6>();
+						GolemInfoCarouselV6 firstChild = (GolemInfoCarouselV6)LazySingletonBehavior<UIManager>.Instance.GetFirstChild<GolemInfoCarouselV6>();
 						if (firstChild != null)
 						{
 							if (golem.Alive)
@@ -514,7 +514,7 @@ public class RelicAbilityModuleV6 : UIModule
 				Golem targetGolem = target as Golem;
 				if (GolemUtils.CheckAffiliation(AbilityTargetAffiliationType.AbilityTargetAffiliationType_Friendly, golem.Army, targetGolem.Army))
 				{
-					GolemInfoCarouselV6 firstChild = LazySingletonBehavior<UIManager>.Instance.GetFirstChild<GolemInfoCarouselV6>();
+					GolemInfoCarouselV6 firstChild = (GolemInfoCarouselV6)LazySingletonBehavior<UIManager>.Instance.GetFirstChild<GolemInfoCarouselV6>();
 					if (firstChild != null)
 					{
 						firstChild.SetData(target as Golem, code);

@@ -1,6 +1,5 @@
 using UnityEngine;
 using GolemArcana;
-using GAPacketManager;
 
 /// <summary>
 /// Shows a relic ability's name and cost, redrawn every LateUpdate once both relic and ability are

@@ -30,9 +30,9 @@ public class RestHelpers {
 	}
 
 	// https://parse.com/docs/cloudcode/guide#javascript-sdk-calling-cloud-functions
-	public static WWW WWWCallCloudFunction(string functionName, string sessionToken, Hashtable parameters)
+	public static WWW WWWCallCloudFunction(string functionName, string sessionToken = null, Hashtable parameters = null)
 	{
-		string urlString = "https://api.parse.com/1/functions/" + functionName;
+		string urlString = ParseClient.ServerURL + "functions/" + functionName;
 		Dictionary<string, string> header = GetBaseParseHeader();
 		
 		if(!string.IsNullOrEmpty(sessionToken))
@@ -55,7 +55,7 @@ public class RestHelpers {
 	
 	public static WWW WWWUserLogin(string username, string password)
 	{
-		string urlString = "https://api.parse.com/1/login?username="+WWW.EscapeURL(username)+"&password="+WWW.EscapeURL(password);
+		string urlString = ParseClient.ServerURL + "login?username="+WWW.EscapeURL(username)+"&password="+WWW.EscapeURL(password);
 		Dictionary<string, string> header = GetBaseParseHeader();
 		
 		return new WWW(urlString, null, header);
@@ -63,7 +63,7 @@ public class RestHelpers {
 	
 	public static WWW WWWUserSignUp(Hashtable parameters)
 	{
-		string urlString = "https://api.parse.com/1/users/";
+		string urlString = ParseClient.ServerURL + "users/";
 		Dictionary<string, string> header = GetBaseParseHeader();
 		
 		header.Add("Content-Type", "application/json");

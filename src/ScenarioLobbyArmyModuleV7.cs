@@ -121,7 +121,7 @@ public class ScenarioLobbyArmyModuleV7 : UIModule
         }
     }
 
-	public void SetData(Account account, ArmyMakeupRule rule, Action<ArmyMakeup> armySelectedCallback, BannerClip positionBannerClipNumber, ScenarioLobbyPositionModuleV7 positionModule, Action loadCompleteCallback)
+	public void SetData(Account account, ArmyMakeupRule rule, Action<ArmyMakeup> armySelectedCallback, BannerClip positionBannerClipNumber, ScenarioLobbyPositionModuleV7 positionModule, System.Action loadCompleteCallback)
     {
         // Hidden while the lists rebuild; LoadArmies shows the module again when it finishes.
         Hidden = true;

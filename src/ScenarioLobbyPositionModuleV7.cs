@@ -465,7 +465,7 @@ public class ScenarioLobbyPositionModuleV7 : UIModule
 					// Show popup.
 					string titleText = Localize.Strings.T("Account already signed in");
 					string bodyText = Localize.Strings.T("{0} is already signed in to position {1}", name, (i+1).ToString());
-					TreeModule parent = TreeParent;
+					UIModule parent = TreeParent;
 					parent.AddChild( SimpleColorPopup.CreateMe( null, SimpleColorPopup.RED_ERROR_COLOR, titleText, bodyText));
 					
 					return null;

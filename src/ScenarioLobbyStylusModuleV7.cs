@@ -1,5 +1,4 @@
 using ZENVORIA.FX;
-using ZENVORIA.Util;
 using Localize;
 using System;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using GolemArcana;
 using UnityEngine;
 using System.Collections.Generic;
-using RSG;
 
 public class ScenarioOverviewModuleV7 : UIModule
 {

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Text;
 
 using NCalc;
+using ZENVORIA.Logging;
 using GolemArcana;
 
 using Localize;
@@ -413,7 +414,7 @@ public class StatusEffectDescriptionWidgetV7 : UIModuleWidget
 
 				// A well with less than one mana counts as exhausted even if its state says
 				// otherwise.
-				if (region.ManaWell.CurrentMana < 1 || region.ManaWell.CurrentState == ManaWellState.ManaWellState_Exhausted)
+				if (region.ManaWell.CurrentMana < 1 || region.ManaWell.CurrentState == ManaWell.ManaWellState.ManaWellState_Off)
 				{
 					this.description.text = Strings.T("Mana Well Exhausted");
 				}

@@ -244,7 +244,7 @@ public class StatusEffectTickerWidgetV7 : UIModuleWidget {
     /// </summary>
     public void AddEffectsFromAbility(GolemArcana.ICombatParticipant target, GolemArcana.Ability source) {
         this.target = target;
-        System.Collections.Generic.List<GolemArcana.StatusEffect> list1 = target.Army.CopyStatusEffectsForSource((GolemArcana.ISource) source);
+        System.Collections.Generic.List<GolemArcana.StatusEffect> list1 = target.Army.CopyStatusEffectsForSource(source);
         for (int index = 0; index < list1.Count; ++index) {
             if (!this.TrackingStatusEffect(list1[index])) {
                 this.statusEffects.Add(list1[index]);
@@ -252,7 +252,7 @@ public class StatusEffectTickerWidgetV7 : UIModuleWidget {
         }
         System.Collections.Generic.List<GolemArcana.Modification> list2 = target.Mods;
         for (int index = 0; index < list2.Count; ++index) {
-            if (list2[index].Source == (GolemArcana.ISource) source && !this.TrackingStatusEffect((GolemArcana.StatusEffect) list2[index])) {
+            if (list2[index].Source == source && !this.TrackingStatusEffect((GolemArcana.StatusEffect) list2[index])) {
                 this.statusEffects.Add((GolemArcana.StatusEffect) list2[index]);
             }
         }
@@ -271,7 +271,7 @@ public class StatusEffectTickerWidgetV7 : UIModuleWidget {
         return !string.IsNullOrEmpty(description) && description[0] == '!' && (description[1] == 'N' || description[1] == 'n');
     }
 
-    public void AddCurrentEffectsForParticipant(GolemArcana.ICombatParticipant target, bool ignorePassive) {
+    public void AddCurrentEffectsForParticipant(GolemArcana.ICombatParticipant target, bool ignorePassive = false) {
         this.target = target;
         System.Collections.Generic.List<GolemArcana.StatusEffect> list1 = target.ActiveModel.CopyAllTargetedStatusEffects(target, true);
         GolemArcana.Golem golem = target as GolemArcana.Golem;

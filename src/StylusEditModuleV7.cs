@@ -1,5 +1,4 @@
 using ZENVORIA.Logging;
-using ZENVORIA.Util;
 using Localize;
 using UnityEngine;
 using System.Collections;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using GolemArcana;
 using Unibill;
 using Unibill.Impl;
-using Util;
 
 /// <summary>
 /// Popup listing up to three currency packs, each slot bound to the SKU at the same index of

@@ -1,9 +1,7 @@
 using UnityEngine;
 using System;
 using ZENVORIA;
-using ZENVORIA.Collections;
 using System.Collections.Generic;
-using HutongGames.PlayMaker;
 
 /// <summary>
 /// Shows one registered module at a time. With an idle state, index modules.Count is an empty slot

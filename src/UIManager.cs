@@ -541,6 +541,8 @@ public class AccountStateChangedMessage : UIMessage
 		SIGN_IN,
 		SIGN_OUT,
 		JOB_FAILED,
+		LINK,
+		VALIDATE,
 	}
 
 	public Account Account { get; private set; }
@@ -784,7 +786,7 @@ public class ObjectSelectMessage : UIMessage
 												IsConstruct ? Construct.CurrentLocation :
 												null; } }
 
-	public ObjectSelectMessage(ICombatParticipant selectedObject, OIDCode code, ButtonMessage buttonModifier) : base()
+	public ObjectSelectMessage(ICombatParticipant selectedObject, OIDCode code, ButtonMessage buttonModifier = null) : base()
 	{
 		SetData(selectedObject, code, buttonModifier);
 	}
@@ -858,7 +860,19 @@ public class ButtonMessage : UIMessage
 	public bool InfoHeld { get { return pressed == true && button == (int)ButtonTypes.Info; } }
 	public bool DeepDiveHeld { get { return pressed == true && button == (int)ButtonTypes.DeepDive; } }
 	
-	public ButtonMessage(string source, int button, bool pressed) : base()
+	/// <summary>
+	/// Buttons that on-screen controls send by name. The pen's far button is its cancel button.
+	/// </summary>
+	public enum ButtonType
+	{
+		ButtonType_Far = ButtonTypes.Cancel,
+	}
+
+	public ButtonMessage(string source, ButtonType button, bool pressed) : this(source, (int)button, pressed)
+	{
+	}
+
+	public ButtonMessage(string source, int button, bool pressed = false) : base()
 	{
 		MessageName = "ButtonMessage";
 		

@@ -2,10 +2,8 @@ using UnityEngine;
 using System.Collections;
 
 
-using Util;
 
 using GolemArcana;
-using DataSerialization;
 
 /// <summary>
 /// Appears at the begining of the prepare stage of each round, displays who's turn it is

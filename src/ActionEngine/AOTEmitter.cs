@@ -634,7 +634,7 @@ namespace ActionEngine
             if (type == null)
                 log.Warn("type is null!");
 
-            ActionExposed exposed = GetFirstCustomAttribute<ActionExposed>(type);
+            ActionExposedAttribute exposed = GetFirstCustomAttribute<ActionExposedAttribute>(type);
             if (exposed == null)
                 return;
 
@@ -732,7 +732,7 @@ namespace ActionEngine
             if( type == null )
                 log.Warn("type is null!");
 
-			ActionExposed exposed = GetFirstCustomAttribute<ActionExposed>(type);
+			ActionExposedAttribute exposed = GetFirstCustomAttribute<ActionExposedAttribute>(type);
             // Unexposed types and CaptureAll types return here. CaptureAll types already get
             // reflectors for their methods and properties in RecordCapturedActionInfo.
             if (exposed == null || (exposed != null && exposed.CaptureAll == true))
@@ -1349,7 +1349,7 @@ namespace ActionEngine
         /// Emits C# that fetches the member again by reflection at runtime, with the exposer's
         /// binding flags.
         /// </summary>
-        public static string GetMethodInfoGetter(MemberInfo mi, ActionExposed exposer)
+        public static string GetMethodInfoGetter(MemberInfo mi, ActionExposedAttribute exposer)
         {
             string bindingFlagsPrint = typeof(System.Reflection.BindingFlags).PrintableName(true);
 

@@ -61,9 +61,9 @@ namespace ActionEngine {
     /// }
     /// </example>
 	[AttributeUsage(AttributeTargets.All, AllowMultiple=false)]
-    public class ActionExposed : Attribute
+    public class ActionExposedAttribute : Attribute
 	{
-		public ActionExposed() {
+		public ActionExposedAttribute() {
             BindingFlags = (BindingFlags.Public | BindingFlags.NonPublic |
 							BindingFlags.Static | BindingFlags.DeclaredOnly);
 		}
@@ -100,7 +100,7 @@ namespace ActionEngine {
 		private Dictionary<string, ActionDef> actions = new Dictionary<string, ActionDef>();
 		
 		[UnityEngine.SerializeField]
-		private bool autoInitialize = false;
+		private bool autoInitialize = true;
 
 		public bool Initialized { get; private set; }
 
@@ -444,7 +444,7 @@ namespace ActionEngine {
 			if(type==null) { log.Warn("type is null!"); }
 			if(visitor==null) { log.Warn("visitor Is null!"); }
 			
-			ActionExposed actions = GetFirstCustomAttribute<ActionExposed>(type);
+			ActionExposedAttribute actions = GetFirstCustomAttribute<ActionExposedAttribute>(type);
 			if(actions==null) return;
 			
 			// capture the type itself

@@ -1,7 +1,5 @@
 using UnityEngine;
-using ModelShark;
 using System.Collections.Generic;
-using BruteForce;
 
 
 namespace GolemArcana

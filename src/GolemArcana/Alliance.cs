@@ -2,12 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BruteForce;
-using Retribution;
 using Parse;
-using ModelShark;
-using Boomlagoon.JSON;
-using UI;
 
 namespace GolemArcana {
     /// <summary>

@@ -31,6 +31,8 @@ namespace GolemArcana
       ArmyBattleState_Active,     
       ArmyBattleState_Eliminated, 
       ArmyBattleState_Withdraw,   
+      ArmyBattleState_Abandon,
+      ArmyBattleState_NotStarted = ArmyBattleState_Unused,
     }
 
     [Serializable]
@@ -875,7 +877,7 @@ namespace GolemArcana
                   gainedSomeMana = true;
 
                   biggestGolem.GameRep.ShowFloatie(Localize.Strings.T("{0} Mana", manaCollected), Constants.WHITE_COLOR);
-                  if (r.ManaWell != null && r.ManaWell.CurrentState == ManaWell.MANA_WELL_STATE.DEPLETED)
+                  if (r.ManaWell != null && r.ManaWell.CurrentState == ManaWell.ManaWellState.ManaWellState_Off)
                   {
                     biggestGolem.GameRep.ShowFloatie(Localize.Strings.T("Mana Well Exhausted"), Constants.WHITE_COLOR);
                   }
@@ -1292,6 +1294,14 @@ namespace GolemArcana
                    }
       );
       return count;
+    }
+
+    /// <summary>
+    /// The army's point value: the build points of everything it fields.
+    /// </summary>
+    public int getArmyTotalAPV()
+    {
+      return GetTotalBuildPoints();
     }
 
     public int GetTotalBuildPoints()

@@ -11,7 +11,7 @@ namespace GolemArcana {
     private static int count = 0;
 
     private Account owner = null;
-    private ArmyMakeup makeup = null;
+    private ArmyMakeup makeup;
 
     private string serverID = string.Empty;
     private DateTime lastCloudSyncAt = DateTime.MinValue;
@@ -120,7 +120,7 @@ namespace GolemArcana {
     }
 
     public string ArmyName {
-      // Throws if makeup is null.
+      // An unset makeup has no name yet.
       get { return makeup.uiRep.name; }
       set { makeup.uiRep.name = value; }
     }

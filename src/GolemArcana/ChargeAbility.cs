@@ -1,7 +1,5 @@
 using UnityEngine;
 using ActionEngine;
-using ActionEngine.Macros;
-using ZENVORIA.Util;
 
 namespace GolemArcana{
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using ActionEngine;
-using ActionEngine.Macros;
 using ZENVORIA.Logging;
 
 namespace GolemArcana

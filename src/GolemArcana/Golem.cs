@@ -2635,7 +2635,7 @@ namespace GolemArcana
 			return g;
 		}
 		
-		public GolemMovement GetGolemMovement(int index)
+		public GolemMovement GetGolemMovement(int index = 0)
 		{
 			if (index < 0 || index >= movement.Count)
 			{
@@ -2661,7 +2661,7 @@ namespace GolemArcana
 			return g;		
 		}
 		
-		public MovementType GetGolemMovementType(int index)
+		public MovementType GetGolemMovementType(int index = 0)
 		{
 			if (index < 0 || index >= movement.Count)
 			{

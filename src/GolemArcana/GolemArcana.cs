@@ -70,6 +70,7 @@ namespace GolemArcana
 		CargoCapacity_Medium,
 		CargoCapacity_Large,
 		CargoCapacity_Huge,
+		CargoCapacity_None = -1,
 	}
 
     /// <summary>
@@ -97,6 +98,7 @@ namespace GolemArcana
 		Operation_Subtract,
 		Operation_Set,
 		Operation_Skip,
+		Operation_Invalid = -1,
 	}
 
 	public enum AbilityTargetAffiliationType {
@@ -104,7 +106,8 @@ namespace GolemArcana
 		AbilityTargetAffiliationType_Friendly,
 		AbilityTargetAffiliationType_Enemy,
 		AbilityTargetAffiliationType_AllOthers,
-		AbilityTargetAffiliationType_All
+		AbilityTargetAffiliationType_All,
+		AbilityTargetAffiliationType_SelfOnly = AbilityTargetAffiliationType_Self
 	}
 
 	public enum PushBehavior {
@@ -115,6 +118,7 @@ namespace GolemArcana
 		PushBehavior_Pull,
 		PushBehavior_Drag,
 		PushBehavior_AttackerToTarget,
+		PushBehavior_Undefined = -1,
 	}
 
 	public enum MovementType {
@@ -122,7 +126,9 @@ namespace GolemArcana
 		MovementType_Walk,
 		MovementType_WalkAlt,
 		MovementType_Fly,
-		MovementType_Swim
+		MovementType_Swim,
+		MovementType_Undefined = MovementType_None,
+		None = MovementType_None
 	}
 
 	/// <summary>
@@ -156,7 +162,8 @@ namespace GolemArcana
 		Codex_Gudanna,
 		Codex_Urugal,
 		Codex_Zikia,
-		Codex_COUNT
+		Codex_COUNT,
+		Codex_Invalid = -1
 	}
 
 	public enum CostType {
@@ -170,7 +177,8 @@ namespace GolemArcana
 		AbilityKeyword_Ranged,
 		AbilityKeyword_Indirect,
 		AbilityKeyword_Magic,
-		AbilityKeyword_Natural
+		AbilityKeyword_Natural,
+		AbilityKeyword_None = -1
 	}
 
 	public enum AbilityType {
@@ -181,7 +189,10 @@ namespace GolemArcana
 		AbilityType_KnightPower,
 		AbilityType_Miracle,
 		AbilityType_Blessing,
-		AbilityType_Curse
+		AbilityType_Curse,
+		AbilityType_Ability,
+		AbilityType_Null = AbilityType_None,
+		AbilityType_Invalid = AbilityType_None
 	}
 
 	/// <summary>
@@ -288,7 +299,8 @@ namespace GolemArcana
 		DeploymentOrder_Chosen	= -1,
 		DeploymentOrder_APV,
 		DeploymentOrder_PlayerOrder,
-		DeploymentOrder_Random
+		DeploymentOrder_Random,
+		DeploymentOrder_ArmyNumber = DeploymentOrder_PlayerOrder
 	}
 
 	public enum DeploymentState {
@@ -296,7 +308,10 @@ namespace GolemArcana
 		DeploymentState_Deployed,
 		DeploymentState_Evacuated,
 		DeploymentState_Dead,
-		DeploymentState_Withdrawn
+		DeploymentState_Withdrawn,
+		DeploymentState_WillBeDeployed,
+		DeploymentState_Hand = DeploymentState_Undeployed,
+		DeploymentState_NotDeployed = DeploymentState_Undeployed
 	}
 
 	public enum DeploymentType {
@@ -332,7 +347,11 @@ namespace GolemArcana
 		Faction_Upper_Hamazi,
 		Faction_Lower_Hamazi,
 		Faction_Samula_Tribe,
-		Faction_Clan_Sunu
+		Faction_Clan_Sunu,
+		Faction_NULL = Faction_None,
+		Faction_Undeclared = Faction_None,
+		None = Faction_None,
+		Unassigned = Faction_None
 	}
 
 	public enum RegionKeyword {
@@ -354,7 +373,8 @@ namespace GolemArcana
 		RegionCover_None,
 		RegionCover_Ground,
 		RegionCover_Medium,
-		RegionCover_Heavy
+		RegionCover_Heavy,
+		RegionCover_Undefined = RegionCover_None
 	}
 
 	/// <summary>
@@ -389,7 +409,9 @@ namespace GolemArcana
         ScenarioType_Objective,
         ScenarioType_Tutorial,
 		ScenarioType_Story,
-		ScenarioType_PreBuilt
+		ScenarioType_PreBuilt,
+		ScenarioType_Commander,
+		ScenarioType_Generic
 	}
     public enum SelectionState
     {

@@ -6,6 +6,8 @@ namespace GolemArcana {
 /// Extension methods and helper methods for Enums defined in the GolemEnum.cs generated file
 /// </summary>
 public static class GolemEnum {
+    public const DeploymentState GOLEM_UNDEPLOYED = DeploymentState.DeploymentState_Undeployed;
+
     /// <summary>
     /// Returns string version of Faction
     /// </summary>

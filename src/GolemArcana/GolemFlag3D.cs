@@ -6,8 +6,6 @@ using System.Xml.Serialization;
 using System.Collections;
 
 using Ionic.Zip;
-using ArcanaDataLoader = DataController.ArcanaDataLoader;
-using ArcanaFileLocations = DataController.ArcanaFileLocations;
 using Logger = ZENVORIA.Logging.Logger;
 
 namespace GolemArcana

@@ -2,7 +2,6 @@ using ActionEngine;
 
 using ZENVORIA;
 using ZENVORIA.Logging;
-using ZENVORIAHelpers;
 
 using System;
 using System.Collections;
@@ -11,8 +10,6 @@ using System.Xml.Serialization;
 
 using UnityEngine;
 
-using ArcanaDataLoader = DataController.ArcanaDataLoader;
-using ArcanaFileLocations = DataController.ArcanaFileLocations;
 
 namespace GolemArcana
 {
@@ -697,7 +694,7 @@ namespace GolemArcana
 		/// Total AP for the first numActivations activations; below 1 it logs and returns
 		/// int.MaxValue.
 		/// </summary>
-		public int GetCost(int numActivations)
+		public int GetCost(int numActivations = 1)
 		{
 			if(numActivations < 1)
 			{

@@ -3,7 +3,6 @@ using System.Collections;
 using UnityEngine;
 using ActionEngine;
 using ZENVORIA.Logging;
-using ZENVORIA.Util;
 using fastJSON;
 using ZENVORIA;
 

@@ -53,7 +53,7 @@ namespace GolemArcana
 		/// <summary>
 		/// A null golem leaves golem, army and activeModel unset.
 		/// </summary>
-		public Knight(Golem golem)
+		public Knight(Golem golem = null)
 		{
 			if (golem != null)
 			{

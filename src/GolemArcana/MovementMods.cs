@@ -1,5 +1,4 @@
 using UnityEngine;
-using ZENVORIA.Collections;
 
 namespace GolemArcana
 {

@@ -171,7 +171,7 @@ namespace GolemArcana
 			Region parentRegion = parentActor as Region;
 			if (parentRegion.ManaWell == null ||
 			    !parentRegion.ManaWell.isActive.Current ||
-			    parentRegion.ManaWell.manaState.Current == ManaWell.ManaWellState.ManaWellState_Depleted)
+			    parentRegion.ManaWell.manaState.Current == ManaWell.ManaWellState.ManaWellState_Off)
 			{
 				if(manaWellVFX != null)
 				{

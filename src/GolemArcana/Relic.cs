@@ -30,7 +30,7 @@ namespace GolemArcana
 
 		private string spawnedConstruct = string.Empty;
 
-		public Relic(GameModel gameModel)
+		public Relic(GameModel gameModel = null)
 		{ this.ActiveModel = gameModel; }
 
 		public ICombatParticipant Parent

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 
 using ActionEngine;
-using ActionEngine.BasicActions;
 
 namespace GolemArcana
 {

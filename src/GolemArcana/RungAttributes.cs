@@ -125,6 +125,7 @@ namespace GolemArcana {
   [System.Flags]
   public enum StatusFlags {
     StatusFlags_None = 0,
+    STATUS_NONE = StatusFlags_None,
     // will still animate, but never hits or crits
     StatusFlags_IgnoreCritAndLucky = 1 << 0,
     // will still animate, hit then miss/crit then lucky
@@ -157,6 +158,9 @@ namespace GolemArcana {
     // obsolete, just here for data compatibility
     TerrainType_Pit,
     TerrainType_Swamps,
+    TerrainType_None = TerrainType_Invalid,
+    TerrainType_Undefined = TerrainType_Invalid,
+    TerrainType_Unknown = TerrainType_Invalid,
   };
 
   public enum ZoneType {

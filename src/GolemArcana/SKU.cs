@@ -1,7 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using GolemArcana.UI.GolemInventory;
-using GolemArcana.UI.GolemGarage;
 
 namespace GolemArcana
 {
@@ -11,7 +9,12 @@ namespace GolemArcana
 		{
 			Knight = 0,
 			AncientOne = 1,
-			AppStorePurchase = 2
+			AppStorePurchase = 2,
+			// Other names the store lists use for the same kinds.
+			GolemModel = Knight,
+			GolemStuff = Knight,
+			PlayerContent = Knight,
+			Bundle = AncientOne
 		}
 
 		public enum NewSKU
@@ -19,6 +22,14 @@ namespace GolemArcana
 			New = 0,
 			NotNew = 1,
 			Unknown = 2
+		}
+
+		/// <summary>
+		/// The newness values under the name the ancient one list uses.
+		/// </summary>
+		public static class SKUStatus
+		{
+			public const NewSKU New = NewSKU.New;
 		}
 
 		public enum Availability

@@ -220,6 +220,7 @@ namespace GolemArcana
         public static void SetEnvironmentVariables()
         {
             System.Environment.SetEnvironmentVariable("MONO_REFLECTION_SERIALIZER", "yes");
+            AppContext.SetSwitch("System.Runtime.Serialization.EnableUnsafeBinaryFormatterSerialization", true);
         }
     }
 }

@@ -3,7 +3,6 @@ namespace GolemArcana {
     using ActionEngine;
     using System.Collections;
     using System.Collections.Generic;
-    using ZENVORIA.Util;
 
     /// <summary>
     /// Runs its first conditionCount children as conditions, then the remaining children as
@@ -33,7 +32,7 @@ namespace GolemArcana {
 
         public override void FromJSON(ActionEnvironment environment, Hashtable json) {
             if (json == null) {
-                Action.log.Error("Cannot create Outcome from NULL JSON");
+                ActionEngine.Action.log.Error("Cannot create Outcome from NULL JSON");
                 return;
             }
             if (json.ContainsKey("uiRep")) {
@@ -48,7 +47,7 @@ namespace GolemArcana {
             }
             // Children are rebuilt from scratch, so conditions always occupy the front of the
             // array and conditionCount indexes them correctly.
-            children = new Action[0]; // Clear the children array
+            children = new ActionEngine.Action[0]; // Clear the children array
             if (json.ContainsKey("conditions")) { // See if there are any conditions
                 AddChildren(environment.CreateActionsFromJson((ArrayList)json["conditions"]));
                 // Taken straight after the conditions are added, so with 3 conditions and 2 events
@@ -67,7 +66,7 @@ namespace GolemArcana {
         public override void Start(ActionInvocation ai) {
             // Only allow a trigger to fire once until it is reset
             if (hasFired) {
-                Action.log.Info("ScenarioTrigger " + Name + " has already fired! Returning...");
+                ActionEngine.Action.log.Info("ScenarioTrigger " + Name + " has already fired! Returning...");
                 ai.Return(true);
                 return;
             } else {
@@ -85,7 +84,7 @@ namespace GolemArcana {
                 currentChild = 0;
                 ai.Invoke(children[currentChild]);
             } else {
-                Action.log.Error("ScenarioTrigger " + Name + " has no children!");
+                ActionEngine.Action.log.Error("ScenarioTrigger " + Name + " has no children!");
                 GameModelAccessors.Model.activeScenario.TryPopTrigger();
                 ai.Return(false);
             }

@@ -4,7 +4,7 @@ namespace GolemArcana {
     using ZENVORIA.Logging;
 
     [Serializable]
-    public class SetIsRunning : Action {
+    public class SetIsRunning : ActionEngine.Action {
         private Ability ability;
         private bool value;
 

@@ -330,7 +330,7 @@ namespace GolemArcana
                 this.targetInfo = new TargetingInfo(model, source, 0);
                 this.targetInfo.TriggeringStatusEffect = model.CurrentTargetInfo != null ? model.CurrentTargetInfo.ActiveStatusEffect : null;
                 this.targetInfo.ActiveStatusEffect = this;
-                TargetableParticipant participant = ICombatParticipantHelperMethods.TargetableParticipant(currentEventTarget);
+                ICombatParticipant participant = ICombatParticipantHelperMethods.TargetableParticipant(currentEventTarget);
                 this.targetInfo.SetTarget(participant, true);
                 model.PushTargetingInfo(this.targetInfo);
             }

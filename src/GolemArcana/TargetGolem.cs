@@ -4,7 +4,7 @@ namespace GolemArcana {
     using ZENVORIA.Logging;
 
     [Serializable]
-    public class TargetGolem : Action {
+    public class TargetGolem : ActionEngine.Action {
         [NonSerialized]
         private GameModel model;
         private TargetAction targetingAction;

@@ -10,11 +10,11 @@ namespace GolemArcana {
          Note="Teleport the target golem N region(s) according to teleport valid tiles",
          Category="Verb"
         )]
-    public class Teleport : Action {
+    public class Teleport : ActionEngine.Action {
         private Golem target;
         [NonSerialized]
         private GameModel model;
-        private Action getTarget;
+        private ActionEngine.Action getTarget;
         private RegionCover regionCover;
 
         public Teleport() { }

@@ -70,14 +70,4 @@ public class UIPanel : MonoBehaviour {
 			widgets[i].ClearChanged();
 		}
 	}
-
-	void LateUpdate() {
-		UIWidget[] widgets = GetComponentsInChildren<UIWidget>();
-		for( int i = 0; i < widgets.Length; i++ ) {
-			if( widgets[i].enabled && widgets[i].hasChanged ) {
-				Refresh();
-				return;
-			}
-		}
-	}
 }

@@ -1,6 +1,7 @@
 // Stands in for the NGUI UI toolkit: scrolls the contents of a clipping panel by moving them under the panel's clip region.
 using UnityEngine;
 
+[RequireComponent(typeof(UIPanel))]
 public class UIScrollView : MonoBehaviour {
 	public enum Movement { Horizontal, Vertical, Unrestricted, Custom }
 

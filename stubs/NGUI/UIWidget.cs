@@ -28,8 +28,6 @@ public class UIWidget : MonoBehaviour {
 	/// </summary>
 	protected bool mChanged = true;
 
-	internal bool hasChanged { get { return mChanged; } }
-
 	public Color color {
 		get { return mColor; }
 		set {

@@ -128,9 +128,12 @@ namespace UnityEngine
 		{
 			get
 			{
-				string english = CultureInfo.CurrentUICulture.Parent.EnglishName;
-				if (CultureInfo.CurrentUICulture.Name.Length == 0)
+				CultureInfo culture = CultureInfo.CurrentUICulture;
+				if (culture.Name.Length == 0)
 					return SystemLanguage.English;
+				if (!culture.IsNeutralCulture && culture.Parent.Name.Length > 0)
+					culture = culture.Parent;
+				string english = culture.EnglishName;
 				SystemLanguage lang;
 				if (Enum.TryParse(english, out lang))
 					return lang;

@@ -48,6 +48,7 @@ namespace UnityEngine
 			copy.tag = source.tag;
 			copy.SetActiveFlag(source.activeSelf);
 			copy.keepOnLoad = false;
+			copy.isPlaceholder = source.isPlaceholder;
 			map[source] = copy;
 			map[source.transform] = copy.transform;
 			copy.transform.localPosition = source.transform.localPosition;

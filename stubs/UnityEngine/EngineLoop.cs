@@ -202,7 +202,16 @@ namespace UnityEngine
 			Time.LevelLoaded();
 			Action entry;
 			if (scenes.TryGetValue(name, out entry))
-				entry();
+			{
+				try
+				{
+					entry();
+				}
+				catch (Exception e)
+				{
+					Debug.LogException(e);
+				}
+			}
 			else
 				Debug.LogError("Level '" + name + "' couldn't be loaded because it has not been added to the build settings.");
 			op.done = true;

@@ -13,6 +13,8 @@ namespace UnityEngine
 		internal readonly List<Component> components = new List<Component>();
 		internal bool isAsset;
 		internal bool keepOnLoad;
+		// a blank stand-in for a prefab or art the game does not ship (see TakeOnAskedComponent)
+		internal bool isPlaceholder;
 		bool selfActive = true;
 		Transform ownTransform;
 
@@ -184,7 +186,33 @@ namespace UnityEngine
 				if (!c.destroyed && type.IsInstanceOfType(c))
 					return c;
 			}
-			return null;
+			return isPlaceholder ? TakeOnAskedComponent(type) : null;
+		}
+
+		// A blank placeholder stands for a prefab whose content is not shipped: asked for a
+		// component class that nothing derives from, it takes that component on (its references
+		// filled as a prefab's are), since the asking code names what the prefab holds.
+		Component TakeOnAskedComponent(Type type)
+		{
+			if (destroyed || !Resources.IsLeafComponent(type))
+				return null;
+			Component c = (Component)Activator.CreateInstance(type, true);
+			if (!SerializedData.IsEngineType(type))
+				SerializedData.ApplyDefaults(c, 0);
+			AttachComponent(c);
+			bool was = EngineLoop.CreatingAsset;
+			EngineLoop.CreatingAsset = isAsset;
+			try
+			{
+				Resources.FillReferences(this, 1);
+			}
+			finally
+			{
+				EngineLoop.CreatingAsset = was;
+			}
+			if (activeInHierarchy && !isAsset)
+				c.ActivateInScene();
+			return c;
 		}
 
 		public T GetComponent<T>()
@@ -225,12 +253,22 @@ namespace UnityEngine
 		{
 			if (!activeInHierarchy && !isAsset)
 				return null;
-			Component c = GetComponent(type);
-			if (c != null)
-				return c;
+			Component c = FindInTree(type);
+			return c ?? (isPlaceholder ? TakeOnAskedComponent(type) : null);
+		}
+
+		Component FindInTree(Type type)
+		{
+			foreach (Component own in components)
+			{
+				if (!own.destroyed && type.IsInstanceOfType(own))
+					return own;
+			}
 			foreach (Transform child in ownTransform.ChildList())
 			{
-				c = child.gameObject.GetComponentInChildren(type);
+				if (!child.gameObject.activeInHierarchy && !isAsset)
+					continue;
+				Component c = child.gameObject.FindInTree(type);
 				if (c != null)
 					return c;
 			}

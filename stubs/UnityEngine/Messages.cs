@@ -10,12 +10,12 @@ namespace UnityEngine
 	internal static class Messages
 	{
 		const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-		static readonly Dictionary<string, MethodInfo[]> cache = new Dictionary<string, MethodInfo[]>();
+		static readonly Dictionary<(Type, string), MethodInfo[]> cache = new Dictionary<(Type, string), MethodInfo[]>();
 
 		// The methods of that name, the most derived first.
 		internal static MethodInfo[] Find(Type type, string name)
 		{
-			string key = type.AssemblyQualifiedName + "::" + name;
+			(Type, string) key = (type, name);
 			MethodInfo[] found;
 			if (cache.TryGetValue(key, out found))
 				return found;

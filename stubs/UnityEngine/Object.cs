@@ -78,10 +78,9 @@ namespace UnityEngine
 
 		public override bool Equals(object other)
 		{
-			Object o = other as Object;
-			if (other != null && o == null)
+			if (other != null && !(other is Object))
 				return false;
-			return this == o;
+			return this == (Object)other;
 		}
 
 		public override int GetHashCode()
@@ -240,6 +239,8 @@ namespace UnityEngine
 			Object copy = (Object)MemberwiseClone();
 			copy.objectName = objectName + "(Clone)";
 			copy.instanceID = nextInstanceID++;
+			lock (all)
+				all.Add(new WeakReference<Object>(copy));
 			return copy;
 		}
 	}

@@ -3,6 +3,7 @@
 // gives a prefab holding that component with its stored references filled by new blank child
 // objects; any other path (art, effects, materials) gives a blank placeholder of the asked type.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
@@ -49,10 +50,11 @@ namespace UnityEngine
 
 	public static class Resources
 	{
-		const int FillDepth = 3;
+		const int FillDepth = 6;
 		static readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>();
 		static readonly Dictionary<string, Type> componentTypes = new Dictionary<string, Type>();
 		static readonly Dictionary<Type, Type> concreteTypes = new Dictionary<Type, Type>();
+		static readonly Dictionary<Type, bool> leafTypes = new Dictionary<Type, bool>();
 
 		public static Object Load(string path)
 		{
@@ -128,7 +130,11 @@ namespace UnityEngine
 			try
 			{
 				if (type.IsAssignableFrom(typeof(GameObject)))
-					return new GameObject(name);
+				{
+					GameObject blank = new GameObject(name);
+					blank.isPlaceholder = true;
+					return blank;
+				}
 				if (typeof(Component).IsAssignableFrom(type))
 				{
 					Type concrete = Concrete(type);
@@ -224,6 +230,45 @@ namespace UnityEngine
 			return found;
 		}
 
+		// A component class that can be added and that no loaded class derives from.
+		internal static bool IsLeafComponent(Type type)
+		{
+			if (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract || type.IsInterface || type.IsGenericTypeDefinition || type == typeof(Transform))
+				return false;
+			bool leaf;
+			lock (leafTypes)
+			{
+				if (leafTypes.TryGetValue(type, out leaf))
+					return leaf;
+			}
+			leaf = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null;
+			foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
+			{
+				if (!leaf || a.IsDynamic)
+					continue;
+				Type[] types;
+				try
+				{
+					types = a.GetTypes();
+				}
+				catch (ReflectionTypeLoadException e)
+				{
+					types = e.Types;
+				}
+				foreach (Type t in types)
+				{
+					if (t != null && t != type && type.IsAssignableFrom(t))
+					{
+						leaf = false;
+						break;
+					}
+				}
+			}
+			lock (leafTypes)
+				leafTypes[type] = leaf;
+			return leaf;
+		}
+
 		// A prefab (an asset, outside the scene) holding the component, its stored references
 		// filled with new blank child objects to a small depth.
 		internal static GameObject BuildPrefab(string name, Type component)
@@ -245,53 +290,89 @@ namespace UnityEngine
 		}
 
 		// Fills the stored GameObject, Transform and component references of each script of the
-		// object (for a scene, the player builds objects the same way).
+		// object with new blank child objects (for a scene, the player builds objects the same
+		// way), and gives a stored data array one blank entry. Filling goes down until a class
+		// would repeat on its own path, to a bounded depth. A reference to a singleton stays empty;
+		// so does a link to a script's own class (a tree's parent), while a list of such links (a
+		// tree's children) holds the objects of that class filled for the script's other fields.
 		internal static void FillReferences(GameObject go, int depth)
+		{
+			FillReferences(go, depth, new List<Type>());
+		}
+
+		static void FillReferences(GameObject go, int depth, List<Type> path)
 		{
 			foreach (Component c in go.ComponentList())
 			{
 				if (SerializedData.IsEngineType(c.GetType()))
 					continue;
+				path.Add(c.GetType());
+				List<FieldInfo> treeLinks = new List<FieldInfo>();
 				foreach (FieldInfo f in SerializedData.Fields(c.GetType()))
 				{
 					if (f.IsDefined(typeof(HideInInspector), true))
 						continue;
 					Type ft = f.FieldType;
+					Type element = ft.IsArray ? ft.GetElementType() : ft.IsGenericType ? ft.GetGenericArguments()[0] : ft;
+					if (element == f.DeclaringType)
+					{
+						if (ft != element)
+							treeLinks.Add(f);
+						continue;
+					}
 					if (IsReferenceType(ft))
 					{
 						Object current = f.GetValue(c) as Object;
-						if (current == null && depth < FillDepth)
+						if (current == null)
 						{
-							Object made = MakeReference(go, f.Name, ft, depth);
+							Object made = MakeReference(go, f.Name, ft, depth, path);
 							if (made != null)
 								f.SetValue(c, made);
 						}
 					}
-					else if (ft.IsArray && IsReferenceType(ft.GetElementType()))
+					else if (ft.IsArray && IsReferenceType(element))
 					{
 						Array current = f.GetValue(c) as Array;
-						if ((current == null || current.Length == 0) && depth < FillDepth)
+						if (current == null || current.Length == 0)
 						{
-							Object made = MakeReference(go, f.Name, ft.GetElementType(), depth);
+							Object made = MakeReference(go, f.Name, element, depth, path);
 							if (made != null)
 							{
-								Array one = Array.CreateInstance(ft.GetElementType(), 1);
+								Array one = Array.CreateInstance(element, 1);
 								one.SetValue(made, 0);
 								f.SetValue(c, one);
 							}
 						}
 					}
-					else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) && IsReferenceType(ft.GetGenericArguments()[0]))
+					else if (ft.IsArray)
 					{
-						System.Collections.IList current = f.GetValue(c) as System.Collections.IList;
-						if ((current == null || current.Count == 0) && depth < FillDepth)
+						// a data array that a prefab carries (slots, names, offsets) gets one blank entry
+						Array current = f.GetValue(c) as Array;
+						if (current == null || current.Length == 0)
 						{
-							Object made = MakeReference(go, f.Name, ft.GetGenericArguments()[0], depth);
+							Array one = Array.CreateInstance(element, 1);
+							if (element == typeof(string))
+								one.SetValue("", 0);
+							else if (!element.IsValueType && !element.IsAbstract && element.GetConstructor(Type.EmptyTypes) != null)
+							{
+								object item = Activator.CreateInstance(element);
+								SerializedData.ApplyDefaults(item, 1);
+								one.SetValue(item, 0);
+							}
+							f.SetValue(c, one);
+						}
+					}
+					else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) && IsReferenceType(element))
+					{
+						IList current = f.GetValue(c) as IList;
+						if (current == null || current.Count == 0)
+						{
+							Object made = MakeReference(go, f.Name, element, depth, path);
 							if (made != null)
 							{
 								if (current == null)
 								{
-									current = (System.Collections.IList)Activator.CreateInstance(ft);
+									current = (IList)Activator.CreateInstance(ft);
 									f.SetValue(c, current);
 								}
 								current.Add(made);
@@ -299,6 +380,50 @@ namespace UnityEngine
 						}
 					}
 				}
+				foreach (FieldInfo link in treeLinks)
+					FillTreeLink(c, link);
+				path.RemoveAt(path.Count - 1);
+			}
+		}
+
+		// The children list of a tree node: the objects of its own class that its other fields hold.
+		static void FillTreeLink(Component c, FieldInfo link)
+		{
+			Type element = link.FieldType.IsArray ? link.FieldType.GetElementType() : link.FieldType.GetGenericArguments()[0];
+			List<object> found = new List<object>();
+			foreach (FieldInfo f in SerializedData.Fields(c.GetType()))
+			{
+				if (f == link)
+					continue;
+				object v = f.GetValue(c);
+				IEnumerable many = v as IEnumerable;
+				if (v is Object)
+					many = new object[] { v };
+				if (many == null || v is string)
+					continue;
+				foreach (object item in many)
+				{
+					Component child = item as Component;
+					if (child != null && element.IsInstanceOfType(child) && child.transform.IsChildOf(c.transform) && child != c && !found.Contains(child))
+						found.Add(child);
+				}
+			}
+			object existing = link.GetValue(c);
+			if (found.Count == 0 || (existing is ICollection && ((ICollection)existing).Count > 0))
+				return;
+			if (link.FieldType.IsArray)
+			{
+				Array arr = Array.CreateInstance(element, found.Count);
+				for (int i = 0; i < found.Count; i++)
+					arr.SetValue(found[i], i);
+				link.SetValue(c, arr);
+			}
+			else
+			{
+				IList list = (existing as IList) ?? (IList)Activator.CreateInstance(link.FieldType);
+				foreach (object o in found)
+					list.Add(o);
+				link.SetValue(c, list);
 			}
 		}
 
@@ -307,19 +432,31 @@ namespace UnityEngine
 			return t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t);
 		}
 
-		static Object MakeReference(GameObject parent, string name, Type type, int depth)
+		// A behaviour the program has one of (a static Instance) lives in the scene, never inside
+		// a prefab, so a prefab's reference to it stays empty.
+		static bool IsSingleton(Type type)
 		{
+			return type != typeof(GameObject) && type.GetProperty("Instance", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy) != null;
+		}
+
+		static Object MakeReference(GameObject parent, string name, Type type, int depth, List<Type> path)
+		{
+			if (depth >= FillDepth || IsSingleton(type))
+				return null;
 			Type concrete = type == typeof(GameObject) ? type : Concrete(type);
-			if (concrete == null)
+			if (concrete == null || path.Contains(concrete))
 				return null;
 			GameObject child = new GameObject(name);
 			child.transform.SetParent(parent.transform, false);
 			if (concrete == typeof(GameObject))
+			{
+				child.isPlaceholder = true;
 				return child;
+			}
 			if (concrete == typeof(Transform))
 				return child.transform;
 			Component c = child.GetComponent(concrete) ?? child.AddComponent(concrete);
-			FillReferences(child, depth + 1);
+			FillReferences(child, depth + 1, path);
 			return c;
 		}
 

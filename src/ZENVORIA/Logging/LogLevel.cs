@@ -12,6 +12,8 @@ namespace ZENVORIA.Logging
         /// <summary>Indicates significant impacts in the availability of the application's features.</summary>
         Warn,
         /// <summary>Indicates binary decisions that lead to unrecoverable behavior in a given task.</summary>
-        Error
+        Error,
+        /// <summary>Above every severity: a logger set to it reports nothing.</summary>
+        Off
     }
 }

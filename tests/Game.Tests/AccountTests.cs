@@ -1,0 +1,87 @@
+using System;
+using Xunit;
+
+namespace Game.Tests
+{
+	// Accounts: the game's AccountManager runs its sign-up and log-in jobs against the backend
+	// and keeps the accounts that succeed.
+	public class AccountTests
+	{
+		private const string Password = "secret-1";
+
+		// Starts one of the manager's jobs and runs frames until the manager has taken its result.
+		internal static void RunJob(Func<BackendJob> start)
+		{
+			Assert.NotNull(start());
+			Assert.True(TestSetup.RunFramesUntil(() => AccountManager.Instance.IsCurrentJobFinished()), "job did not finish");
+		}
+
+		internal static Account SignUp(string name)
+		{
+			AccountManager manager = AccountManager.Instance;
+			RunJob(() => manager.RegisterAccount(name, name + "@example.com", Password, "12345"));
+			Assert.True(manager.JobSuccess(), manager.JobStatus());
+			return manager.GetAccountByUserName(name);
+		}
+
+		[Fact]
+		public void SignUpThenLogInWithThePassword()
+		{
+			AccountManager manager = AccountManager.Instance;
+			Account created = SignUp("Ada");
+			manager.SignOut(created);
+			Assert.Null(manager.GetAccountByUserName("Ada"));
+
+			RunJob(() => manager.SignIn("Ada", Password));
+
+			Assert.True(manager.JobSuccess(), manager.JobStatus());
+			Account signedIn = manager.GetAccountByUserName("Ada");
+			Assert.Equal(created.ID, signedIn.ID);
+			Assert.Equal("ada@example.com", signedIn.Email);
+		}
+
+		[Fact]
+		public void LogInIsRefusedForAWrongPasswordOrAUserAlreadyIn()
+		{
+			AccountManager manager = AccountManager.Instance;
+			Account created = SignUp("Bea");
+
+			RunJob(() => manager.SignIn("bea", Password));
+			Assert.False(manager.JobSuccess());
+			Assert.Equal("User Already Logged In", manager.JobStatus());
+
+			manager.SignOut(created);
+			RunJob(() => manager.SignIn("Bea", "wrong-password"));
+			Assert.False(manager.JobSuccess());
+			Assert.Equal(AccountLogInJob.INVALID_LOGIN_INFORMATION_MESSAGE, manager.JobStatus());
+			Assert.Null(manager.GetAccountByUserName("Bea"));
+		}
+
+		[Fact]
+		public void SignUpIsRefusedForATakenNameOrEmail()
+		{
+			AccountManager manager = AccountManager.Instance;
+			SignUp("Cid");
+
+			RunJob(() => manager.RegisterAccount("CID", "other@example.com", Password, "12345"));
+			Assert.False(manager.JobSuccess());
+			Assert.Equal("Username Taken!", manager.JobStatus());
+
+			RunJob(() => manager.RegisterAccount("Dee", "cid@example.com", Password, "12345"));
+			Assert.False(manager.JobSuccess());
+			Assert.Contains("already registered", manager.JobStatus());
+		}
+
+		[Fact]
+		public void SignUpIsRefusedForBadInput()
+		{
+			AccountManager manager = AccountManager.Instance;
+
+			RunJob(() => manager.RegisterAccount("Eve", "not-an-email", Password, "12345"));
+			Assert.StartsWith("Invalid Email Format!", manager.JobStatus());
+			RunJob(() => manager.RegisterAccount("Eve", "eve@example.com", "abc", "12345"));
+			Assert.StartsWith("Invalid Password Format!", manager.JobStatus());
+			Assert.False(manager.JobSuccess());
+		}
+	}
+}

@@ -1,0 +1,87 @@
+using GolemArcana;
+using Parse;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	// Talon packs are store products: the game's IAP asks the billing plug-in, which answers
+	// unpaid unless a test says otherwise, and credits the talons only for a paid answer.
+	public class PurchaseTests : IClassFixture<PurchaseTests.Shop>
+	{
+		public class Shop
+		{
+			public readonly IAP iap;
+
+			public Shop()
+			{
+				// the backend's catalogue: two talon packs
+				foreach (string id in new[] { "TALONS_UNPAID", "TALONS_PAID" })
+				{
+					ParseObject sku = new ParseObject("SKU");
+					sku["json"] = "{\"skuId\":\"" + id + "\",\"uiRep\":{\"name\":\"100 Talons\",\"description\":\"talons\"},\"type\":\"AppStorePurchase\"," +
+						"\"faction\":\"Faction_None\",\"arcanum\":\"Codex_None\",\"vcPrice\":-1,\"epPrice\":-1,\"unlocks\":[]," +
+						"\"availableFrom\":\"2000-01-01\",\"availableTo\":\"-\",\"cashValue\":0.99,\"cashType\":\"USD\",\"vcAward\":100}";
+					sku.SaveAsync().Wait();
+				}
+				iap = IAP.Instance;
+				if (iap == null)
+				{
+					iap = new GameObject("IAP").AddComponent<IAP>();
+				}
+				Assert.True(TestSetup.RunFramesUntil(() => iap.Ready));
+			}
+		}
+
+		private readonly IAP iap;
+
+		public PurchaseTests(Shop shop)
+		{
+			iap = shop.iap;
+		}
+
+		// The signed-in player: the primary account, the one that holds a session.
+		private static Account Player()
+		{
+			return AccountManager.PrimaryAccount ?? AccountTests.SignUp("Fay");
+		}
+
+		private bool? Buy(Account account, string skuId, out string message)
+		{
+			SKU sku = iap.GetAllSKUs().Find(s => s.Id == skuId);
+			Assert.NotNull(sku);
+			bool? answer = null;
+			string said = null;
+			iap.PurchaseSKU(account, sku, false, (ok, text) => { answer = ok; said = text; });
+			Assert.True(TestSetup.RunFramesUntil(() => answer.HasValue));
+			message = said;
+			return answer;
+		}
+
+		[Fact]
+		public void StorePurchaseAnswersUnpaidAndCreditsNothing()
+		{
+			Account account = Player();
+			int before = account.VCWalletBalance;
+			string message;
+
+			Assert.False(Buy(account, "TALONS_UNPAID", out message));
+
+			Assert.Equal("Payment was not made", message);
+			Assert.Equal(before, account.VCWalletBalance);
+		}
+
+		[Fact]
+		public void PaidStorePurchaseCreditsTheTalons()
+		{
+			Account account = Player();
+			int before = account.VCWalletBalance;
+			string message;
+			Unibill.Biller.SetPaidForTest("TALONS_PAID");
+
+			Assert.True(Buy(account, "TALONS_PAID", out message), message);
+
+			Assert.Equal(before + 100, account.VCWalletBalance);
+		}
+	}
+}
