@@ -243,47 +243,60 @@ public class ContentManager : LazySingletonBehavior<ContentManager>
 
     public string GetJSONDataFileByName(string name)
     {
-        return runtimeManifest.GetFileLocation(name);
+        return FileLocation(name);
     }
 
     public string GetJSONDataHashByName(string name)
     {
-        return runtimeManifest.GetHashForFile(name);
+        return HasLoadedManifest ? runtimeManifest.GetHashForFile(name) : string.Empty;
     }
 
     public string GetJSONDataVersionNumberByName(string name)
     {
-        return runtimeManifest.GetVersionNumberForFile(name);
+        return HasLoadedManifest ? runtimeManifest.GetVersionNumberForFile(name) : string.Empty;
     }
 
     public List<string> GetAllJSONDataFilesWithTag(string tag)
     {
-        return runtimeManifest.GetFilesByTagAndSuffix(tag, ".json");
+        return HasLoadedManifest ? runtimeManifest.GetFilesByTagAndSuffix(tag, ".json") : new List<string>();
     }
 
     public string GetAssetBundleByName(string name)
     {
-        return runtimeManifest.GetFileLocation(name);
+        return FileLocation(name);
     }
 
-    public string GetPortraitByName(string name) { return runtimeManifest.GetFileLocation(name); }
-    public string GetSilhouetteByName(string name) { return runtimeManifest.GetFileLocation(name); }
-    public string GetPopupImageByName(string name) { return runtimeManifest.GetFileLocation(name); }
-    public string GetHelpSlideImageByName(string name) { return runtimeManifest.GetFileLocation(name); }
-    public string GetBannerFrameByName(string name) { return runtimeManifest.GetFileLocation(name); }
-    public string GetBannerMaskByName(string name) { return runtimeManifest.GetFileLocation(name); }
-    public string GetBannerPatternByName(string name) { return runtimeManifest.GetFileLocation(name); }
-    public string GetBannerSigilByName(string name) { return runtimeManifest.GetFileLocation(name); }
-    public string GetAdvertisementImageByName(string name) { return runtimeManifest.GetFileLocation(name); }
+    public string GetPortraitByName(string name) { return FileLocation(name); }
+    public string GetSilhouetteByName(string name) { return FileLocation(name); }
+    public string GetPopupImageByName(string name) { return FileLocation(name); }
+    public string GetHelpSlideImageByName(string name) { return FileLocation(name); }
+    public string GetBannerFrameByName(string name) { return FileLocation(name); }
+    public string GetBannerMaskByName(string name) { return FileLocation(name); }
+    public string GetBannerPatternByName(string name) { return FileLocation(name); }
+    public string GetBannerSigilByName(string name) { return FileLocation(name); }
+    public string GetAdvertisementImageByName(string name) { return FileLocation(name); }
 
     public bool DoesAdvertisementImageExist(string name)
     {
-        return runtimeManifest.HasFileLocation(name);
+        return HasLoadedManifest && runtimeManifest.HasFileLocation(name);
     }
 
     public string GetAdvertisementHashByName(string name)
     {
-        return runtimeManifest.HasFileLocation(name) ? runtimeManifest.GetHashForFile(name) : string.Empty;
+        return DoesAdvertisementImageExist(name) ? runtimeManifest.GetHashForFile(name) : string.Empty;
+    }
+
+    /// <summary>
+    /// The URL of the named content, or an empty string while no manifest is loaded yet.
+    /// </summary>
+    private string FileLocation(string name)
+    {
+        if (!HasLoadedManifest)
+        {
+            log.Warn("No manifest loaded yet to find " + name + " in");
+            return string.Empty;
+        }
+        return runtimeManifest.GetFileLocation(name);
     }
     #endregion
 

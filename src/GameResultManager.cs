@@ -53,7 +53,7 @@ public class GameResultManager : LazySingletonBehavior<GameResultManager>
     {
         GameResultUploadJob job = new GameResultUploadJob(filename);
         yield return job.StartJob(this);
-        if (job.Failed && !job.UnrecoverableFailure)
+        if (!job.IsFinished || (job.Failed && !job.UnrecoverableFailure))
         {
             log.Warn("Result " + filename + " not uploaded: " + job.Message);
             yield break;

@@ -309,7 +309,8 @@ namespace GolemArcana
 		DeploymentState_Evacuated,
 		DeploymentState_Dead,
 		DeploymentState_Withdrawn,
-		DeploymentState_WillBeDeployed,
+		// a golem still off the board is deployed by its first move (GameModel.UseAbility)
+		DeploymentState_WillBeDeployed = DeploymentState_Undeployed,
 		DeploymentState_Hand = DeploymentState_Undeployed,
 		DeploymentState_NotDeployed = DeploymentState_Undeployed
 	}

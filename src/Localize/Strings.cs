@@ -56,7 +56,7 @@ namespace Localize
 			}
 		}
 
-		private static ICatalog Catalog
+		private static ICatalog Translations
 		{
 			get
 			{
@@ -81,7 +81,7 @@ namespace Localize
 			string shown;
 			if (args == null || args.Length == 0)
 			{
-				shown = Catalog.GetString(text);
+				shown = Translations.GetString(text);
 			}
 			else if (dontLocalizeFormattedStrings)
 			{
@@ -89,7 +89,7 @@ namespace Localize
 			}
 			else
 			{
-				shown = Catalog.GetString(text, args);
+				shown = Translations.GetString(text, args);
 			}
 			return useDebugLocalization ? "[" + shown + "]" : shown;
 		}

@@ -33,7 +33,6 @@ namespace Parse
 
 		public bool PublicWriteAccess
 		{
-			get { return Allowed(write, Public); }
 			set { write[Public] = value; }
 		}
 

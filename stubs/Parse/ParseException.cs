@@ -9,7 +9,6 @@ namespace Parse
 		{
 			ObjectNotFound = 101,
 			ScriptFailed = 141,
-			ValidationFailed = 142,
 			UsernameMissing = 200,
 			PasswordMissing = 201,
 			UsernameTaken = 202,

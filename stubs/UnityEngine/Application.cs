@@ -13,7 +13,6 @@ namespace UnityEngine
 		OSXPlayer = 1,
 		WindowsPlayer = 2,
 		OSXWebPlayer = 3,
-		OSXDashboardPlayer = 4,
 		WindowsWebPlayer = 5,
 		WindowsEditor = 7,
 		IPhonePlayer = 8,
@@ -31,8 +30,7 @@ namespace UnityEngine
 
 	public enum UserAuthorization
 	{
-		WebCam = 1,
-		Microphone = 2
+		WebCam = 1
 	}
 
 	public static class Application
@@ -89,25 +87,10 @@ namespace UnityEngine
 			}
 		}
 
-		public static string temporaryCachePath
-		{
-			get
-			{
-				string path = Path.Combine(Path.GetTempPath(), "golemarcana-cache");
-				Directory.CreateDirectory(path);
-				return path;
-			}
-		}
-
 		// The shipped folder beside the running program, else src/StreamingAssets of the source tree.
 		public static string streamingAssetsPath
 		{
 			get { return ShippedFolder("StreamingAssets"); }
-		}
-
-		public static string dataPath
-		{
-			get { return AppContext.BaseDirectory.TrimEnd('/', '\\'); }
 		}
 
 		internal static string ShippedFolder(string name)
@@ -140,15 +123,6 @@ namespace UnityEngine
 				return SystemLanguage.Unknown;
 			}
 		}
-
-		public static string loadedLevelName
-		{
-			get { return EngineLoop.LoadedLevelName; }
-		}
-
-		public static int targetFrameRate { get; set; } = -1;
-
-		public static bool runInBackground { get; set; }
 
 		// Ends the player's frame loop.
 		public static void Quit()
@@ -194,9 +168,5 @@ namespace UnityEngine
 			return op;
 		}
 
-		public static bool HasUserAuthorization(UserAuthorization mode)
-		{
-			return false;
-		}
 	}
 }

@@ -1,5 +1,5 @@
 // Stand-in for the game engine: Component, Behaviour and MonoBehaviour (the scripts' base),
-// with the activation calls (Awake, OnEnable, OnDisable, OnDestroy), coroutines and Invoke.
+// with the activation calls (Awake, OnEnable, OnDisable, OnDestroy) and coroutines.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -46,11 +46,6 @@ namespace UnityEngine
 			set { owner.tag = value; }
 		}
 
-		public bool CompareTag(string t)
-		{
-			return owner.tag == t;
-		}
-
 		// the 3.x-era property: the game object's activation
 		public bool active
 		{
@@ -58,22 +53,12 @@ namespace UnityEngine
 			set { owner.SetActive(value); }
 		}
 
-		public Component GetComponent(Type type) { return owner.GetComponent(type); }
 		public T GetComponent<T>() { return owner.GetComponent<T>(); }
-		public Component GetComponent(string type) { return owner.GetComponent(type); }
-		public Component[] GetComponents(Type type) { return owner.GetComponents(type); }
-		public T[] GetComponents<T>() { return owner.GetComponents<T>(); }
-		public Component GetComponentInChildren(Type type) { return owner.GetComponentInChildren(type); }
 		public T GetComponentInChildren<T>() { return owner.GetComponentInChildren<T>(); }
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return owner.GetComponentsInChildren(type, includeInactive); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return owner.GetComponentsInChildren<T>(includeInactive); }
-		public Component GetComponentInParent(Type type) { return owner.GetComponentInParent(type); }
 		public T GetComponentInParent<T>() { return owner.GetComponentInParent<T>(); }
 
 		public void SendMessage(string methodName) { owner.SendMessage(methodName); }
-		public void SendMessage(string methodName, object value) { owner.SendMessage(methodName, value); }
-		public void SendMessage(string methodName, object value, SendMessageOptions options) { owner.SendMessage(methodName, value, options); }
-		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { owner.BroadcastMessage(methodName, value, options); }
 
 		// the 4.x-era shortcuts
 		public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
@@ -197,7 +182,6 @@ namespace UnityEngine
 	{
 		internal bool started;
 		internal readonly List<Coroutine> coroutines = new List<Coroutine>();
-		internal readonly List<PendingInvoke> invokes = new List<PendingInvoke>();
 
 		public bool useGUILayout { get; set; } = true;
 
@@ -219,13 +203,7 @@ namespace UnityEngine
 		internal override void OnDestroyed()
 		{
 			StopAllCoroutines();
-			invokes.Clear();
 			Messages.Send(this, "OnDestroy", null, false);
-		}
-
-		public static void print(object message)
-		{
-			Debug.Log(message);
 		}
 
 		// ---- coroutines ----
@@ -282,75 +260,10 @@ namespace UnityEngine
 			}
 		}
 
-		public void StopCoroutine(IEnumerator routine)
-		{
-			foreach (Coroutine c in coroutines.ToArray())
-			{
-				if (c.root == routine)
-					c.Stop();
-			}
-		}
-
-		public void StopCoroutine(Coroutine routine)
-		{
-			if (routine != null)
-				routine.Stop();
-		}
-
 		public void StopAllCoroutines()
 		{
 			foreach (Coroutine c in coroutines.ToArray())
 				c.Stop();
-		}
-
-		// ---- Invoke ----
-
-		public void Invoke(string methodName, float time)
-		{
-			invokes.Add(new PendingInvoke { methodName = methodName, at = Time.time + time, repeat = -1f });
-		}
-
-		public void InvokeRepeating(string methodName, float time, float repeatRate)
-		{
-			invokes.Add(new PendingInvoke { methodName = methodName, at = Time.time + time, repeat = repeatRate });
-		}
-
-		public void CancelInvoke()
-		{
-			invokes.Clear();
-		}
-
-		public void CancelInvoke(string methodName)
-		{
-			invokes.RemoveAll(i => i.methodName == methodName);
-		}
-
-		public bool IsInvoking(string methodName)
-		{
-			return invokes.Exists(i => i.methodName == methodName);
-		}
-
-		internal void RunDueInvokes()
-		{
-			foreach (PendingInvoke i in invokes.ToArray())
-			{
-				if (i.at > Time.time || !invokes.Contains(i))
-					continue;
-				if (i.repeat > 0f)
-					i.at += i.repeat;
-				else
-					invokes.Remove(i);
-				Messages.Send(this, i.methodName, null, false);
-				if (destroyed)
-					return;
-			}
-		}
-
-		internal class PendingInvoke
-		{
-			internal string methodName;
-			internal float at;
-			internal float repeat;
 		}
 	}
 }

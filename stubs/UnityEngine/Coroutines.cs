@@ -23,29 +23,6 @@ namespace UnityEngine
 	{
 	}
 
-	public sealed class WaitForFixedUpdate : YieldInstruction
-	{
-	}
-
-	public abstract class CustomYieldInstruction : IEnumerator
-	{
-		public abstract bool keepWaiting { get; }
-
-		public object Current
-		{
-			get { return null; }
-		}
-
-		public bool MoveNext()
-		{
-			return keepWaiting;
-		}
-
-		public void Reset()
-		{
-		}
-	}
-
 	// Work that finishes later (a level load, an unload of unused assets).
 	public class AsyncOperation : YieldInstruction
 	{
@@ -56,14 +33,6 @@ namespace UnityEngine
 			get { return done; }
 		}
 
-		public float progress
-		{
-			get { return done ? 1f : 0f; }
-		}
-
-		public bool allowSceneActivation { get; set; } = true;
-
-		public int priority { get; set; }
 	}
 
 	public sealed class Coroutine : YieldInstruction

@@ -16,11 +16,6 @@ namespace UnityEngine
 	{
 		internal static Application.LogCallback callback;
 
-		public static bool isDebugBuild
-		{
-			get { return true; }
-		}
-
 		static void Write(LogType type, object message, string stackTrace)
 		{
 			string text = message == null ? "Null" : message.ToString();
@@ -34,11 +29,8 @@ namespace UnityEngine
 		}
 
 		public static void Log(object message) { Write(LogType.Log, message, null); }
-		public static void Log(object message, Object context) { Write(LogType.Log, message, null); }
 		public static void LogWarning(object message) { Write(LogType.Warning, message, null); }
-		public static void LogWarning(object message, Object context) { Write(LogType.Warning, message, null); }
 		public static void LogError(object message) { Write(LogType.Error, message, null); }
-		public static void LogError(object message, Object context) { Write(LogType.Error, message, null); }
 
 		// the game's scripts also log errors through this name
 		public static void Error(object message) { Write(LogType.Error, message, null); }
@@ -49,16 +41,6 @@ namespace UnityEngine
 			Console.Error.WriteLine(exception.StackTrace);
 		}
 
-		public static void LogException(Exception exception, Object context)
-		{
-			LogException(exception);
-		}
-
-		// No window: lines are not drawn.
-		public static void DrawLine(Vector3 start, Vector3 end) { }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-		public static void DrawRay(Vector3 start, Vector3 dir) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
 	}
 }

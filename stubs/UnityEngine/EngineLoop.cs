@@ -40,8 +40,6 @@ namespace UnityEngine
 			return scenes.ContainsKey(name);
 		}
 
-		internal static string LoadedLevelName { get; private set; } = "";
-
 		internal static void Register(Component c)
 		{
 			live.Add(c);
@@ -99,7 +97,7 @@ namespace UnityEngine
 			return !mb.destroyed && mb.isActiveAndEnabled;
 		}
 
-		// One frame: Start for new behaviours, FixedUpdate, Update, Invoke, coroutines, LateUpdate,
+		// One frame: Start for new behaviours, FixedUpdate, Update, coroutines, LateUpdate,
 		// the end-of-frame resumes, pending destroys and level loads, then time advances.
 		public static void RunFrame()
 		{
@@ -121,11 +119,6 @@ namespace UnityEngine
 			{
 				if (Running(mb) && mb.started)
 					Messages.Send(mb, "Update", null, false);
-			}
-			foreach (MonoBehaviour mb in Behaviours())
-			{
-				if (!mb.destroyed && mb.invokes.Count > 0)
-					mb.RunDueInvokes();
 			}
 			foreach (Coroutine c in coroutines.ToArray())
 			{
@@ -198,7 +191,6 @@ namespace UnityEngine
 					go.DestroyNow();
 			}
 			pendingDestroys.RemoveAll(d => d.Key.destroyed);
-			LoadedLevelName = name;
 			Time.LevelLoaded();
 			Action entry;
 			if (scenes.TryGetValue(name, out entry))

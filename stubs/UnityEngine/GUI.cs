@@ -22,8 +22,6 @@ namespace UnityEngine
 
 	public enum FocusType
 	{
-		Native = 0,
-		Keyboard = 1,
 		Passive = 2
 	}
 
@@ -33,22 +31,12 @@ namespace UnityEngine
 		Clip = 1
 	}
 
-	public enum ImagePosition
-	{
-		ImageLeft = 0,
-		ImageAbove = 1,
-		ImageOnly = 2,
-		TextOnly = 3
-	}
-
 	public class Event
 	{
 		static readonly Event none = new Event();
 
 		public EventType type = EventType.Ignore;
 		public KeyCode keyCode = KeyCode.None;
-		public char character;
-		public Vector2 mousePosition;
 
 		// no input arrives, so the current event is always one to ignore
 		public static Event current
@@ -85,22 +73,12 @@ namespace UnityEngine
 		public int horizontal { get { return left + right; } }
 		public int vertical { get { return top + bottom; } }
 
-		public Rect Add(Rect rect)
-		{
-			return new Rect(rect.x - left, rect.y - top, rect.width + horizontal, rect.height + vertical);
-		}
-
-		public Rect Remove(Rect rect)
-		{
-			return new Rect(rect.x + left, rect.y + top, rect.width - horizontal, rect.height - vertical);
-		}
 	}
 
 	[Serializable]
 	public class GUIStyleState
 	{
 		public Color textColor = Color.black;
-		public Texture2D background;
 	}
 
 	[Serializable]
@@ -130,17 +108,6 @@ namespace UnityEngine
 			this.tooltip = tooltip;
 		}
 
-		public GUIContent(Texture image)
-		{
-			this.image = image;
-		}
-
-		public GUIContent(GUIContent src)
-		{
-			text = src.text;
-			tooltip = src.tooltip;
-			image = src.image;
-		}
 	}
 
 	[Serializable]
@@ -189,11 +156,6 @@ namespace UnityEngine
 			fixedHeight = other.fixedHeight;
 		}
 
-		public static GUIStyle none
-		{
-			get { return new GUIStyle(); }
-		}
-
 		// the height of one line of text in this style
 		public float lineHeight
 		{
@@ -222,10 +184,6 @@ namespace UnityEngine
 			return new Vector2(w, h);
 		}
 
-		public float CalcHeight(GUIContent content, float width)
-		{
-			return CalcSize(content).y;
-		}
 	}
 
 	public class GUISkin : Object
@@ -292,11 +250,6 @@ namespace UnityEngine
 			return nextControlID++;
 		}
 
-		public static int GetControlID(int hint, FocusType focus)
-		{
-			return nextControlID++;
-		}
-
 		// the state object of that type kept for a control
 		public static object GetStateObject(Type t, int controlID)
 		{
@@ -315,12 +268,6 @@ namespace UnityEngine
 		public GUIContent content = new GUIContent();
 		public int cursorIndex;
 		public int selectIndex;
-
-		public string text
-		{
-			get { return content.text; }
-			set { content.text = value; }
-		}
 
 		public void SelectAll()
 		{
@@ -374,33 +321,20 @@ namespace UnityEngine
 		public static Color backgroundColor { get; set; } = Color.white;
 		public static Color contentColor { get; set; } = Color.white;
 		public static bool enabled { get; set; } = true;
-		public static int depth { get; set; }
-		public static bool changed { get; set; }
 		public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
 
 		static string nextControlName;
 		static string focusedControl = "";
 
-		public static void Label(Rect position, string text) { }
 		public static void Label(Rect position, string text, GUIStyle style) { }
-		public static void Label(Rect position, GUIContent content) { }
 		public static void Label(Rect position, GUIContent content, GUIStyle style) { }
 		public static void Box(Rect position, string text) { }
-		public static void Box(Rect position, string text, GUIStyle style) { }
 		public static void Box(Rect position, GUIContent content) { }
-		public static void Box(Rect position, GUIContent content, GUIStyle style) { }
-		public static void DrawTexture(Rect position, Texture image) { }
 
 		// nothing is clicked without a window
 		public static bool Button(Rect position, string text) { return false; }
-		public static bool Button(Rect position, string text, GUIStyle style) { return false; }
-		public static bool Button(Rect position, GUIContent content) { return false; }
-		public static bool Button(Rect position, GUIContent content, GUIStyle style) { return false; }
-		public static bool Toggle(Rect position, bool value, string text) { return value; }
 
 		public static string TextField(Rect position, string text) { return TakeName(text); }
-		public static string TextField(Rect position, string text, GUIStyle style) { return TakeName(text); }
-		public static string TextField(Rect position, string text, int maxLength) { return TakeName(text); }
 
 		static string TakeName(string text)
 		{
@@ -408,23 +342,15 @@ namespace UnityEngine
 			return text;
 		}
 
-		public static Rect Window(int id, Rect clientRect, WindowFunction func, string text) { return clientRect; }
-		public static Rect Window(int id, Rect clientRect, WindowFunction func, GUIContent content) { return clientRect; }
 		public static Rect Window(int id, Rect clientRect, WindowFunction func, GUIContent content, GUIStyle style) { return clientRect; }
-		public static Rect Window(int id, Rect clientRect, WindowFunction func, string text, GUIStyle style) { return clientRect; }
 		public static void DragWindow() { }
-		public static void DragWindow(Rect position) { }
 		public static void BringWindowToFront(int windowID) { }
-		public static void FocusWindow(int windowID) { }
 
 		public static void BeginGroup(Rect position) { }
-		public static void BeginGroup(Rect position, GUIStyle style) { }
 		public static void EndGroup() { }
 
 		public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect) { return scrollPosition; }
-		public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect, bool alwaysShowHorizontal, bool alwaysShowVertical) { return scrollPosition; }
 		public static void EndScrollView() { }
-		public static void EndScrollView(bool handleScrollWheel) { }
 
 		public static void SetNextControlName(string name)
 		{
@@ -449,41 +375,23 @@ namespace UnityEngine
 		public static GUILayoutOption Height(float height) { return new GUILayoutOption("Height", height); }
 		public static GUILayoutOption MinWidth(float minWidth) { return new GUILayoutOption("MinWidth", minWidth); }
 		public static GUILayoutOption MinHeight(float minHeight) { return new GUILayoutOption("MinHeight", minHeight); }
-		public static GUILayoutOption MaxWidth(float maxWidth) { return new GUILayoutOption("MaxWidth", maxWidth); }
-		public static GUILayoutOption MaxHeight(float maxHeight) { return new GUILayoutOption("MaxHeight", maxHeight); }
-		public static GUILayoutOption ExpandWidth(bool expand) { return new GUILayoutOption("ExpandWidth", expand ? 1f : 0f); }
-		public static GUILayoutOption ExpandHeight(bool expand) { return new GUILayoutOption("ExpandHeight", expand ? 1f : 0f); }
 
 		public static void BeginArea(Rect screenRect) { }
-		public static void BeginArea(Rect screenRect, GUIStyle style) { }
-		public static void BeginArea(Rect screenRect, string text) { }
 		public static void EndArea() { }
 		public static void BeginHorizontal(params GUILayoutOption[] options) { }
-		public static void BeginHorizontal(GUIStyle style, params GUILayoutOption[] options) { }
 		public static void EndHorizontal() { }
 		public static void BeginVertical(params GUILayoutOption[] options) { }
-		public static void BeginVertical(GUIStyle style, params GUILayoutOption[] options) { }
 		public static void EndVertical() { }
 		public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options) { return scrollPosition; }
-		public static Vector2 BeginScrollView(Vector2 scrollPosition, GUIStyle style, params GUILayoutOption[] options) { return scrollPosition; }
 		public static void EndScrollView() { }
 		public static void FlexibleSpace() { }
 		public static void Space(float pixels) { }
 
 		public static void Label(string text, params GUILayoutOption[] options) { }
 		public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { }
-		public static void Label(GUIContent content, params GUILayoutOption[] options) { }
-		public static void Label(GUIContent content, GUIStyle style, params GUILayoutOption[] options) { }
-		public static void Box(string text, params GUILayoutOption[] options) { }
 
 		public static bool Button(string text, params GUILayoutOption[] options) { return false; }
-		public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) { return false; }
-		public static bool Button(GUIContent content, params GUILayoutOption[] options) { return false; }
-		public static bool Button(GUIContent content, GUIStyle style, params GUILayoutOption[] options) { return false; }
 		public static bool Toggle(bool value, string text, params GUILayoutOption[] options) { return value; }
-		public static bool Toggle(bool value, string text, GUIStyle style, params GUILayoutOption[] options) { return value; }
 		public static string TextField(string text, params GUILayoutOption[] options) { return text; }
-		public static string TextField(string text, GUIStyle style, params GUILayoutOption[] options) { return text; }
-		public static string TextField(string text, int maxLength, params GUILayoutOption[] options) { return text; }
 	}
 }

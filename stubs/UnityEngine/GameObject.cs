@@ -26,12 +26,6 @@ namespace UnityEngine
 		{
 		}
 
-		public GameObject(string name, params Type[] components) : this(name)
-		{
-			foreach (Type t in components)
-				AddComponent(t);
-		}
-
 		internal GameObject(string name, bool asset)
 		{
 			this.name = name;
@@ -71,16 +65,6 @@ namespace UnityEngine
 
 		public string tag { get; set; } = "Untagged";
 
-		public bool CompareTag(string t)
-		{
-			return tag == t;
-		}
-
-		public bool activeSelf
-		{
-			get { return selfActive; }
-		}
-
 		public bool activeInHierarchy
 		{
 			get
@@ -92,11 +76,9 @@ namespace UnityEngine
 			}
 		}
 
-		// the 3.x-era property: reads and sets activeSelf
-		public bool active
+		public bool activeSelf
 		{
-			get { return activeInHierarchy; }
-			set { SetActive(value); }
+			get { return selfActive; }
 		}
 
 		internal void SetActiveFlag(bool value)
@@ -153,11 +135,8 @@ namespace UnityEngine
 		{
 			foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
 			{
-				foreach (Type t in new Type[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-				{
-					if (t != null && GetComponent(t) == null)
-						AddComponent(t);
-				}
+				if (req.m_Type0 != null && GetComponent(req.m_Type0) == null)
+					AddComponent(req.m_Type0);
 			}
 			Component c = (Component)Activator.CreateInstance(componentType, true);
 			if (!SerializedData.IsEngineType(componentType))
@@ -220,16 +199,6 @@ namespace UnityEngine
 			return (T)(object)GetComponent(typeof(T));
 		}
 
-		public Component GetComponent(string type)
-		{
-			foreach (Component c in components)
-			{
-				if (!c.destroyed && c.GetType().Name == type)
-					return c;
-			}
-			return null;
-		}
-
 		public Component[] GetComponents(Type type)
 		{
 			List<Component> list = new List<Component>();
@@ -238,14 +207,6 @@ namespace UnityEngine
 				if (!c.destroyed && type.IsInstanceOfType(c))
 					list.Add(c);
 			}
-			return list.ToArray();
-		}
-
-		public T[] GetComponents<T>()
-		{
-			List<T> list = new List<T>();
-			foreach (Component c in GetComponents(typeof(T)))
-				list.Add((T)(object)c);
 			return list.ToArray();
 		}
 
@@ -323,8 +284,6 @@ namespace UnityEngine
 		// the 4.x-era shortcuts
 		public Renderer renderer { get { return GetComponent<Renderer>(); } }
 		public Collider collider { get { return GetComponent<Collider>(); } }
-		public Camera camera { get { return GetComponent<Camera>(); } }
-		public NetworkView networkView { get { return GetComponent<NetworkView>(); } }
 
 		// ---- messages ----
 
@@ -336,11 +295,6 @@ namespace UnityEngine
 		public void SendMessage(string methodName, object value)
 		{
 			SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
-		}
-
-		public void SendMessage(string methodName, SendMessageOptions options)
-		{
-			SendMessage(methodName, null, options);
 		}
 
 		public void SendMessage(string methodName, object value, SendMessageOptions options)
@@ -392,27 +346,6 @@ namespace UnityEngine
 				}
 			}
 			return null;
-		}
-
-		public static GameObject FindWithTag(string tag)
-		{
-			foreach (GameObject go in SceneObjects())
-			{
-				if (go.activeInHierarchy && go.tag == tag)
-					return go;
-			}
-			return null;
-		}
-
-		public static GameObject[] FindGameObjectsWithTag(string tag)
-		{
-			List<GameObject> list = new List<GameObject>();
-			foreach (GameObject go in SceneObjects())
-			{
-				if (go.activeInHierarchy && go.tag == tag)
-					list.Add(go);
-			}
-			return list.ToArray();
 		}
 
 		// ---- destruction ----

@@ -6,32 +6,9 @@ namespace UnityEngine
 {
 	public class Animation : Behaviour
 	{
-		public bool playAutomatically = true;
-		bool playing;
-
-		public bool isPlaying
-		{
-			get { return playing; }
-		}
-
-		public bool Play()
-		{
-			playing = true;
-			return true;
-		}
-
-		public bool Play(string animation)
-		{
-			playing = true;
-			return true;
-		}
-
-		public void Stop()
-		{
-			playing = false;
-		}
 	}
 
+	// A sound; none ships, so a loaded clip is empty and lasts no time.
 	public class AudioClip : Object
 	{
 		public float length { get; internal set; }
@@ -42,30 +19,12 @@ namespace UnityEngine
 		public AudioClip clip;
 		public float volume = 1f;
 		public bool loop;
-		public bool mute;
-		bool playing;
-
-		public bool isPlaying
-		{
-			get { return playing; }
-		}
 
 		public void Play()
 		{
-			playing = clip != null && loop;
 		}
 
 		public void Stop()
-		{
-			playing = false;
-		}
-
-		public void Pause()
-		{
-			playing = false;
-		}
-
-		public void PlayOneShot(AudioClip clip)
 		{
 		}
 
@@ -80,42 +39,17 @@ namespace UnityEngine
 
 	public class GUIText : GUIElement
 	{
-		public string text = "";
-		public Color color = Color.white;
 	}
 
 	public class GUITexture : GUIElement
 	{
-		public Texture texture;
-		public Color color = Color.grey;
 	}
 
 	public class ParticleEmitter : Component
 	{
-		public bool emit = true;
 	}
 
 	public class ParticleSystem : Component
 	{
-		bool playing;
-
-		public bool isPlaying
-		{
-			get { return playing; }
-		}
-
-		public void Play()
-		{
-			playing = true;
-		}
-
-		public void Stop()
-		{
-			playing = false;
-		}
-
-		public void Clear()
-		{
-		}
 	}
 }

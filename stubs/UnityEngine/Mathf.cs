@@ -6,68 +6,20 @@ namespace UnityEngine
 	public static class Mathf
 	{
 		public const float PI = (float)Math.PI;
-		public const float Infinity = float.PositiveInfinity;
-		public const float NegativeInfinity = float.NegativeInfinity;
 		public const float Deg2Rad = (float)(Math.PI / 180.0);
 		public const float Rad2Deg = (float)(180.0 / Math.PI);
-		public static readonly float Epsilon = float.Epsilon;
 
 		public static float Sin(float f) { return (float)Math.Sin(f); }
 		public static float Cos(float f) { return (float)Math.Cos(f); }
 		public static float Tan(float f) { return (float)Math.Tan(f); }
-		public static float Asin(float f) { return (float)Math.Asin(f); }
-		public static float Acos(float f) { return (float)Math.Acos(f); }
-		public static float Atan(float f) { return (float)Math.Atan(f); }
 		public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
 		public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
 		public static float Abs(float f) { return Math.Abs(f); }
 		public static int Abs(int value) { return Math.Abs(value); }
-		public static float Min(float a, float b) { return a < b ? a : b; }
 		public static int Min(int a, int b) { return a < b ? a : b; }
-		public static float Min(params float[] values)
-		{
-			if (values.Length == 0)
-				return 0f;
-			float m = values[0];
-			foreach (float v in values)
-				m = v < m ? v : m;
-			return m;
-		}
-		public static int Min(params int[] values)
-		{
-			if (values.Length == 0)
-				return 0;
-			int m = values[0];
-			foreach (int v in values)
-				m = v < m ? v : m;
-			return m;
-		}
 		public static float Max(float a, float b) { return a > b ? a : b; }
 		public static int Max(int a, int b) { return a > b ? a : b; }
-		public static float Max(params float[] values)
-		{
-			if (values.Length == 0)
-				return 0f;
-			float m = values[0];
-			foreach (float v in values)
-				m = v > m ? v : m;
-			return m;
-		}
-		public static int Max(params int[] values)
-		{
-			if (values.Length == 0)
-				return 0;
-			int m = values[0];
-			foreach (int v in values)
-				m = v > m ? v : m;
-			return m;
-		}
-		public static float Pow(float f, float p) { return (float)Math.Pow(f, p); }
 		public static float Exp(float power) { return (float)Math.Exp(power); }
-		public static float Log(float f) { return (float)Math.Log(f); }
-		public static float Log(float f, float p) { return (float)Math.Log(f, p); }
-		public static float Log10(float f) { return (float)Math.Log10(f); }
-		public static float Ceil(float f) { return (float)Math.Ceiling(f); }
 		public static float Floor(float f) { return (float)Math.Floor(f); }
 		// rounds half to even, as the engine does
 		public static float Round(float f) { return (float)Math.Round(f); }
@@ -108,34 +60,9 @@ namespace UnityEngine
 			return a + d * Clamp01(t);
 		}
 
-		public static float InverseLerp(float a, float b, float value)
-		{
-			return a != b ? Clamp01((value - a) / (b - a)) : 0f;
-		}
-
-		public static float MoveTowards(float current, float target, float maxDelta)
-		{
-			if (Math.Abs(target - current) <= maxDelta)
-				return target;
-			return current + Sign(target - current) * maxDelta;
-		}
-
-		public static float SmoothStep(float from, float to, float t)
-		{
-			t = Clamp01(t);
-			t = -2f * t * t * t + 3f * t * t;
-			return to * t + from * (1f - t);
-		}
-
 		public static float Repeat(float t, float length)
 		{
 			return Clamp(t - Floor(t / length) * length, 0f, length);
-		}
-
-		public static float PingPong(float t, float length)
-		{
-			t = Repeat(t, length * 2f);
-			return length - Math.Abs(t - length);
 		}
 
 		public static float DeltaAngle(float current, float target)
@@ -149,18 +76,6 @@ namespace UnityEngine
 			return Math.Abs(b - a) < Math.Max(1E-06f * Math.Max(Math.Abs(a), Math.Abs(b)), float.Epsilon * 8f);
 		}
 
-		public static bool IsPowerOfTwo(int value)
-		{
-			return value > 0 && (value & (value - 1)) == 0;
-		}
-
-		public static int NextPowerOfTwo(int value)
-		{
-			int p = 1;
-			while (p < value)
-				p <<= 1;
-			return p;
-		}
 	}
 
 	public static class Random
@@ -198,28 +113,5 @@ namespace UnityEngine
 			get { return (float)rng.NextDouble(); }
 		}
 
-		public static Vector3 insideUnitSphere
-		{
-			get
-			{
-				Vector3 v;
-				do
-					v = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f));
-				while (v.sqrMagnitude > 1f);
-				return v;
-			}
-		}
-
-		public static Vector2 insideUnitCircle
-		{
-			get
-			{
-				Vector2 v;
-				do
-					v = new Vector2(Range(-1f, 1f), Range(-1f, 1f));
-				while (v.sqrMagnitude > 1f);
-				return v;
-			}
-		}
 	}
 }

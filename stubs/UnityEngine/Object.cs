@@ -10,15 +10,7 @@ namespace UnityEngine
 	[Flags]
 	public enum HideFlags
 	{
-		None = 0,
-		HideInHierarchy = 1,
-		HideInInspector = 2,
-		DontSaveInEditor = 4,
-		NotEditable = 8,
-		DontSaveInBuild = 16,
-		DontUnloadUnusedAsset = 32,
-		DontSave = 52,
-		HideAndDontSave = 61
+		None = 0
 	}
 
 	public class Object
@@ -65,11 +57,6 @@ namespace UnityEngine
 		}
 
 		public HideFlags hideFlags { get; set; }
-
-		public int GetInstanceID()
-		{
-			return instanceID;
-		}
 
 		public override string ToString()
 		{
@@ -133,11 +120,6 @@ namespace UnityEngine
 				obj.DestroyNow();
 		}
 
-		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
-		{
-			DestroyImmediate(obj);
-		}
-
 		internal virtual void DestroyNow()
 		{
 			destroyed = true;
@@ -161,16 +143,6 @@ namespace UnityEngine
 			foreach (Object o in SceneObjectsOfType(type, false))
 				return o;
 			return null;
-		}
-
-		public static T FindObjectOfType<T>() where T : Object
-		{
-			return (T)FindObjectOfType(typeof(T));
-		}
-
-		public static Object[] FindObjectsOfType(Type type)
-		{
-			return new List<Object>(SceneObjectsOfType(type, false)).ToArray();
 		}
 
 		public static T[] FindObjectsOfType<T>() where T : Object

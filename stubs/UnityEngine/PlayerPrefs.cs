@@ -96,16 +96,12 @@ namespace UnityEngine
 			return TryGet(key, 's', out v) ? v : defaultValue;
 		}
 
-		public static int GetInt(string key) { return GetInt(key, 0); }
-
 		public static int GetInt(string key, int defaultValue)
 		{
 			string v;
 			int i;
 			return TryGet(key, 'i', out v) && int.TryParse(v, NumberStyles.Integer, CultureInfo.InvariantCulture, out i) ? i : defaultValue;
 		}
-
-		public static float GetFloat(string key) { return GetFloat(key, 0f); }
 
 		public static float GetFloat(string key, float defaultValue)
 		{
@@ -125,10 +121,5 @@ namespace UnityEngine
 				Save();
 		}
 
-		public static void DeleteAll()
-		{
-			Values.Clear();
-			Save();
-		}
 	}
 }

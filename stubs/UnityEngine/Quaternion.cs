@@ -166,33 +166,6 @@ namespace UnityEngine
 			return new Quaternion(q.x / n, q.y / n, q.z / n, q.w / n);
 		}
 
-		public static float Angle(Quaternion a, Quaternion b)
-		{
-			float d = Math.Min(Math.Abs(Dot(a, b)), 1f);
-			return (float)(Math.Acos(d) * 2.0 * Mathf.Rad2Deg);
-		}
-
-		public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
-		{
-			t = Mathf.Clamp01(t);
-			float d = Dot(a, b);
-			if (d < 0f)
-			{
-				b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
-				d = -d;
-			}
-			if (d > 0.9995f)
-			{
-				Quaternion l = new Quaternion(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t);
-				float n = (float)Math.Sqrt(Dot(l, l));
-				return new Quaternion(l.x / n, l.y / n, l.z / n, l.w / n);
-			}
-			double theta = Math.Acos(d);
-			double s = Math.Sin(theta);
-			float wa = (float)(Math.Sin((1 - t) * theta) / s), wb = (float)(Math.Sin(t * theta) / s);
-			return new Quaternion(a.x * wa + b.x * wb, a.y * wa + b.y * wb, a.z * wa + b.z * wb, a.w * wa + b.w * wb);
-		}
-
 		public override bool Equals(object other) { return other is Quaternion && x.Equals(((Quaternion)other).x) && y.Equals(((Quaternion)other).y) && z.Equals(((Quaternion)other).z) && w.Equals(((Quaternion)other).w); }
 		public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1); }
 		public override string ToString() { return string.Format("({0:F1}, {1:F1}, {2:F1}, {3:F1})", x, y, z, w); }

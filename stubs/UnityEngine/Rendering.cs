@@ -5,15 +5,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum CameraClearFlags
-	{
-		Skybox = 1,
-		Color = 2,
-		SolidColor = 2,
-		Depth = 3,
-		Nothing = 4
-	}
-
 	public class Camera : Behaviour
 	{
 		static readonly List<Camera> cameras = new List<Camera>();
@@ -26,7 +17,6 @@ namespace UnityEngine
 		public bool orthographic;
 		public float orthographicSize = 5f;
 		public int cullingMask = -1;
-		public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
 		public Rect rect = new Rect(0f, 0f, 1f, 1f);
 
 		internal override void OnEnabled()
@@ -51,16 +41,6 @@ namespace UnityEngine
 				}
 				return null;
 			}
-		}
-
-		public static Camera current
-		{
-			get { return null; }
-		}
-
-		public static Camera[] allCameras
-		{
-			get { return cameras.FindAll(c => c != null).ToArray(); }
 		}
 
 		public float aspect
@@ -144,11 +124,6 @@ namespace UnityEngine
 			return new Vector3((position.x - pixelRect.x) / pixelWidth, (position.y - pixelRect.y) / pixelHeight, position.z);
 		}
 
-		public Vector3 WorldToViewportPoint(Vector3 position)
-		{
-			return ScreenToViewportPoint(WorldToScreenPoint(position));
-		}
-
 		public Ray ScreenPointToRay(Vector3 position)
 		{
 			Vector3 near = ScreenToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
@@ -157,15 +132,6 @@ namespace UnityEngine
 			return new Ray(transform.position, near - transform.position);
 		}
 
-		public Ray ViewportPointToRay(Vector3 position)
-		{
-			return ScreenPointToRay(new Vector3(pixelRect.x + position.x * pixelWidth, pixelRect.y + position.y * pixelHeight, position.z));
-		}
-
-		// No window: nothing is drawn.
-		public void Render()
-		{
-		}
 	}
 
 	public class Shader : Object
@@ -185,10 +151,6 @@ namespace UnityEngine
 			return s;
 		}
 
-		public static int PropertyToID(string name)
-		{
-			return name.GetHashCode();
-		}
 	}
 
 	public class Material : Object
@@ -235,32 +197,15 @@ namespace UnityEngine
 			set { SetTexture("_MainTex", value); }
 		}
 
-		public Vector2 mainTextureOffset
-		{
-			get { return GetTextureOffset("_MainTex"); }
-			set { SetTextureOffset("_MainTex", value); }
-		}
-
-		public Vector2 mainTextureScale
-		{
-			get { return GetTextureScale("_MainTex"); }
-			set { SetTextureScale("_MainTex", value); }
-		}
-
 		T Get<T>(string key, T fallback)
 		{
 			object v;
 			return properties.TryGetValue(key, out v) && v is T ? (T)v : fallback;
 		}
 
-		public bool HasProperty(string propertyName) { return properties.ContainsKey(propertyName) || properties.ContainsKey(propertyName + "#tex"); }
 		public void SetColor(string propertyName, Color color) { properties[propertyName] = color; }
 		public Color GetColor(string propertyName) { return Get(propertyName, Color.white); }
 		public void SetFloat(string propertyName, float value) { properties[propertyName] = value; }
-		public float GetFloat(string propertyName) { return Get(propertyName, 0f); }
-		public void SetInt(string propertyName, int value) { properties[propertyName] = (float)value; }
-		public void SetVector(string propertyName, Vector4 value) { properties[propertyName] = value; }
-		public Vector4 GetVector(string propertyName) { return Get(propertyName, Vector4.zero); }
 		public void SetTexture(string propertyName, Texture texture) { properties[propertyName + "#tex"] = texture; }
 		public Texture GetTexture(string propertyName) { return Get<Texture>(propertyName + "#tex", null); }
 		public void SetTextureOffset(string propertyName, Vector2 offset) { properties[propertyName + "#offset"] = offset; }
@@ -281,34 +226,12 @@ namespace UnityEngine
 			set { isEnabled = value; }
 		}
 
-		public bool isVisible
-		{
-			get { return false; }
-		}
-
-		public int sortingOrder { get; set; }
-
-		public Bounds bounds
-		{
-			get { return new Bounds(transform.position, Vector3.zero); }
-		}
-
 		public Material sharedMaterial
 		{
 			get { return sharedMats.Length > 0 ? sharedMats[0] : null; }
 			set
 			{
 				sharedMats = new Material[] { value };
-				ownMaterials = false;
-			}
-		}
-
-		public Material[] sharedMaterials
-		{
-			get { return (Material[])sharedMats.Clone(); }
-			set
-			{
-				sharedMats = (Material[])value.Clone();
 				ownMaterials = false;
 			}
 		}
@@ -365,14 +288,6 @@ namespace UnityEngine
 	{
 	}
 
-	public class SkinnedMeshRenderer : Renderer
-	{
-	}
-
-	public class LineRenderer : Renderer
-	{
-	}
-
 	public class Mesh : Object
 	{
 		public Vector3[] vertices { get; set; } = new Vector3[0];
@@ -381,36 +296,6 @@ namespace UnityEngine
 		public Color[] colors { get; set; } = new Color[0];
 		public Vector3[] normals { get; set; } = new Vector3[0];
 
-		public Bounds bounds
-		{
-			get
-			{
-				if (vertices.Length == 0)
-					return new Bounds(Vector3.zero, Vector3.zero);
-				Bounds b = new Bounds(vertices[0], Vector3.zero);
-				foreach (Vector3 v in vertices)
-					b.Encapsulate(v);
-				return b;
-			}
-		}
-
-		public void Clear()
-		{
-			vertices = new Vector3[0];
-			triangles = new int[0];
-			uv = new Vector2[0];
-			colors = new Color[0];
-			normals = new Vector3[0];
-		}
-
-		public void RecalculateBounds()
-		{
-		}
-
-		public void RecalculateNormals()
-		{
-			normals = new Vector3[vertices.Length];
-		}
 	}
 
 	public class MeshFilter : Component
@@ -419,23 +304,6 @@ namespace UnityEngine
 
 		public Mesh sharedMesh { get; set; }
 
-		public Mesh mesh
-		{
-			get
-			{
-				if (meshValue == null)
-				{
-					meshValue = sharedMesh == null ? new Mesh() : (Mesh)sharedMesh.CloneAsset();
-					sharedMesh = meshValue;
-				}
-				return meshValue;
-			}
-			set
-			{
-				meshValue = value;
-				sharedMesh = value;
-			}
-		}
 	}
 
 	public class Skybox : Behaviour
@@ -446,67 +314,29 @@ namespace UnityEngine
 	public enum TextAnchor
 	{
 		UpperLeft = 0,
-		UpperCenter = 1,
-		UpperRight = 2,
 		MiddleLeft = 3,
 		MiddleCenter = 4,
-		MiddleRight = 5,
-		LowerLeft = 6,
-		LowerCenter = 7,
-		LowerRight = 8
-	}
-
-	public enum TextAlignment
-	{
-		Left = 0,
-		Center = 1,
-		Right = 2
+		MiddleRight = 5
 	}
 
 	public enum FontStyle
 	{
 		Normal = 0,
-		Bold = 1,
-		Italic = 2,
-		BoldAndItalic = 3
+		Bold = 1
 	}
 
 	public class Font : Object
 	{
-		public Material material { get; set; }
 	}
 
 	public class TextMesh : Component
 	{
 		public string text = "";
 		public Color color = Color.white;
-		public float characterSize = 1f;
-		public int fontSize;
-		public FontStyle fontStyle;
-		public TextAnchor anchor;
-		public TextAlignment alignment;
-		public Font font;
 	}
 
 	public class Light : Behaviour
 	{
-		public Color color = Color.white;
-		public float intensity = 1f;
-		public float range = 10f;
 	}
 
-	public static class RenderSettings
-	{
-		public static Material skybox { get; set; }
-		public static Color ambientLight { get; set; } = new Color(0.2f, 0.2f, 0.2f, 1f);
-		public static bool fog { get; set; }
-		public static Color fogColor { get; set; } = Color.grey;
-	}
-
-	public static class QualitySettings
-	{
-		public static int antiAliasing { get; set; }
-		public static int vSyncCount { get; set; } = 1;
-		public static int masterTextureLimit { get; set; }
-	}
 }

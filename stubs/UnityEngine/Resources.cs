@@ -37,11 +37,6 @@ namespace UnityEngine
 			}
 		}
 
-		public byte[] bytes
-		{
-			get { return data; }
-		}
-
 		public override string ToString()
 		{
 			return text;
@@ -310,8 +305,6 @@ namespace UnityEngine
 				List<FieldInfo> treeLinks = new List<FieldInfo>();
 				foreach (FieldInfo f in SerializedData.Fields(c.GetType()))
 				{
-					if (f.IsDefined(typeof(HideInInspector), true))
-						continue;
 					Type ft = f.FieldType;
 					Type element = ft.IsArray ? ft.GetElementType() : ft.IsGenericType ? ft.GetGenericArguments()[0] : ft;
 					if (element == f.DeclaringType)
@@ -471,14 +464,6 @@ namespace UnityEngine
 			return list.ToArray();
 		}
 
-		public static T[] FindObjectsOfTypeAll<T>() where T : Object
-		{
-			List<T> list = new List<T>();
-			foreach (Object o in FindObjectsOfTypeAll(typeof(T)))
-				list.Add((T)o);
-			return list.ToArray();
-		}
-
 		// Drops the loaded assets nothing holds any more; done at the end of the frame.
 		public static AsyncOperation UnloadUnusedAssets()
 		{
@@ -489,13 +474,5 @@ namespace UnityEngine
 			return op;
 		}
 
-		public static void UnloadAsset(Object assetToUnload)
-		{
-			foreach (KeyValuePair<string, Object> kv in new List<KeyValuePair<string, Object>>(loaded))
-			{
-				if (ReferenceEquals(kv.Value, assetToUnload))
-					loaded.Remove(kv.Key);
-			}
-		}
 	}
 }

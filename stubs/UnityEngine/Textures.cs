@@ -10,14 +10,7 @@ namespace UnityEngine
 	public enum FilterMode
 	{
 		Point = 0,
-		Bilinear = 1,
-		Trilinear = 2
-	}
-
-	public enum TextureWrapMode
-	{
-		Repeat = 0,
-		Clamp = 1
+		Bilinear = 1
 	}
 
 	public enum TextureFormat
@@ -41,7 +34,6 @@ namespace UnityEngine
 		public virtual int width { get { return w; } set { w = value; } }
 		public virtual int height { get { return h; } set { h = value; } }
 		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-		public TextureWrapMode wrapMode { get; set; }
 		public int anisoLevel { get; set; } = 1;
 		public float mipMapBias { get; set; }
 	}
@@ -75,38 +67,12 @@ namespace UnityEngine
 
 		public TextureFormat format { get; private set; } = TextureFormat.RGBA32;
 
-		public static Texture2D whiteTexture
-		{
-			get
-			{
-				Texture2D t = new Texture2D(4, 4);
-				t.SetPixels32(Array.ConvertAll(new Color32[16], _ => (Color32)Color.white));
-				return t;
-			}
-		}
-
-		public static Texture2D blackTexture
-		{
-			get
-			{
-				Texture2D t = new Texture2D(4, 4);
-				t.SetPixels32(Array.ConvertAll(new Color32[16], _ => (Color32)Color.black));
-				return t;
-			}
-		}
-
 		public bool Resize(int width, int height)
 		{
 			w = Math.Max(0, width);
 			h = Math.Max(0, height);
 			pixels = new Color32[w * h];
 			return true;
-		}
-
-		// rows run from the bottom of the image up
-		public Color32[] GetPixels32()
-		{
-			return (Color32[])pixels.Clone();
 		}
 
 		public void SetPixels32(Color32[] colors)
@@ -116,41 +82,8 @@ namespace UnityEngine
 			Array.Copy(colors, pixels, pixels.Length);
 		}
 
-		public Color[] GetPixels()
-		{
-			return Array.ConvertAll(pixels, c => (Color)c);
-		}
-
-		public void SetPixels(Color[] colors)
-		{
-			SetPixels32(Array.ConvertAll(colors, c => (Color32)c));
-		}
-
-		public Color GetPixel(int x, int y)
-		{
-			if (w == 0 || h == 0)
-				return Color.clear;
-			x = Mathf.Clamp(x, 0, w - 1);
-			y = Mathf.Clamp(y, 0, h - 1);
-			return pixels[y * w + x];
-		}
-
-		public void SetPixel(int x, int y, Color color)
-		{
-			if (x >= 0 && y >= 0 && x < w && y < h)
-				pixels[y * w + x] = color;
-		}
-
 		// uploads to the graphics card; there is none, the pixels are kept as they are
 		public void Apply()
-		{
-		}
-
-		public void Apply(bool updateMipmaps)
-		{
-		}
-
-		public void Apply(bool updateMipmaps, bool makeNoLongerReadable)
 		{
 		}
 
@@ -170,26 +103,6 @@ namespace UnityEngine
 		public byte[] EncodeToPNG()
 		{
 			return Png.Encode(w, h, pixels);
-		}
-	}
-
-	public class RenderTexture : Texture
-	{
-		public RenderTexture(int width, int height, int depth)
-		{
-			w = width;
-			h = height;
-		}
-
-		public static RenderTexture active { get; set; }
-
-		public bool Create()
-		{
-			return true;
-		}
-
-		public void Release()
-		{
 		}
 	}
 

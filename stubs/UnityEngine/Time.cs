@@ -13,7 +13,6 @@ namespace UnityEngine
 		public static float deltaTime { get { return Step * timeScale; } }
 		public static float smoothDeltaTime { get { return deltaTime; } }
 		public static float unscaledDeltaTime { get { return Step; } }
-		public static float fixedDeltaTime { get; set; } = Step;
 		public static float unscaledTime { get; private set; }
 		public static int frameCount { get; private set; }
 		public static float timeScale { get; set; } = 1f;

@@ -43,11 +43,6 @@ namespace UnityEngine
 			set { SetParent(value, true); }
 		}
 
-		public void SetParent(Transform newParent)
-		{
-			SetParent(newParent, true);
-		}
-
 		public void SetParent(Transform newParent, bool worldPositionStays)
 		{
 			if (ReferenceEquals(newParent, null) || newParent.destroyed)
@@ -127,35 +122,6 @@ namespace UnityEngine
 			return false;
 		}
 
-		public void DetachChildren()
-		{
-			foreach (Transform c in ChildList())
-				c.parent = null;
-		}
-
-		public int GetSiblingIndex()
-		{
-			return parentTransform == null ? 0 : parentTransform.children.IndexOf(this);
-		}
-
-		public void SetAsLastSibling()
-		{
-			if (parentTransform != null)
-			{
-				parentTransform.children.Remove(this);
-				parentTransform.children.Add(this);
-			}
-		}
-
-		public void SetAsFirstSibling()
-		{
-			if (parentTransform != null)
-			{
-				parentTransform.children.Remove(this);
-				parentTransform.children.Insert(0, this);
-			}
-		}
-
 		// A name, or a path of names split by '/', under this transform.
 		public Transform Find(string name)
 		{
@@ -231,26 +197,10 @@ namespace UnityEngine
 			set { rotation = Quaternion.Euler(value); }
 		}
 
-		public Vector3 localEulerAngles
-		{
-			get { return localRotation.eulerAngles; }
-			set { localRotation = Quaternion.Euler(value); }
-		}
-
 		public Vector3 forward
 		{
 			get { return rotation * Vector3.forward; }
 			set { rotation = Quaternion.LookRotation(value); }
-		}
-
-		public Vector3 up
-		{
-			get { return rotation * Vector3.up; }
-		}
-
-		public Vector3 right
-		{
-			get { return rotation * Vector3.right; }
 		}
 
 		public Vector3 TransformPoint(Vector3 p)
@@ -269,11 +219,6 @@ namespace UnityEngine
 		public Vector3 TransformDirection(Vector3 d)
 		{
 			return rotation * d;
-		}
-
-		public Vector3 InverseTransformDirection(Vector3 d)
-		{
-			return Quaternion.Inverse(rotation) * d;
 		}
 
 		public void Translate(Vector3 translation, Space relativeTo = Space.Self)
@@ -309,19 +254,9 @@ namespace UnityEngine
 			rotation = q * rotation;
 		}
 
-		public void LookAt(Transform target)
-		{
-			LookAt(target.position, Vector3.up);
-		}
-
 		public void LookAt(Vector3 worldPosition)
 		{
 			LookAt(worldPosition, Vector3.up);
-		}
-
-		public void LookAt(Transform target, Vector3 worldUp)
-		{
-			LookAt(target.position, worldUp);
 		}
 
 		public void LookAt(Vector3 worldPosition, Vector3 worldUp)

@@ -29,10 +29,7 @@ namespace UnityEngine
 		public static Color green { get { return new Color(0f, 1f, 0f, 1f); } }
 		public static Color blue { get { return new Color(0f, 0f, 1f, 1f); } }
 		public static Color yellow { get { return new Color(1f, 0.921568632f, 0.0156862754f, 1f); } }
-		public static Color cyan { get { return new Color(0f, 1f, 1f, 1f); } }
-		public static Color magenta { get { return new Color(1f, 0f, 1f, 1f); } }
 		public static Color grey { get { return new Color(0.5f, 0.5f, 0.5f, 1f); } }
-		public static Color gray { get { return grey; } }
 		public static Color clear { get { return new Color(0f, 0f, 0f, 0f); } }
 
 		public static Color Lerp(Color a, Color b, float t)
@@ -41,16 +38,8 @@ namespace UnityEngine
 			return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
 		}
 
-		public static Color operator +(Color a, Color b) { return new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a); }
-		public static Color operator -(Color a, Color b) { return new Color(a.r - b.r, a.g - b.g, a.b - b.b, a.a - b.a); }
-		public static Color operator *(Color a, Color b) { return new Color(a.r * b.r, a.g * b.g, a.b * b.b, a.a * b.a); }
-		public static Color operator *(Color a, float d) { return new Color(a.r * d, a.g * d, a.b * d, a.a * d); }
-		public static Color operator *(float d, Color a) { return new Color(a.r * d, a.g * d, a.b * d, a.a * d); }
-		public static Color operator /(Color a, float d) { return new Color(a.r / d, a.g / d, a.b / d, a.a / d); }
 		public static bool operator ==(Color a, Color b) { return a.r == b.r && a.g == b.g && a.b == b.b && a.a == b.a; }
 		public static bool operator !=(Color a, Color b) { return !(a == b); }
-		public static implicit operator Vector4(Color c) { return new Vector4(c.r, c.g, c.b, c.a); }
-		public static implicit operator Color(Vector4 v) { return new Color(v.x, v.y, v.z, v.w); }
 
 		public override bool Equals(object other) { return other is Color && this == (Color)other; }
 		public override int GetHashCode() { return r.GetHashCode() ^ (g.GetHashCode() << 2) ^ (b.GetHashCode() >> 2) ^ (a.GetHashCode() >> 1); }
@@ -104,27 +93,10 @@ namespace UnityEngine
 		public float yMin { get { return y; } set { float yMax = this.yMax; y = value; height = yMax - y; } }
 		public float xMax { get { return x + width; } set { width = value - x; } }
 		public float yMax { get { return y + height; } set { height = value - y; } }
-		public Vector2 position { get { return new Vector2(x, y); } set { x = value.x; y = value.y; } }
-		public Vector2 size { get { return new Vector2(width, height); } set { width = value.x; height = value.y; } }
-		public Vector2 center
-		{
-			get { return new Vector2(x + width / 2f, y + height / 2f); }
-			set { x = value.x - width / 2f; y = value.y - height / 2f; }
-		}
 
 		public bool Contains(Vector2 point)
 		{
 			return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-		}
-
-		public bool Contains(Vector3 point)
-		{
-			return Contains(new Vector2(point.x, point.y));
-		}
-
-		public bool Overlaps(Rect other)
-		{
-			return other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
 		}
 
 		public static bool operator ==(Rect a, Rect b) { return a.x == b.x && a.y == b.y && a.width == b.width && a.height == b.height; }
@@ -159,23 +131,6 @@ namespace UnityEngine
 			m_Extents = (hi - lo) * 0.5f;
 		}
 
-		public void Encapsulate(Bounds b)
-		{
-			Encapsulate(b.min);
-			Encapsulate(b.max);
-		}
-
-		public bool Contains(Vector3 p)
-		{
-			Vector3 lo = min, hi = max;
-			return p.x >= lo.x && p.x <= hi.x && p.y >= lo.y && p.y <= hi.y && p.z >= lo.z && p.z <= hi.z;
-		}
-
-		public bool Intersects(Bounds b)
-		{
-			return min.x <= b.max.x && max.x >= b.min.x && min.y <= b.max.y && max.y >= b.min.y && min.z <= b.max.z && max.z >= b.min.z;
-		}
-
 		public override string ToString() { return "Center: " + m_Center + ", Extents: " + m_Extents; }
 	}
 
@@ -193,10 +148,6 @@ namespace UnityEngine
 		public Vector3 origin { get { return m_Origin; } set { m_Origin = value; } }
 		public Vector3 direction { get { return m_Direction; } set { m_Direction = value.normalized; } }
 
-		public Vector3 GetPoint(float distance)
-		{
-			return m_Origin + m_Direction * distance;
-		}
 	}
 
 	public struct Plane
@@ -217,30 +168,12 @@ namespace UnityEngine
 		}
 
 		public Vector3 normal { get { return m_Normal; } set { m_Normal = value; } }
-		public float distance { get { return m_Distance; } set { m_Distance = value; } }
 
 		public float GetDistanceToPoint(Vector3 point)
 		{
 			return Vector3.Dot(m_Normal, point) + m_Distance;
 		}
 
-		public bool GetSide(Vector3 point)
-		{
-			return GetDistanceToPoint(point) > 0f;
-		}
-
-		public bool Raycast(Ray ray, out float enter)
-		{
-			float vdot = Vector3.Dot(ray.direction, m_Normal);
-			float ndot = -Vector3.Dot(ray.origin, m_Normal) - m_Distance;
-			if (Mathf.Approximately(vdot, 0f))
-			{
-				enter = 0f;
-				return false;
-			}
-			enter = ndot / vdot;
-			return enter > 0f;
-		}
 	}
 
 	// A 4x4 matrix, stored by column as the engine does (m<row><column>).
@@ -303,15 +236,6 @@ namespace UnityEngine
 			return r;
 		}
 
-		public Vector3 MultiplyPoint(Vector3 v)
-		{
-			float x = m00 * v.x + m01 * v.y + m02 * v.z + m03;
-			float y = m10 * v.x + m11 * v.y + m12 * v.z + m13;
-			float z = m20 * v.x + m21 * v.y + m22 * v.z + m23;
-			float w = m30 * v.x + m31 * v.y + m32 * v.z + m33;
-			return w == 0f ? new Vector3(x, y, z) : new Vector3(x / w, y / w, z / w);
-		}
-
 		public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
 		{
 			Matrix4x4 m = identity;
@@ -356,11 +280,6 @@ namespace UnityEngine
 
 		int m_Mask;
 
-		public int value { get { return m_Mask; } set { m_Mask = value; } }
-
-		public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
-		public static implicit operator LayerMask(int intVal) { LayerMask m = new LayerMask(); m.m_Mask = intVal; return m; }
-
 		// Layers beyond the built-in ones are numbered in the order the game first names them.
 		static readonly System.Collections.Generic.List<string> userLayers = new System.Collections.Generic.List<string>();
 
@@ -385,15 +304,5 @@ namespace UnityEngine
 			}
 		}
 
-		public static string LayerToName(int layer)
-		{
-			if (layer >= 0 && layer < layerNames.Length)
-				return layerNames[layer];
-			lock (userLayers)
-			{
-				int u = layer - 8;
-				return u >= 0 && u < userLayers.Count ? userLayers[u] : "";
-			}
-		}
 	}
 }
