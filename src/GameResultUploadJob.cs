@@ -83,9 +83,7 @@ public class GameResultUploadJob : BackendJob {
             foreach (var o in (System.Collections.ArrayList)h["events"]) {
                 var evt = o as System.Collections.Hashtable;
                 if (evt != null && evt.ContainsKey("zr")) {
-                    // A zr value that is not boxed as int throws here and ends the job outside the
-                    // try block.
-                    maxRound = Mathf.Max(maxRound, (int)evt["zr"]);
+                    maxRound = Mathf.Max(maxRound, System.Convert.ToInt32(evt["zr"]));
                 }
             }
             if (maxRound >= 0) {

@@ -82,7 +82,13 @@ namespace GolemArcana
                 saveJob.Start();
                 return true;
             }
-            return SaveRoutine.Save(PathTo(name), header, save);
+            if (!SaveRoutine.Save(PathTo(name), header, save))
+            {
+                // A save that failed part way would be listed but never load.
+                DeleteSave(name);
+                return false;
+            }
+            return true;
         }
 
         /// <summary>

@@ -60,7 +60,7 @@ namespace GolemArcana
         public StatisticInfo( SerializationInfo info, StreamingContext context)
         {
             this.statistic = info.GetValue( "statistic", typeof(object) );
-            this.t         = (Type)info.GetValue( "type", typeof(Type) );
+            this.t         = Type.GetType( info.GetString( "type" ) );
 
             var closedType = typeof( Statistic<> ).MakeGenericType( t );
 
@@ -122,7 +122,7 @@ namespace GolemArcana
         public void GetObjectData(SerializationInfo info, StreamingContext context) 
         {
             info.AddValue( "statistic", statistic );
-            info.AddValue( "type", t );
+            info.AddValue( "type", t.AssemblyQualifiedName );
         }
         #endregion
     }

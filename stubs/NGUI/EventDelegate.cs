@@ -38,7 +38,13 @@ public class EventDelegate {
 			Debug.LogError( "EventDelegate: " + target.GetType().Name + " has no method " + methodName + "()" );
 			return false;
 		}
-		method.Invoke( target, null );
+		try {
+			method.Invoke( target, null );
+		}
+		catch( TargetInvocationException e ) {
+			// the handler's own exception goes on as if it had been called directly
+			System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture( e.InnerException ).Throw();
+		}
 		return true;
 	}
 

@@ -56,9 +56,10 @@ namespace UnityEngine
 		public T GetComponent<T>() { return owner.GetComponent<T>(); }
 		public T GetComponentInChildren<T>() { return owner.GetComponentInChildren<T>(); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return owner.GetComponentsInChildren<T>(includeInactive); }
-		public T GetComponentInParent<T>() { return owner.GetComponentInParent<T>(); }
 
 		public void SendMessage(string methodName) { owner.SendMessage(methodName); }
+
+		public T GetComponentInParent<T>() { return owner.GetComponentInParent<T>(); }
 
 		// the 4.x-era shortcuts
 		public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }

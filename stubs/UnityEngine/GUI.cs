@@ -86,7 +86,6 @@ namespace UnityEngine
 	{
 		public string text = "";
 		public string tooltip = "";
-		public Texture image;
 
 		public static GUIContent none
 		{

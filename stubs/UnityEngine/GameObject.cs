@@ -310,16 +310,6 @@ namespace UnityEngine
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
 		}
 
-		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
-			foreach (Transform child in ownTransform.ChildList())
-			{
-				if (child.gameObject.activeInHierarchy)
-					child.gameObject.BroadcastMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
-			}
-		}
-
 		// ---- finding ----
 
 		public static GameObject Find(string name)

@@ -64,11 +64,7 @@ namespace UnityEngine
 
 	public struct Touch
 	{
-		public int fingerId;
 		public Vector2 position;
-		public Vector2 deltaPosition;
-		public float deltaTime;
-		public int tapCount;
 		public TouchPhase phase;
 	}
 
@@ -76,27 +72,15 @@ namespace UnityEngine
 	{
 		static readonly Touch[] noTouches = new Touch[0];
 
-		public static bool GetKey(KeyCode key) { return false; }
 		public static bool GetKeyDown(KeyCode key) { return false; }
 		public static bool GetKeyUp(KeyCode key) { return false; }
-		public static bool GetKey(string name) { return false; }
-		public static bool GetKeyDown(string name) { return false; }
-		public static bool GetKeyUp(string name) { return false; }
 		public static bool GetMouseButton(int button) { return false; }
 		public static bool GetMouseButtonDown(int button) { return false; }
 		public static bool GetMouseButtonUp(int button) { return false; }
-		public static bool GetButton(string buttonName) { return false; }
-		public static bool GetButtonDown(string buttonName) { return false; }
-		public static bool GetButtonUp(string buttonName) { return false; }
 		public static float GetAxis(string axisName) { return 0f; }
-		public static float GetAxisRaw(string axisName) { return 0f; }
 
-		public static bool anyKey { get { return false; } }
-		public static bool anyKeyDown { get { return false; } }
 		public static Vector3 mousePosition { get { return Vector3.zero; } }
 		public static int touchCount { get { return noTouches.Length; } }
-		public static Touch[] touches { get { return noTouches; } }
-		public static bool multiTouchEnabled { get; set; } = true;
 
 		public static Touch GetTouch(int index)
 		{
@@ -121,11 +105,5 @@ namespace UnityEngine
 		public static float dpi { get { return 132f; } }
 		public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
 		public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
-		public static bool autorotateToPortrait { get; set; }
-		public static bool autorotateToPortraitUpsideDown { get; set; }
-		public static bool autorotateToLandscapeLeft { get; set; } = true;
-		public static bool autorotateToLandscapeRight { get; set; } = true;
-		public static bool fullScreen { get; set; }
-		public static bool showCursor { get; set; } = true;
 	}
 }

@@ -71,11 +71,6 @@ namespace UnityEngine
 			return d > 180f ? d - 360f : d;
 		}
 
-		public static bool Approximately(float a, float b)
-		{
-			return Math.Abs(b - a) < Math.Max(1E-06f * Math.Max(Math.Abs(a), Math.Abs(b)), float.Epsilon * 8f);
-		}
-
 	}
 
 	public static class Random

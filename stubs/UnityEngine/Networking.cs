@@ -69,10 +69,7 @@ namespace UnityEngine
 		internal int index;
 
 		public string guid { get { return id ?? ""; } }
-		public string ipAddress { get { return "127.0.0.1"; } }
 		public int port { get { return portNumber; } }
-		public string externalIP { get { return ipAddress; } }
-		public int externalPort { get { return portNumber; } }
 
 		public static bool operator ==(NetworkPlayer a, NetworkPlayer b) { return a.guid == b.guid; }
 		public static bool operator !=(NetworkPlayer a, NetworkPlayer b) { return a.guid != b.guid; }
@@ -85,10 +82,6 @@ namespace UnityEngine
 	{
 		internal int id;
 
-		public static NetworkViewID unassigned { get { return new NetworkViewID(); } }
-		public bool isMine { get { return id != 0; } }
-		public NetworkPlayer owner { get { return Network.player; } }
-
 		public static bool operator ==(NetworkViewID a, NetworkViewID b) { return a.id == b.id; }
 		public static bool operator !=(NetworkViewID a, NetworkViewID b) { return a.id != b.id; }
 		public override bool Equals(object other) { return other is NetworkViewID && this == (NetworkViewID)other; }
@@ -98,13 +91,6 @@ namespace UnityEngine
 
 	public struct NetworkMessageInfo
 	{
-		internal double time;
-		internal NetworkPlayer from;
-		internal NetworkView view;
-
-		public double timestamp { get { return time; } }
-		public NetworkPlayer sender { get { return from; } }
-		public NetworkView networkView { get { return view; } }
 	}
 
 	public sealed class HostData
@@ -114,9 +100,7 @@ namespace UnityEngine
 		public string gameName = "";
 		public int connectedPlayers;
 		public int playerLimit;
-		public string[] ip = new string[0];
 		public int port;
-		public bool passwordProtected;
 		public string comment = "";
 		public string guid = "";
 	}
@@ -139,20 +123,12 @@ namespace UnityEngine
 		}
 
 		public static bool isServer { get { return peer == NetworkPeerType.Server; } }
-		public static bool isClient { get { return peer == NetworkPeerType.Client; } }
 		public static NetworkPeerType peerType { get { return peer; } }
 
 		// no peers are ever connected
 		public static NetworkPlayer[] connections { get { return new NetworkPlayer[0]; } }
 
 		public static int maxConnections { get; set; }
-		public static float sendRate { get; set; } = 15f;
-		public static bool isMessageQueueRunning { get; set; } = true;
-
-		public static double time
-		{
-			get { return Time.realtimeSinceStartup; }
-		}
 
 		// Makes this machine the server; OnServerInitialized follows on the next frame.
 		public static NetworkConnectionError InitializeServer(int connections, int listenPort, bool useNat)
@@ -164,11 +140,6 @@ namespace UnityEngine
 			serverPort = listenPort;
 			EngineLoop.Post(() => Messages.Broadcast("OnServerInitialized", null, false));
 			return NetworkConnectionError.NoError;
-		}
-
-		public static NetworkConnectionError InitializeServer(int connections, int listenPort)
-		{
-			return InitializeServer(connections, listenPort, false);
 		}
 
 		static NetworkConnectionError FailConnect()
@@ -186,10 +157,6 @@ namespace UnityEngine
 
 		// There is no other host to reach: the attempt fails through OnFailedToConnect.
 		public static NetworkConnectionError Connect(HostData hostData) { return FailConnect(); }
-		public static NetworkConnectionError Connect(string IP, int remotePort) { return FailConnect(); }
-		public static NetworkConnectionError Connect(string[] IPs, int remotePort) { return FailConnect(); }
-		public static NetworkConnectionError Connect(string GUID) { return FailConnect(); }
-		public static NetworkConnectionError Connect(HostData hostData, string password) { return FailConnect(); }
 
 		public static void Disconnect()
 		{
@@ -205,14 +172,8 @@ namespace UnityEngine
 			EngineLoop.Post(() => Messages.Broadcast("OnDisconnectedFromServer", NetworkDisconnection.Disconnected, true));
 		}
 
-		public static void CloseConnection(NetworkPlayer target, bool sendDisconnectionNotification)
-		{
-		}
-
 		// No RPC is buffered for other peers, so there is nothing to remove.
 		public static void RemoveRPCs(NetworkPlayer playerToRemove) { }
-		public static void RemoveRPCs(NetworkViewID viewID) { }
-		public static void RemoveRPCsInGroup(int group) { }
 
 		public static NetworkViewID AllocateViewID()
 		{
@@ -251,18 +212,6 @@ namespace UnityEngine
 		static int lastID;
 
 		public NetworkViewID viewID { get; set; } = new NetworkViewID { id = ++lastID };
-		public Component observed { get; set; }
-		public int group { get; set; }
-
-		public bool isMine
-		{
-			get { return true; }
-		}
-
-		public NetworkPlayer owner
-		{
-			get { return Network.player; }
-		}
 
 		static bool Reaches(RPCMode mode)
 		{
@@ -281,12 +230,6 @@ namespace UnityEngine
 		public void RPC(string name, RPCMode mode, params object[] args)
 		{
 			if (Reaches(mode))
-				Call(name, args);
-		}
-
-		public void RPC(string name, NetworkPlayer target, params object[] args)
-		{
-			if (target == Network.player)
 				Call(name, args);
 		}
 
@@ -310,7 +253,7 @@ namespace UnityEngine
 					{
 						callArgs = new object[ps.Length];
 						Array.Copy(args, callArgs, args.Length);
-						callArgs[args.Length] = new NetworkMessageInfo { time = Network.time, from = Network.player, view = this };
+						callArgs[args.Length] = new NetworkMessageInfo();
 					}
 					else if (ps.Length != args.Length)
 						continue;
@@ -327,18 +270,9 @@ namespace UnityEngine
 	// The master server that lists games: there is none to reach on this machine.
 	public static class MasterServer
 	{
-		public static string ipAddress { get; set; } = "127.0.0.1";
-		public static int port { get; set; } = 23466;
-		public static bool dedicatedServer { get; set; }
-
 		static void Unreachable()
 		{
 			EngineLoop.Post(() => Messages.Broadcast("OnFailedToConnectToMasterServer", NetworkConnectionError.ConnectionFailed, true));
-		}
-
-		public static void RegisterHost(string gameTypeName, string gameName)
-		{
-			Unreachable();
 		}
 
 		public static void RegisterHost(string gameTypeName, string gameName, string comment)

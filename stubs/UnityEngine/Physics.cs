@@ -13,19 +13,6 @@ namespace UnityEngine
 			get { return isEnabled; }
 			set { isEnabled = value; }
 		}
-
-		public bool isTrigger { get; set; }
-
-		public virtual Bounds bounds
-		{
-			get { return new Bounds(transform.position, Vector3.zero); }
-		}
-
-		public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
-		{
-			hitInfo = new RaycastHit();
-			return false;
-		}
 	}
 
 	public class BoxCollider : Collider
@@ -34,7 +21,7 @@ namespace UnityEngine
 		public Vector3 size = Vector3.one;
 
 		// the box in world space (scaled and moved with its transform)
-		public override Bounds bounds
+		public Bounds bounds
 		{
 			get
 			{
@@ -44,47 +31,20 @@ namespace UnityEngine
 		}
 	}
 
-	public class SphereCollider : Collider
-	{
-		public Vector3 center = Vector3.zero;
-		public float radius = 0.5f;
-	}
-
-	public class MeshCollider : Collider
-	{
-		public Mesh sharedMesh;
-	}
-
-	public class CapsuleCollider : Collider
-	{
-		public Vector3 center = Vector3.zero;
-		public float radius = 0.5f;
-		public float height = 2f;
-	}
-
 	public class Collider2D : Behaviour
-	{
-	}
-
-	public class BoxCollider2D : Collider2D
 	{
 	}
 
 	public class Rigidbody : Component
 	{
-		public bool isKinematic;
-		public bool useGravity = true;
-		public Vector3 velocity;
 	}
 
 	public class Rigidbody2D : Component
 	{
-		public bool isKinematic;
 	}
 
 	public class ConstantForce : Behaviour
 	{
-		public Vector3 force;
 	}
 
 	public class HingeJoint : Component
@@ -94,69 +54,17 @@ namespace UnityEngine
 	public struct RaycastHit
 	{
 		public Vector3 point;
-		public Vector3 normal;
-		public float distance;
 		public Collider collider;
 
-		public Transform transform
-		{
-			get { return collider == null ? null : collider.transform; }
-		}
 	}
 
 	public static class Physics
 	{
-		public const int DefaultRaycastLayers = -5;
-
 		// No physics scene: rays hit nothing.
-		public static bool Raycast(Ray ray, out RaycastHit hitInfo)
-		{
-			hitInfo = new RaycastHit();
-			return false;
-		}
-
-		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
-		{
-			hitInfo = new RaycastHit();
-			return false;
-		}
-
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
 		{
 			hitInfo = new RaycastHit();
 			return false;
-		}
-
-		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance)
-		{
-			hitInfo = new RaycastHit();
-			return false;
-		}
-
-		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask)
-		{
-			hitInfo = new RaycastHit();
-			return false;
-		}
-
-		public static bool Raycast(Ray ray, float maxDistance)
-		{
-			return false;
-		}
-
-		public static RaycastHit[] RaycastAll(Ray ray)
-		{
-			return new RaycastHit[0];
-		}
-
-		public static RaycastHit[] RaycastAll(Ray ray, float maxDistance)
-		{
-			return new RaycastHit[0];
-		}
-
-		public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask)
-		{
-			return new RaycastHit[0];
 		}
 
 		public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance, int layerMask)
@@ -167,12 +75,6 @@ namespace UnityEngine
 
 	public static class GeometryUtility
 	{
-		// The six planes (left, right, bottom, top, near, far) of a view-projection matrix, facing in.
-		public static Plane[] CalculateFrustumPlanes(Camera camera)
-		{
-			return CalculateFrustumPlanes(camera.projectionMatrix * camera.worldToCameraMatrix);
-		}
-
 		public static Plane[] CalculateFrustumPlanes(Matrix4x4 m)
 		{
 			Plane[] planes = new Plane[6];

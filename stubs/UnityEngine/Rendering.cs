@@ -73,23 +73,6 @@ namespace UnityEngine
 			}
 		}
 
-		public Matrix4x4 worldToCameraMatrix
-		{
-			get
-			{
-				// camera looks down its -z in view space
-				Matrix4x4 inv = Matrix4x4.TRS(Vector3.zero, Quaternion.Inverse(transform.rotation), Vector3.one);
-				Matrix4x4 move = Matrix4x4.identity;
-				Vector3 p = transform.position;
-				move.m03 = -p.x;
-				move.m13 = -p.y;
-				move.m23 = -p.z;
-				Matrix4x4 flip = Matrix4x4.identity;
-				flip.m22 = -1f;
-				return flip * inv * move;
-			}
-		}
-
 		// screen pixels (origin bottom left) and depth along the view to a world point
 		public Vector3 ScreenToWorldPoint(Vector3 position)
 		{
@@ -117,11 +100,6 @@ namespace UnityEngine
 				ndc = h == 0f ? Vector2.zero : new Vector2(local.x / (h * aspect), local.y / h);
 			}
 			return new Vector3(pixelRect.x + (ndc.x + 1f) / 2f * pixelWidth, pixelRect.y + (ndc.y + 1f) / 2f * pixelHeight, local.z);
-		}
-
-		public Vector3 ScreenToViewportPoint(Vector3 position)
-		{
-			return new Vector3((position.x - pixelRect.x) / pixelWidth, (position.y - pixelRect.y) / pixelHeight, position.z);
 		}
 
 		public Ray ScreenPointToRay(Vector3 position)
@@ -209,9 +187,7 @@ namespace UnityEngine
 		public void SetTexture(string propertyName, Texture texture) { properties[propertyName + "#tex"] = texture; }
 		public Texture GetTexture(string propertyName) { return Get<Texture>(propertyName + "#tex", null); }
 		public void SetTextureOffset(string propertyName, Vector2 offset) { properties[propertyName + "#offset"] = offset; }
-		public Vector2 GetTextureOffset(string propertyName) { return Get(propertyName + "#offset", Vector2.zero); }
 		public void SetTextureScale(string propertyName, Vector2 scale) { properties[propertyName + "#scale"] = scale; }
-		public Vector2 GetTextureScale(string propertyName) { return Get(propertyName + "#scale", Vector2.one); }
 	}
 
 	public class Renderer : Component
@@ -290,20 +266,10 @@ namespace UnityEngine
 
 	public class Mesh : Object
 	{
-		public Vector3[] vertices { get; set; } = new Vector3[0];
-		public int[] triangles { get; set; } = new int[0];
-		public Vector2[] uv { get; set; } = new Vector2[0];
-		public Color[] colors { get; set; } = new Color[0];
-		public Vector3[] normals { get; set; } = new Vector3[0];
-
 	}
 
 	public class MeshFilter : Component
 	{
-		Mesh meshValue;
-
-		public Mesh sharedMesh { get; set; }
-
 	}
 
 	public class Skybox : Behaviour
@@ -323,10 +289,6 @@ namespace UnityEngine
 	{
 		Normal = 0,
 		Bold = 1
-	}
-
-	public class Font : Object
-	{
 	}
 
 	public class TextMesh : Component

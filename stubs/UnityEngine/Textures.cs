@@ -13,19 +13,6 @@ namespace UnityEngine
 		Bilinear = 1
 	}
 
-	public enum TextureFormat
-	{
-		Alpha8 = 1,
-		ARGB4444 = 2,
-		RGB24 = 3,
-		RGBA32 = 4,
-		ARGB32 = 5,
-		RGB565 = 7,
-		DXT1 = 10,
-		DXT5 = 12,
-		BGRA32 = 14
-	}
-
 	public class Texture : Object
 	{
 		protected int w;
@@ -47,27 +34,19 @@ namespace UnityEngine
 			Resize(width, height);
 		}
 
-		public Texture2D(int width, int height, TextureFormat format, bool mipmap)
-		{
-			this.format = format;
-			Resize(width, height);
-		}
-
 		internal Texture2D() : this(2, 2)
 		{
 		}
 
 		internal override Object CloneAsset()
 		{
-			Texture2D copy = new Texture2D(w, h, format, false);
+			Texture2D copy = new Texture2D(w, h);
 			copy.pixels = (Color32[])pixels.Clone();
 			copy.name = name + "(Clone)";
 			return copy;
 		}
 
-		public TextureFormat format { get; private set; } = TextureFormat.RGBA32;
-
-		public bool Resize(int width, int height)
+		internal bool Resize(int width, int height)
 		{
 			w = Math.Max(0, width);
 			h = Math.Max(0, height);
@@ -100,7 +79,7 @@ namespace UnityEngine
 			return true;
 		}
 
-		public byte[] EncodeToPNG()
+		internal byte[] EncodeToPNG()
 		{
 			return Png.Encode(w, h, pixels);
 		}

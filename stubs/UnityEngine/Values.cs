@@ -62,13 +62,6 @@ namespace UnityEngine
 			this.a = a;
 		}
 
-		static byte ToByte(float f)
-		{
-			return (byte)Math.Round(Mathf.Clamp01(f) * 255f);
-		}
-
-		public static implicit operator Color32(Color c) { return new Color32(ToByte(c.r), ToByte(c.g), ToByte(c.b), ToByte(c.a)); }
-		public static implicit operator Color(Color32 c) { return new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f); }
 
 		public override string ToString() { return string.Format("RGBA({0}, {1}, {2}, {3})", r, g, b, a); }
 	}
@@ -93,11 +86,6 @@ namespace UnityEngine
 		public float yMin { get { return y; } set { float yMax = this.yMax; y = value; height = yMax - y; } }
 		public float xMax { get { return x + width; } set { width = value - x; } }
 		public float yMax { get { return y + height; } set { height = value - y; } }
-
-		public bool Contains(Vector2 point)
-		{
-			return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-		}
 
 		public static bool operator ==(Rect a, Rect b) { return a.x == b.x && a.y == b.y && a.width == b.width && a.height == b.height; }
 		public static bool operator !=(Rect a, Rect b) { return !(a == b); }
@@ -144,9 +132,6 @@ namespace UnityEngine
 			m_Origin = origin;
 			m_Direction = direction.normalized;
 		}
-
-		public Vector3 origin { get { return m_Origin; } set { m_Origin = value; } }
-		public Vector3 direction { get { return m_Direction; } set { m_Direction = value.normalized; } }
 
 	}
 

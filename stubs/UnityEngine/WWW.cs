@@ -10,7 +10,7 @@ using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-	public sealed class WWW : IDisposable
+	public sealed class WWW
 	{
 		static readonly HttpClient client = new HttpClient();
 
@@ -22,10 +22,6 @@ namespace UnityEngine
 		AssetBundle bundle;
 
 		public WWW(string url) : this(url, null, null)
-		{
-		}
-
-		public WWW(string url, byte[] postData) : this(url, postData, null)
 		{
 		}
 
@@ -93,22 +89,12 @@ namespace UnityEngine
 			}
 		}
 
-		public string url
-		{
-			get { return address; }
-		}
-
 		public bool isDone
 		{
 			get { return task.IsCompleted; }
 		}
 
 		public float progress
-		{
-			get { return task.IsCompleted ? 1f : 0f; }
-		}
-
-		public float uploadProgress
 		{
 			get { return task.IsCompleted ? 1f : 0f; }
 		}
@@ -161,16 +147,6 @@ namespace UnityEngine
 			}
 		}
 
-		public Texture2D texture
-		{
-			get
-			{
-				Texture2D t = new Texture2D(2, 2);
-				t.LoadImage(bytes);
-				return t;
-			}
-		}
-
 		// The downloaded listing read as an asset bundle (see AssetBundle).
 		public AssetBundle assetBundle
 		{
@@ -182,10 +158,6 @@ namespace UnityEngine
 			}
 		}
 
-		public void Dispose()
-		{
-		}
-
 		public static string EscapeURL(string s)
 		{
 			if (s == null)
@@ -194,10 +166,6 @@ namespace UnityEngine
 			return Uri.EscapeDataString(s).Replace("%20", "+");
 		}
 
-		public static string UnEscapeURL(string s)
-		{
-			return s == null ? null : Uri.UnescapeDataString(s.Replace('+', ' '));
-		}
 	}
 
 	// A bundle of assets. The stand-in's bundle file is plain text, one "assetName=ResourcesPath"
@@ -221,27 +189,12 @@ namespace UnityEngine
 			return b;
 		}
 
-		public bool Contains(string name)
-		{
-			return paths.ContainsKey(name);
-		}
-
 		public Object Load(string name, Type type)
 		{
 			string path;
 			if (unloaded || !paths.TryGetValue(name, out path))
 				return null;
 			return Resources.Load(path, type);
-		}
-
-		public Object Load(string name)
-		{
-			return Load(name, typeof(Object));
-		}
-
-		public T LoadAsset<T>(string name) where T : Object
-		{
-			return Load(name, typeof(T)) as T;
 		}
 
 		public void Unload(bool unloadAllLoadedObjects)
@@ -272,16 +225,12 @@ namespace UnityEngine
 		{
 		}
 
-		public WebCamTexture(int requestedWidth, int requestedHeight) : this("", requestedWidth, requestedHeight)
-		{
-		}
-
 		public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight, int requestedFPS) : this(deviceName, requestedWidth, requestedHeight)
 		{
 			this.requestedFPS = requestedFPS;
 		}
 
-		public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight)
+		WebCamTexture(string deviceName, int requestedWidth, int requestedHeight)
 		{
 			this.deviceName = deviceName;
 			this.requestedWidth = requestedWidth;
@@ -302,7 +251,6 @@ namespace UnityEngine
 		public int requestedHeight { get; set; }
 		public float requestedFPS { get; set; }
 		public bool isPlaying { get { return false; } }
-		public bool didUpdateThisFrame { get { return false; } }
 		public int videoRotationAngle { get { return 0; } }
 		public bool videoVerticallyMirrored { get { return false; } }
 
@@ -324,12 +272,5 @@ namespace UnityEngine
 			return (Color32[])pixels.Clone();
 		}
 
-		public Color32[] GetPixels32(Color32[] colors)
-		{
-			if (colors == null || colors.Length != pixels.Length)
-				return GetPixels32();
-			Array.Copy(pixels, colors, pixels.Length);
-			return colors;
-		}
 	}
 }
