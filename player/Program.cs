@@ -1,8 +1,7 @@
-// The start: plays the engine player's part and no more. It registers the entry of each scene the
-// game loads, building the objects that scene holds the way the engine stand-in builds a prefab,
-// creates the first scene's objects (the backgrounds and the boot object, Initializer), and runs
-// frames until Application.Quit or, with --frames N, for N frames. It then prints the labels of
-// the UI on screen (--labels-every N prints them every N frames as well).
+// The start: plays the engine player's part and no more. It registers the game's scenes and
+// prefabs (Scenes), loads the first scene, and runs frames until Application.Quit or, with
+// --frames N, for N frames. It then prints the labels of the UI on screen (--labels-every N
+// prints them every N frames as well).
 using System;
 using System.Diagnostics;
 using System.Text;
@@ -28,19 +27,8 @@ static class Program
 			}
 		}
 
-		EngineLoop.RegisterScene("MainMenu", () => UIScene("MainMenuRoot", typeof(MainMenuModuleV7)));
-		EngineLoop.RegisterScene("Game", () =>
-		{
-			// GameRoot finds the GameModel on the "Game" object when it wakes.
-			GameObject game = SceneObject("Game", null, typeof(NetworkView), typeof(GameModel));
-			game.SetActive(true);
-			UIScene("GameRoot", typeof(GameRoot));
-		});
-		EngineLoop.RegisterScene("MapBuilder", () => UIScene("MapBuilderRoot", typeof(MapBuilderModuleV7)));
-
-		// The first scene: the backgrounds shown behind every screen, and the boot object.
-		SceneObject("BackgroundManager", null, typeof(BackgroundManager)).SetActive(true);
-		SceneObject("Initializer", null, typeof(Initializer)).SetActive(true);
+		Scenes.Register();
+		Scenes.LoadFirstScene();
 
 		Stopwatch clock = Stopwatch.StartNew();
 		int frame = 0;
@@ -62,32 +50,6 @@ static class Program
 		if (labelsEvery <= 0 || frame % labelsEvery != 0)
 			PrintLabels(frame);
 		return 0;
-	}
-
-	// A scene's UI: the UI root with TempUIInitializer, holding the (inactive) root module, which
-	// TempUIInitializer hands to the UIManager and shows on its Start.
-	static void UIScene(string moduleObjectName, Type module)
-	{
-		GameObject ui = SceneObject("UI Root", null);
-		SceneObject(moduleObjectName, ui.transform, module);
-		ui.AddComponent<TempUIInitializer>();
-		ui.SetActive(true);
-	}
-
-	// An inactive object holding the components, their stored references filled as in a prefab.
-	static GameObject SceneObject(string name, Transform parent, params Type[] components)
-	{
-		GameObject go = new GameObject(name);
-		go.SetActive(false);
-		if (parent != null)
-			go.transform.SetParent(parent, false);
-		foreach (Type t in components)
-		{
-			if (go.GetComponent(t) == null)
-				go.AddComponent(t);
-		}
-		EngineLoop.FillReferences(go);
-		return go;
 	}
 
 	// The text of every label on screen, with the path of the object that shows it.

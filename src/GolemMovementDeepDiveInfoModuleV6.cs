@@ -78,7 +78,7 @@ public class GolemMovementDeepDiveInfoModuleV6 : UIModule
             if (!anchor.ObjectCreated)
                 anchor.CreateObject();
 
-            anchor.Widget.SetData(Localize.Strings.T("Base AP"), movement.cost.apCost.Base.ToString(), isTotal: false);
+            anchor.Widget.SetData(Localize.Strings.T("Base AP"), movement.cost.apCost.Base.ToString(), doAnimation: false);
             ++anchorIndex;
         }
 
@@ -89,7 +89,7 @@ public class GolemMovementDeepDiveInfoModuleV6 : UIModule
             if (!anchor.ObjectCreated)
                 anchor.CreateObject();
 
-            anchor.Widget.SetData(Localize.Strings.T("Activation Count"), movement.activationCount.Current.ToString(), isTotal: false);
+            anchor.Widget.SetData(Localize.Strings.T("Activation Count"), movement.activationCount.Current.ToString(), doAnimation: false);
             ++anchorIndex;
         }
 
@@ -102,7 +102,7 @@ public class GolemMovementDeepDiveInfoModuleV6 : UIModule
 
             // The multiplier shown is 2 raised to the activation count. For example, a count of 0
             // shows x1 and a count of 3 shows x8.
-            anchor.Widget.SetData(Localize.Strings.T("Activation Mod"), "x" + (1 << movement.activationCount.Current), isTotal: false);
+            anchor.Widget.SetData(Localize.Strings.T("Activation Mod"), "x" + (1 << movement.activationCount.Current), doAnimation: false);
             ++anchorIndex;
         }
 
@@ -114,7 +114,7 @@ public class GolemMovementDeepDiveInfoModuleV6 : UIModule
             if (!anchor.ObjectCreated)
                 anchor.CreateObject();
 
-            anchor.Widget.SetData(Localize.Strings.T("AP Bonus"), Utilities.PositiveNegativeNumber(movement.APCostBonus.Current), isTotal: false);
+            anchor.Widget.SetData(Localize.Strings.T("AP Bonus"), Utilities.PositiveNegativeNumber(movement.APCostBonus.Current), doAnimation: false);
             ++anchorIndex;
         }
 
@@ -128,7 +128,7 @@ public class GolemMovementDeepDiveInfoModuleV6 : UIModule
             if (!anchor.ObjectCreated)
                 anchor.CreateObject();
 
-            anchor.Widget.SetData(Localize.Strings.T("Breakaway Cost"), Utilities.PositiveNegativeNumber(breakawayCost), isTotal: false);
+            anchor.Widget.SetData(Localize.Strings.T("Breakaway Cost"), Utilities.PositiveNegativeNumber(breakawayCost), doAnimation: false);
             ++anchorIndex;
         }
 
@@ -140,7 +140,7 @@ public class GolemMovementDeepDiveInfoModuleV6 : UIModule
                 anchor.CreateObject();
 
             // Net AP is the value computed for a cost argument of 0. Only the net rows animate.
-            anchor.Widget.SetData(Localize.Strings.T("Net AP"), movement.CalculateCost(0).apCost.Current.ToString(), isTotal: true);
+            anchor.Widget.SetData(Localize.Strings.T("Net AP"), movement.CalculateCost(0).apCost.Current.ToString(), doAnimation: true);
             ++anchorIndex;
         }
 
@@ -166,7 +166,7 @@ public class GolemMovementDeepDiveInfoModuleV6 : UIModule
             // int.Parse throws if the text after the colon is not an integer.
             int intMod = int.Parse(sep[1].Trim());
 
-            anchor.Widget.SetData(Localize.Strings.T("Base Speed"), intMod.ToString(), isTotal: false);
+            anchor.Widget.SetData(Localize.Strings.T("Base Speed"), intMod.ToString(), doAnimation: false);
             ++anchorIndex;
         }
 
@@ -195,7 +195,7 @@ public class GolemMovementDeepDiveInfoModuleV6 : UIModule
                 }
                 string sign = DeepDiveHelpers.GetSignFromOperation(details[0]);
 
-                anchor.Widget.SetData(sep[0], sign + details[1], isTotal: false);
+                anchor.Widget.SetData(sep[0], sign + details[1], doAnimation: false);
                 ++anchorIndex;
             }
         }
@@ -211,7 +211,7 @@ public class GolemMovementDeepDiveInfoModuleV6 : UIModule
             string[] sep = breakdown[breakdown.Length - 1].Split(':');
             int intMod = int.Parse(sep[1].Trim());
 
-            anchor.Widget.SetData(Localize.Strings.T("Net Speed"), intMod.ToString(), isTotal: true);
+            anchor.Widget.SetData(Localize.Strings.T("Net Speed"), intMod.ToString(), doAnimation: true);
             ++anchorIndex;
         }
 
@@ -229,7 +229,7 @@ public class GolemMovementDeepDiveInfoModuleV6 : UIModule
 
             // The base value comes from the property itself and not from the history text, unlike
             // the speed column.
-            anchor.Widget.SetData(Localize.Strings.T("Base Nimble"), (movement.canMoveDiagonally.Base) ? Localize.Strings.T("Yes") : Localize.Strings.T("No"), isTotal: false);
+            anchor.Widget.SetData(Localize.Strings.T("Base Nimble"), (movement.canMoveDiagonally.Base) ? Localize.Strings.T("Yes") : Localize.Strings.T("No"), doAnimation: false);
             ++anchorIndex;
         }
 
@@ -250,7 +250,7 @@ public class GolemMovementDeepDiveInfoModuleV6 : UIModule
                 string[] sep = breakdown[i].Split(':');
                 string[] details = sep[1].Trim().Split(' ');
 
-                anchor.Widget.SetData(sep[0], (details[1] == "1") ? Localize.Strings.T("Yes") : Localize.Strings.T("No"), isTotal: false);
+                anchor.Widget.SetData(sep[0], (details[1] == "1") ? Localize.Strings.T("Yes") : Localize.Strings.T("No"), doAnimation: false);
                 ++anchorIndex;
             }
         }
@@ -262,7 +262,7 @@ public class GolemMovementDeepDiveInfoModuleV6 : UIModule
             if (!anchor.ObjectCreated)
                 anchor.CreateObject();
 
-            anchor.Widget.SetData(Localize.Strings.T("Final Nimble"), (movement.canMoveDiagonally.Current) ? Localize.Strings.T("Yes") : Localize.Strings.T("No"), isTotal: true);
+            anchor.Widget.SetData(Localize.Strings.T("Final Nimble"), (movement.canMoveDiagonally.Current) ? Localize.Strings.T("Yes") : Localize.Strings.T("No"), doAnimation: true);
             ++anchorIndex;
         }
     }

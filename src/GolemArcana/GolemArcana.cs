@@ -348,11 +348,7 @@ namespace GolemArcana
 		Faction_Upper_Hamazi,
 		Faction_Lower_Hamazi,
 		Faction_Samula_Tribe,
-		Faction_Clan_Sunu,
-		Faction_NULL = Faction_None,
-		Faction_Undeclared = Faction_None,
-		None = Faction_None,
-		Unassigned = Faction_None
+		Faction_Clan_Sunu
 	}
 
 	public enum RegionKeyword {

@@ -48,7 +48,7 @@ namespace fastJSON
     public static class JSON
     {
         /// <summary>
-        /// Parses one JSON value; throws a FormatException on text that is not JSON.
+        /// Parses one JSON value with System.Text.Json; throws a FormatException on text that is not JSON.
         /// </summary>
         public static object Parse(string json)
         {
@@ -56,190 +56,43 @@ namespace fastJSON
             {
                 throw new ArgumentNullException("json");
             }
-            int index = 0;
-            object value = ParseValue(json, ref index);
-            SkipWhitespace(json, ref index);
-            if (index < json.Length)
+            try
             {
-                throw Error(json, index, "unexpected text after the value");
+                using (System.Text.Json.JsonDocument document = System.Text.Json.JsonDocument.Parse(json))
+                {
+                    return ToValue(document.RootElement);
+                }
             }
-            return value;
+            catch (System.Text.Json.JsonException e)
+            {
+                throw new FormatException("JSON: " + e.Message, e);
+            }
         }
 
-        private static object ParseValue(string json, ref int index)
+        private static object ToValue(System.Text.Json.JsonElement element)
         {
-            SkipWhitespace(json, ref index);
-            if (index >= json.Length)
+            switch (element.ValueKind)
             {
-                throw Error(json, index, "a value was expected");
-            }
-            char c = json[index];
-            switch (c)
-            {
-                case '{': return ParseObject(json, ref index);
-                case '[': return ParseArray(json, ref index);
-                case '"': return ParseString(json, ref index);
-                case 't': ExpectWord(json, ref index, "true"); return true;
-                case 'f': ExpectWord(json, ref index, "false"); return false;
-                case 'n': ExpectWord(json, ref index, "null"); return null;
-            }
-            if (c == '-' || (c >= '0' && c <= '9'))
-            {
-                return ParseNumber(json, ref index);
-            }
-            throw Error(json, index, "unexpected character '" + c + "'");
-        }
-
-        private static System.Collections.Hashtable ParseObject(string json, ref int index)
-        {
-            System.Collections.Hashtable table = new System.Collections.Hashtable();
-            index++;
-            SkipWhitespace(json, ref index);
-            if (index < json.Length && json[index] == '}')
-            {
-                index++;
-                return table;
-            }
-            while (true)
-            {
-                SkipWhitespace(json, ref index);
-                if (index >= json.Length || json[index] != '"')
-                {
-                    throw Error(json, index, "a field name was expected");
-                }
-                string name = ParseString(json, ref index);
-                SkipWhitespace(json, ref index);
-                if (index >= json.Length || json[index] != ':')
-                {
-                    throw Error(json, index, "':' was expected");
-                }
-                index++;
-                table[name] = ParseValue(json, ref index);
-                SkipWhitespace(json, ref index);
-                if (index < json.Length && json[index] == ',')
-                {
-                    index++;
-                    continue;
-                }
-                if (index < json.Length && json[index] == '}')
-                {
-                    index++;
+                case System.Text.Json.JsonValueKind.Object:
+                    System.Collections.Hashtable table = new System.Collections.Hashtable();
+                    foreach (System.Text.Json.JsonProperty property in element.EnumerateObject())
+                    {
+                        table[property.Name] = ToValue(property.Value);
+                    }
                     return table;
-                }
-                throw Error(json, index, "',' or '}' was expected");
-            }
-        }
-
-        private static System.Collections.ArrayList ParseArray(string json, ref int index)
-        {
-            System.Collections.ArrayList list = new System.Collections.ArrayList();
-            index++;
-            SkipWhitespace(json, ref index);
-            if (index < json.Length && json[index] == ']')
-            {
-                index++;
-                return list;
-            }
-            while (true)
-            {
-                list.Add(ParseValue(json, ref index));
-                SkipWhitespace(json, ref index);
-                if (index < json.Length && json[index] == ',')
-                {
-                    index++;
-                    continue;
-                }
-                if (index < json.Length && json[index] == ']')
-                {
-                    index++;
+                case System.Text.Json.JsonValueKind.Array:
+                    System.Collections.ArrayList list = new System.Collections.ArrayList();
+                    foreach (System.Text.Json.JsonElement item in element.EnumerateArray())
+                    {
+                        list.Add(ToValue(item));
+                    }
                     return list;
-                }
-                throw Error(json, index, "',' or ']' was expected");
+                case System.Text.Json.JsonValueKind.String: return element.GetString();
+                case System.Text.Json.JsonValueKind.Number: return element.GetDouble();
+                case System.Text.Json.JsonValueKind.True: return true;
+                case System.Text.Json.JsonValueKind.False: return false;
+                default: return null;
             }
-        }
-
-        private static string ParseString(string json, ref int index)
-        {
-            System.Text.StringBuilder builder = new System.Text.StringBuilder();
-            index++;
-            while (index < json.Length)
-            {
-                char c = json[index++];
-                if (c == '"')
-                {
-                    return builder.ToString();
-                }
-                if (c != '\\')
-                {
-                    builder.Append(c);
-                    continue;
-                }
-                if (index >= json.Length)
-                {
-                    break;
-                }
-                char escaped = json[index++];
-                switch (escaped)
-                {
-                    case '"': builder.Append('"'); break;
-                    case '\\': builder.Append('\\'); break;
-                    case '/': builder.Append('/'); break;
-                    case 'b': builder.Append('\b'); break;
-                    case 'f': builder.Append('\f'); break;
-                    case 'n': builder.Append('\n'); break;
-                    case 'r': builder.Append('\r'); break;
-                    case 't': builder.Append('\t'); break;
-                    case 'u':
-                        int code;
-                        if (index + 4 > json.Length || !int.TryParse(json.Substring(index, 4), System.Globalization.NumberStyles.HexNumber, System.Globalization.CultureInfo.InvariantCulture, out code))
-                        {
-                            throw Error(json, index, "four hex digits were expected");
-                        }
-                        builder.Append((char)code);
-                        index += 4;
-                        break;
-                    default:
-                        throw Error(json, index - 1, "unknown escape '\\" + escaped + "'");
-                }
-            }
-            throw Error(json, index, "the string is not closed");
-        }
-
-        private static double ParseNumber(string json, ref int index)
-        {
-            int start = index;
-            while (index < json.Length && "+-0123456789.eE".IndexOf(json[index]) >= 0)
-            {
-                index++;
-            }
-            double number;
-            if (!double.TryParse(json.Substring(start, index - start), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out number))
-            {
-                throw Error(json, start, "malformed number");
-            }
-            return number;
-        }
-
-        private static void ExpectWord(string json, ref int index, string word)
-        {
-            if (string.CompareOrdinal(json, index, word, 0, word.Length) != 0)
-            {
-                throw Error(json, index, "'" + word + "' was expected");
-            }
-            index += word.Length;
-        }
-
-        private static void SkipWhitespace(string json, ref int index)
-        {
-            while (index < json.Length && char.IsWhiteSpace(json[index]))
-            {
-                index++;
-            }
-        }
-
-        private static FormatException Error(string json, int index, string what)
-        {
-            return new FormatException("JSON: " + what + " at position " + index);
         }
     }
 }

@@ -288,19 +288,12 @@ namespace Parse
 		}
 
 		/// <summary>
-		/// Adds a paid store product's talons to the user's wallet.
+		/// Would add a paid store product's talons to the user's wallet once the store's receipt is
+		/// verified; no store can verify a receipt here, so it always refuses.
 		/// </summary>
 		private static JsonNode CreditStorePurchase(JsonObject root, JsonObject user, string userId, string skuId)
 		{
-			JsonObject sku = skuId == null ? null : FindSku(root, skuId);
-			if (sku == null || Field(sku, "type") != "AppStorePurchase")
-			{
-				return "ERROR: unknown store product " + skuId;
-			}
-			JsonObject wallet = Wallet(root, userId);
-			wallet["vc0"] = Number(wallet, "vc0") + Number(sku, "vcAward");
-			wallet["updatedAt"] = LocalStore.Stamp(DateTime.UtcNow);
-			return new JsonObject { ["vc0"] = Number(wallet, "vc0").ToString(), ["ep"] = Number(wallet, "ep").ToString() };
+			return "ERROR: the store purchase of " + skuId + " can't be verified";
 		}
 
 		private static List<string> Names(string usernames)

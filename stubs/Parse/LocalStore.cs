@@ -22,21 +22,7 @@ namespace Parse
 
 		public static string Folder
 		{
-			get
-			{
-				string folder = Environment.GetEnvironmentVariable("GAME_DATA");
-				if (string.IsNullOrEmpty(folder))
-				{
-					string home = Environment.GetEnvironmentVariable("HOME");
-					if (string.IsNullOrEmpty(home))
-					{
-						home = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
-					}
-					folder = Path.Combine(home, ".golemarcana");
-				}
-				Directory.CreateDirectory(folder);
-				return folder;
-			}
+			get { return UnityEngine.Application.persistentDataPath; }
 		}
 
 		private static string StorePath

@@ -80,7 +80,7 @@ namespace UnityEngine
 					string home = Environment.GetEnvironmentVariable("HOME");
 					if (string.IsNullOrEmpty(home))
 						home = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
-					path = Path.Combine(home, ".golemarcana");
+					path = Path.Combine(home, ".game-data");
 				}
 				Directory.CreateDirectory(path);
 				return path;

@@ -142,8 +142,9 @@ namespace UnityEngine
 			if (!SerializedData.IsEngineType(componentType))
 				SerializedData.ApplyDefaults(c, 0);
 			AttachComponent(c);
+			// the new component and the objects made for its references wake once all are in
 			if (activeInHierarchy && !isAsset)
-				c.ActivateInScene();
+				HierarchyActivationChanged(true);
 			return c;
 		}
 
@@ -189,8 +190,9 @@ namespace UnityEngine
 			{
 				EngineLoop.CreatingAsset = was;
 			}
+			// the new component and the objects made for its references wake once all are in
 			if (activeInHierarchy && !isAsset)
-				c.ActivateInScene();
+				HierarchyActivationChanged(true);
 			return c;
 		}
 

@@ -50,6 +50,19 @@ namespace UnityEngine
 		static readonly Dictionary<string, Type> componentTypes = new Dictionary<string, Type>();
 		static readonly Dictionary<Type, Type> concreteTypes = new Dictionary<Type, Type>();
 		static readonly Dictionary<Type, bool> leafTypes = new Dictionary<Type, bool>();
+		static readonly Dictionary<string, Type[]> registeredPrefabs = new Dictionary<string, Type[]>();
+
+		// For the host (the player, tests): the prefab at this path holds these components, built
+		// as a prefab named after a component is. The game's scripts never call this.
+		public static void RegisterPrefab(string path, params Type[] components)
+		{
+			registeredPrefabs[path] = components;
+			foreach (string key in new List<string>(loaded.Keys))
+			{
+				if (key.EndsWith("|" + path, StringComparison.Ordinal))
+					loaded.Remove(key);
+			}
+		}
 
 		public static Object Load(string path)
 		{
@@ -90,10 +103,15 @@ namespace UnityEngine
 					return null;
 			}
 
-			Type component = ComponentNamed(last);
-			if (component != null && (type.IsAssignableFrom(typeof(GameObject)) || typeof(Component).IsAssignableFrom(type)))
+			Type[] components;
+			if (!registeredPrefabs.TryGetValue(path, out components))
 			{
-				GameObject prefab = BuildPrefab(last, component);
+				Type component = ComponentNamed(last);
+				components = component == null ? null : new Type[] { component };
+			}
+			if (components != null && (type.IsAssignableFrom(typeof(GameObject)) || typeof(Component).IsAssignableFrom(type)))
+			{
+				GameObject prefab = BuildPrefab(last, components);
 				if (type.IsAssignableFrom(typeof(GameObject)))
 					return prefab;
 				return prefab.GetComponent(type);
@@ -264,17 +282,20 @@ namespace UnityEngine
 			return leaf;
 		}
 
-		// A prefab (an asset, outside the scene) holding the component, its stored references
+		// A prefab (an asset, outside the scene) holding the components, their stored references
 		// filled with new blank child objects to a small depth.
-		internal static GameObject BuildPrefab(string name, Type component)
+		internal static GameObject BuildPrefab(string name, Type[] components)
 		{
 			bool was = EngineLoop.CreatingAsset;
 			EngineLoop.CreatingAsset = true;
 			try
 			{
 				GameObject go = new GameObject(name);
-				if (go.GetComponent(component) == null)
-					go.AddComponent(component);
+				foreach (Type component in components)
+				{
+					if (go.GetComponent(component) == null)
+						go.AddComponent(component);
+				}
 				FillReferences(go, 0);
 				return go;
 			}
@@ -439,18 +460,25 @@ namespace UnityEngine
 			Type concrete = type == typeof(GameObject) ? type : Concrete(type);
 			if (concrete == null || path.Contains(concrete))
 				return null;
+			// built inactive, so nothing wakes before the references are in; whoever started the
+			// filling wakes the finished tree
 			GameObject child = new GameObject(name);
+			child.SetActiveFlag(false);
 			child.transform.SetParent(parent.transform, false);
 			if (concrete == typeof(GameObject))
-			{
 				child.isPlaceholder = true;
-				return child;
+			else if (concrete != typeof(Transform))
+			{
+				if (child.GetComponent(concrete) == null)
+					child.AddComponent(concrete);
+				FillReferences(child, depth + 1, path);
 			}
+			child.SetActiveFlag(true);
+			if (concrete == typeof(GameObject))
+				return child;
 			if (concrete == typeof(Transform))
 				return child.transform;
-			Component c = child.GetComponent(concrete) ?? child.AddComponent(concrete);
-			FillReferences(child, depth + 1, path);
-			return c;
+			return child.GetComponent(concrete);
 		}
 
 		public static Object[] FindObjectsOfTypeAll(Type type)

@@ -82,8 +82,6 @@ namespace UnityEngine
 			this.height = height;
 		}
 
-		public float xMin { get { return x; } set { float xMax = this.xMax; x = value; width = xMax - x; } }
-		public float yMin { get { return y; } set { float yMax = this.yMax; y = value; height = yMax - y; } }
 		public float xMax { get { return x + width; } set { width = value - x; } }
 		public float yMax { get { return y + height; } set { height = value - y; } }
 
@@ -203,22 +201,6 @@ namespace UnityEngine
 					default: throw new IndexOutOfRangeException();
 				}
 			}
-		}
-
-		public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
-		{
-			Matrix4x4 r = new Matrix4x4();
-			for (int i = 0; i < 4; i++)
-			{
-				for (int j = 0; j < 4; j++)
-				{
-					float s = 0f;
-					for (int k = 0; k < 4; k++)
-						s += a[i, k] * b[k, j];
-					r[i, j] = s;
-				}
-			}
-			return r;
 		}
 
 		public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)

@@ -6,7 +6,7 @@ using Xunit;
 namespace Game.Tests
 {
 	// Talon packs are store products: the game's IAP asks the billing plug-in, which answers
-	// unpaid unless a test says otherwise, and credits the talons only for a paid answer.
+	// unpaid unless a test says otherwise, and has the backend credit a paid answer.
 	public class PurchaseTests : IClassFixture<PurchaseTests.Shop>
 	{
 		public class Shop
@@ -72,16 +72,19 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void PaidStorePurchaseCreditsTheTalons()
+		public void PaidStorePurchaseIsCreditedOnlyByTheBackend()
 		{
 			Account account = Player();
 			int before = account.VCWalletBalance;
 			string message;
 			Unibill.Biller.SetPaidForTest("TALONS_PAID");
 
-			Assert.True(Buy(account, "TALONS_PAID", out message), message);
+			// the store says paid; the backend, which can't verify the receipt, refuses the credit
+			Assert.False(Buy(account, "TALONS_PAID", out message));
 
-			Assert.Equal(before + 100, account.VCWalletBalance);
+			Assert.Contains("can't be verified", message);
+			Assert.DoesNotContain("ERROR:", message);
+			Assert.Equal(before, account.VCWalletBalance);
 		}
 	}
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Reflection;
 using System.Text;
 using CielaSpike.Unity.Barcode;
 using UnityEngine;
@@ -13,11 +14,12 @@ namespace Game.Tests
 	public class QRJoinTests
 	{
 		// The engine's camera never plays here, so the code's picture is read as the camera
-		// decoder reads a frame: grey, rows counted from the bottom.
+		// decoder reads a frame: grey, rows counted from the bottom. The engine stand-in gives
+		// src no way to read a texture back, so its pixels are taken from its field.
 		private static string Scan(Texture2D texture)
 		{
 			int w = texture.width, h = texture.height;
-			Color32[] pixels = texture.GetPixels32();
+			Color32[] pixels = (Color32[])typeof(Texture2D).GetField("pixels", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(texture);
 			byte[] grey = new byte[w * h];
 			for (int y = 0; y < h; y++)
 			{
