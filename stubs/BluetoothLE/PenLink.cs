@@ -3,18 +3,11 @@
 // answered as failed, and no pen ever sends a code or a button. The events are what a pen in
 // range would raise.
 using System;
-using System.Collections.Generic;
 
 namespace BluetoothLE
 {
 	public class PenLink
 	{
-		/// <summary>
-		/// The pens in range, by name; none here.
-		/// </summary>
-		private readonly Dictionary<string, string> pinsByPen = new Dictionary<string, string>();
-
-		public bool IsOpen { get; private set; }
 		public bool Scanning { get; private set; }
 
 		public event Action<string> PenDiscovered;
@@ -33,28 +26,15 @@ namespace BluetoothLE
 		/// </summary>
 		public bool Open()
 		{
-			IsOpen = true;
-			return IsOpen;
+			return true;
 		}
 
 		/// <summary>
-		/// Starts listening for pens; each pen in range is reported once through PenDiscovered.
+		/// Starts listening for pens; no pen is in range, so none is discovered.
 		/// </summary>
 		public void StartScan()
 		{
-			if (!IsOpen)
-			{
-				return;
-			}
-
 			Scanning = true;
-			foreach (string pen in pinsByPen.Keys)
-			{
-				if (PenDiscovered != null)
-				{
-					PenDiscovered(pen);
-				}
-			}
 		}
 
 		public void StopScan()
@@ -63,71 +43,37 @@ namespace BluetoothLE
 		}
 
 		/// <summary>
-		/// Connects to a pen in range, reporting PenConnected with its PIN, or ConnectFailed.
+		/// No pen is in range, so every connection is answered through ConnectFailed.
 		/// </summary>
 		public void Connect(string pen)
 		{
-			string pin;
-			if (IsOpen && pen != null && pinsByPen.TryGetValue(pen, out pin))
-			{
-				if (PenConnected != null)
-				{
-					PenConnected(pen, pin);
-				}
-			}
-			else if (ConnectFailed != null)
+			if (ConnectFailed != null)
 			{
 				ConnectFailed(pen);
 			}
 		}
 
 		/// <summary>
-		/// Drops a connection that has not come up yet; a connected pen is disconnected.
+		/// Drops a connection that has not come up yet; none ever does, so there is nothing to drop.
 		/// </summary>
 		public void CancelConnect(string pen)
 		{
-			if (pen != null && pinsByPen.ContainsKey(pen) && PenDisconnected != null)
-			{
-				PenDisconnected(pen);
-			}
 		}
 
 		/// <summary>
-		/// Renames a pen in range; false when there is no such pen.
+		/// Renames a pen in range; false, as there is no such pen.
 		/// </summary>
 		public bool Rename(string pen, string newName)
 		{
-			string pin;
-			if (pen == null || newName == null || !pinsByPen.TryGetValue(pen, out pin))
-			{
-				return false;
-			}
-
-			pinsByPen.Remove(pen);
-			pinsByPen[newName] = pin;
-			if (PenRenamed != null)
-			{
-				PenRenamed(pen, newName);
-			}
-			return true;
+			return false;
 		}
 
 		/// <summary>
-		/// Sets a pen's PIN; false when there is no such pen.
+		/// Sets a pen's PIN; false, as there is no such pen.
 		/// </summary>
 		public bool SetPin(string pen, string pin)
 		{
-			if (pen == null || pin == null || !pinsByPen.ContainsKey(pen))
-			{
-				return false;
-			}
-
-			pinsByPen[pen] = pin;
-			if (PinChanged != null)
-			{
-				PinChanged(pen, pin);
-			}
-			return true;
+			return false;
 		}
 	}
 }
