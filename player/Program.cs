@@ -41,7 +41,7 @@ static class Program
 			if (frames < 0)
 			{
 				// an open-ended run keeps to the engine's frame rate
-				double due = frame * Time.unscaledDeltaTime;
+				double due = frame * Time.deltaTime;
 				double ahead = due - clock.Elapsed.TotalSeconds;
 				if (ahead > 0)
 					Thread.Sleep(TimeSpan.FromSeconds(ahead));

@@ -5,11 +5,13 @@ using GolemArcana;
 /// One row of the army builder's lists (armies, golems, knights, relics, ancient ones, regiments):
 /// a name, a number (point value), the data it stands for, and its markers: selected, new,
 /// recruit, owned, modified, updated and the unpurchased-items warning. Header and separator rows
-/// carry no data.
+/// carry no data. The row's own object is its button and the widget that the list fades.
 /// </summary>
+[RequireComponent(typeof(UIButton))]
+[RequireComponent(typeof(UIWidget))]
 public class ArmyBuilderListItemWidgetV7 : MonoBehaviour
 {
-    [SerializeField] UIButton   button;
+    UIButton button { get { return GetComponent<UIButton>(); } }
     [SerializeField] UILabel    nameLabel;
     [SerializeField] UILabel    numberLabel;
     [SerializeField] UILabel    subLabel;

@@ -114,8 +114,6 @@ namespace UnityEngine
 	{
 		public string name = "";
 		public GUIStyleState normal = new GUIStyleState();
-		public GUIStyleState hover = new GUIStyleState();
-		public GUIStyleState active = new GUIStyleState();
 		public RectOffset margin = new RectOffset(4, 4, 2, 2);
 		public RectOffset padding = new RectOffset(2, 2, 2, 2);
 		public RectOffset border = new RectOffset();
@@ -138,8 +136,6 @@ namespace UnityEngine
 		{
 			name = other.name;
 			normal = other.normal;
-			hover = other.hover;
-			active = other.active;
 			margin = new RectOffset(other.margin.left, other.margin.right, other.margin.top, other.margin.bottom);
 			padding = new RectOffset(other.padding.left, other.padding.right, other.padding.top, other.padding.bottom);
 			border = other.border;

@@ -10,19 +10,15 @@ namespace UnityEngine
 		static float levelLoadTime;
 
 		public static float time { get; private set; }
-		public static float deltaTime { get { return Step * timeScale; } }
+		public static float deltaTime { get { return Step; } }
 		public static float smoothDeltaTime { get { return deltaTime; } }
-		public static float unscaledDeltaTime { get { return Step; } }
-		public static float unscaledTime { get; private set; }
 		public static int frameCount { get; private set; }
-		public static float timeScale { get; set; } = 1f;
 		public static float timeSinceLevelLoad { get { return time - levelLoadTime; } }
 		public static float realtimeSinceStartup { get { return (float)clock.Elapsed.TotalSeconds; } }
 
 		internal static void Advance()
 		{
 			time += deltaTime;
-			unscaledTime += Step;
 			frameCount++;
 		}
 

@@ -82,9 +82,6 @@ namespace UnityEngine
 			this.height = height;
 		}
 
-		public float xMax { get { return x + width; } set { width = value - x; } }
-		public float yMax { get { return y + height; } set { height = value - y; } }
-
 		public static bool operator ==(Rect a, Rect b) { return a.x == b.x && a.y == b.y && a.width == b.width && a.height == b.height; }
 		public static bool operator !=(Rect a, Rect b) { return !(a == b); }
 		public override bool Equals(object other) { return other is Rect && this == (Rect)other; }

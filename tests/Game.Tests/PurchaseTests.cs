@@ -24,11 +24,13 @@ namespace Game.Tests
 						"\"availableFrom\":\"2000-01-01\",\"availableTo\":\"-\",\"cashValue\":0.99,\"cashType\":\"USD\",\"vcAward\":100}";
 					sku.SaveAsync().Wait();
 				}
-				iap = IAP.Instance;
-				if (iap == null)
+				// the shop reads the catalogue when it starts: a shop started earlier makes way
+				if (IAP.Instance != null)
 				{
-					iap = new GameObject("IAP").AddComponent<IAP>();
+					Object.Destroy(IAP.Instance);
+					EngineLoop.RunFrame();
 				}
+				iap = new GameObject("IAP").AddComponent<IAP>();
 				Assert.True(TestSetup.RunFramesUntil(() => iap.Ready));
 			}
 		}

@@ -17,6 +17,28 @@ namespace Game.Tests
 			string folder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(folder);
 			Environment.SetEnvironmentVariable("GAME_DATA", folder);
+			AppDomain.CurrentDomain.ProcessExit += (sender, e) =>
+			{
+				try
+				{
+					Directory.Delete(folder, true);
+				}
+				catch (IOException)
+				{
+				}
+			};
+		}
+
+		private static bool scenesRegistered;
+
+		// The player's part: the game's scenes and prefabs, registered once for the process.
+		internal static void RegisterScenes()
+		{
+			if (!scenesRegistered)
+			{
+				Scenes.Register();
+				scenesRegistered = true;
+			}
 		}
 
 		// Runs engine frames until the condition holds (false when it doesn't within the time).

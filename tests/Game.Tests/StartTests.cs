@@ -1,0 +1,36 @@
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	// The start: the player boots the game, which loads the "MainMenu" scene and shows the
+	// main menu with what the game's own code writes on its labels.
+	public class StartTests
+	{
+		private static UILabel Label(string name)
+		{
+			foreach (UILabel label in Object.FindObjectsOfType<UILabel>())
+			{
+				if (label.name == name && label.enabled)
+				{
+					return label;
+				}
+			}
+			return null;
+		}
+
+		[Fact]
+		public void StartShowsTheMainMenu()
+		{
+			TestSetup.RegisterScenes();
+			Scenes.LoadFirstScene();
+
+			UILabel account = null;
+			Assert.True(TestSetup.RunFramesUntil(() => (account = Label("accountNameValueLabel")) != null && !string.IsNullOrEmpty(account.text), 10));
+
+			Assert.Equal("MainMenuRoot", account.transform.parent.name);
+			Account primary = AccountManager.PrimaryAccount;
+			Assert.Equal(primary == null ? "PLEASE SIGN IN" : "SIGNED IN: " + primary.Username, account.text);
+		}
+	}
+}
