@@ -808,9 +808,9 @@ public class GolemAbilityModuleV6 : UIModule
 
     private void OnConfirm(bool useManualDieRoll)
     {
-        // Once the targeting info module has reached the die roll, the target is resolving, so a
-        // repeated punch-through is ignored and one target is never confirmed twice.
-        if (targetingInfoModule != null && targetingInfoModule.GetResultsStage >= GolemAbilityTargetingInfoModuleV6.ResultsStage.DIEROLL)
+        // Once the targeting info module has reached the target-info results stage, a repeated
+        // punch-through is ignored, so one target is never confirmed twice.
+        if (targetingInfoModule != null && targetingInfoModule.GetResultsStage >= GolemAbilityTargetingInfoModuleV6.ResultsStage.RESULTS)
         {
             return;
         }

@@ -902,8 +902,8 @@ public class GolemKnightModuleV7 : UIModule
 	/// <param name="useManualDieRoll">If set to <c>true</c> use manual die roll.</param>
 	private void OnConfirm(bool useManualDieRoll)
 	{
-		// Once the targeting info module has reached the die roll, the ability is already
-		// resolving, so a second confirm is ignored rather than spending the cost twice.
+		// Once the targeting info module has reached the first contested tick, the ability is
+		// already resolving, so a second confirm is ignored rather than spending the cost twice.
 		if(this.targetingInfoModule != null && this.targetingInfoModule.GetResultsStage >= GolemAbilityTargetingInfoModuleV6.ResultsStage.DIEROLL)
 		{
 			return;	
