@@ -305,6 +305,7 @@ public partial class GameModel : MonoBehaviour
         AllDeploymentZones = save.AllDeploymentZones ?? new List<Region>();
         AllCaptureLocations = save.AllCaptureLocations ?? new List<Region>();
         AllObjectiveMarkers = save.AllObjectiveMarkers ?? new List<Region>();
+        activeMap.Load(save.activeMap);
         activeScenario = save.GetLoadableScenario();
         activeScenario.activeModel = this;
         if (activeScenario.activeTriggers == null)

@@ -225,6 +225,8 @@ public class GameRoot : UIModule
         {
             throw new MissingFieldException("GameRoot cannot find GameModel");
         }
+        // a new game is ready once every army is built (a loaded one calls Init itself)
+        gameModel.OnGameModelReady += Init;
 
         isFullscreen = false;
         manager = UIManager.Instance;

@@ -66,7 +66,9 @@ namespace ActionEngine {
 			hasFloatie = info.GetBoolean("hasConditionalDescription");
 			if (hasFloatie) { conditionalDescription = (ConditionalDescription)info.GetValue("conditionalDescription", typeof(ConditionalDescription)); }
 			
-			sourceType = (Type)info.GetValue("sourceType", typeof(Type));
+			// the type goes by name: the runtime does not save a Type itself
+			string sourceTypeName = info.GetString("sourceType");
+			sourceType = sourceTypeName == null ? null : Type.GetType(sourceTypeName);
 			bool hasInstance = info.GetBoolean("hasInstance");
 			if (hasInstance)
 			{
@@ -186,7 +188,7 @@ namespace ActionEngine {
 				info.AddValue("conditionalDescription", conditionalDescription, typeof(ConditionalDescription));
 			}
 			
-			info.AddValue("sourceType", sourceType, typeof(Type));
+			info.AddValue("sourceType", sourceType == null ? null : sourceType.AssemblyQualifiedName);
 			bool hasInstance = !(instance == null);
 			info.AddValue("hasInstance", hasInstance);
 			if (hasInstance)

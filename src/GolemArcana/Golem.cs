@@ -195,6 +195,8 @@ namespace GolemArcana
 		public double[] damageThresholds;
 		private Dictionary<Ability, VFXSet> selectedSEVFX = new Dictionary<Ability, VFXSet>();
 		private List<VFXSet> selectedTimedVFX = new List<VFXSet>();
+		// scene objects are not saved; a loaded golem starts with none (see OnDeserialized)
+		[NonSerialized]
 		private List<GameObject> activeSEVFX = new List<GameObject>();
 		public Statistic<float> manaDeathMod = new Statistic<float>(1f);
 		public DamageThreshold lastDamageThreshold = DamageThreshold.DamageThreshold_None;
@@ -2960,6 +2962,12 @@ namespace GolemArcana
 		private void TrackedVFXDestroyed(GameObject destroyed)
 		{
 			activeSEVFX.Remove(destroyed);
+		}
+		
+		[System.Runtime.Serialization.OnDeserialized]
+		private void OnDeserialized(System.Runtime.Serialization.StreamingContext context)
+		{
+			activeSEVFX = new List<GameObject>();
 		}
 		
 		[System.Serializable]

@@ -476,6 +476,7 @@ namespace GolemArcana
         /// Per-evaluation data for one level of the stack, plus the targeting info it borrowed or
         /// created.
         /// </summary>
+        [Serializable]
         private class EvaluationState
         {
             public ICombatParticipant currentTarget;

@@ -11,7 +11,7 @@ namespace GolemArcana
 {
 
     [Serializable]
-    public class StatTracker : ISerializable, IStatModSource
+    public class StatTracker : ISerializable, IDeserializationCallback, IStatModSource
     {
         [NonSerialized]
         private static ILog log = ZENVORIA.Logging.Logger.GetLogger("Statistics.Tracker");
@@ -56,11 +56,10 @@ namespace GolemArcana
 
             statistics = new Dictionary<string, StatisticInfo>();
 
-            for( int i = 0; i < statKeys.Count; i++ )
-            {
-                // Add throws on a duplicate key, so a saved key list with repeats fails to load.
-                statistics.Add( statKeys[i], statVals[i] );
-            }
+            // The saved statistics are read in whole only once the save has been read through,
+            // so the dictionary is filled then (OnDeserialization).
+            pendingKeys = statKeys;
+            pendingValues = statVals;
 
             // restore mod list
             this.permanentMods           = (List<Modification>)info.GetValue( "permanentMods",    typeof(List<Modification>) );
@@ -91,6 +90,20 @@ namespace GolemArcana
 
 
         #region Serialization
+
+        [NonSerialized]
+        private List<string> pendingKeys;
+        [NonSerialized]
+        private List<StatisticInfo> pendingValues;
+
+        public void OnDeserialization(object sender)
+        {
+            for( int i = 0; i < pendingKeys.Count; i++ )
+            {
+                // Add throws on a duplicate key, so a saved key list with repeats fails to load.
+                statistics.Add( pendingKeys[i], pendingValues[i] );
+            }
+        }
 
         public void GetObjectData(SerializationInfo info, StreamingContext context) 
         {

@@ -3,12 +3,17 @@ using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 
+[System.Serializable]
 public class EventDelegate {
 	public delegate void Callback();
 
-	private Callback callback;
-	private MonoBehaviour target;
-	private string methodName;
+	[System.NonSerialized] private Callback callback;
+	[SerializeField] private MonoBehaviour target;
+	[SerializeField] private string methodName;
+
+	// A delegate set up on a prefab is stored with it (target and method name) and is cloned with it.
+	public EventDelegate() {
+	}
 
 	public EventDelegate( Callback call ) {
 		callback = call;

@@ -22,8 +22,11 @@ namespace Game.Tests
 		[Fact]
 		public void StartShowsTheMainMenu()
 		{
-			TestSetup.RegisterScenes();
-			Scenes.LoadFirstScene();
+			if (!TestSetup.Boot())
+			{
+				// booted by an earlier test, which may have left the menu
+				Loader.LoadScene("MainMenu");
+			}
 
 			UILabel account = null;
 			Assert.True(TestSetup.RunFramesUntil(() => (account = Label("accountNameValueLabel")) != null && !string.IsNullOrEmpty(account.text), 10));

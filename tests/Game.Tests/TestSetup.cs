@@ -29,16 +29,21 @@ namespace Game.Tests
 			};
 		}
 
-		private static bool scenesRegistered;
+		private static bool booted;
 
-		// The player's part: the game's scenes and prefabs, registered once for the process.
-		internal static void RegisterScenes()
+		// The player's part, once for the process: the game's scenes and prefabs, and the first
+		// scene, whose boot object puts up the managers and loads the main menu. False when the
+		// game was already booted.
+		internal static bool Boot()
 		{
-			if (!scenesRegistered)
+			if (booted)
 			{
-				Scenes.Register();
-				scenesRegistered = true;
+				return false;
 			}
+			booted = true;
+			Scenes.Register();
+			Scenes.LoadFirstScene();
+			return true;
 		}
 
 		// Runs engine frames until the condition holds (false when it doesn't within the time).
