@@ -15,19 +15,35 @@ public static class Scenes
 	/// </summary>
 	public static void Register()
 	{
-		EngineLoop.RegisterScene("MainMenu", () => UIScene("MainMenuRoot", typeof(MainMenuModuleV7)));
+		EngineLoop.RegisterScene("MainMenu", () => UIScene("MainMenuRoot", typeof(MainMenuModuleV7), null));
 		EngineLoop.RegisterScene("Game", () =>
 		{
 			// GameRoot finds the GameModel on the "Game" object when it wakes.
 			SceneObject("Game", null, typeof(NetworkView), typeof(GameModel)).SetActive(true);
-			UIScene("GameRoot", typeof(GameRoot));
+			UIScene("GameRoot", typeof(GameRoot), root =>
+			{
+				// The debug branch holds the debug module (the game model and scenario triggers
+				// use its trigger log; its RPCs go through its own network view).
+				UIModule debugBranch = root.GetComponent<GameRoot>().GetDebugScreenBranch();
+				SceneObject("DebugModule", debugBranch.transform, typeof(DebugModule), typeof(NetworkView)).SetActive(true);
+				EngineLoop.FillReferences(debugBranch.gameObject);
+			});
 		});
-		EngineLoop.RegisterScene("MapBuilder", () => UIScene("MapBuilderRoot", typeof(MapBuilderModuleV7)));
+		EngineLoop.RegisterScene("MapBuilder", () => UIScene("MapBuilderRoot", typeof(MapBuilderModuleV7), null));
 
 		// the map's prefabs, as the game model instantiates them and takes their components
 		Resources.RegisterPrefab("Prefabs/Tiles/RegionPrefab", typeof(RegionRepresentation));
 		Resources.RegisterPrefab("Prefabs/Tiles/TileBase", typeof(Tile));
 		Resources.RegisterPrefab("Prefabs/ConstructPrefabs/Construct", typeof(GolemRepresentation));
+
+		// the game screen's player tabs: one per player army, up to four
+		Resources.RegisterArrayLength(typeof(GameSuperviewModuleV7), "playerTabBannerWidgetAnchors", 4);
+
+		// UI prefabs holding more than the module their path names: the module's Awake takes the
+		// network view (for its RPCs) or the panel (for its depth)
+		Resources.RegisterPrefab("UIPrefabs/ArmyDeploymentModuleV6", typeof(ArmyDeploymentModuleV6), typeof(NetworkView));
+		foreach (Type popup in new Type[] { typeof(NoStylusPopup), typeof(BannerClipSelectPopupV7), typeof(InsufficientFundsPopup), typeof(PurchaseConfirmPopup), typeof(PurchaseScenarioConfirmPopup) })
+			Resources.RegisterPrefab("UIPrefabs/" + popup.Name, popup, typeof(UIPanel));
 	}
 
 	/// <summary>
@@ -41,11 +57,14 @@ public static class Scenes
 	}
 
 	// A scene's UI: the UI root with TempUIInitializer, holding the (inactive) root module, which
-	// TempUIInitializer hands to the UIManager and shows on its Start.
-	private static void UIScene(string moduleObjectName, Type module)
+	// TempUIInitializer hands to the UIManager and shows on its Start. content places what else
+	// the scene holds under the root module before anything wakes.
+	private static void UIScene(string moduleObjectName, Type module, Action<GameObject> content)
 	{
 		GameObject ui = SceneObject("UI Root", null);
-		SceneObject(moduleObjectName, ui.transform, module);
+		GameObject root = SceneObject(moduleObjectName, ui.transform, module);
+		if (content != null)
+			content(root);
 		ui.AddComponent<TempUIInitializer>();
 		ui.SetActive(true);
 	}

@@ -239,6 +239,7 @@ public class GameRoot : UIModule
 
     private void Start()
     {
+        InitCamera();
         StartCoroutine(UpdateCameraWander());
     }    
 

@@ -49,6 +49,7 @@ namespace UnityEngine
 			copy.SetActiveFlag(source.activeSelf);
 			copy.keepOnLoad = false;
 			copy.isPlaceholder = source.isPlaceholder;
+			copy.isStandIn = source.isStandIn;
 			map[source] = copy;
 			map[source.transform] = copy.transform;
 			copy.transform.localPosition = source.transform.localPosition;

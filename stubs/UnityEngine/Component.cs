@@ -74,7 +74,7 @@ namespace UnityEngine
 		public NetworkView networkView { get { return GetComponent<NetworkView>(); } }
 		public GUIElement guiElement { get { return GetComponent<GUIElement>(); } }
 		public GUITexture guiTexture { get { return GetComponent<GUITexture>(); } }
-		public Collider collider { get { return GetComponent<Collider>(); } }
+		public Collider collider { get { return owner.collider; } }
 		public Collider2D collider2D { get { return GetComponent<Collider2D>(); } }
 		public HingeJoint hingeJoint { get { return GetComponent<HingeJoint>(); } }
 		public ParticleEmitter particleEmitter { get { return GetComponent<ParticleEmitter>(); } }

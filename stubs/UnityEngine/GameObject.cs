@@ -15,6 +15,9 @@ namespace UnityEngine
 		internal bool keepOnLoad;
 		// a blank stand-in for a prefab or art the game does not ship (see TakeOnAskedComponent)
 		internal bool isPlaceholder;
+		// built by the stand-in for content the game does not ship: a placeholder, a prefab built
+		// from a component's name, or an object made for one of their stored references
+		internal bool isStandIn;
 		bool selfActive = true;
 		Transform ownTransform;
 
@@ -170,11 +173,12 @@ namespace UnityEngine
 		}
 
 		// A blank placeholder stands for a prefab whose content is not shipped: asked for a
-		// component class that nothing derives from, it takes that component on (its references
-		// filled as a prefab's are), since the asking code names what the prefab holds.
+		// component class that nothing derives from, or a derived script class by its own name
+		// (Resources.CanTakeOn), it takes that component on (its references filled as a prefab's
+		// are), since the asking code names what the prefab holds.
 		Component TakeOnAskedComponent(Type type)
 		{
-			if (destroyed || !Resources.IsLeafComponent(type))
+			if (destroyed || !Resources.CanTakeOn(type))
 				return null;
 			Component c = (Component)Activator.CreateInstance(type, true);
 			if (!SerializedData.IsEngineType(type))
@@ -285,7 +289,14 @@ namespace UnityEngine
 
 		// the 4.x-era shortcuts
 		public Renderer renderer { get { return GetComponent<Renderer>(); } }
-		public Collider collider { get { return GetComponent<Collider>(); } }
+		public Collider collider { get { return GetComponent<Collider>() ?? TakeOnCollider(); } }
+
+		// The code reads the collider of a control whose prefab content is not shipped (a button,
+		// input or list whose clicks it turns on and off); such UI controls carry a box collider.
+		Collider TakeOnCollider()
+		{
+			return isStandIn && !destroyed ? AddComponent<BoxCollider>() : null;
+		}
 
 		// ---- messages ----
 

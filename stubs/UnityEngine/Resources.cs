@@ -51,6 +51,7 @@ namespace UnityEngine
 		static readonly Dictionary<Type, Type> concreteTypes = new Dictionary<Type, Type>();
 		static readonly Dictionary<Type, bool> leafTypes = new Dictionary<Type, bool>();
 		static readonly Dictionary<string, Type[]> registeredPrefabs = new Dictionary<string, Type[]>();
+		static readonly Dictionary<FieldInfo, int> registeredLengths = new Dictionary<FieldInfo, int>();
 
 		// For the host (the player, tests): the prefab at this path holds these components, built
 		// as a prefab named after a component is. The game's scripts never call this.
@@ -62,6 +63,13 @@ namespace UnityEngine
 				if (key.EndsWith("|" + path, StringComparison.Ordinal))
 					loaded.Remove(key);
 			}
+		}
+
+		// For the host: a prefab's stored array of references in this field of the component holds
+		// this many entries (as the shipped prefab does) instead of one. Set before the prefab loads.
+		public static void RegisterArrayLength(Type component, string field, int length)
+		{
+			registeredLengths[component.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)] = length;
 		}
 
 		public static Object Load(string path)
@@ -146,12 +154,17 @@ namespace UnityEngine
 				{
 					GameObject blank = new GameObject(name);
 					blank.isPlaceholder = true;
+					blank.isStandIn = true;
 					return blank;
 				}
 				if (typeof(Component).IsAssignableFrom(type))
 				{
 					Type concrete = Concrete(type);
-					return concrete == null ? null : new GameObject(name).AddComponent(concrete);
+					if (concrete == null)
+						return null;
+					GameObject holder = new GameObject(name);
+					holder.isStandIn = true;
+					return holder.AddComponent(concrete);
 				}
 				if (type.IsAbstract)
 					type = Concrete(type);
@@ -243,6 +256,20 @@ namespace UnityEngine
 			return found;
 		}
 
+		// A component class a blank placeholder takes on when asked for it: a leaf class, or a
+		// script class derived from another script of its own library, asked for by its own name.
+		// A root script class that others derive from (a common base) is asked for to reach
+		// whichever of them the prefab holds, so it is not taken on.
+		internal static bool CanTakeOn(Type type)
+		{
+			if (IsLeafComponent(type))
+				return true;
+			Type parent = type.BaseType;
+			return typeof(MonoBehaviour).IsAssignableFrom(type) && !type.IsAbstract && !type.IsGenericTypeDefinition
+				&& parent != null && parent.Assembly == type.Assembly && !SerializedData.IsEngineType(type)
+				&& type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null;
+		}
+
 		// A component class that can be added and that no loaded class derives from.
 		internal static bool IsLeafComponent(Type type)
 		{
@@ -291,6 +318,7 @@ namespace UnityEngine
 			try
 			{
 				GameObject go = new GameObject(name);
+				go.isStandIn = true;
 				foreach (Type component in components)
 				{
 					if (go.GetComponent(component) == null)
@@ -307,10 +335,12 @@ namespace UnityEngine
 
 		// Fills the stored GameObject, Transform and component references of each script of the
 		// object with new blank child objects (for a scene, the player builds objects the same
-		// way), and gives a stored data array one blank entry. Filling goes down until a class
-		// would repeat on its own path, to a bounded depth. A reference to a singleton stays empty;
-		// so does a link to a script's own class (a tree's parent), while a list of such links (a
-		// tree's children) holds the objects of that class filled for the script's other fields.
+		// way; an array of them gets one, or the length the host registered for it), and gives a
+		// stored data array one blank entry. Filling goes down until a class would repeat on its
+		// own path, to a bounded depth. A reference to a singleton stays empty; so does a link to
+		// a script's own class (a tree's parent), while a list of such links (a tree's children)
+		// holds the objects of that class filled for the script's other fields or placed right
+		// under its object.
 		internal static void FillReferences(GameObject go, int depth)
 		{
 			FillReferences(go, depth, new List<Type>());
@@ -349,12 +379,17 @@ namespace UnityEngine
 						Array current = f.GetValue(c) as Array;
 						if (current == null || current.Length == 0)
 						{
+							int length;
+							if (!registeredLengths.TryGetValue(f, out length))
+								length = 1;
 							Object made = MakeReference(go, f.Name, element, depth, path);
 							if (made != null)
 							{
-								Array one = Array.CreateInstance(element, 1);
-								one.SetValue(made, 0);
-								f.SetValue(c, one);
+								Array many = Array.CreateInstance(element, length);
+								many.SetValue(made, 0);
+								for (int i = 1; i < length; i++)
+									many.SetValue(MakeReference(go, f.Name, element, depth, path), i);
+								f.SetValue(c, many);
 							}
 						}
 					}
@@ -400,7 +435,8 @@ namespace UnityEngine
 			}
 		}
 
-		// The children list of a tree node: the objects of its own class that its other fields hold.
+		// The children list of a tree node: the objects of its own class that its other fields hold,
+		// and those placed right under it (a scene's branch and the nodes it holds).
 		static void FillTreeLink(Component c, FieldInfo link)
 		{
 			Type element = link.FieldType.IsArray ? link.FieldType.GetElementType() : link.FieldType.GetGenericArguments()[0];
@@ -419,6 +455,14 @@ namespace UnityEngine
 				{
 					Component child = item as Component;
 					if (child != null && element.IsInstanceOfType(child) && child.transform.IsChildOf(c.transform) && child != c && !found.Contains(child))
+						found.Add(child);
+				}
+			}
+			foreach (Transform t in c.transform.ChildList())
+			{
+				foreach (Component child in t.gameObject.GetComponents(element))
+				{
+					if (!found.Contains(child))
 						found.Add(child);
 				}
 			}
@@ -464,6 +508,7 @@ namespace UnityEngine
 			// filling wakes the finished tree
 			GameObject child = new GameObject(name);
 			child.SetActiveFlag(false);
+			child.isStandIn = true;
 			child.transform.SetParent(parent.transform, false);
 			if (concrete == typeof(GameObject))
 				child.isPlaceholder = true;
