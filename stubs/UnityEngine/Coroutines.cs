@@ -38,7 +38,6 @@ namespace UnityEngine
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal readonly MonoBehaviour owner;
-		internal readonly IEnumerator root;
 		internal readonly string methodName;
 		readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
 		internal bool done;
@@ -49,7 +48,6 @@ namespace UnityEngine
 		internal Coroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
 		{
 			this.owner = owner;
-			root = routine;
 			this.methodName = methodName;
 			stack.Push(routine);
 		}

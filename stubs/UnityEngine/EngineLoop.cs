@@ -35,11 +35,6 @@ namespace UnityEngine
 			scenes[name] = entry;
 		}
 
-		internal static bool HasScene(string name)
-		{
-			return scenes.ContainsKey(name);
-		}
-
 		internal static void Register(Component c)
 		{
 			live.Add(c);
@@ -58,7 +53,6 @@ namespace UnityEngine
 
 		internal static void ScheduleDestroy(Object o, float at)
 		{
-			o.destroyPending = true;
 			pendingDestroys.Add(new KeyValuePair<Object, float>(o, at));
 		}
 

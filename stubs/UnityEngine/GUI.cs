@@ -58,10 +58,6 @@ namespace UnityEngine
 		public int top;
 		public int bottom;
 
-		public RectOffset()
-		{
-		}
-
 		public RectOffset(int left, int right, int top, int bottom)
 		{
 			this.left = left;
@@ -85,7 +81,6 @@ namespace UnityEngine
 	public class GUIContent
 	{
 		public string text = "";
-		public string tooltip = "";
 
 		public static GUIContent none
 		{
@@ -104,7 +99,6 @@ namespace UnityEngine
 		public GUIContent(string text, string tooltip)
 		{
 			this.text = text;
-			this.tooltip = tooltip;
 		}
 
 	}
@@ -116,17 +110,13 @@ namespace UnityEngine
 		public GUIStyleState normal = new GUIStyleState();
 		public RectOffset margin = new RectOffset(4, 4, 2, 2);
 		public RectOffset padding = new RectOffset(2, 2, 2, 2);
-		public RectOffset border = new RectOffset();
 		public TextAnchor alignment = TextAnchor.UpperLeft;
 		public TextClipping clipping = TextClipping.Overflow;
 		public FontStyle fontStyle = FontStyle.Normal;
 		public int fontSize;
 		public bool wordWrap;
-		public bool richText;
 		public bool stretchWidth = true;
-		public bool stretchHeight;
 		public float fixedWidth;
-		public float fixedHeight;
 
 		public GUIStyle()
 		{
@@ -138,17 +128,13 @@ namespace UnityEngine
 			normal = other.normal;
 			margin = new RectOffset(other.margin.left, other.margin.right, other.margin.top, other.margin.bottom);
 			padding = new RectOffset(other.padding.left, other.padding.right, other.padding.top, other.padding.bottom);
-			border = other.border;
 			alignment = other.alignment;
 			clipping = other.clipping;
 			fontStyle = other.fontStyle;
 			fontSize = other.fontSize;
 			wordWrap = other.wordWrap;
-			richText = other.richText;
 			stretchWidth = other.stretchWidth;
-			stretchHeight = other.stretchHeight;
 			fixedWidth = other.fixedWidth;
-			fixedHeight = other.fixedHeight;
 		}
 
 		// the height of one line of text in this style
@@ -175,7 +161,7 @@ namespace UnityEngine
 			}
 			float charWidth = (fontSize > 0 ? fontSize : 13) * 0.6f;
 			float w = fixedWidth > 0f ? fixedWidth : longest * charWidth + padding.horizontal;
-			float h = fixedHeight > 0f ? fixedHeight : lines * lineHeight + padding.vertical;
+			float h = lines * lineHeight + padding.vertical;
 			return new Vector2(w, h);
 		}
 
@@ -186,46 +172,24 @@ namespace UnityEngine
 		public GUIStyle box = new GUIStyle { name = "box" };
 		public GUIStyle label = new GUIStyle { name = "label" };
 		public GUIStyle button = new GUIStyle { name = "button" };
-		public GUIStyle textField = new GUIStyle { name = "textfield" };
-		public GUIStyle toggle = new GUIStyle { name = "toggle" };
 		public GUIStyle window = new GUIStyle { name = "window", padding = new RectOffset(8, 8, 18, 8) };
-		public GUIStyle verticalScrollbar = new GUIStyle { name = "verticalscrollbar" };
-		public GUIStyle horizontalScrollbar = new GUIStyle { name = "horizontalscrollbar" };
-		public GUIStyle[] customStyles = new GUIStyle[0];
 
 		public GUIStyle GetStyle(string styleName)
 		{
-			GUIStyle s = FindStyle(styleName);
-			if (s == null)
-				Debug.LogWarning("Unable to find style '" + styleName + "' in skin '" + name + "'");
-			return s ?? new GUIStyle();
-		}
-
-		public GUIStyle FindStyle(string styleName)
-		{
-			foreach (GUIStyle s in new GUIStyle[] { box, label, button, textField, toggle, window, verticalScrollbar, horizontalScrollbar })
+			foreach (GUIStyle s in new GUIStyle[] { box, label, button, window })
 			{
 				if (string.Equals(s.name, styleName, StringComparison.OrdinalIgnoreCase))
 					return s;
 			}
-			foreach (GUIStyle s in customStyles)
-			{
-				if (s != null && string.Equals(s.name, styleName, StringComparison.OrdinalIgnoreCase))
-					return s;
-			}
-			return null;
+			Debug.LogWarning("Unable to find style '" + styleName + "' in skin '" + name + "'");
+			return new GUIStyle();
 		}
 	}
 
 	public sealed class GUILayoutOption
 	{
-		internal readonly string kind;
-		internal readonly float value;
-
-		internal GUILayoutOption(string kind, float value)
+		internal GUILayoutOption()
 		{
-			this.kind = kind;
-			this.value = value;
 		}
 	}
 
@@ -275,20 +239,14 @@ namespace UnityEngine
 			cursorIndex = selectIndex = (content.text ?? "").Length;
 		}
 
-		public string SelectedText
-		{
-			get
-			{
-				string t = content.text ?? "";
-				int from = Math.Min(cursorIndex, selectIndex), to = Math.Min(Math.Max(cursorIndex, selectIndex), t.Length);
-				return from >= to ? "" : t.Substring(from, to - from);
-			}
-		}
-
+		// the selected text goes to the clipboard
 		public void Copy()
 		{
-			if (cursorIndex != selectIndex)
-				GUIUtility.systemCopyBuffer = SelectedText;
+			if (cursorIndex == selectIndex)
+				return;
+			string t = content.text ?? "";
+			int from = Math.Min(cursorIndex, selectIndex), to = Math.Min(Math.Max(cursorIndex, selectIndex), t.Length);
+			GUIUtility.systemCopyBuffer = from >= to ? "" : t.Substring(from, to - from);
 		}
 	}
 
@@ -366,10 +324,10 @@ namespace UnityEngine
 
 	public static class GUILayout
 	{
-		public static GUILayoutOption Width(float width) { return new GUILayoutOption("Width", width); }
-		public static GUILayoutOption Height(float height) { return new GUILayoutOption("Height", height); }
-		public static GUILayoutOption MinWidth(float minWidth) { return new GUILayoutOption("MinWidth", minWidth); }
-		public static GUILayoutOption MinHeight(float minHeight) { return new GUILayoutOption("MinHeight", minHeight); }
+		public static GUILayoutOption Width(float width) { return new GUILayoutOption(); }
+		public static GUILayoutOption Height(float height) { return new GUILayoutOption(); }
+		public static GUILayoutOption MinWidth(float minWidth) { return new GUILayoutOption(); }
+		public static GUILayoutOption MinHeight(float minHeight) { return new GUILayoutOption(); }
 
 		public static void BeginArea(Rect screenRect) { }
 		public static void EndArea() { }

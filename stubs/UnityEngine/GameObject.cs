@@ -21,10 +21,6 @@ namespace UnityEngine
 		bool selfActive = true;
 		Transform ownTransform;
 
-		public GameObject() : this("New Game Object")
-		{
-		}
-
 		public GameObject(string name) : this(name, EngineLoop.CreatingAsset)
 		{
 		}

@@ -35,11 +35,6 @@ namespace UnityEngine
 			return found;
 		}
 
-		internal static bool Has(MonoBehaviour mb, string name)
-		{
-			return Find(mb.GetType(), name).Length > 0;
-		}
-
 		// Calls the named method with no argument (or the one given); an IEnumerator result
 		// runs as a coroutine. Returns whether the script has such a method.
 		internal static bool Send(MonoBehaviour mb, string name, object arg, bool hasArg)

@@ -128,15 +128,12 @@ namespace UnityEngine
 		// no peers are ever connected
 		public static NetworkPlayer[] connections { get { return new NetworkPlayer[0]; } }
 
-		public static int maxConnections { get; set; }
-
 		// Makes this machine the server; OnServerInitialized follows on the next frame.
 		public static NetworkConnectionError InitializeServer(int connections, int listenPort, bool useNat)
 		{
 			if (peer != NetworkPeerType.Disconnected)
 				return NetworkConnectionError.AlreadyConnectedToAnotherServer;
 			peer = NetworkPeerType.Server;
-			maxConnections = connections;
 			serverPort = listenPort;
 			EngineLoop.Post(() => Messages.Broadcast("OnServerInitialized", null, false));
 			return NetworkConnectionError.NoError;
@@ -159,11 +156,6 @@ namespace UnityEngine
 		public static NetworkConnectionError Connect(HostData hostData) { return FailConnect(); }
 
 		public static void Disconnect()
-		{
-			Disconnect(200);
-		}
-
-		public static void Disconnect(int timeout)
 		{
 			if (peer == NetworkPeerType.Disconnected)
 				return;

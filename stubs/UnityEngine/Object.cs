@@ -19,7 +19,6 @@ namespace UnityEngine
 
 		string objectName;
 		internal bool destroyed;
-		internal bool destroyPending;
 		int instanceID = nextInstanceID++;
 		static readonly List<WeakReference<Object>> all = new List<WeakReference<Object>>();
 

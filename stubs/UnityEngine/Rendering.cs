@@ -14,8 +14,6 @@ namespace UnityEngine
 		public float fieldOfView = 60f;
 		public float nearClipPlane = 0.3f;
 		public float farClipPlane = 1000f;
-		public bool orthographic;
-		public float orthographicSize = 5f;
 		public int cullingMask = -1;
 		public Rect rect = new Rect(0f, 0f, 1f, 1f);
 
@@ -65,48 +63,29 @@ namespace UnityEngine
 
 		public Matrix4x4 projectionMatrix
 		{
-			get
-			{
-				if (orthographic)
-					return Matrix4x4.Ortho(-orthographicSize * aspect, orthographicSize * aspect, -orthographicSize, orthographicSize, nearClipPlane, farClipPlane);
-				return Matrix4x4.Perspective(fieldOfView, aspect, nearClipPlane, farClipPlane);
-			}
+			get { return Matrix4x4.Perspective(fieldOfView, aspect, nearClipPlane, farClipPlane); }
 		}
 
 		// screen pixels (origin bottom left) and depth along the view to a world point
 		public Vector3 ScreenToWorldPoint(Vector3 position)
 		{
 			Vector2 ndc = new Vector2((position.x - pixelRect.x) / pixelWidth * 2f - 1f, (position.y - pixelRect.y) / pixelHeight * 2f - 1f);
-			Vector3 local;
-			if (orthographic)
-				local = new Vector3(ndc.x * orthographicSize * aspect, ndc.y * orthographicSize, position.z);
-			else
-			{
-				float h = (float)Math.Tan(fieldOfView * Mathf.Deg2Rad / 2f) * position.z;
-				local = new Vector3(ndc.x * h * aspect, ndc.y * h, position.z);
-			}
+			float h = (float)Math.Tan(fieldOfView * Mathf.Deg2Rad / 2f) * position.z;
+			Vector3 local = new Vector3(ndc.x * h * aspect, ndc.y * h, position.z);
 			return transform.position + transform.rotation * local;
 		}
 
 		public Vector3 WorldToScreenPoint(Vector3 position)
 		{
 			Vector3 local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
-			Vector2 ndc;
-			if (orthographic)
-				ndc = new Vector2(local.x / (orthographicSize * aspect), local.y / orthographicSize);
-			else
-			{
-				float h = (float)Math.Tan(fieldOfView * Mathf.Deg2Rad / 2f) * local.z;
-				ndc = h == 0f ? Vector2.zero : new Vector2(local.x / (h * aspect), local.y / h);
-			}
+			float h = (float)Math.Tan(fieldOfView * Mathf.Deg2Rad / 2f) * local.z;
+			Vector2 ndc = h == 0f ? Vector2.zero : new Vector2(local.x / (h * aspect), local.y / h);
 			return new Vector3(pixelRect.x + (ndc.x + 1f) / 2f * pixelWidth, pixelRect.y + (ndc.y + 1f) / 2f * pixelHeight, local.z);
 		}
 
 		public Ray ScreenPointToRay(Vector3 position)
 		{
 			Vector3 near = ScreenToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
-			if (orthographic)
-				return new Ray(near, transform.forward);
 			return new Ray(transform.position, near - transform.position);
 		}
 
@@ -137,16 +116,13 @@ namespace UnityEngine
 
 		public Material(Shader shader)
 		{
-			this.shader = shader;
 			name = shader == null ? "" : shader.name;
 		}
 
 		public Material(Material source)
 		{
-			shader = source.shader;
 			name = source.name;
 			properties = new Dictionary<string, object>(source.properties);
-			renderQueue = source.renderQueue;
 		}
 
 		internal Material()
@@ -159,9 +135,6 @@ namespace UnityEngine
 			m.name = name + "(Clone)";
 			return m;
 		}
-
-		public Shader shader { get; set; }
-		public int renderQueue { get; set; } = -1;
 
 		public Color color
 		{

@@ -180,15 +180,9 @@ namespace UnityEngine
 			}
 		}
 
-		// A component type of the game (or a library it uses) with that class name.
-		internal static Type ComponentNamed(string name)
+		// Every type of the loaded libraries (a type that fails to load is left out).
+		static IEnumerable<Type> LoadedTypes()
 		{
-			Type found;
-			lock (componentTypes)
-			{
-				if (componentTypes.TryGetValue(name, out found))
-					return found;
-			}
 			foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
 			{
 				if (a.IsDynamic)
@@ -204,11 +198,27 @@ namespace UnityEngine
 				}
 				foreach (Type t in types)
 				{
-					if (t != null && t.Name == name && !t.IsAbstract && !t.IsGenericTypeDefinition && typeof(Component).IsAssignableFrom(t))
-					{
-						if (found == null || (SerializedData.IsEngineType(found) && !SerializedData.IsEngineType(t)))
-							found = t;
-					}
+					if (t != null)
+						yield return t;
+				}
+			}
+		}
+
+		// A component type of the game (or a library it uses) with that class name.
+		internal static Type ComponentNamed(string name)
+		{
+			Type found;
+			lock (componentTypes)
+			{
+				if (componentTypes.TryGetValue(name, out found))
+					return found;
+			}
+			foreach (Type t in LoadedTypes())
+			{
+				if (t.Name == name && !t.IsAbstract && !t.IsGenericTypeDefinition && typeof(Component).IsAssignableFrom(t))
+				{
+					if (found == null || (SerializedData.IsEngineType(found) && !SerializedData.IsEngineType(t)))
+						found = t;
 				}
 			}
 			lock (componentTypes)
@@ -230,24 +240,10 @@ namespace UnityEngine
 					return found;
 			}
 			List<Type> candidates = new List<Type>();
-			foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
+			foreach (Type t in LoadedTypes())
 			{
-				if (a.IsDynamic)
-					continue;
-				Type[] types;
-				try
-				{
-					types = a.GetTypes();
-				}
-				catch (ReflectionTypeLoadException e)
-				{
-					types = e.Types;
-				}
-				foreach (Type t in types)
-				{
-					if (t != null && !t.IsAbstract && !t.IsGenericTypeDefinition && type.IsAssignableFrom(t) && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
-						candidates.Add(t);
-				}
+				if (!t.IsAbstract && !t.IsGenericTypeDefinition && type.IsAssignableFrom(t) && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+					candidates.Add(t);
 			}
 			candidates.Sort((x, y) => string.CompareOrdinal(x.FullName, y.FullName));
 			found = candidates.Count > 0 ? candidates[0] : null;
@@ -282,22 +278,11 @@ namespace UnityEngine
 					return leaf;
 			}
 			leaf = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null;
-			foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
+			if (leaf)
 			{
-				if (!leaf || a.IsDynamic)
-					continue;
-				Type[] types;
-				try
+				foreach (Type t in LoadedTypes())
 				{
-					types = a.GetTypes();
-				}
-				catch (ReflectionTypeLoadException e)
-				{
-					types = e.Types;
-				}
-				foreach (Type t in types)
-				{
-					if (t != null && t != type && type.IsAssignableFrom(t))
+					if (t != type && type.IsAssignableFrom(t))
 					{
 						leaf = false;
 						break;

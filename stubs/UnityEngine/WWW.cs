@@ -14,7 +14,6 @@ namespace UnityEngine
 	{
 		static readonly HttpClient client = new HttpClient();
 
-		readonly string address;
 		readonly Task task;
 		byte[] data = new byte[0];
 		string failure;
@@ -27,7 +26,6 @@ namespace UnityEngine
 
 		public WWW(string url, byte[] postData, Dictionary<string, string> headers)
 		{
-			address = url;
 			task = Task.Run(() => Fetch(url, postData, headers));
 		}
 
@@ -217,28 +215,20 @@ namespace UnityEngine
 	{
 		Color32[] pixels;
 
-		public WebCamTexture() : this("", 16, 16)
+		public WebCamTexture()
 		{
-		}
-
-		public WebCamTexture(string deviceName) : this(deviceName, 16, 16)
-		{
-		}
-
-		public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight, int requestedFPS) : this(deviceName, requestedWidth, requestedHeight)
-		{
-			this.requestedFPS = requestedFPS;
-		}
-
-		WebCamTexture(string deviceName, int requestedWidth, int requestedHeight)
-		{
-			this.deviceName = deviceName;
-			this.requestedWidth = requestedWidth;
-			this.requestedHeight = requestedHeight;
 			// until a camera delivers frames the texture is 16 by 16
 			w = 16;
 			h = 16;
 			pixels = new Color32[w * h];
+		}
+
+		public WebCamTexture(string deviceName) : this()
+		{
+		}
+
+		public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight, int requestedFPS) : this()
+		{
 		}
 
 		public static WebCamDevice[] devices
@@ -246,10 +236,6 @@ namespace UnityEngine
 			get { return new WebCamDevice[0]; }
 		}
 
-		public string deviceName { get; set; }
-		public int requestedWidth { get; set; }
-		public int requestedHeight { get; set; }
-		public float requestedFPS { get; set; }
 		public bool isPlaying { get { return false; } }
 		public int videoRotationAngle { get { return 0; } }
 		public bool videoVerticallyMirrored { get { return false; } }

@@ -24,6 +24,12 @@ namespace Game.Tests
 			return manager.GetAccountByUserName(name);
 		}
 
+		// The signed-in player: the primary account, the one that holds a session.
+		internal static Account Player()
+		{
+			return AccountManager.PrimaryAccount ?? SignUp("Fay");
+		}
+
 		[Fact]
 		public void SignUpThenLogInWithThePassword()
 		{

@@ -25,7 +25,7 @@ namespace Game.Tests
 			}
 		}
 
-		private static string ArmyJson(string golem, string knight, Faction faction, int index)
+		internal static ArmyMakeup Makeup(string golem, string knight, Faction faction, int index)
 		{
 			ArmyMakeup makeup = new ArmyMakeup();
 			makeup.uiRep = new UIRep("Army" + index, string.Empty, string.Empty, string.Empty);
@@ -37,7 +37,7 @@ namespace Game.Tests
 			selection.assignedKnights = new[] { knight };
 			makeup.selectedGolems = new[] { selection };
 			makeup.selectedAncientOnes = new string[0];
-			return JSONSerializer_Structs.SerializeToString_ArmyMakeup(makeup);
+			return makeup;
 		}
 
 		// Leaves a game in progress for the main menu, as the game's exit does.
@@ -73,7 +73,7 @@ namespace Game.Tests
 			Faction[] factions = { Faction.Faction_Durani_Empire, Faction.Faction_Gudanna_Dominion };
 			for (int i = 0; i < 2; i++)
 			{
-				string json = ArmyJson(armies[i][0], armies[i][1], factions[i], i);
+				string json = JSONSerializer_Structs.SerializeToString_ArmyMakeup(Makeup(armies[i][0], armies[i][1], factions[i], i));
 				int armyId = ServerManager.GetNextUniqueID();
 				model.BeginCreateArmy(me, armyId, (int)factions[i], 100 + i, 1, 1, 0, json.Length, string.Empty, ServerManager.hostPlayer, i + 1);
 				model.CreateArmy(me, armyId, json, ServerManager.hostPlayer);

@@ -42,12 +42,6 @@ namespace Game.Tests
 			iap = shop.iap;
 		}
 
-		// The signed-in player: the primary account, the one that holds a session.
-		private static Account Player()
-		{
-			return AccountManager.PrimaryAccount ?? AccountTests.SignUp("Fay");
-		}
-
 		private bool? Buy(Account account, string skuId, out string message)
 		{
 			SKU sku = iap.GetAllSKUs().Find(s => s.Id == skuId);
@@ -63,7 +57,7 @@ namespace Game.Tests
 		[Fact]
 		public void StorePurchaseAnswersUnpaidAndCreditsNothing()
 		{
-			Account account = Player();
+			Account account = AccountTests.Player();
 			int before = account.VCWalletBalance;
 			string message;
 
@@ -76,7 +70,7 @@ namespace Game.Tests
 		[Fact]
 		public void PaidStorePurchaseIsCreditedOnlyByTheBackend()
 		{
-			Account account = Player();
+			Account account = AccountTests.Player();
 			int before = account.VCWalletBalance;
 			string message;
 			Unibill.Biller.SetPaidForTest("TALONS_PAID");

@@ -6,8 +6,8 @@ using ZENVORIA.Logging;
 
 namespace Game.Tests
 {
-	// Saved games: SaveManager writes the game in progress and lists it, and the saved game
-	// starts again as it was.
+	// Saves: SaveManager writes the game in progress and lists it, and the saved game starts
+	// again as it was; an army saved to the player's account is kept on disk and in the cloud.
 	public class SaveTests
 	{
 		[Fact]
@@ -44,6 +44,22 @@ namespace Game.Tests
 			Golem back = loaded.GetGolem(golemId);
 			Assert.NotNull(back);
 			Assert.Equal(regionId, back.CurrentLocation.PID);
+		}
+
+		[Fact]
+		public void SavedArmyLoadsBackFromDiskAndReachesTheCloud()
+		{
+			Account account = AccountTests.Player();
+			ArmyMakeup makeup = GameModelTests.Makeup("G003", "K101", Faction.Faction_Durani_Empire, 0);
+			makeup.uiRep.name = "Saved " + Guid.NewGuid().ToString("N");
+			ArmyReference army = new ArmyReference(makeup);
+
+			account.SaveArmy(army);
+
+			ArmyReference back = Account.LoadFromDisk(account.Username).GetSavedArmyReferences().Find(a => a.ArmyName == makeup.uiRep.name);
+			Assert.NotNull(back);
+			Assert.Equal("G003", back.Makeup.selectedGolems[0].golemId);
+			Assert.True(TestSetup.RunFramesUntil(() => !string.IsNullOrEmpty(army.ServerID)), "army not saved to the cloud");
 		}
 	}
 }
