@@ -39,6 +39,18 @@ public static class Scenes
 		// the game screen's player tabs: one per player army, up to four
 		Resources.RegisterArrayLength(typeof(GameSuperviewModuleV7), "playerTabBannerWidgetAnchors", 4);
 
+		// the map builder's tray makes its four tabs when it starts (the prefab holds four empty tab
+		// slots) and each tab's CreateMe ties it to the tray
+		Resources.RegisterArrayLength(typeof(MapBuilderOptionsTrayV7), "tabs", 4);
+		foreach (string tab in new string[] { "tabs", "tilesTab", "zonesTab", "scenarioDataTab", "menuTab", "activeTab" })
+			Resources.RegisterEmptyReference(typeof(MapBuilderOptionsTrayV7), tab);
+		Resources.RegisterEmptyReference(typeof(MapBuilderTabModuleV7), "parentTray");
+		// the map builder's per-army boxes and tabs: eight, one for each army a scenario can hold
+		foreach (string box in new string[] { "armyButtons", "armySelectedIcons", "armyUnselectedIcons", "armyRootObjects" })
+			Resources.RegisterArrayLength(typeof(MapBuilderDeploymentPopupModuleV7), box, 8);
+		foreach (string box in new string[] { "PlayerTabButtons", "PlayerTabObjects", "PlayerTabBackgrounds", "PlayerTabFrames", "PlayerTabLabels", "AllianceButtons", "allianceButtonObjects", "allianceSelectedIcons", "allianceButtonBackgrounds", "allianceButtonFrames" })
+			Resources.RegisterArrayLength(typeof(MapBuilderScenarioDataTabModuleV7), box, 8);
+
 		// UI prefabs holding more than the module their path names: the module's Awake takes the
 		// network view (for its RPCs) or the panel (for its depth)
 		Resources.RegisterPrefab("UIPrefabs/ArmyDeploymentModuleV6", typeof(ArmyDeploymentModuleV6), typeof(NetworkView));

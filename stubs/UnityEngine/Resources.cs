@@ -52,6 +52,7 @@ namespace UnityEngine
 		static readonly Dictionary<Type, bool> leafTypes = new Dictionary<Type, bool>();
 		static readonly Dictionary<string, Type[]> registeredPrefabs = new Dictionary<string, Type[]>();
 		static readonly Dictionary<FieldInfo, int> registeredLengths = new Dictionary<FieldInfo, int>();
+		static readonly HashSet<FieldInfo> registeredEmpty = new HashSet<FieldInfo>();
 
 		// For the host (the player, tests): the prefab at this path holds these components, built
 		// as a prefab named after a component is. The game's scripts never call this.
@@ -70,6 +71,13 @@ namespace UnityEngine
 		public static void RegisterArrayLength(Type component, string field, int length)
 		{
 			registeredLengths[component.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)] = length;
+		}
+
+		// For the host: a prefab's stored reference in this field of the component stays empty (the
+		// scripts set it at run time); an array of them holds its registered length of empty slots.
+		public static void RegisterEmptyReference(Type component, string field)
+		{
+			registeredEmpty.Add(component.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic));
 		}
 
 		public static Object Load(string path)
@@ -343,6 +351,14 @@ namespace UnityEngine
 				{
 					Type ft = f.FieldType;
 					Type element = ft.IsArray ? ft.GetElementType() : ft.IsGenericType ? ft.GetGenericArguments()[0] : ft;
+					if (registeredEmpty.Contains(f))
+					{
+						int slots;
+						Array current = f.GetValue(c) as Array;
+						if (ft.IsArray && (current == null || current.Length == 0) && registeredLengths.TryGetValue(f, out slots))
+							f.SetValue(c, Array.CreateInstance(element, slots));
+						continue;
+					}
 					if (element == f.DeclaringType)
 					{
 						if (ft != element)
