@@ -924,8 +924,8 @@ public class Account
         log.Debug("Pulling army from cloud");
 
         GetSavedArmiesJob newJob = new GetSavedArmiesJob(ID, serverID, GotSavedArmy);
-        newJob.StartJob(AccountManager.Instance);
         getArmyJobs.Add(newJob);
+        newJob.StartJob(AccountManager.Instance);
     }
 
     public bool CanEnterArmyBuilder
@@ -1317,8 +1317,8 @@ public class Account
 
             synchronizationJobs.Remove(job2);
         }, true);
-        job.StartJob(AccountManager.Instance);
         synchronizationJobs.Add(job);
+        job.StartJob(AccountManager.Instance);
     }
 
     private void GetWallet(GetWalletJob walletJob)
@@ -1500,8 +1500,8 @@ public class Account
             onFinish += callback;
         }
         SaveInventoryJob job = new SaveInventoryJob(this, onFinish);
-        job.StartJob(AccountManager.Instance);
         synchronizationJobs.Add(job);
+        job.StartJob(AccountManager.Instance);
     }
 
     public void SuccessfulPurchaseHadInventoryError(List<GolemArcana.SKU> skus, bool useEP, string error)

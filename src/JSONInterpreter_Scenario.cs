@@ -131,7 +131,7 @@ public class JSONInterpreter_Scenario : MonoBehaviour
                 GolemArcana.TileInstance[] tiles = new GolemArcana.TileInstance[arrayLength];
                 for (int idx = 0; idx < arrayLength; idx++)
                 {
-                    tiles[idx] = JSONInterpreter_Structs.InterpretTileInstance((Hashtable)jsonArray[idx]);
+                    tiles[idx] = JSONInterpreter_Structs.InterpretTileInstance((Hashtable)jsonArray[idx], tiles, idx);
                 }
                 // Replaces the array outright; the map reference built after the loop reads it, so
                 // this key is required in practice.

@@ -463,7 +463,7 @@ public class JSONInterpreter_Structs{
 				int nTiles = mapTiles.Count;
 				TileInstance[] tiles = new TileInstance[nTiles];
 				for (int i=0; i<nTiles; i++){
-					tiles[i] = InterpretTileInstance((Hashtable)mapTiles[i]);
+					tiles[i] = InterpretTileInstance((Hashtable)mapTiles[i], tiles, i);
 				}
 				mapRef.mapLayout = tiles;
 				break;
@@ -482,7 +482,7 @@ public class JSONInterpreter_Structs{
 		return mapRef;
 	}
 	
-	public static TileInstance InterpretTileInstance(Hashtable json){
+	public static TileInstance InterpretTileInstance(Hashtable json, TileInstance[] into = null, int index = 0){
 		TileInstance inst = new TileInstance();
 		
 		IDictionaryEnumerator enu = json.GetEnumerator();
@@ -492,13 +492,13 @@ public class JSONInterpreter_Structs{
 			case "tileName":
 				inst.tileName = (string)enu.Value;
 				// The tile data loads asynchronously, so tileRef may still be unset when this
-				// method returns.
+				// method returns; a load that finishes later sets it on into[index], the caller's
+				// copy of this struct.
 				string tileURL = ContentManager.Instance.GetJSONDataFileByName(inst.tileName);
 				ContentManager.Instance.LoadContentAsync(tileURL, 
 					delegate(string url, byte[] bytes){
-					// The callback captures inst. If TileInstance is a struct, this writes to a
-					// captured copy and not to the returned value.
 					inst.tileRef = JSONInterpreter_Structs.InterpretTileReference((Hashtable)fastJSON.JSON.Parse(System.Text.Encoding.UTF8.GetString(bytes)));
+					if (into != null) into[index].tileRef = inst.tileRef;
 					return;
 					}, 
 					null, true);

@@ -236,22 +236,12 @@ namespace Parse
 		}
 
 		/// <summary>
-		/// Backend calls complete before they return; a failure is carried by the task, as callers poll it.
+		/// Backend calls complete later on another thread, as a network call does; a failure is carried
+		/// by the task, as callers poll it.
 		/// </summary>
 		internal static Task<T> Run<T>(CancellationToken cancellationToken, Func<T> work)
 		{
-			if (cancellationToken.IsCancellationRequested)
-			{
-				return Task.FromCanceled<T>(cancellationToken);
-			}
-			try
-			{
-				return Task.FromResult(work());
-			}
-			catch (Exception e)
-			{
-				return Task.FromException<T>(e);
-			}
+			return Task.Run(work, cancellationToken);
 		}
 
 		#endregion
