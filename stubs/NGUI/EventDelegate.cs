@@ -27,7 +27,7 @@ public class EventDelegate {
 		this.methodName = methodName;
 	}
 
-	public bool Execute() {
+	private bool Execute() {
 		if( callback != null ) {
 			callback();
 			return true;

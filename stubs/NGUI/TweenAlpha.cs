@@ -1,4 +1,4 @@
-// Stands in for the NGUI UI toolkit: tweens the alpha of the object's widget (or panel).
+// Stands in for the NGUI UI toolkit: tweens the alpha of the object's widget.
 using UnityEngine;
 
 public class TweenAlpha : UITweener {
@@ -8,21 +8,12 @@ public class TweenAlpha : UITweener {
 	public float value {
 		get {
 			UIWidget w = GetComponent<UIWidget>();
-			if( w != null ) {
-				return w.alpha;
-			}
-			UIPanel p = GetComponent<UIPanel>();
-			return p != null ? p.alpha : 1f;
+			return w != null ? w.alpha : 1f;
 		}
 		set {
 			UIWidget w = GetComponent<UIWidget>();
 			if( w != null ) {
 				w.alpha = value;
-				return;
-			}
-			UIPanel p = GetComponent<UIPanel>();
-			if( p != null ) {
-				p.alpha = value;
 			}
 		}
 	}
@@ -35,13 +26,9 @@ public class TweenAlpha : UITweener {
 	/// Fades the object's alpha from what it is now to alpha over the duration; a duration of 0 sets it at once.
 	/// </summary>
 	public static TweenAlpha Begin( GameObject go, float duration, float alpha ) {
-		TweenAlpha comp = UITweener.Begin<TweenAlpha>( go, duration );
-		comp.from = comp.value;
-		comp.to = alpha;
-		if( duration <= 0f ) {
-			comp.Sample( 1f );
-			comp.Stop();
-		}
-		return comp;
+		return Begin<TweenAlpha>( go, duration, comp => {
+			comp.from = comp.value;
+			comp.to = alpha;
+		} );
 	}
 }

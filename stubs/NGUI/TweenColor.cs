@@ -26,13 +26,9 @@ public class TweenColor : UITweener {
 	/// Turns the object's colour from what it is now to color over the duration; a duration of 0 sets it at once.
 	/// </summary>
 	public static TweenColor Begin( GameObject go, float duration, Color color ) {
-		TweenColor comp = UITweener.Begin<TweenColor>( go, duration );
-		comp.from = comp.value;
-		comp.to = color;
-		if( duration <= 0f ) {
-			comp.Sample( 1f );
-			comp.Stop();
-		}
-		return comp;
+		return Begin<TweenColor>( go, duration, comp => {
+			comp.from = comp.value;
+			comp.to = color;
+		} );
 	}
 }

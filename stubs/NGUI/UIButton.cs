@@ -87,7 +87,7 @@ public class UIButton : MonoBehaviour {
 	/// <summary>
 	/// Received when the object is clicked.
 	/// </summary>
-	protected virtual void OnClick() {
+	void OnClick() {
 		if( !isEnabled ) {
 			return;
 		}

@@ -1,5 +1,5 @@
 // Stands in for the NGUI UI toolkit: the camera that sends touches and clicks to UI objects. With no device
-// attached nothing is hovered or hit; a click given to an object is delivered as the OnClick message.
+// attached nothing is hovered or hit.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -16,19 +16,10 @@ public class UICamera : MonoBehaviour {
 	/// </summary>
 	public static RaycastHit lastHit;
 
-	/// <summary>
-	/// The object under the pointer: none, as there is no pointer.
-	/// </summary>
-	public static GameObject hoveredObject;
-
-	public Camera cachedCamera {
-		get { return GetComponent<Camera>(); }
-	}
-
 	void OnEnable() {
 		list.Add( this );
 		if( currentCamera == null ) {
-			currentCamera = cachedCamera;
+			currentCamera = GetComponent<Camera>();
 		}
 	}
 
@@ -43,17 +34,7 @@ public class UICamera : MonoBehaviour {
 		if( list.Count == 0 || list[0] != this ) {
 			return;
 		}
-		currentCamera = cachedCamera;
-		hoveredObject = null;
+		currentCamera = GetComponent<Camera>();
 		lastHit = new RaycastHit();
-	}
-
-	/// <summary>
-	/// Sends the event to every component of the object that handles it.
-	/// </summary>
-	public static void Notify( GameObject go, string funcName, object obj ) {
-		if( go != null && go.activeInHierarchy ) {
-			go.SendMessage( funcName, obj, SendMessageOptions.DontRequireReceiver );
-		}
 	}
 }

@@ -27,7 +27,6 @@ public class UILabel : UIWidget {
 			if( mText != value ) {
 				mText = value;
 				processed = false;
-				MarkAsChanged();
 				ProcessText();
 			}
 		}
@@ -39,7 +38,6 @@ public class UILabel : UIWidget {
 			if( mFontSize != value ) {
 				mFontSize = Mathf.Max( 1, value );
 				processed = false;
-				MarkAsChanged();
 				ProcessText();
 			}
 		}
@@ -81,9 +79,8 @@ public class UILabel : UIWidget {
 		}
 		mPrintedSize = new Vector2( widest, printedLines.Count * LineHeight );
 		int h = Mathf.CeilToInt( mPrintedSize.y );
-		if( h > 0 && h != mHeight ) {
+		if( h > 0 ) {
 			mHeight = h;
-			MarkAsChanged();
 		}
 	}
 

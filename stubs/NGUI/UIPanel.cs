@@ -3,18 +3,12 @@ using UnityEngine;
 
 public class UIPanel : MonoBehaviour {
 	[SerializeField] private int mDepth = 0;
-	[SerializeField] private float mAlpha = 1f;
 	[SerializeField] private Vector4 mClipRange = Vector4.zero;
 	[SerializeField] private Vector2 mClipOffset = Vector2.zero;
 
 	public int depth {
 		get { return mDepth; }
 		set { mDepth = value; }
-	}
-
-	public float alpha {
-		get { return mAlpha; }
-		set { mAlpha = Mathf.Clamp01( value ); }
 	}
 
 	/// <summary>
@@ -24,8 +18,6 @@ public class UIPanel : MonoBehaviour {
 		get { return mClipRange; }
 		set { mClipRange = value; }
 	}
-
-	public bool hasClipping { get { return mClipRange.z > 0f && mClipRange.w > 0f; } }
 
 	/// <summary>
 	/// How far the contents have been scrolled within the clip region.
@@ -49,7 +41,7 @@ public class UIPanel : MonoBehaviour {
 	/// The size of what the panel shows: its clip region, else the screen in the root's virtual pixels.
 	/// </summary>
 	public Vector2 GetViewSize() {
-		if( hasClipping ) {
+		if( mClipRange.z > 0f && mClipRange.w > 0f ) {
 			return new Vector2( mClipRange.z, mClipRange.w );
 		}
 		Vector2 screen = new Vector2( Screen.width, Screen.height );
@@ -62,12 +54,8 @@ public class UIPanel : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Rebuilds what the panel draws right away: every widget under it takes its changes in.
+	/// Nothing is drawn here, so there is nothing to rebuild.
 	/// </summary>
 	public void Refresh() {
-		UIWidget[] widgets = GetComponentsInChildren<UIWidget>( true );
-		for( int i = 0; i < widgets.Length; i++ ) {
-			widgets[i].ClearChanged();
-		}
 	}
 }

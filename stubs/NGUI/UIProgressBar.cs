@@ -1,18 +1,11 @@
 // Stands in for the NGUI UI toolkit: a bar showing a value from 0 to 1 by the size of its foreground.
-using System.Collections.Generic;
 using UnityEngine;
 
 public class UIProgressBar : MonoBehaviour {
 	public enum FillDirection { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
 
-	/// <summary>
-	/// The bar whose onChange is being fired.
-	/// </summary>
-	public static UIProgressBar current;
-
 	public UIWidget foregroundWidget;
 	public UIWidget backgroundWidget;
-	public List<EventDelegate> onChange = new List<EventDelegate>();
 
 	[SerializeField] protected FillDirection mFill = FillDirection.LeftToRight;
 	[SerializeField] protected float mValue = 1f;
@@ -31,7 +24,7 @@ public class UIProgressBar : MonoBehaviour {
 	protected bool isInverted { get { return mFill == FillDirection.RightToLeft || mFill == FillDirection.BottomToTop; } }
 
 	/// <summary>
-	/// The value, kept within 0 and 1; a change redraws the bar and fires onChange.
+	/// The value, kept within 0 and 1; a change redraws the bar.
 	/// </summary>
 	public float value {
 		get { return mValue; }
@@ -40,14 +33,6 @@ public class UIProgressBar : MonoBehaviour {
 			if( mValue != v ) {
 				mValue = v;
 				ForceUpdate();
-				UIProgressBar previous = current;
-				current = this;
-				try {
-					EventDelegate.Execute( onChange );
-				}
-				finally {
-					current = previous;
-				}
 			}
 		}
 	}

@@ -11,11 +11,6 @@ public class UIScrollView : MonoBehaviour {
 	public UIProgressBar horizontalScrollBar;
 	public UIProgressBar verticalScrollBar;
 	public OnDragNotification onDragFinished;
-	/// <summary>
-	/// Whether the contents are pulled back within bounds when a drag ends.
-	/// </summary>
-	public bool restrictWithinPanel = true;
-	public float momentumAmount = 35f;
 
 	private UIPanel mPanel;
 	private bool mPressed = false;
@@ -117,7 +112,7 @@ public class UIScrollView : MonoBehaviour {
 	/// <summary>
 	/// Moves the contents so the window lies at the given drag amounts (0 = start, 1 = end).
 	/// </summary>
-	public void SetDragAmount( float x, float y ) {
+	private void SetDragAmount( float x, float y ) {
 		Bounds b = bounds;
 		Vector4 window = Window;
 		Vector3 move = Vector3.zero;
@@ -211,9 +206,7 @@ public class UIScrollView : MonoBehaviour {
 		bool wasDragging = mDragging;
 		mPressed = false;
 		mDragging = false;
-		if( restrictWithinPanel ) {
-			RestrictWithinBounds( false );
-		}
+		RestrictWithinBounds( false );
 		if( wasDragging && onDragFinished != null ) {
 			onDragFinished();
 		}
@@ -228,7 +221,7 @@ public class UIScrollView : MonoBehaviour {
 		}
 		mDragging = true;
 		Vector3 move = new Vector3( canMoveHorizontally ? delta.x : 0f, canMoveVertically ? delta.y : 0f, 0f );
-		mMomentum = Vector3.Lerp( mMomentum, move * ( momentumAmount * 0.01f ), 0.67f );
+		mMomentum = Vector3.Lerp( mMomentum, move * 0.35f, 0.67f );
 		MoveRelative( move );
 	}
 
@@ -245,7 +238,7 @@ public class UIScrollView : MonoBehaviour {
 			return;
 		}
 		MoveRelative( mMomentum );
-		if( restrictWithinPanel && RestrictWithinBounds( true ) ) {
+		if( RestrictWithinBounds( true ) ) {
 			mMomentum = Vector3.zero;
 		}
 	}

@@ -7,22 +7,12 @@ public class UISprite : UIWidget {
 
 	public UIAtlas atlas {
 		get { return mAtlas; }
-		set {
-			if( mAtlas != value ) {
-				mAtlas = value;
-				MarkAsChanged();
-			}
-		}
+		set { mAtlas = value; }
 	}
 
 	public string spriteName {
 		get { return mSpriteName; }
-		set {
-			if( mSpriteName != value ) {
-				mSpriteName = value;
-				MarkAsChanged();
-			}
-		}
+		set { mSpriteName = value; }
 	}
 
 	/// <summary>

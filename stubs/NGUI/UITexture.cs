@@ -16,32 +16,17 @@ public class UITexture : UIWidget {
 			}
 			return mMaterial != null ? mMaterial.mainTexture : null;
 		}
-		set {
-			if( mTexture != value ) {
-				mTexture = value;
-				MarkAsChanged();
-			}
-		}
+		set { mTexture = value; }
 	}
 
 	public Material material {
 		get { return mMaterial; }
-		set {
-			if( mMaterial != value ) {
-				mMaterial = value;
-				MarkAsChanged();
-			}
-		}
+		set { mMaterial = value; }
 	}
 
 	public Rect uvRect {
 		get { return mRect; }
-		set {
-			if( mRect != value ) {
-				mRect = value;
-				MarkAsChanged();
-			}
-		}
+		set { mRect = value; }
 	}
 
 	/// <summary>

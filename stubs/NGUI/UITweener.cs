@@ -5,11 +5,6 @@ using System.Collections.Generic;
 using UnityEngine;
 
 public abstract class UITweener : MonoBehaviour {
-	/// <summary>
-	/// The tween whose onFinished is being fired.
-	/// </summary>
-	public static UITweener current;
-
 	public float duration = 1f;
 	public List<EventDelegate> onFinished = new List<EventDelegate>();
 
@@ -45,17 +40,10 @@ public abstract class UITweener : MonoBehaviour {
 	private void Finish() {
 		mPlaying = false;
 		enabled = false;
-		UITweener previous = current;
-		current = this;
-		try {
-			EventDelegate.Execute( onFinished );
-		}
-		finally {
-			current = previous;
-		}
+		EventDelegate.Execute( onFinished );
 	}
 
-	public void Sample( float factor ) {
+	private void Sample( float factor ) {
 		OnUpdate( Mathf.Clamp01( factor ) );
 	}
 
@@ -70,7 +58,7 @@ public abstract class UITweener : MonoBehaviour {
 	/// <summary>
 	/// Runs the tween on from where it stands, towards 1 when forward, towards 0 otherwise.
 	/// </summary>
-	public void Play( bool forward ) {
+	private void Play( bool forward ) {
 		mAmountPerDelta = forward ? amountPerDelta : -amountPerDelta;
 		mPlaying = true;
 		enabled = true;
@@ -79,7 +67,7 @@ public abstract class UITweener : MonoBehaviour {
 	/// <summary>
 	/// Stops the tween where it stands, without firing onFinished.
 	/// </summary>
-	public void Stop() {
+	private void Stop() {
 		mPlaying = false;
 		enabled = false;
 	}
@@ -90,9 +78,10 @@ public abstract class UITweener : MonoBehaviour {
 	protected abstract void OnUpdate( float factor );
 
 	/// <summary>
-	/// Adds the tween to the object (or takes the one it has) and starts it from the beginning over the duration.
+	/// Adds the tween to the object (or takes the one it has), lets aim set where it goes from (the value as it is
+	/// now) and to, and starts it from the beginning over the duration; a duration of 0 sets the end value at once.
 	/// </summary>
-	public static T Begin<T>( GameObject go, float duration ) where T : UITweener {
+	protected static T Begin<T>( GameObject go, float duration, System.Action<T> aim ) where T : UITweener {
 		T comp = go.GetComponent<T>();
 		if( comp == null ) {
 			comp = go.AddComponent<T>();
@@ -102,6 +91,11 @@ public abstract class UITweener : MonoBehaviour {
 		comp.mAmountPerDelta = comp.amountPerDelta;
 		comp.mPlaying = true;
 		comp.enabled = true;
+		aim( comp );
+		if( duration <= 0f ) {
+			comp.Sample( 1f );
+			comp.Stop();
+		}
 		return comp;
 	}
 }

@@ -23,38 +23,19 @@ public class UIWidget : MonoBehaviour {
 	public AnchorPoint topAnchor = new AnchorPoint();
 	public AnchorPoint bottomAnchor = new AnchorPoint();
 
-	/// <summary>
-	/// Set when something drawn changed; the panel clears it when it refreshes.
-	/// </summary>
-	protected bool mChanged = true;
-
 	public Color color {
 		get { return mColor; }
-		set {
-			if( mColor != value ) {
-				mColor = value;
-				MarkAsChanged();
-			}
-		}
+		set { mColor = value; }
 	}
 
 	public float alpha {
 		get { return mColor.a; }
-		set {
-			Color c = mColor;
-			c.a = value;
-			color = c;
-		}
+		set { mColor.a = value; }
 	}
 
 	public int depth {
 		get { return mDepth; }
-		set {
-			if( mDepth != value ) {
-				mDepth = value;
-				MarkAsChanged();
-			}
-		}
+		set { mDepth = value; }
 	}
 
 	public int width {
@@ -70,24 +51,15 @@ public class UIWidget : MonoBehaviour {
 	public Transform cachedTransform { get { return transform; } }
 
 	/// <summary>
-	/// Corners around the widget's centre in its own space: bottom-left, top-left, top-right, bottom-right.
+	/// Corners around the widget's centre in world space: bottom-left, top-left, top-right, bottom-right.
 	/// </summary>
-	public virtual Vector3[] localCorners {
+	public virtual Vector3[] worldCorners {
 		get {
 			float x0 = -mWidth * 0.5f;
 			float y0 = -mHeight * 0.5f;
 			float x1 = x0 + mWidth;
 			float y1 = y0 + mHeight;
-			return new Vector3[] { new Vector3( x0, y0, 0f ), new Vector3( x0, y1, 0f ), new Vector3( x1, y1, 0f ), new Vector3( x1, y0, 0f ) };
-		}
-	}
-
-	/// <summary>
-	/// The same corners in world space, in the same order.
-	/// </summary>
-	public virtual Vector3[] worldCorners {
-		get {
-			Vector3[] corners = localCorners;
+			Vector3[] corners = new Vector3[] { new Vector3( x0, y0, 0f ), new Vector3( x0, y1, 0f ), new Vector3( x1, y1, 0f ), new Vector3( x1, y0, 0f ) };
 			for( int i = 0; i < corners.Length; i++ ) {
 				corners[i] = transform.TransformPoint( corners[i] );
 			}
@@ -99,7 +71,6 @@ public class UIWidget : MonoBehaviour {
 		if( keepAspectRatio == AspectRatioSource.Free && mHeight > 0 ) {
 			aspectRatio = (float)mWidth / mHeight;
 		}
-		mChanged = true;
 	}
 
 	/// <summary>
@@ -130,7 +101,6 @@ public class UIWidget : MonoBehaviour {
 			if( keepAspectRatio == AspectRatioSource.Free && mHeight > 0 ) {
 				aspectRatio = (float)mWidth / mHeight;
 			}
-			MarkAsChanged();
 		}
 	}
 
@@ -145,29 +115,19 @@ public class UIWidget : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// The widget's box in its own space.
+	/// The widget's box in its own space, around its centre.
 	/// </summary>
 	public virtual Bounds CalculateBounds() {
-		Vector3[] corners = localCorners;
-		Bounds b = new Bounds( corners[0], Vector3.zero );
-		for( int i = 1; i < corners.Length; i++ ) {
-			b.Encapsulate( corners[i] );
-		}
-		return b;
+		return new Bounds( Vector3.zero, new Vector3( mWidth, mHeight, 0f ) );
 	}
 
-	public virtual void MarkAsChanged() {
-		mChanged = true;
+	/// <summary>
+	/// Nothing is drawn here, so a change has nothing to redo.
+	/// </summary>
+	public void MarkAsChanged() {
 	}
 
 	public void SetDirty() {
 		MarkAsChanged();
-	}
-
-	/// <summary>
-	/// Called by the panel once it has taken the change in.
-	/// </summary>
-	internal void ClearChanged() {
-		mChanged = false;
 	}
 }
