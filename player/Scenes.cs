@@ -51,10 +51,14 @@ public static class Scenes
 		foreach (string box in new string[] { "PlayerTabButtons", "PlayerTabObjects", "PlayerTabBackgrounds", "PlayerTabFrames", "PlayerTabLabels", "AllianceButtons", "allianceButtonObjects", "allianceSelectedIcons", "allianceButtonBackgrounds", "allianceButtonFrames" })
 			Resources.RegisterArrayLength(typeof(MapBuilderScenarioDataTabModuleV7), box, 8);
 
+		// the army creator's faction choice: the labels of its three factions
+		foreach (string labels in new string[] { "chooseFactionTheLabels", "chooseFactionTitleLabels", "chooseFactionDescriptionLabels", "chooseFactionUsesGolemsLabels" })
+			Resources.RegisterArrayLength(typeof(ArmyBuilderArmyModuleV7), labels, 3);
+
 		// UI prefabs holding more than the module their path names: the module's Awake takes the
 		// network view (for its RPCs) or the panel (for its depth)
 		Resources.RegisterPrefab("UIPrefabs/ArmyDeploymentModuleV6", typeof(ArmyDeploymentModuleV6), typeof(NetworkView));
-		foreach (Type popup in new Type[] { typeof(NoStylusPopup), typeof(BannerClipSelectPopupV7), typeof(InsufficientFundsPopup), typeof(PurchaseConfirmPopup), typeof(PurchaseScenarioConfirmPopup) })
+		foreach (Type popup in new Type[] { typeof(NoStylusPopup), typeof(BannerClipSelectPopupV7), typeof(InsufficientFundsPopup), typeof(PurchaseConfirmPopup), typeof(PurchaseScenarioConfirmPopup), typeof(SaveGamePopup) })
 			Resources.RegisterPrefab("UIPrefabs/" + popup.Name, popup, typeof(UIPanel));
 	}
 
@@ -68,11 +72,13 @@ public static class Scenes
 		SceneObject("Initializer", null, typeof(Initializer)).SetActive(true);
 	}
 
-	// A scene's UI: the UI root with TempUIInitializer, holding the (inactive) root module, which
-	// TempUIInitializer hands to the UIManager and shows on its Start. content places what else
-	// the scene holds under the root module before anything wakes.
+	// A scene's UI: its camera, which takes the touches and clicks, and the UI root with
+	// TempUIInitializer, holding the (inactive) root module, which TempUIInitializer hands to the
+	// UIManager and shows on its Start. content places what else the scene holds under the root
+	// module before anything wakes.
 	private static void UIScene(string moduleObjectName, Type module, Action<GameObject> content)
 	{
+		SceneObject("UI Camera", null, typeof(Camera), typeof(UICamera)).SetActive(true);
 		GameObject ui = SceneObject("UI Root", null);
 		GameObject root = SceneObject(moduleObjectName, ui.transform, module);
 		if (content != null)

@@ -79,7 +79,13 @@ namespace UnityEngine
 		public static bool GetMouseButtonUp(int button) { return false; }
 		public static float GetAxis(string axisName) { return 0f; }
 
-		public static Vector3 mousePosition { get { return Vector3.zero; } }
+		public static Vector3 mousePosition { get; private set; }
+
+		// For the host: where the pointer is on the screen. The game's scripts never call this.
+		public static void SetMousePosition(Vector3 position)
+		{
+			mousePosition = position;
+		}
 		public static int touchCount { get { return noTouches.Length; } }
 
 		public static Touch GetTouch(int index)

@@ -1,0 +1,100 @@
+using System;
+using System.IO;
+using GolemArcana;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	// The scenario creator: from the main menu a signed-in player opens the map builder, drags a
+	// tile and a deployment zone onto the map, names the scenario and saves it to the account;
+	// the load list shows it and loading it puts the tile and the zone back.
+	public class MapBuilderTests
+	{
+		internal static T Find<T>() where T : Component
+		{
+			foreach (T found in UnityEngine.Object.FindObjectsOfType<T>())
+			{
+				if (found.gameObject.activeInHierarchy)
+				{
+					return found;
+				}
+			}
+			return null;
+		}
+
+		// The main menu (a game in progress is left first), once the content is in and the
+		// signed-in player's account is synced.
+		internal static MainMenuModuleV7 MainMenu(Account player)
+		{
+			TestSetup.Boot();
+			GameModelTests.LeaveGame();
+			MainMenuModuleV7 menu = null;
+			Assert.True(TestSetup.RunFramesUntil(() => (menu = LazySingletonBehavior<UIManager>.Instance.Root as MainMenuModuleV7) != null
+				&& LazySingletonBehavior<ContentManager>.Instance.Ready && !AccountManager.Instance.WaitingForActiveUserSwitch() && player.CanEnterArmyBuilder), "main menu not ready");
+			return menu;
+		}
+
+		// The popup on top answered with OK.
+		internal static void PressOK()
+		{
+			Popup popup = null;
+			Assert.True(TestSetup.RunFramesUntil(() => (popup = Find<Popup>()) != null, 5), "no popup");
+			popup.HandleOK();
+			EngineLoop.RunFrame();
+		}
+
+		// A press on a list row, then a move of the pointer to the right of it, as a drag starts.
+		private static void DragRight(MonoBehaviour row, Action hoverOver, Action dragged)
+		{
+			Input.SetMousePosition(UICamera.currentCamera.WorldToScreenPoint(row.transform.position));
+			hoverOver();
+			Input.SetMousePosition(Input.mousePosition + new Vector3(40, 0, 0));
+			dragged();
+		}
+
+		[Fact]
+		public void PlacedTileAndZoneAreSavedAndLoadedBack()
+		{
+			Account player = AccountTests.Player();
+			MainMenuModuleV7 menu = MainMenu(player);
+			menu.OnScenarioBuilderPress();
+			Assert.True(TestSetup.RunFramesUntil(() => MapBuilderModuleV7.MapBuilder != null && MapBuilderModuleV7.MapBuilder.PrimaryAccount != null), "map builder not open");
+			MapBuilderModuleV7 builder = MapBuilderModuleV7.MapBuilder;
+			MapBuilderMapModuleV7 map = builder.MapModule;
+			MapBuilderOptionsTrayV7 tray = builder.OptionsTray;
+
+			tray.tilesTab.ToggleExpanded();
+			MapBuilderTileWidgetV7 tile = tray.tilesTab.GetComponentInChildren<MapBuilderTileWidgetV7>();
+			DragRight(tile, tile.OnHoverOver, tile.TileSelected);
+			map.HandleRelease();
+			Tile placed = Assert.Single(map.createdTiles);
+			tray.zonesTab.ToggleExpanded();
+			MapBuilderZoneIconWidgetV7 zone = Array.Find(tray.zonesTab.GetComponentsInChildren<MapBuilderZoneIconWidgetV7>(), z => z.GetComponentInChildren<UILabel>().text == "Deployment Zone");
+			DragRight(zone, zone.OnHoverOver, zone.ItemSelected);
+			map.HandleRelease();
+			MapBuilderDeploymentPopupModuleV7 armies = Find<MapBuilderDeploymentPopupModuleV7>();
+			armies.ToggleArmyBox(0);
+			armies.ToggleArmyBox(1);
+			armies.ClosePopup();
+			Assert.True(map.ValidateDeploymentZones());
+
+			builder.TitleBar.scenarioNameInput.value = "Test Skirmish";
+			tray.menuTab.SaveScenarioClicked();
+			string folder = Path.Combine(Application.persistentDataPath, "Accounts", player.Username.ToLower(), "UserScenarios");
+			Assert.Single(Directory.GetFiles(folder, "*" + MapBuilderModuleV7.SCENARIO_EXTENSION));
+
+			builder.TitleBar.LoadClicked();
+			SelectScenarioListItemWidgetV7 saved = null;
+			Assert.True(TestSetup.RunFramesUntil(() => (saved = Array.Find(UnityEngine.Object.FindObjectsOfType<SelectScenarioListItemWidgetV7>(),
+				r => r.data is Scenario && ((Scenario)r.data).ScenarioName == "Test Skirmish")) != null, 10), "saved scenario not listed");
+			// what the row's press does once confirmed
+			builder.LoadScenario((Scenario)saved.data);
+			Assert.True(TestSetup.RunFramesUntil(() => map.createdTiles.Count == 1 && map.createdTiles[0] != placed && map.createdZones.Count == 1, 5), "scenario not loaded back");
+
+			tray.menuTab.DiscardAndExitClicked();
+			PressOK();
+			Assert.True(TestSetup.RunFramesUntil(() => LazySingletonBehavior<UIManager>.Instance.Root is MainMenuModuleV7, 10), "main menu not reached");
+		}
+	}
+}
