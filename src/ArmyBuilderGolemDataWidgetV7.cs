@@ -21,11 +21,6 @@ public class ArmyBuilderGolemDataWidgetV7 : MonoBehaviour {
     }
   }
 
-  /// <summary>
-  /// Valkali holds at most this many masks at once.
-  /// </summary>
-  private const int MAX_MASKS = 4;
-
   #pragma warning disable 0649
   [SerializeField] private UISprite background;
   [SerializeField] private UISprite backgroundLong;
@@ -55,14 +50,7 @@ public class ArmyBuilderGolemDataWidgetV7 : MonoBehaviour {
   [SerializeField] private UILabel maskPointsLabel;
   #pragma warning restore 0649
 
-  private UIScrollView parentView;
-
-  private GolemArcana.Golem golem;
-  private GolemArcana.Ability ability;
-
   private string figureNumber;
-  private int maskPoints;
-  private bool maskEquipped;
 
   /// <summary>
   /// The figure number of the Valkali mask this block shows; null for any other block.
@@ -72,7 +60,6 @@ public class ArmyBuilderGolemDataWidgetV7 : MonoBehaviour {
   }
 
   private void SetScrollView(UIScrollView parentView) {
-    this.parentView = parentView;
     backgroundDrag.scrollView = parentView;
     backgroundLongDrag.scrollView = parentView;
   }
@@ -83,7 +70,6 @@ public class ArmyBuilderGolemDataWidgetV7 : MonoBehaviour {
   /// </summary>
   public void SetData(UIScrollView parentView, GolemArcana.Golem golem) {
     SetScrollView(parentView);
-    this.golem = golem;
 
     backgroundLong.gameObject.SetActive(false);
     specialAbilityLabel.gameObject.SetActive(false);
@@ -118,8 +104,6 @@ public class ArmyBuilderGolemDataWidgetV7 : MonoBehaviour {
   /// </summary>
   public void SetData(UIScrollView parentView, GolemArcana.Golem golem, GolemArcana.Ability ability, bool isPassive = false) {
     SetScrollView(parentView);
-    this.golem = golem;
-    this.ability = ability;
 
     dataRoot.SetActive(false);
     backgroundRoot.SetActive(false);
@@ -149,8 +133,6 @@ public class ArmyBuilderGolemDataWidgetV7 : MonoBehaviour {
   /// </summary>
   public void SetData(UIScrollView parentView, GolemArcana.Golem golem, GolemArcana.GolemMovement movement) {
     SetScrollView(parentView);
-    this.golem = golem;
-    this.ability = movement;
 
     dataRoot.SetActive(false);
     backgroundRoot.SetActive(false);
@@ -174,7 +156,6 @@ public class ArmyBuilderGolemDataWidgetV7 : MonoBehaviour {
   /// </summary>
   public void SetData(UIScrollView parentView, GolemArcana.Golem golem, string backgroundInfo) {
     SetScrollView(parentView);
-    this.golem = golem;
 
     background.gameObject.SetActive(false);
     dataRoot.SetActive(false);
@@ -192,7 +173,6 @@ public class ArmyBuilderGolemDataWidgetV7 : MonoBehaviour {
   /// </summary>
   public void SetFigureNumberAndPoints(string figureNumber, int points, bool isChecked, GolemArcana.UIRep uiRep) {
     this.figureNumber = figureNumber;
-    this.maskPoints = points;
 
     maskRoot.SetActive(true);
     maskPointsLabel.text = Localize.Strings.T("{0} APV", points);
@@ -206,28 +186,7 @@ public class ArmyBuilderGolemDataWidgetV7 : MonoBehaviour {
   }
 
   public void SetMaskEquipped(bool isEquipped) {
-    maskEquipped = isEquipped;
     maskCheck.enabled = isEquipped;
-  }
-
-  /// <summary>
-  /// Tapping the mask wears it or takes it off, through the golem module that owns the mask
-  /// count. A fifth mask is refused.
-  /// </summary>
-  public void OnMaskClicked() {
-    if(figureNumber == null) {
-      return;
-    }
-    ArmyBuilderGolemModuleV7 module = GetComponentInParent<ArmyBuilderGolemModuleV7>();
-    if(module == null) {
-      return;
-    }
-    if(!maskEquipped && module.GetEquippedMaskCount() >= MAX_MASKS) {
-      SoundManager.PlaySound(SoundConstants.SFX_STYLUS_NEGATIVE_TAP_01);
-      return;
-    }
-    module.UpdateMaskInfo(figureNumber, !maskEquipped, maskPoints);
-    SetMaskEquipped(!maskEquipped);
   }
 
   /// <summary>

@@ -43,13 +43,7 @@ public class ArmyBuilderKnightDataWidgetV7 : MonoBehaviour {
   [SerializeField] private UILabel backgroundLabel;
   #pragma warning restore 0649
 
-  private UIScrollView parentView;
-
-  private GolemArcana.Knight knight;
-  private GolemArcana.Ability ability;
-
   private void SetScrollView(UIScrollView parentView) {
-    this.parentView = parentView;
     backgroundDrag.scrollView = parentView;
     backgroundLongDrag.scrollView = parentView;
   }
@@ -60,7 +54,6 @@ public class ArmyBuilderKnightDataWidgetV7 : MonoBehaviour {
   /// </summary>
   public void SetData(UIScrollView parentView, GolemArcana.Knight knight) {
     SetScrollView(parentView);
-    this.knight = knight;
 
     backgroundLong.gameObject.SetActive(false);
     specialAbilityLabel.gameObject.SetActive(false);
@@ -94,8 +87,6 @@ public class ArmyBuilderKnightDataWidgetV7 : MonoBehaviour {
   /// </summary>
   public void SetData(UIScrollView parentView, GolemArcana.Knight knight, GolemArcana.Ability ability, bool isPassive = false) {
     SetScrollView(parentView);
-    this.knight = knight;
-    this.ability = ability;
 
     dataRoot.SetActive(false);
     backgroundRoot.SetActive(false);
@@ -128,7 +119,6 @@ public class ArmyBuilderKnightDataWidgetV7 : MonoBehaviour {
   /// </summary>
   public void SetData(UIScrollView parentView, GolemArcana.Knight knight, string backgroundInfo) {
     SetScrollView(parentView);
-    this.knight = knight;
 
     background.gameObject.SetActive(false);
     dataRoot.SetActive(false);

@@ -40,14 +40,7 @@ public class ArmyBuilderRelicDataWidgetV7 : MonoBehaviour {
   [SerializeField] private UILabel backgroundLabel;
   #pragma warning restore 0649
 
-  private UIScrollView parentView;
-
-  private GolemArcana.Relic relic;
-  private GolemArcana.Construct construct;
-  private GolemArcana.Ability ability;
-
   private void SetScrollView(UIScrollView parentView) {
-    this.parentView = parentView;
     backgroundDrag.scrollView = parentView;
     backgroundLongDrag.scrollView = parentView;
   }
@@ -65,9 +58,6 @@ public class ArmyBuilderRelicDataWidgetV7 : MonoBehaviour {
   /// </summary>
   public void SetData(UIScrollView parentView, GolemArcana.Relic relic, GolemArcana.Construct construct, GolemArcana.Ability ability, bool isPassive = false) {
     SetScrollView(parentView);
-    this.relic = relic;
-    this.construct = construct;
-    this.ability = ability;
 
     backgroundRoot.SetActive(false);
 
@@ -101,8 +91,6 @@ public class ArmyBuilderRelicDataWidgetV7 : MonoBehaviour {
   /// </summary>
   public void SetData(UIScrollView parentView, GolemArcana.Relic relic, GolemArcana.Construct construct, string backgroundInfo) {
     SetScrollView(parentView);
-    this.relic = relic;
-    this.construct = construct;
 
     background.gameObject.SetActive(false);
     dataRoot.SetActive(false);

@@ -52,8 +52,7 @@ public class Pathing
 	private IEnumerator Deliver(PathingRequest request)
 	{
 		yield return null;
-		request.IsDone = true;
-		if (!request.IsCancelled && request.callback != null)
+		if (request.callback != null)
 		{
 			request.callback(request.Result);
 		}

@@ -2,7 +2,7 @@ using GolemArcana;
 
 /// <summary>
 /// A path search handed to Pathing: who moves how far, and where to, and its result once
-/// delivered. A cancelled request delivers nothing.
+/// delivered.
 /// </summary>
 public class PathingRequest
 {
@@ -16,11 +16,4 @@ public class PathingRequest
 	public bool ignoreCanFit;
 
 	public PathResult Result { get; set; }
-	public bool IsDone { get; set; }
-	public bool IsCancelled { get; private set; }
-
-	public void Cancel()
-	{
-		IsCancelled = true;
-	}
 }

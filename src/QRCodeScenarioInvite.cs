@@ -54,9 +54,4 @@ public class QRCodeScenarioInvite
 
 		return new QRCodeScenarioInvite(Uri.UnescapeDataString(parts[1]), playerPosition, Uri.UnescapeDataString(parts[3]));
 	}
-
-	public override string ToString()
-	{
-		return string.Format("[QRCodeScenarioInvite: scenarioID={0}, PlayerPosition={1}]", scenarioID, PlayerPosition);
-	}
 }

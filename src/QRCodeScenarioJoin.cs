@@ -55,9 +55,4 @@ public class QRCodeScenarioJoin
 
 		return join;
 	}
-
-	public override string ToString()
-	{
-		return string.Format("[QRCodeScenarioJoin: PlayerPosition={0}, PlayerID={1}, PlayerName={2}, HasArmy={3}]", PlayerPosition, PlayerID, PlayerName, OptionalArmyMakeup.HasValue);
-	}
 }

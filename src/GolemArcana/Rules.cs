@@ -14,8 +14,6 @@ namespace GolemArcana
     /// </summary>
     public static class Rules
     {
-        private static ZENVORIA.Logging.ILog log = ZENVORIA.Logging.Logger.GetLogger("Rules");
-
         /// <summary>
         /// Why an ability cannot be used now; flags combine. OK is none of them.
         /// </summary>

@@ -14,8 +14,5 @@ namespace ZENVORIA.Logging
         void Warn(object message);
         void Error(object message);
         void Error(object message, System.Exception exception);
-
-        /// <summary>Written at the Error level, the highest in <see cref="LogLevel"/>.</summary>
-        void Fatal(object message);
     }
 }

@@ -43,10 +43,5 @@ namespace ZENVORIA.Logging
         {
             Logger.Write(name, LogLevel.Error, message, exception, 1);
         }
-
-        public void Fatal(object message)
-        {
-            Logger.Write(name, LogLevel.Error, message, null, 1);
-        }
     }
 }

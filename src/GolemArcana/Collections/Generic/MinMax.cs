@@ -9,9 +9,6 @@ namespace GolemArcana.Collections.Generic
         private int min = int.MaxValue;
         private int max = int.MinValue;
 
-        public int Min { get { return min; } }
-        public int Max { get { return max; } }
-
         public void AdjustMinMax(int value)
         {
             if (value < min)
