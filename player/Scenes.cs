@@ -15,7 +15,16 @@ public static class Scenes
 	/// </summary>
 	public static void Register()
 	{
-		EngineLoop.RegisterScene("MainMenu", () => UIScene("MainMenuRoot", typeof(MainMenuModuleV7), null));
+		EngineLoop.RegisterScene("MainMenu", () => UIScene("MainMenuRoot", typeof(MainMenuModuleV7), root =>
+		{
+			// The main menu holds the debug module (it sets a signed-in account's development
+			// state) as a child kept when the menu's screens and popups are pooled, in front of them.
+			DebugModule debug = SceneObject("DebugModule", root.transform, typeof(DebugModule), typeof(NetworkView)).GetComponent<DebugModule>();
+			debug.onlyPoolWithParent = true;
+			debug.priority = true;
+			debug.gameObject.SetActive(true);
+			EngineLoop.FillReferences(root);
+		}));
 		EngineLoop.RegisterScene("Game", () =>
 		{
 			// GameRoot finds the GameModel on the "Game" object when it wakes.
@@ -54,6 +63,11 @@ public static class Scenes
 		// the army creator's faction choice: the labels of its three factions
 		foreach (string labels in new string[] { "chooseFactionTheLabels", "chooseFactionTitleLabels", "chooseFactionDescriptionLabels", "chooseFactionUsesGolemsLabels" })
 			Resources.RegisterArrayLength(typeof(ArmyBuilderArmyModuleV7), labels, 3);
+
+		// tab bars hold up to five tabs (the army creator's golem editor: all, faction, two codices,
+		// owned); the faction tab's icon sits on its tab
+		Resources.RegisterArrayLength(typeof(TabManagerModuleV7), "tabButtons", 5);
+		Resources.RegisterHolder(typeof(ArmyBuilderGolemModuleV7), "factionTabButton", typeof(TabButtonModuleV7));
 
 		// UI prefabs holding more than the module their path names: the module's Awake takes the
 		// network view (for its RPCs) or the panel (for its depth)

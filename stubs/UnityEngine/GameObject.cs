@@ -176,6 +176,12 @@ namespace UnityEngine
 		{
 			if (destroyed || !Resources.CanTakeOn(type))
 				return null;
+			// with the components it requires, as AddComponent adds them
+			foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
+			{
+				if (req.m_Type0 != null && GetComponent(req.m_Type0) == null)
+					AddComponent(req.m_Type0);
+			}
 			Component c = (Component)Activator.CreateInstance(type, true);
 			if (!SerializedData.IsEngineType(type))
 				SerializedData.ApplyDefaults(c, 0);

@@ -53,6 +53,7 @@ namespace UnityEngine
 		static readonly Dictionary<string, Type[]> registeredPrefabs = new Dictionary<string, Type[]>();
 		static readonly Dictionary<FieldInfo, int> registeredLengths = new Dictionary<FieldInfo, int>();
 		static readonly HashSet<FieldInfo> registeredEmpty = new HashSet<FieldInfo>();
+		static readonly Dictionary<FieldInfo, Type[]> registeredHolders = new Dictionary<FieldInfo, Type[]>();
 
 		// For the host (the player, tests): the prefab at this path holds these components, built
 		// as a prefab named after a component is. The game's scripts never call this.
@@ -78,6 +79,14 @@ namespace UnityEngine
 		public static void RegisterEmptyReference(Type component, string field)
 		{
 			registeredEmpty.Add(component.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic));
+		}
+
+		// For the host: a prefab's stored reference in this field of the component is an object
+		// placed under an object holding these components (as a tab's icon sits on its tab),
+		// instead of right under the component's object. Set before the prefab loads.
+		public static void RegisterHolder(Type component, string field, params Type[] holder)
+		{
+			registeredHolders[component.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)] = holder;
 		}
 
 		public static Object Load(string path)
@@ -370,7 +379,9 @@ namespace UnityEngine
 						Object current = f.GetValue(c) as Object;
 						if (current == null)
 						{
-							Object made = MakeReference(go, f.Name, ft, depth, path);
+							Type[] holder;
+							GameObject under = registeredHolders.TryGetValue(f, out holder) ? MakeHolder(go, f.Name, holder, depth, path) : go;
+							Object made = MakeReference(under, f.Name, ft, depth, path);
 							if (made != null)
 								f.SetValue(c, made);
 						}
@@ -525,6 +536,23 @@ namespace UnityEngine
 			if (concrete == typeof(Transform))
 				return child.transform;
 			return child.GetComponent(concrete);
+		}
+
+		// A blank child object holding the components, filled as a reference's object is.
+		static GameObject MakeHolder(GameObject parent, string name, Type[] components, int depth, List<Type> path)
+		{
+			GameObject holder = new GameObject(name);
+			holder.SetActiveFlag(false);
+			holder.isStandIn = true;
+			holder.transform.SetParent(parent.transform, false);
+			foreach (Type component in components)
+			{
+				if (holder.GetComponent(component) == null)
+					holder.AddComponent(component);
+			}
+			FillReferences(holder, depth + 1, path);
+			holder.SetActiveFlag(true);
+			return holder;
 		}
 
 		public static Object[] FindObjectsOfTypeAll(Type type)

@@ -7,7 +7,7 @@ namespace Game.Tests
 	// and keeps the accounts that succeed.
 	public class AccountTests
 	{
-		private const string Password = "secret-1";
+		internal const string Password = "secret-1";
 
 		// Starts one of the manager's jobs and runs frames until the manager has taken its result.
 		internal static void RunJob(Func<BackendJob> start)

@@ -19,6 +19,7 @@ namespace Game.Tests
 		{
 			RollingLogCapture capture = Capture("LogJob");
 			ILog log = Logger.GetLogger("LogJob.Child");
+			Logger.SetLoggerLevel("LogJob", LogLevel.Info);
 
 			log.Info("shown info");
 			log.Debug("hidden debug");

@@ -30,7 +30,9 @@ namespace Game.Tests
 					Object.Destroy(IAP.Instance);
 					EngineLoop.RunFrame();
 				}
-				iap = new GameObject("IAP").AddComponent<IAP>();
+				GameObject shop = new GameObject("IAP");
+				Object.DontDestroyOnLoad(shop);
+				iap = shop.AddComponent<IAP>();
 				Assert.True(TestSetup.RunFramesUntil(() => iap.Ready));
 			}
 		}

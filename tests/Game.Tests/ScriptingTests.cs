@@ -42,6 +42,7 @@ namespace Game.Tests
 		{
 			RollingLogCapture capture = new RollingLogCapture("DebugConsole", 10);
 			Logger.AddAppender("DebugConsole", capture);
+			Logger.SetLoggerLevel("DebugConsole", LogLevel.Info);
 
 			DebugConsole.Instance.ScriptEngine.Eval("dump");
 
