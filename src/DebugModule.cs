@@ -191,6 +191,7 @@ public class DebugModule : UIModule
         if (accountStateChangedMessage != null)
         {
             if (accountStateChangedMessage.AccountState == AccountStateChangedMessage.State.SIGN_IN ||
+                accountStateChangedMessage.AccountState == AccountStateChangedMessage.State.CREATED ||
                 accountStateChangedMessage.AccountState == AccountStateChangedMessage.State.SIGN_OUT)
             {
                 Account a = accountStateChangedMessage.Account;

@@ -610,6 +610,7 @@ public class MainMenuModuleV7 : UIModule
       if ( primary == null || accountState.IsFromAccount( primary ) )
       {
         if ( accountState.AccountState == AccountStateChangedMessage.State.SIGN_IN ||
+            accountState.AccountState == AccountStateChangedMessage.State.CREATED ||
             accountState.AccountState == AccountStateChangedMessage.State.LINK )
         {
           accountNameValueLabel.text = Localize.Strings.T( "SIGNED IN:" ) + " " + accountState.Account.Username;

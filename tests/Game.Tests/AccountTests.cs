@@ -78,6 +78,22 @@ namespace Game.Tests
 			Assert.Contains("already registered", manager.JobStatus());
 		}
 
+		// Signing up with the main menu up: the new account is signed in, so the menu names it and
+		// its debug module gives it its development state (which picks what the army creator lists).
+		[Fact]
+		public void SignUpOnTheMainMenuSignsTheNewAccountIn()
+		{
+			MainMenuModuleV7 menu = MapBuilderTests.MainMenu(Player());
+			AccountManager.Instance.SignOut(AccountManager.PrimaryAccount);
+
+			Account created = SignUp("Gil");
+
+			UILabel name = Array.Find(menu.GetComponentsInChildren<UILabel>(true), l => l.name == "accountNameValueLabel");
+			Assert.True(TestSetup.RunFramesUntil(() => name.text == "SIGNED IN: Gil", 5), name.text);
+			Assert.NotEqual((int)GolemArcana.ServerConstants.DevState.NONE, created.CurrentDevState);
+			Assert.Equal(created.CurrentDevState, DebugModule.activeDevelopmentStates);
+		}
+
 		[Fact]
 		public void SignUpIsRefusedForBadInput()
 		{
