@@ -338,6 +338,13 @@ public partial class GameModel : MonoBehaviour
                 break;
             }
         }
+        // A game is saved with no one connected, so its players were all on the machine that
+        // saved it: each army goes to this run's id, a local player's keeping its number.
+        foreach (Army army in GetPlayerArmies())
+        {
+            int local = army.playerId.IndexOf('~');
+            army.OverrideOwnerPlayer(Network.player.guid + (local < 0 ? string.Empty : army.playerId.Substring(local)));
+        }
         if (save.gameResultTracker != null)
         {
             Tracker = save.gameResultTracker.GenerateTracker(gameObject);

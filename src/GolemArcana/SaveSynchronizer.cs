@@ -5,7 +5,8 @@ namespace GolemArcana
 {
     /// <summary>
     /// Starts a saved game: the save is read, handed to the server manager as the game to load,
-    /// and this machine hosts the game for the save's players.
+    /// and this machine hosts the game for the save's players. A save that can't be read gives
+    /// the menu back with a message.
     /// </summary>
     public static class SaveSynchronizer
     {
@@ -17,6 +18,9 @@ namespace GolemArcana
             if (save == null)
             {
                 log.Error("Saved game " + header.FileName + " could not be loaded");
+                // the caller shows the loading screen: the menu comes back with the load list's message
+                BackgroundManager.ShowMainMenuBackground();
+                Popup.ShowPopup(UIManager.Instance.Root, Localize.Strings.T("Save File Error"), Localize.Strings.T("File could not be loaded."));
                 return;
             }
 

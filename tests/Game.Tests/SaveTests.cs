@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using Ionic.Zlib;
 using GolemArcana;
 using UnityEngine;
 using Xunit;
@@ -44,6 +46,56 @@ namespace Game.Tests
 			Golem back = loaded.GetGolem(golemId);
 			Assert.NotNull(back);
 			Assert.Equal(regionId, back.CurrentLocation.PID);
+		}
+
+		// A game of the signed-in player saved in an earlier run (its armies belong to that run's
+		// player id), the main menu's HOST list of saves, and that save's row in it.
+		private static LoadGameEntryListItemV7 RowOfAGameSavedInAnEarlierRun(Action<string> damage)
+		{
+			Account player = AccountTests.Player();
+			GameModel model = GameModelTests.StartGame();
+			foreach (Army army in model.Armies)
+			{
+				army.AccountID = player.ID;
+				army.OverrideOwnerPlayer(army.playerId.Replace(Network.player.guid, "earlier run"));
+			}
+			string name = "test " + Guid.NewGuid().ToString("N");
+			Assert.True(SaveManager.SaveGame(name, model, false, false));
+			damage(Path.Combine(SaveManager.SAVE_PATH, name + SaveManager.SAVE_EXT));
+
+			MapBuilderTests.MainMenu(player).OnHostPress();
+			LoadGameEntryListItemV7 row = null;
+			Assert.True(TestSetup.RunFramesUntil(() => (row = Array.Find(UnityEngine.Object.FindObjectsOfType<LoadGameEntryListItemV7>(), r => r.SaveHeader != null && r.SaveHeader.FileName == name)) != null, 10), "save not listed");
+			return row;
+		}
+
+		[Fact]
+		public void GameSavedInAnEarlierRunIsPlayedByThisRunsPlayers()
+		{
+			RowOfAGameSavedInAnEarlierRun(path => { }).LoadClicked();
+
+			GameModel loaded = null;
+			Assert.True(TestSetup.RunFramesUntil(() => (loaded = MapBuilderTests.Find<GameModel>()) != null && loaded.GameInitialized), "saved game did not load");
+			Army inTurn = loaded.GetArmy(loaded.CurrentArmy);
+			Assert.True(TestSetup.RunFramesUntil(() => loaded.CanControl(GameModelTests.FirstGolem(inTurn)), 5), "the army in turn can't be played");
+		}
+
+		[Fact]
+		public void SaveWithDamagedGameDataGivesTheMenuBackWithAMessage()
+		{
+			// the game data after the header is cut short
+			LoadGameEntryListItemV7 row = RowOfAGameSavedInAnEarlierRun(path =>
+			{
+				byte[] data = GZipStream.UncompressBuffer(File.ReadAllBytes(path));
+				Array.Resize(ref data, data.Length / 2);
+				File.WriteAllBytes(path, GZipStream.CompressBuffer(data));
+			});
+
+			row.LoadClicked();
+
+			Assert.True(TestSetup.RunFramesUntil(() => Array.Exists(UnityEngine.Object.FindObjectsOfType<UILabel>(), l => l.text == "Save File Error" && l.GetComponentInParent<Popup>() != null), 5), "no message");
+			Assert.False(BackgroundManager.IsLoading);
+			Assert.IsType<MainMenuModuleV7>(LazySingletonBehavior<UIManager>.Instance.Root);
 		}
 
 		[Fact]
