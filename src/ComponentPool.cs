@@ -30,6 +30,8 @@ public class ComponentPool<T> where T : Component
         }
         if (component != null)
         {
+            // out of its old place, as a new copy is: the caller's parenting puts it last
+            component.transform.parent = null;
             component.gameObject.SetActive(true);
         }
         else

@@ -188,7 +188,8 @@ public class GolemEventManager : LazySingletonBehavior<GolemEventManager>
 	}
 
 	/// <summary>
-	/// Called by a tracked event once its time is up: it is no longer tracked, and a hosted one is marked ended.
+	/// Called by a tracked event once its time is up: it is no longer tracked, and a hosted one is marked ended,
+	/// on the backend and in the account's hosted events.
 	/// </summary>
 	public void OnTrackedEventEnded(TrackedGolemEvent trackedEvent)
 	{
@@ -205,6 +206,16 @@ public class GolemEventManager : LazySingletonBehavior<GolemEventManager>
 		if (IsHostedByMe(trackedEvent.TrackedEvent))
 		{
 			UpdateBackendEvent(trackedEvent.ID, "ended");
+			// the account's copy ends too, so the event is listed as past and not hosted again
+			Account account = AccountManager.PrimaryAccount;
+			int index = account.MyHostedEvents.FindIndex(hosted => hosted.ID == trackedEvent.ID);
+			if (index >= 0)
+			{
+				Hashtable ended = account.MyHostedEvents[index].ToHashtable();
+				ended["endedEvent"] = true;
+				account.MyHostedEvents[index] = new GolemEvent(ended);
+				account.Save();
+			}
 		}
 		Save();
 	}
