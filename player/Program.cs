@@ -1,7 +1,7 @@
 // The start: plays the engine player's part and no more. It registers the game's scenes and
 // prefabs (Scenes), loads the first scene, and runs frames until Application.Quit or, with
 // --frames N, for N frames. It then prints the labels of the UI on screen (--labels-every N
-// prints them every N frames as well).
+// prints them every N frames as well) and quits the application.
 using System;
 using System.Diagnostics;
 using System.Text;
@@ -49,6 +49,7 @@ static class Program
 		}
 		if (labelsEvery <= 0 || frame % labelsEvery != 0)
 			PrintLabels(frame);
+		EngineLoop.Quit();
 		return 0;
 	}
 

@@ -124,7 +124,7 @@ namespace UnityEngine
 			}
 		}
 
-		// Ends the player's frame loop.
+		// Ends the player's frame loop; the scripts get OnApplicationQuit at the end of the frame.
 		public static void Quit()
 		{
 			EngineLoop.QuitRequested = true;

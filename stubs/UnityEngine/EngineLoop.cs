@@ -22,6 +22,7 @@ namespace UnityEngine
 
 		// Set by Application.Quit: the player ends its loop.
 		public static bool QuitRequested { get; internal set; }
+		static bool quitSent;
 
 		// For the player building a scene's objects: fills the stored GameObject, Transform and
 		// component references of the object's scripts with new blank children, as a prefab's are.
@@ -91,8 +92,9 @@ namespace UnityEngine
 			return !mb.destroyed && mb.isActiveAndEnabled;
 		}
 
-		// One frame: Start for new behaviours, FixedUpdate, Update, coroutines, LateUpdate,
-		// the end-of-frame resumes, pending destroys and level loads, then time advances.
+		// One frame: Start for new behaviours, FixedUpdate, Update, coroutines, LateUpdate, the
+		// GUI pass, the end-of-frame resumes, pending destroys and level loads, then time advances;
+		// after Application.Quit, the quit message.
 		public static void RunFrame()
 		{
 			Action[] messages;
@@ -125,6 +127,11 @@ namespace UnityEngine
 				if (Running(mb) && mb.started)
 					Messages.Send(mb, "LateUpdate", null, false);
 			}
+			foreach (MonoBehaviour mb in Behaviours())
+			{
+				if (Running(mb) && mb.started)
+					Messages.Send(mb, "OnGUI", null, false);
+			}
 			foreach (Coroutine c in coroutines.ToArray())
 			{
 				if (!c.done && c.WaitsForEndOfFrame)
@@ -139,6 +146,19 @@ namespace UnityEngine
 			if (pendingLevel != null)
 				LoadLevelNow();
 			Time.Advance();
+			if (QuitRequested)
+				Quit();
+		}
+
+		// The application quits: OnApplicationQuit goes to every script of the scene, once. The
+		// player calls this when its run ends.
+		public static void Quit()
+		{
+			QuitRequested = true;
+			if (quitSent)
+				return;
+			quitSent = true;
+			Messages.Broadcast("OnApplicationQuit", null, false);
 		}
 
 		static void RunStarts()

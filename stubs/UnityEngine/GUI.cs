@@ -295,7 +295,12 @@ namespace UnityEngine
 			return text;
 		}
 
-		public static Rect Window(int id, Rect clientRect, WindowFunction func, GUIContent content, GUIStyle style) { return clientRect; }
+		// the window's contents run, drawing nothing
+		public static Rect Window(int id, Rect clientRect, WindowFunction func, GUIContent content, GUIStyle style)
+		{
+			func(id);
+			return clientRect;
+		}
 		public static void DragWindow() { }
 		public static void BringWindowToFront(int windowID) { }
 
