@@ -15,12 +15,13 @@ public static class Scenes
 	/// </summary>
 	public static void Register()
 	{
-		EngineLoop.RegisterScene("MainMenu", () => UIScene("MainMenuRoot", typeof(MainMenuModuleV7), root =>
+		EngineLoop.RegisterScene("MainMenu", () => UIScene("MainMenuRoot", typeof(UIModule), root =>
 		{
-			// The main menu holds the debug module (it sets a signed-in account's development
-			// state) as a child kept when the menu's screens and popups are pooled, in front of them.
+			// The root module holds the main menu (which opens its screens under itself) and, in
+			// front of what else the root takes, the debug module (it sets a signed-in account's
+			// development state).
+			SceneObject("MainMenuModuleV7", root.transform, typeof(MainMenuModuleV7)).SetActive(true);
 			DebugModule debug = SceneObject("DebugModule", root.transform, typeof(DebugModule), typeof(NetworkView)).GetComponent<DebugModule>();
-			debug.onlyPoolWithParent = true;
 			debug.priority = true;
 			debug.gameObject.SetActive(true);
 			EngineLoop.FillReferences(root);
@@ -77,13 +78,16 @@ public static class Scenes
 	}
 
 	/// <summary>
-	/// The first scene: the backgrounds shown behind every screen, and the boot object, which
-	/// loads the main menu.
+	/// The first scene: the backgrounds shown behind every screen, the boot object, which puts up
+	/// the managers and loads the main menu, the account manager, which signs the saved primary
+	/// account back in and tells the main menu once that is up, and the debug console.
 	/// </summary>
 	public static void LoadFirstScene()
 	{
 		SceneObject("BackgroundManager", null, typeof(BackgroundManager)).SetActive(true);
 		SceneObject("Initializer", null, typeof(Initializer)).SetActive(true);
+		SceneObject("AccountManager", null, typeof(AccountManager)).SetActive(true);
+		SceneObject("DebugConsole", null, typeof(ZENVORIA.DebugConsole.DebugConsole)).SetActive(true);
 	}
 
 	// A scene's UI: its camera, which takes the touches and clicks, and the UI root with

@@ -46,7 +46,7 @@ namespace Game.Tests
 			if (Network.isServer)
 			{
 				GameRoot.ExitGame();
-				Assert.True(TestSetup.RunFramesUntil(() => LazySingletonBehavior<UIManager>.Instance.Root is MainMenuModuleV7, 10), "main menu not reached");
+				Assert.True(TestSetup.RunFramesUntil(() => LazySingletonBehavior<UIManager>.Instance.GetFirstChild<MainMenuModuleV7>() != null, 10), "main menu not reached");
 			}
 		}
 

@@ -30,7 +30,7 @@ namespace Game.Tests
 			TestSetup.Boot();
 			GameModelTests.LeaveGame();
 			MainMenuModuleV7 menu = null;
-			Assert.True(TestSetup.RunFramesUntil(() => (menu = LazySingletonBehavior<UIManager>.Instance.Root as MainMenuModuleV7) != null
+			Assert.True(TestSetup.RunFramesUntil(() => (menu = LazySingletonBehavior<UIManager>.Instance.GetFirstChild<MainMenuModuleV7>() as MainMenuModuleV7) != null
 				&& LazySingletonBehavior<ContentManager>.Instance.Ready && !AccountManager.Instance.WaitingForActiveUserSwitch() && player.CanEnterArmyBuilder), "main menu not ready");
 			return menu;
 		}
@@ -94,7 +94,7 @@ namespace Game.Tests
 
 			tray.menuTab.DiscardAndExitClicked();
 			PressOK();
-			Assert.True(TestSetup.RunFramesUntil(() => LazySingletonBehavior<UIManager>.Instance.Root is MainMenuModuleV7, 10), "main menu not reached");
+			Assert.True(TestSetup.RunFramesUntil(() => LazySingletonBehavior<UIManager>.Instance.GetFirstChild<MainMenuModuleV7>() != null, 10), "main menu not reached");
 		}
 	}
 }

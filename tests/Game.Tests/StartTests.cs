@@ -31,7 +31,7 @@ namespace Game.Tests
 			UILabel account = null;
 			Assert.True(TestSetup.RunFramesUntil(() => (account = Label("accountNameValueLabel")) != null && !string.IsNullOrEmpty(account.text), 10));
 
-			Assert.Equal("MainMenuRoot", account.transform.parent.name);
+			Assert.Equal("MainMenuModuleV7", account.transform.parent.name);
 			Account primary = AccountManager.PrimaryAccount;
 			Assert.Equal(primary == null ? "PLEASE SIGN IN" : "SIGNED IN: " + primary.Username, account.text);
 		}
