@@ -1,10 +1,11 @@
-// Stand-in for the game engine: WWW downloads (file:// reads the file, http(s) goes through
-// HttpClient to the URL given), asset bundles read from a downloaded listing, and the web
-// camera, of which there is none.
+// Stand-in for the game engine: WWW downloads (file:// reads the file, with the headers a web
+// server sends, http(s) goes through HttpClient to the URL given), asset bundles read from a
+// downloaded listing, and the web camera, of which there is none.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
+using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
 
@@ -44,6 +45,14 @@ namespace UnityEngine
 						return;
 					}
 					data = File.ReadAllBytes(path);
+					// the headers a static web server sends with a file, its ETag taken from the content
+					headers = new Dictionary<string, string>
+					{
+						{ "STATUS", "HTTP/1.1 200 OK" },
+						{ "CONTENT-LENGTH", data.Length.ToString() },
+						{ "LAST-MODIFIED", File.GetLastWriteTimeUtc(path).ToString("R") },
+						{ "ETAG", "\"" + Convert.ToHexString(MD5.HashData(data)).ToLowerInvariant() + "\"" }
+					};
 					return;
 				}
 				using (HttpRequestMessage request = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, url))
