@@ -42,9 +42,17 @@ public static class Scenes
 		EngineLoop.RegisterScene("MapBuilder", () => UIScene("MapBuilderRoot", typeof(MapBuilderModuleV7), null));
 
 		// the map's prefabs, as the game model instantiates them and takes their components
-		Resources.RegisterPrefab("Prefabs/Tiles/RegionPrefab", typeof(RegionRepresentation));
+		Resources.RegisterPrefab("Prefabs/Tiles/RegionPrefab", region => TouchArea(region, new Vector3(50f, 0f, 50f)), typeof(RegionRepresentation));
 		Resources.RegisterPrefab("Prefabs/Tiles/TileBase", typeof(Tile));
 		Resources.RegisterPrefab("Prefabs/ConstructPrefabs/Construct", typeof(GolemRepresentation));
+
+		// What a tap on the map meets (the game's picking, the map builder): a region's box over its
+		// cell, on the touch input layer. The game's region has its origin at its cell's corner;
+		// the map builder's regions and zones are centred on theirs, a zone lying over the tiles.
+		Resources.RegisterPrefab("Prefabs/MapBuilder/Region", region => TouchArea(region, Vector3.zero), typeof(RegionRepresentation));
+		Resources.RegisterPrefab("Prefabs/MapBuilder/Zone", zone => TouchArea(zone, new Vector3(0f, 10f, 0f)), typeof(MapBuilderZone));
+		Resources.RegisterReference(typeof(MapBuilderMapModuleV7), "mapRegionPrefab", "Prefabs/MapBuilder/Region");
+		Resources.RegisterReference(typeof(MapBuilderMapModuleV7), "mapZonePrefab", "Prefabs/MapBuilder/Zone");
 
 		// the game screen's player tabs: one per player army, up to four
 		Resources.RegisterArrayLength(typeof(GameSuperviewModuleV7), "playerTabBannerWidgetAnchors", 4);
@@ -103,6 +111,15 @@ public static class Scenes
 			content(root);
 		ui.AddComponent<TempUIInitializer>();
 		ui.SetActive(true);
+	}
+
+	// A box over one 100 by 100 cell of the map, on the layer that taps are tested against.
+	private static void TouchArea(GameObject go, Vector3 center)
+	{
+		go.layer = LayerHelper.TouchInput;
+		BoxCollider box = go.AddComponent<BoxCollider>();
+		box.center = center;
+		box.size = new Vector3(100f, 1f, 100f);
 	}
 
 	// An inactive object holding the components, their stored references filled as in a prefab.

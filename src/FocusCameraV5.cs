@@ -39,6 +39,10 @@ public class FocusCameraV5 : MonoBehaviour
 	/// </summary>
 	private const float GLIDE_RATE = 6f;
 	private const float PINCH_ZOOM_RATE = 4f;
+	/// <summary>
+	/// Past the farthest zoom (the map builder's 4500) and the board behind the focus.
+	/// </summary>
+	private const float FAR_CLIP = 10000f;
 
 	public Camera thisCamera;
 	public Transform thisTransform;
@@ -81,6 +85,11 @@ public class FocusCameraV5 : MonoBehaviour
 	{
 		thisTransform = transform;
 		thisCamera = GetComponent<Camera>();
+		// the board is seen, and picked, from as far as the zoom goes
+		if (thisCamera != null)
+		{
+			thisCamera.farClipPlane = FAR_CLIP;
+		}
 		PlaceCamera();
 	}
 

@@ -1,6 +1,7 @@
 // Stand-in for the game engine: colliders and Physics. Nothing is simulated: colliders hold their
-// settings, and a raycast hits nothing.
+// settings, and a raycast meets the box colliders of the scene's active objects on its layers.
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -60,16 +61,58 @@ namespace UnityEngine
 
 	public static class Physics
 	{
-		// No physics scene: rays hit nothing.
+		// the nearest hit
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
 		{
-			hitInfo = new RaycastHit();
-			return false;
+			List<RaycastHit> hits = Hits(ray, maxDistance, layerMask);
+			hitInfo = hits.Count > 0 ? hits[0] : new RaycastHit();
+			return hits.Count > 0;
 		}
 
 		public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance, int layerMask)
 		{
-			return new RaycastHit[0];
+			return Hits(new Ray(origin, direction), maxDistance, layerMask).ToArray();
+		}
+
+		// Where the ray enters the world bounds of each enabled box collider of an active object
+		// on a layer of the mask, within maxDistance, nearest first.
+		static List<RaycastHit> Hits(Ray ray, float maxDistance, int layerMask)
+		{
+			List<KeyValuePair<float, RaycastHit>> found = new List<KeyValuePair<float, RaycastHit>>();
+			foreach (Object o in Object.SceneObjectsOfType(typeof(BoxCollider), false))
+			{
+				BoxCollider box = (BoxCollider)o;
+				float distance;
+				if (box.enabled && (layerMask & (1 << box.gameObject.layer)) != 0 && Enters(ray, box.bounds, out distance) && distance <= maxDistance)
+					found.Add(new KeyValuePair<float, RaycastHit>(distance, new RaycastHit { point = ray.origin + ray.direction * distance, collider = box }));
+			}
+			found.Sort((a, b) => a.Key.CompareTo(b.Key));
+			return found.ConvertAll(f => f.Value);
+		}
+
+		// the distance along the ray to where it enters the box (0 from inside it)
+		static bool Enters(Ray ray, Bounds box, out float distance)
+		{
+			float near = 0f, far = float.MaxValue;
+			float[] o = { ray.origin.x, ray.origin.y, ray.origin.z }, d = { ray.direction.x, ray.direction.y, ray.direction.z };
+			float[] min = { box.min.x, box.min.y, box.min.z }, max = { box.max.x, box.max.y, box.max.z };
+			distance = 0f;
+			for (int i = 0; i < 3; i++)
+			{
+				if (d[i] == 0f)
+				{
+					if (o[i] < min[i] || o[i] > max[i])
+						return false;
+					continue;
+				}
+				float t1 = (min[i] - o[i]) / d[i], t2 = (max[i] - o[i]) / d[i];
+				near = Math.Max(near, Math.Min(t1, t2));
+				far = Math.Min(far, Math.Max(t1, t2));
+				if (near > far)
+					return false;
+			}
+			distance = near;
+			return true;
 		}
 	}
 

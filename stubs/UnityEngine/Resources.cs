@@ -54,6 +54,8 @@ namespace UnityEngine
 		static readonly Dictionary<FieldInfo, int> registeredLengths = new Dictionary<FieldInfo, int>();
 		static readonly HashSet<FieldInfo> registeredEmpty = new HashSet<FieldInfo>();
 		static readonly Dictionary<FieldInfo, Type[]> registeredHolders = new Dictionary<FieldInfo, Type[]>();
+		static readonly Dictionary<string, Action<GameObject>> registeredShapes = new Dictionary<string, Action<GameObject>>();
+		static readonly Dictionary<FieldInfo, string> registeredReferences = new Dictionary<FieldInfo, string>();
 
 		// For the host (the player, tests): the prefab at this path holds these components, built
 		// as a prefab named after a component is. The game's scripts never call this.
@@ -65,6 +67,21 @@ namespace UnityEngine
 				if (key.EndsWith("|" + path, StringComparison.Ordinal))
 					loaded.Remove(key);
 			}
+		}
+
+		// For the host: the prefab at this path holds these components and what shape then sets on
+		// it (colliders, layers), as the shipped prefab does.
+		public static void RegisterPrefab(string path, Action<GameObject> shape, params Type[] components)
+		{
+			registeredShapes[path] = shape;
+			RegisterPrefab(path, components);
+		}
+
+		// For the host: a prefab's stored reference in this field of the component is the prefab
+		// at that path (a separate asset, as the shipped prefab links it), not a new blank child.
+		public static void RegisterReference(Type component, string field, string path)
+		{
+			registeredReferences[component.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)] = path;
 		}
 
 		// For the host: a prefab's stored array of references in this field of the component holds
@@ -137,6 +154,9 @@ namespace UnityEngine
 			if (components != null && (type.IsAssignableFrom(typeof(GameObject)) || typeof(Component).IsAssignableFrom(type)))
 			{
 				GameObject prefab = BuildPrefab(last, components);
+				Action<GameObject> shape;
+				if (registeredShapes.TryGetValue(path, out shape))
+					shape(prefab);
 				if (type.IsAssignableFrom(typeof(GameObject)))
 					return prefab;
 				return prefab.GetComponent(type);
@@ -366,6 +386,13 @@ namespace UnityEngine
 						Array current = f.GetValue(c) as Array;
 						if (ft.IsArray && (current == null || current.Length == 0) && registeredLengths.TryGetValue(f, out slots))
 							f.SetValue(c, Array.CreateInstance(element, slots));
+						continue;
+					}
+					string linked;
+					if (registeredReferences.TryGetValue(f, out linked))
+					{
+						if (f.GetValue(c) as Object == null)
+							f.SetValue(c, Load(linked, ft));
 						continue;
 					}
 					if (element == f.DeclaringType)

@@ -128,6 +128,9 @@ namespace UnityEngine
 			m_Direction = direction.normalized;
 		}
 
+		internal Vector3 origin { get { return m_Origin; } }
+		internal Vector3 direction { get { return m_Direction; } }
+
 	}
 
 	public struct Plane
@@ -227,12 +230,13 @@ namespace UnityEngine
 	[Serializable]
 	public struct LayerMask
 	{
-		// the layers the engine's project settings define
-		static readonly string[] layerNames = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
+		// the layers the engine's project settings define: the built-in ones and those the game
+		// uses by number (LayerHelper)
+		static readonly string[] layerNames = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "Golem", "TouchInput", "SelectedGolemLighting", "TargetedGolemLighting" };
 
 		int m_Mask;
 
-		// Layers beyond the built-in ones are numbered in the order the game first names them.
+		// Other layers are numbered in the order the game first names them.
 		static readonly System.Collections.Generic.List<string> userLayers = new System.Collections.Generic.List<string>();
 
 		public static int NameToLayer(string layerName)
@@ -247,12 +251,12 @@ namespace UnityEngine
 				int u = userLayers.IndexOf(layerName);
 				if (u < 0)
 				{
-					if (userLayers.Count >= 32 - 8)
+					if (userLayers.Count >= 32 - layerNames.Length)
 						return -1;
 					userLayers.Add(layerName);
 					u = userLayers.Count - 1;
 				}
-				return 8 + u;
+				return layerNames.Length + u;
 			}
 		}
 

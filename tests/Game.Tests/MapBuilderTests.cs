@@ -8,7 +8,8 @@ namespace Game.Tests
 {
 	// The scenario creator: from the main menu a signed-in player opens the map builder, drags a
 	// tile and a deployment zone onto the map, names the scenario and saves it to the account;
-	// the load list shows it and loading it puts the tile and the zone back.
+	// the load list shows it and loading it puts the tile and the zone back; a tap selects the
+	// tile for its controls.
 	public class MapBuilderTests
 	{
 		internal static T Find<T>() where T : Component
@@ -91,6 +92,13 @@ namespace Game.Tests
 			// what the row's press does once confirmed
 			builder.LoadScenario((Scenario)saved.data);
 			Assert.True(TestSetup.RunFramesUntil(() => map.createdTiles.Count == 1 && map.createdTiles[0] != placed && map.createdZones.Count == 1, 5), "scenario not loaded back");
+
+			// a tap on the tile (away from the zone on it) selects it, so its delete button removes it
+			EngineLoop.RunFrame();
+			Vector3 onTile = Find<FocusCameraV5>().thisCamera.WorldToScreenPoint(map.createdTiles[0].regions[0].GameRep.thisTransform.position);
+			LazySingletonBehavior<UIManager>.Instance.DeployMessage(new UIGestureMessage(UIGestures.GestureType.TAP, 0f, onTile, onTile, Screen.dpi));
+			map.DeleteTile();
+			Assert.Empty(map.createdTiles);
 
 			tray.menuTab.DiscardAndExitClicked();
 			PressOK();
