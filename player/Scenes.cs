@@ -15,12 +15,13 @@ public static class Scenes
 	/// </summary>
 	public static void Register()
 	{
-		EngineLoop.RegisterScene("MainMenu", () => UIScene("MainMenuRoot", typeof(MainMenuModuleV7), root =>
+		EngineLoop.RegisterScene("MainMenu", () => UIScene("MainMenuRoot", typeof(UIModule), root =>
 		{
-			// The main menu holds the debug module (it sets a signed-in account's development
-			// state) as a child kept when the menu's screens and popups are pooled, in front of them.
+			// The root module holds the main menu (which opens its screens under itself) and, in
+			// front of what else the root takes, the debug module (it sets a signed-in account's
+			// development state).
+			SceneObject("MainMenuModuleV7", root.transform, typeof(MainMenuModuleV7)).SetActive(true);
 			DebugModule debug = SceneObject("DebugModule", root.transform, typeof(DebugModule), typeof(NetworkView)).GetComponent<DebugModule>();
-			debug.onlyPoolWithParent = true;
 			debug.priority = true;
 			debug.gameObject.SetActive(true);
 			EngineLoop.FillReferences(root);
@@ -41,9 +42,17 @@ public static class Scenes
 		EngineLoop.RegisterScene("MapBuilder", () => UIScene("MapBuilderRoot", typeof(MapBuilderModuleV7), null));
 
 		// the map's prefabs, as the game model instantiates them and takes their components
-		Resources.RegisterPrefab("Prefabs/Tiles/RegionPrefab", typeof(RegionRepresentation));
+		Resources.RegisterPrefab("Prefabs/Tiles/RegionPrefab", region => TouchArea(region, new Vector3(50f, 0f, 50f)), typeof(RegionRepresentation));
 		Resources.RegisterPrefab("Prefabs/Tiles/TileBase", typeof(Tile));
 		Resources.RegisterPrefab("Prefabs/ConstructPrefabs/Construct", typeof(GolemRepresentation));
+
+		// What a tap on the map meets (the game's picking, the map builder): a region's box over its
+		// cell, on the touch input layer. The game's region has its origin at its cell's corner;
+		// the map builder's regions and zones are centred on theirs, a zone lying over the tiles.
+		Resources.RegisterPrefab("Prefabs/MapBuilder/Region", region => TouchArea(region, Vector3.zero), typeof(RegionRepresentation));
+		Resources.RegisterPrefab("Prefabs/MapBuilder/Zone", zone => TouchArea(zone, new Vector3(0f, 10f, 0f)), typeof(MapBuilderZone));
+		Resources.RegisterReference(typeof(MapBuilderMapModuleV7), "mapRegionPrefab", "Prefabs/MapBuilder/Region");
+		Resources.RegisterReference(typeof(MapBuilderMapModuleV7), "mapZonePrefab", "Prefabs/MapBuilder/Zone");
 
 		// the game screen's player tabs: one per player army, up to four
 		Resources.RegisterArrayLength(typeof(GameSuperviewModuleV7), "playerTabBannerWidgetAnchors", 4);
@@ -77,13 +86,16 @@ public static class Scenes
 	}
 
 	/// <summary>
-	/// The first scene: the backgrounds shown behind every screen, and the boot object, which
-	/// loads the main menu.
+	/// The first scene: the backgrounds shown behind every screen, the boot object, which puts up
+	/// the managers and loads the main menu, the account manager, which signs the saved primary
+	/// account back in and tells the main menu once that is up, and the debug console.
 	/// </summary>
 	public static void LoadFirstScene()
 	{
 		SceneObject("BackgroundManager", null, typeof(BackgroundManager)).SetActive(true);
 		SceneObject("Initializer", null, typeof(Initializer)).SetActive(true);
+		SceneObject("AccountManager", null, typeof(AccountManager)).SetActive(true);
+		SceneObject("DebugConsole", null, typeof(ZENVORIA.DebugConsole.DebugConsole)).SetActive(true);
 	}
 
 	// A scene's UI: its camera, which takes the touches and clicks, and the UI root with
@@ -99,6 +111,15 @@ public static class Scenes
 			content(root);
 		ui.AddComponent<TempUIInitializer>();
 		ui.SetActive(true);
+	}
+
+	// A box over one 100 by 100 cell of the map, on the layer that taps are tested against.
+	private static void TouchArea(GameObject go, Vector3 center)
+	{
+		go.layer = LayerHelper.TouchInput;
+		BoxCollider box = go.AddComponent<BoxCollider>();
+		box.center = center;
+		box.size = new Vector3(100f, 1f, 100f);
 	}
 
 	// An inactive object holding the components, their stored references filled as in a prefab.

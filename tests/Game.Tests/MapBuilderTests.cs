@@ -8,7 +8,8 @@ namespace Game.Tests
 {
 	// The scenario creator: from the main menu a signed-in player opens the map builder, drags a
 	// tile and a deployment zone onto the map, names the scenario and saves it to the account;
-	// the load list shows it and loading it puts the tile and the zone back.
+	// the load list shows it and loading it puts the tile and the zone back; a tap selects the
+	// tile for its controls.
 	public class MapBuilderTests
 	{
 		internal static T Find<T>() where T : Component
@@ -30,7 +31,7 @@ namespace Game.Tests
 			TestSetup.Boot();
 			GameModelTests.LeaveGame();
 			MainMenuModuleV7 menu = null;
-			Assert.True(TestSetup.RunFramesUntil(() => (menu = LazySingletonBehavior<UIManager>.Instance.Root as MainMenuModuleV7) != null
+			Assert.True(TestSetup.RunFramesUntil(() => (menu = LazySingletonBehavior<UIManager>.Instance.GetFirstChild<MainMenuModuleV7>() as MainMenuModuleV7) != null
 				&& LazySingletonBehavior<ContentManager>.Instance.Ready && !AccountManager.Instance.WaitingForActiveUserSwitch() && player.CanEnterArmyBuilder), "main menu not ready");
 			return menu;
 		}
@@ -92,9 +93,16 @@ namespace Game.Tests
 			builder.LoadScenario((Scenario)saved.data);
 			Assert.True(TestSetup.RunFramesUntil(() => map.createdTiles.Count == 1 && map.createdTiles[0] != placed && map.createdZones.Count == 1, 5), "scenario not loaded back");
 
+			// a tap on the tile (away from the zone on it) selects it, so its delete button removes it
+			EngineLoop.RunFrame();
+			Vector3 onTile = Find<FocusCameraV5>().thisCamera.WorldToScreenPoint(map.createdTiles[0].regions[0].GameRep.thisTransform.position);
+			LazySingletonBehavior<UIManager>.Instance.DeployMessage(new UIGestureMessage(UIGestures.GestureType.TAP, 0f, onTile, onTile, Screen.dpi));
+			map.DeleteTile();
+			Assert.Empty(map.createdTiles);
+
 			tray.menuTab.DiscardAndExitClicked();
 			PressOK();
-			Assert.True(TestSetup.RunFramesUntil(() => LazySingletonBehavior<UIManager>.Instance.Root is MainMenuModuleV7, 10), "main menu not reached");
+			Assert.True(TestSetup.RunFramesUntil(() => LazySingletonBehavior<UIManager>.Instance.GetFirstChild<MainMenuModuleV7>() != null, 10), "main menu not reached");
 		}
 	}
 }
