@@ -1,6 +1,7 @@
 // Stands in for the hosted backend SDK (Parse): the backend's data, kept in one JSON file under the
 // game's data folder ($GAME_DATA when set, else a folder under $HOME) and read afresh for every call,
-// so every call of the program, and every run, sees the same users, sessions and objects.
+// so every call of the program, and every run, sees the same users, sessions and objects. A new store
+// starts from the objects in ServerData.json.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -31,6 +32,14 @@ namespace Parse
 		}
 
 		/// <summary>
+		/// The objects a new store starts with, as the server holds them: the news feed and the app's versions.
+		/// </summary>
+		private static string StartData
+		{
+			get { return Path.Combine(AppContext.BaseDirectory, "ServerData.json"); }
+		}
+
+		/// <summary>
 		/// Runs work on the stored data under one lock; when write is set the changed data is written back.
 		/// </summary>
 		public static T Run<T>(bool write, Func<JsonObject, T> work)
@@ -38,11 +47,7 @@ namespace Parse
 			lock (sync)
 			{
 				string path = StorePath;
-				JsonObject root = File.Exists(path) ? JsonNode.Parse(File.ReadAllText(path)) as JsonObject : null;
-				if (root == null)
-				{
-					root = new JsonObject();
-				}
+				JsonObject root = JsonNode.Parse(File.ReadAllText(File.Exists(path) ? path : StartData)) as JsonObject;
 				T result = work(root);
 				if (write)
 				{
