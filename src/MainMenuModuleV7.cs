@@ -370,13 +370,17 @@ public class MainMenuModuleV7 : UIModule
       OnExit();
     }
 
-    // The three background routines start on the first Update, not in Start. They are started by
-    // name so CheckMessageOfTheDay can later be stopped and restarted by the same name.
+    // The three background routines and the version check start on the first Update, not in
+    // Start. The routines are started by name so CheckMessageOfTheDay can later be stopped and
+    // restarted by the same name.
     if ( !this.didStartRoutines )
     {
       this.StartCoroutine( "CheckMessageOfTheDay" );
       this.StartCoroutine( "UpdateFetchingDataIcon" );
       this.StartCoroutine( "CheckForDownloadData" );
+
+      this.versionNumberJob = new CheckVersionNumber();
+      this.versionNumberJob.StartJob( this );
 
       this.didStartRoutines = true;
     }
