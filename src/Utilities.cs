@@ -221,18 +221,11 @@ public static class Utilities
 	}
 
 	/// <summary>
-	/// Takes the padding zeros of a compact id back off, down to the three digits content ids
-	/// carry: "0012" gives "012", "005" stays "005".
+	/// Takes the padding zeros off the front of a compact id: "0012" gives "12", "005" gives "5".
 	/// </summary>
 	public static string RemoveZeros(string text)
 	{
-		const int ID_DIGITS = 3;
-		int start = 0;
-		while (text.Length - start > ID_DIGITS && text[start] == '0')
-		{
-			start++;
-		}
-		return text.Substring(start);
+		return text.TrimStart('0');
 	}
 
 	/// <summary>

@@ -9,7 +9,7 @@ namespace Localize
     /// <summary>
     /// Translations of the game's content (figure names, abilities, descriptions) that ship with the
     /// content rather than with the game: the content file "content_strings", a JSON object with one
-    /// table of key to text per culture, e.g. {"en": {"golem_G001_name": "Stone Titan"}}. A key with
+    /// table of key to text per culture, e.g. {"en": {"golem_G1_name": "Stone Titan"}}. A key with
     /// no translation gives the text the content itself carries.
     /// </summary>
     public static class ContentStrings

@@ -89,5 +89,19 @@ namespace Game.Tests
 			Assert.StartsWith("Invalid Password Format!", manager.JobStatus());
 			Assert.False(manager.JobSuccess());
 		}
+
+		[Fact]
+		public void AClaimedShippedGolemIsStillOwnedWhenTheAccountIsReadBack()
+		{
+			TestSetup.Boot();
+			GolemArcana.GolemMetaData golem = null;
+			ContentManager.LoadMetaData(data => golem = data.GolemsByDevelopmentState(GolemArcana.DevelopmentState.DevelopmentState_Released)[0]);
+			Assert.True(TestSetup.RunFramesUntil(() => golem != null), "no content");
+			Account player = SignUp("Gil");
+
+			Assert.True(player.ClaimGolem(golem.FigureNumber));
+
+			Assert.True(Account.LoadFromDisk("Gil").HasClaimedGolem(golem.FigureNumber));
+		}
 	}
 }

@@ -69,7 +69,7 @@ namespace Game.Tests
 			Assert.True(TestSetup.RunFramesUntil(() => (model = (GameModel)Object.FindObjectOfType(typeof(GameModel))) != null && model != old
 				&& model.activeMap != null && model.activeMap.isInitialized), "map not built");
 
-			string[][] armies = { new[] { "G001", "K101" }, new[] { "G002", "K102" } };
+			string[][] armies = { new[] { "G1", "K101" }, new[] { "G2", "K102" } };
 			Faction[] factions = { Faction.Faction_Durani_Empire, Faction.Faction_Gudanna_Dominion };
 			for (int i = 0; i < 2; i++)
 			{

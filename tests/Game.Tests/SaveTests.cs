@@ -50,7 +50,7 @@ namespace Game.Tests
 		public void SavedArmyLoadsBackFromDiskAndReachesTheCloud()
 		{
 			Account account = AccountTests.Player();
-			ArmyMakeup makeup = GameModelTests.Makeup("G003", "K101", Faction.Faction_Durani_Empire, 0);
+			ArmyMakeup makeup = GameModelTests.Makeup("G3", "K101", Faction.Faction_Durani_Empire, 0);
 			makeup.uiRep.name = "Saved " + Guid.NewGuid().ToString("N");
 			ArmyReference army = new ArmyReference(makeup);
 
@@ -58,7 +58,7 @@ namespace Game.Tests
 
 			ArmyReference back = Account.LoadFromDisk(account.Username).GetSavedArmyReferences().Find(a => a.ArmyName == makeup.uiRep.name);
 			Assert.NotNull(back);
-			Assert.Equal("G003", back.Makeup.selectedGolems[0].golemId);
+			Assert.Equal("G3", back.Makeup.selectedGolems[0].golemId);
 			Assert.True(TestSetup.RunFramesUntil(() => !string.IsNullOrEmpty(army.ServerID)), "army not saved to the cloud");
 		}
 	}
