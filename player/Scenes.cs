@@ -69,6 +69,10 @@ public static class Scenes
 		Resources.RegisterArrayLength(typeof(TabManagerModuleV7), "tabButtons", 5);
 		Resources.RegisterHolder(typeof(ArmyBuilderGolemModuleV7), "factionTabButton", typeof(TabButtonModuleV7));
 
+		// an ancient one's army overview card: its miracle, blessing and curse slots
+		foreach (string slots in new string[] { "abilityMainWidgets", "abilityGreenPucks", "abilityRedPucks", "abilityCostLabels" })
+			Resources.RegisterArrayLength(typeof(AncientOneArmyOverviewWidgetV7), slots, 3);
+
 		// UI prefabs holding more than the module their path names: the module's Awake takes the
 		// network view (for its RPCs) or the panel (for its depth)
 		Resources.RegisterPrefab("UIPrefabs/ArmyDeploymentModuleV6", typeof(ArmyDeploymentModuleV6), typeof(NetworkView));

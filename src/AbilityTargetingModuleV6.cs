@@ -152,7 +152,15 @@ public class AbilityTargetingModuleV6 : UIModule
 		DieRollDone = false;
 		// Skipping the roll uses the roll that always succeeds.
 		int primaryDieRoll = dieRollBehavior == Rules.SKIP_DIE_ROLL ? Rules.DEFAULT_DIE_ROLL_SUCCESS : dieRollBehavior;
-		gameModel.UseAbility(owner.PID, ability.PID, currentTarget.PID, primaryDieRoll, false, false, Network.player.guid);
+		Ability used = ability;
+		if (isCharging)
+		{
+			// A charge runs the golem's charge ability with this melee ability, into the target's region.
+			Golem golem = (Golem)owner;
+			gameModel.SetChargeDataForGolem(golem.PID, ability.PID, golem.CurrentLocation.PID, currentTarget.CurrentLocation.PID, Network.player.guid);
+			used = golem.ChargeAbility;
+		}
+		gameModel.UseAbility(owner.PID, used.PID, currentTarget.PID, primaryDieRoll, false, false, Network.player.guid);
 		return true;
 	}
 

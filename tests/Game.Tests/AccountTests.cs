@@ -102,6 +102,7 @@ namespace Game.Tests
 			Assert.True(player.ClaimGolem(golem.FigureNumber));
 
 			Assert.True(Account.LoadFromDisk("Gil").HasClaimedGolem(golem.FigureNumber));
+			AccountManager.Instance.SignOut(player);
 		}
 	}
 }

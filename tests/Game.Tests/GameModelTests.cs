@@ -50,8 +50,9 @@ namespace Game.Tests
 			}
 		}
 
-		// Hosts the shipped scenario S001 with two armies of one golem each, deploys both and
-		// runs to the first army's turn, as the lobby, the deployment screen and the players do.
+		// Hosts the shipped scenario S001 with two armies of one golem each (the first with an
+		// ancient one), deploys both and runs to the first army's turn, as the lobby, the
+		// deployment screen and the players do.
 		internal static GameModel StartGame()
 		{
 			TestSetup.Boot();
@@ -73,7 +74,9 @@ namespace Game.Tests
 			Faction[] factions = { Faction.Faction_Durani_Empire, Faction.Faction_Gudanna_Dominion };
 			for (int i = 0; i < 2; i++)
 			{
-				string json = JSONSerializer_Structs.SerializeToString_ArmyMakeup(Makeup(armies[i][0], armies[i][1], factions[i], i));
+				ArmyMakeup makeup = Makeup(armies[i][0], armies[i][1], factions[i], i);
+				makeup.selectedAncientOnes = i == 0 ? new[] { "A1" } : makeup.selectedAncientOnes;
+				string json = JSONSerializer_Structs.SerializeToString_ArmyMakeup(makeup);
 				int armyId = ServerManager.GetNextUniqueID();
 				model.BeginCreateArmy(me, armyId, (int)factions[i], 100 + i, 1, 1, 0, json.Length, string.Empty, ServerManager.hostPlayer, i + 1);
 				model.CreateArmy(me, armyId, json, ServerManager.hostPlayer);
@@ -142,6 +145,104 @@ namespace Game.Tests
 			first.ModifyAP(-first.CurrentAP);
 
 			Assert.Equal(Rules.AbilityUseStatus.NOT_ENOUGH_AP, Rules.GetAbilityUseStatus(move) & Rules.AbilityUseStatus.NOT_ENOUGH_AP);
+		}
+
+		// GameRoot's end-turn button, then the next army's upkeep tapped.
+		private static void EndTurn(GameModel model, Army next)
+		{
+			model.ChangePhaseUI(ServerManager.hostPlayer);
+			model.HandshakeEndTurnStart(model.CurrentArmy, Network.player.guid);
+			Assert.True(TestSetup.RunFramesUntil(() => { TapUpkeep(); return model.CurrentArmy == next.GUID && !model.WaitingForHandshake(); }), "turn not handed on");
+		}
+
+		// Uses a figure's ability as its screen does and runs it to its end.
+		private static TargetingInfo Use(GameModel model, ICombatParticipant user, Ability ability, int targetID, int dieRoll)
+		{
+			TargetingInfo before = model.lastTargetInfo;
+			model.UseAbility(user.PID, ability.PID, targetID, dieRoll, false, false, ServerManager.hostPlayer);
+			Assert.True(TestSetup.RunFramesUntil(() => model.lastTargetInfo != null && model.lastTargetInfo != before, 5), ability + " did not run");
+			return model.lastTargetInfo;
+		}
+
+		[Fact]
+		public void AnAttackRolledOverItsChanceToHitMissesAndDealsNoDamage()
+		{
+			GameModel model = StartGame();
+			Army second = model.GetArmyByIndex(1);
+			Golem target = FirstGolem(model.GetArmyByIndex(0)), shooter = FirstGolem(second);
+			EndTurn(model, second);
+			Ability dart = shooter.GetAbility(0);
+			int health = target.CurrentHealth;
+
+			Assert.Equal(false, Use(model, shooter, dart, target.PID, Rules.DEFAULT_DIE_ROLL_FAILURE).Targets[0].success);
+			Assert.Equal(health, target.CurrentHealth);
+			Assert.Equal(true, Use(model, shooter, dart, target.PID, Rules.DEFAULT_DIE_ROLL_SUCCESS).Targets[0].success);
+			Assert.True(target.CurrentHealth < health);
+		}
+
+		[Fact]
+		public void AKnightsPushDisplacesTheTargetGolem()
+		{
+			GameModel model = StartGame();
+			Golem mine = FirstGolem(model.GetArmyByIndex(0)), theirs = FirstGolem(model.GetArmyByIndex(1));
+			Knight knight = mine.GetKnight(0);
+
+			Push.PushData push = Assert.Single(Use(model, knight, knight.GetAbility(0), theirs.PID, Rules.DEFAULT_DIE_ROLL_SUCCESS).pushData);
+			Assert.Same(theirs, push.pushed);
+			Assert.Equal(1, push.distance);
+		}
+
+		[Fact]
+		public void AKnightsTeleportDisplacesTheTargetGolem()
+		{
+			GameModel model = StartGame();
+			Army second = model.GetArmyByIndex(1);
+			Golem mine = FirstGolem(model.GetArmyByIndex(0)), theirs = FirstGolem(second);
+			EndTurn(model, second);
+			Knight knight = theirs.GetKnight(0);
+
+			Teleport.TeleportData teleport = Assert.Single(Use(model, knight, knight.GetAbility(0), mine.PID, Rules.DEFAULT_DIE_ROLL_SUCCESS).teleportData);
+			Assert.Same(mine, teleport.target);
+		}
+
+		[Fact]
+		public void AMeleeGolemChargesAGolemWithinItsMoveAndStopsBesideIt()
+		{
+			GameModel model = StartGame();
+			Golem mine = FirstGolem(model.GetArmyByIndex(0)), theirs = FirstGolem(model.GetArmyByIndex(1));
+			// their golem stands two regions from mine, within its move
+			Region near = model.activeMap.GetRegionFromIndex(2, 1);
+			model.UseAbility(theirs.PID, theirs.GetGolemMovement(0).PID, near.PID, 100, false, true, ServerManager.hostPlayer);
+			Assert.True(TestSetup.RunFramesUntil(() => theirs.CurrentLocation == near && model.CanControl(mine), 5), "not placed");
+			int health = theirs.CurrentHealth;
+
+			// the melee ability's targeting, as its screen holds it: the golem is tapped, then confirmed
+			AbilityTargetingModuleV6 targeting = AbilityTargetingModuleV6.CreateMe();
+			LazySingletonBehavior<UIManager>.Instance.Root.AddChild(targeting);
+			targeting.SetData(mine.GetAbility(0));
+			targeting.HandleMessage(new ObjectSelectMessage(theirs, null));
+			Assert.True(targeting.IsCharging);
+			Assert.True(targeting.OnConfirm(Rules.SKIP_DIE_ROLL));
+
+			Assert.True(TestSetup.RunFramesUntil(() => model.lastTargetInfo != null && model.lastTargetInfo.chargeData != null, 5), "no charge");
+			Assert.Equal(model.activeMap.GetRegionFromIndex(1, 1), model.lastTargetInfo.chargeData.adjacentRegion);
+			Assert.True(theirs.CurrentHealth < health);
+		}
+
+		[Fact]
+		public void AnAncientOnesMiracleReachesEveryEnemyGolemForItsMana()
+		{
+			GameModel model = StartGame();
+			Army first = model.GetArmyByIndex(0);
+			Golem mine = FirstGolem(first), theirs = FirstGolem(model.GetArmyByIndex(1));
+			AncientOne ancient = first.GetAncientOnes()[0];
+			int mana = first.CurrentMana, myDodge = mine.CurrentDodge, theirDodge = theirs.CurrentDodge;
+
+			Use(model, ancient, ancient.Miracle, Rules.TARGET_MAP_WIDE_ID, Rules.DEFAULT_DIE_ROLL_SUCCESS);
+
+			Assert.True(theirs.CurrentDodge < theirDodge);
+			Assert.Equal(myDodge, mine.CurrentDodge);
+			Assert.True(first.CurrentMana < mana);
 		}
 	}
 }
