@@ -113,11 +113,11 @@ namespace Game.Tests
 			GolemArcana.GolemMetaData golem = null;
 			ContentManager.LoadMetaData(data => golem = data.GolemsByDevelopmentState(GolemArcana.DevelopmentState.DevelopmentState_Released)[0]);
 			Assert.True(TestSetup.RunFramesUntil(() => golem != null), "no content");
-			Account player = SignUp("Gil");
+			Account player = SignUp("Hal");
 
 			Assert.True(player.ClaimGolem(golem.FigureNumber));
 
-			Assert.True(Account.LoadFromDisk("Gil").HasClaimedGolem(golem.FigureNumber));
+			Assert.True(Account.LoadFromDisk("Hal").HasClaimedGolem(golem.FigureNumber));
 			AccountManager.Instance.SignOut(player);
 		}
 	}
