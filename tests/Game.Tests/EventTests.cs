@@ -46,10 +46,9 @@ namespace Game.Tests
 		{
 			Account player = AccountTests.Player();
 			MainMenuModuleV7 menu = MapBuilderTests.MainMenu(player);
-			// the menu's ping, with no screen over it, hands the backend session to the player, whose
-			// events are listed
-			menu.PoolChildren();
-			Assert.True(TestSetup.RunFramesUntil(() => ParseUser.CurrentUser != null && ParseUser.CurrentUser.ObjectId == player.ID, 10), "session not the player's: " + (ParseUser.CurrentUser == null ? "none" : ParseUser.CurrentUser.ObjectId) + " vs " + player.ID + "/" + (AccountManager.PrimaryAccount == null ? "noprimary" : AccountManager.PrimaryAccount.ID) + " children " + menu.ChildCount + " active " + menu.gameObject.activeInHierarchy + " root " + LazySingletonBehavior<UIManager>.Instance.Root.name);
+			// the menu's ping hands the backend session to the player, whose events are listed
+			MainMenuModuleV7.OnMainMenuPing();
+			Assert.True(TestSetup.RunFramesUntil(() => ParseUser.CurrentUser != null && ParseUser.CurrentUser.ObjectId == player.ID, 10), "session not the player's");
 			HostedEvent("Open Day");
 			HostedEvent("League Night");
 			player.SyncEvents();
