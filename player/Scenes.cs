@@ -69,6 +69,9 @@ public static class Scenes
 		Resources.RegisterArrayLength(typeof(TabManagerModuleV7), "tabButtons", 5);
 		Resources.RegisterHolder(typeof(ArmyBuilderGolemModuleV7), "factionTabButton", typeof(TabButtonModuleV7));
 
+		// the scenario lobby's seat sign-in screen: one page for each of its five steps
+		Resources.RegisterArrayLength(typeof(ScenarioLobbyAccountSignInModuleV7), "AccountPages", 5);
+
 		// UI prefabs holding more than the module their path names: the module's Awake takes the
 		// network view (for its RPCs) or the panel (for its depth)
 		Resources.RegisterPrefab("UIPrefabs/ArmyDeploymentModuleV6", typeof(ArmyDeploymentModuleV6), typeof(NetworkView));

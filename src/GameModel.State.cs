@@ -252,7 +252,9 @@ public partial class GameModel : MonoBehaviour
             log.Error("No hosted game names the scenario to play");
             return;
         }
-        activeScenario = Scenario.LoadScenario(ServerManager.GetServerScenarioName(), this);
+        // a device that joins through a QR invite doesn't play the host's scenario
+        activeScenario = ServerManager.GetServerScenarioName() == ServerManager.QR_JOIN_SCENARIONAME ? new QRJoinGameDummyScenario()
+            : Scenario.LoadScenario(ServerManager.GetServerScenarioName(), this);
         StartCoroutine(CreateMapWhenScenarioReady());
     }
 

@@ -241,6 +241,14 @@ public class GameRoot : UIModule
     {
         InitCamera();
         StartCoroutine(UpdateCameraWander());
+
+        // a new game seats its players and their armies in the scenario lobby
+        if (ServerManager.loadFromSave == null)
+        {
+            ScenarioLobbyModuleV7 lobby = ScenarioLobbyModuleV7.CreateMe();
+            gameScreenBranch.AddChild(lobby);
+            lobby.SetData(gameModel);
+        }
     }    
 
     private void HandleControlCardMessage(ControlCardMessage message)

@@ -14,6 +14,11 @@ public class QRCodeScenarioInvite
 
 	public int PlayerPosition { get; private set; }
 
+	/// <summary>
+	/// The code the invited player's answer is written under.
+	/// </summary>
+	public string SecurityCode { get { return securityCode; } }
+
 	public QRCodeScenarioInvite(Scenario activeScenario, int playerPosition, string securityCode)
 		: this(activeScenario.scenarioID, playerPosition, securityCode)
 	{

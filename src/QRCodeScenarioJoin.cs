@@ -20,6 +20,15 @@ public class QRCodeScenarioJoin
 	}
 
 	/// <summary>
+	/// The answer for the invited position, as FromCompactData reads it: who takes it and the army
+	/// they bring.
+	/// </summary>
+	public static string ToCompactData(int playerPosition, string playerID, string playerName, ArmyMakeup army)
+	{
+		return string.Join(SEPARATOR.ToString(), COMPACT_TAG, playerPosition.ToString(), Uri.EscapeDataString(playerID), Uri.EscapeDataString(playerName), army.ToCompactData());
+	}
+
+	/// <summary>
 	/// Reads "J|position|player id|player name|army": id and name are escaped, and the army is the
 	/// ArmyMakeup's own compact data, empty when the player brings none. Null for data that is not
 	/// a join, or whose army does not read back.

@@ -1,11 +1,13 @@
+using System.Collections.Generic;
 using GolemArcana;
 using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
 {
-	// A game: the host's GameModel builds the scenario's map from the shipped data, takes two
-	// armies, deploys them and lets the army whose turn it is move a golem.
+	// A game: the host's GameModel builds the scenario's map from the shipped data, its lobby
+	// seats two players with their armies, the armies deploy and the army whose turn it is moves
+	// a golem.
 	public class GameModelTests
 	{
 		internal static Golem FirstGolem(Army army)
@@ -37,6 +39,7 @@ namespace Game.Tests
 			selection.assignedKnights = new[] { knight };
 			makeup.selectedGolems = new[] { selection };
 			makeup.selectedAncientOnes = new string[0];
+			makeup.bannerData = new[] { -1, -1, -1, -1, -1, -1 };
 			return makeup;
 		}
 
@@ -50,35 +53,107 @@ namespace Game.Tests
 			}
 		}
 
-		// Hosts the shipped scenario S001 with two armies of one golem each, deploys both and
-		// runs to the first army's turn, as the lobby, the deployment screen and the players do.
+		// The player's saved armies for the lobby: one golem with a knight of its faction, for two
+		// factions of the shipped content.
+		internal static string[] SaveArmies(Account player)
+		{
+			GolemArcanaMetaData content = null;
+			ContentManager.LoadMetaData(m => content = m);
+			Assert.True(TestSetup.RunFramesUntil(() => content != null), "no content");
+			DevelopmentState any = (DevelopmentState)~0;
+			List<string> names = new List<string>();
+			foreach (GolemMetaData golem in content.GolemsByDevelopmentState(any))
+			{
+				KnightMetaData knight = content.KnightsByDevelopmentState(any).Find(k => k.Faction == golem.Faction);
+				string name = "Lobby " + golem.Faction;
+				if (knight == null || names.Contains(name))
+				{
+					continue;
+				}
+				names.Add(name);
+				if (player.GetSavedArmies().Find(a => a.ArmyName == name) == null)
+				{
+					ArmyMakeup makeup = Makeup(golem.FigureNumber, knight.FigureNumber, golem.Faction, 0);
+					makeup.uiRep.name = name;
+					makeup.buildPointValue = golem.TotalBuildPoints + knight.TotalBuildPoints;
+					SaveArmy(player, makeup);
+				}
+			}
+			Assert.True(names.Count >= 2, "content has no two factions");
+			return names.ToArray();
+		}
+
+		// An army saved to the account, once the cloud holds it (a new army syncs as the one
+		// unsynced army of the account).
+		internal static void SaveArmy(Account player, ArmyMakeup makeup)
+		{
+			ArmyReference army = new ArmyReference(makeup);
+			player.SaveArmy(army);
+			Assert.True(TestSetup.RunFramesUntil(() => !string.IsNullOrEmpty(army.ServerID)), "army not saved to the cloud");
+		}
+
+		// From the main menu the signed-in player starts a game server and the game, as a play
+		// press does: what is open over the menu closes (the first-play screen of a first launch),
+		// then, once the server is up, the game scene loads.
+		internal static void LaunchGame(Account player, string serverName, string scenario, int players)
+		{
+			MapBuilderTests.MainMenu(player).PoolChildren();
+			ServerManager.CreateServer(serverName, scenario, players, 0);
+			Assert.True(TestSetup.RunFramesUntil(() => !string.IsNullOrEmpty(ServerManager.hostPlayer)));
+			ServerManager.LaunchGame();
+		}
+
+		// The signed-in player hosts the shipped scenario S001 and gets the game's lobby. The
+		// scenario list throws on its players drop-down on the stand-ins today, so this starts at
+		// the call that its BEGIN press makes.
+		internal static ScenarioLobbyPositionModuleV7 HostS001(Account player)
+		{
+			LaunchGame(player, player.Username + ":S001", "S001~100*0*1*0*Plains Skirmish*S001", 2);
+			ScenarioLobbyPositionModuleV7 positions = null;
+			Assert.True(TestSetup.RunFramesUntil(() => (positions = MapBuilderTests.Find<ScenarioLobbyPositionModuleV7>()) != null && positions.AllPlayerPositions.Length == 2), "no lobby");
+			return positions;
+		}
+
+		// On the lobby's army list a press on the army of that name, then on its select button,
+		// which takes once the army's figures are loaded and opens the screen that follows.
+		internal static T ChooseArmy<T>(string army) where T : Component
+		{
+			ArmyBuilderListItemWidgetV7 row = null;
+			Assert.True(TestSetup.RunFramesUntil(() => (row = System.Array.Find(UnityEngine.Object.FindObjectsOfType<ArmyBuilderListItemWidgetV7>(),
+				r => r.gameObject.activeInHierarchy && r.Label.text == army)) != null, 10), army + " not listed");
+			row.SendMessage("OnClick");
+			ScenarioLobbyArmyModuleV7 armies = MapBuilderTests.Find<ScenarioLobbyArmyModuleV7>();
+			T next = null;
+			Assert.True(TestSetup.RunFramesUntil(() => { armies.OnSelectArmyClicked(); return (next = MapBuilderTests.Find<T>()) != null; }, 10), army + " not taken");
+			return next;
+		}
+
+		// A press on a seat, the player's choice on its sign-in screen, the army of that name and no
+		// stylus for it.
+		internal static void TakeSeat(ScenarioLobbyPositionModuleV7 positions, int seat, System.Action<ScenarioLobbyAccountSignInModuleV7> signIn, string army)
+		{
+			positions.AllPlayerPositions[seat].OnClicked();
+			signIn(MapBuilderTests.Find<ScenarioLobbyAccountSignInModuleV7>());
+			ChooseArmy<ScenarioLobbyStylusModuleV7>(army).OnFinalize();
+			MapBuilderTests.PressOK();
+			Assert.True(positions.AllPlayerPositions[seat].IsReady, "seat " + seat + " not ready");
+		}
+
+		// Hosts S001 and seats the signed-in player and a guest on this device, each with a saved
+		// army, begins, deploys both armies and runs to the first army's turn, as the players do.
 		internal static GameModel StartGame()
 		{
 			TestSetup.Boot();
-			ContentManager content = LazySingletonBehavior<ContentManager>.Instance;
-			Assert.True(TestSetup.RunFramesUntil(() => content.Ready));
-			LeaveGame();
-			ServerManager.CreateServer("Test", "S001", 2, 0);
-			Assert.True(TestSetup.RunFramesUntil(() => !string.IsNullOrEmpty(ServerManager.hostPlayer)));
-			string me = Network.player.guid;
-			ServerManager.playerData[me] = new PlayerData("P1", me, "acc1");
+			Account player = AccountTests.Player();
+			string[] armyNames = SaveArmies(player);
+			ScenarioLobbyPositionModuleV7 positions = HostS001(player);
+			GameModel model = (GameModel)UnityEngine.Object.FindObjectOfType(typeof(GameModel));
 
-			GameModel old = (GameModel)Object.FindObjectOfType(typeof(GameModel));
-			Application.LoadLevel("Game");
-			GameModel model = null;
-			Assert.True(TestSetup.RunFramesUntil(() => (model = (GameModel)Object.FindObjectOfType(typeof(GameModel))) != null && model != old
-				&& model.activeMap != null && model.activeMap.isInitialized), "map not built");
-
-			string[][] armies = { new[] { "G001", "K101" }, new[] { "G002", "K102" } };
-			Faction[] factions = { Faction.Faction_Durani_Empire, Faction.Faction_Gudanna_Dominion };
-			for (int i = 0; i < 2; i++)
-			{
-				string json = JSONSerializer_Structs.SerializeToString_ArmyMakeup(Makeup(armies[i][0], armies[i][1], factions[i], i));
-				int armyId = ServerManager.GetNextUniqueID();
-				model.BeginCreateArmy(me, armyId, (int)factions[i], 100 + i, 1, 1, 0, json.Length, string.Empty, ServerManager.hostPlayer, i + 1);
-				model.CreateArmy(me, armyId, json, ServerManager.hostPlayer);
-			}
+			TakeSeat(positions, 0, signIn => signIn.ConfirmUsePrimaryAccountClicked(), armyNames[0]);
+			TakeSeat(positions, 1, signIn => { signIn.GotoGuestAccountClicked(); signIn.ConfirmSignInLocalClicked(); }, armyNames[1]);
+			MapBuilderTests.Find<ScenarioLobbyModuleV7>().OnBeginClicked();
 			Assert.True(TestSetup.RunFramesUntil(() => model.GameInitialized), "game not initialized");
+			Assert.Equal(new[] { player.Username, "Guest 2" }, new[] { model.GetArmyByIndex(0).Username, model.GetArmyByIndex(1).Username });
 
 			// deployment: each army's golem moves onto its army's deployment zone
 			foreach (Army army in new[] { model.GetArmyByIndex(0), model.GetArmyByIndex(1) })
@@ -91,7 +166,7 @@ namespace Game.Tests
 				Assert.True(TestSetup.RunFramesUntil(() => golem.CurrentLocation == zone, 5), golem + " not deployed");
 			}
 			model.HandshakeArmyDeploymentStart(ServerManager.hostPlayer);
-			model.HandshakeArmyDeploymentDone(me);
+			model.HandshakeArmyDeploymentDone(Network.player.guid);
 			Army first = model.GetArmyByIndex(0);
 			Assert.True(TestSetup.RunFramesUntil(() => { TapUpkeep(); return model.GameStarted && model.CurrentArmy == first.GUID && !model.WaitingForHandshake(); }), "first turn not reached");
 			return model;
@@ -129,6 +204,50 @@ namespace Game.Tests
 			Assert.True(TestSetup.RunFramesUntil(() => { TapUpkeep(); return model.CurrentArmy == second.GUID && !model.WaitingForHandshake(); }), "turn not handed on");
 			Assert.False(model.CanControl(mine));
 			Assert.True(model.CanControl(theirs));
+		}
+
+		[Fact]
+		public void BeginIsRefusedWhileAPositionIsEmpty()
+		{
+			TestSetup.Boot();
+			Account player = AccountTests.Player();
+			string[] armyNames = SaveArmies(player);
+			ScenarioLobbyPositionModuleV7 positions = HostS001(player);
+			GameModel model = (GameModel)UnityEngine.Object.FindObjectOfType(typeof(GameModel));
+			TakeSeat(positions, 0, signIn => signIn.ConfirmUsePrimaryAccountClicked(), armyNames[0]);
+
+			MapBuilderTests.Find<ScenarioLobbyModuleV7>().OnBeginClicked();
+
+			Popup refused = MapBuilderTests.Find<Popup>();
+			Assert.NotNull(refused);
+			Assert.Contains(refused.GetComponentsInChildren<UILabel>(), l => l.text == "PLAYER 2: AVAILABLE");
+			EngineLoop.RunFrame();
+			Assert.Single(model.Armies);
+			Assert.NotNull(MapBuilderTests.Find<ScenarioLobbyModuleV7>());
+		}
+
+		// On a first launch the first-play screen opens over the main menu; skipping the stylus
+		// pairing starts the tutorial scenario, whose armies are its prebuilt ones, with no lobby.
+		[Fact]
+		public void FirstPlayTutorialGetsItsPrebuiltArmiesWithoutTheLobby()
+		{
+			MainMenuModuleV7 menu = MapBuilderTests.MainMenu(AccountTests.Player());
+			Initializer.ResetFirstLaunch();
+			Loader.LoadScene("MainMenu");
+			FirstPlayModuleV7 firstPlay = null;
+			Assert.True(TestSetup.RunFramesUntil(() => MapBuilderTests.Find<MainMenuModuleV7>() != menu && (firstPlay = MapBuilderTests.Find<FirstPlayModuleV7>()) != null, 10), "no first-play screen");
+
+			firstPlay.OnStartClicked();
+			firstPlay.SkipPairingClicked();
+
+			GameModel model = null;
+			Assert.True(TestSetup.RunFramesUntil(() => (model = (GameModel)UnityEngine.Object.FindObjectOfType(typeof(GameModel))) != null && model.GameInitialized), "tutorial not started");
+			Assert.True(model.activeScenario.isTutorial);
+			Assert.Null(MapBuilderTests.Find<ScenarioLobbyPositionModuleV7>());
+			for (int i = 0; i < model.activeScenario.numberOfArmies; i++)
+			{
+				Assert.Equal(model.activeScenario.prebuiltArmies[i].uiRep.name, model.GetArmyByIndex(i).ArmyName);
+			}
 		}
 
 		[Fact]

@@ -12,15 +12,23 @@ namespace Game.Tests
 		public class Shop
 		{
 			public readonly IAP iap;
+			public readonly AncientOneMetaData ancientOne;
 
 			public Shop()
 			{
-				// the backend's catalogue: two talon packs
-				foreach (string id in new[] { "TALONS_UNPAID", "TALONS_PAID" })
+				// the backend's catalogue: two talon packs, and the content's first ancient one for
+				// 100 talons
+				TestSetup.Boot();
+				GolemArcanaMetaData content = null;
+				ContentManager.LoadMetaData(m => content = m);
+				Assert.True(TestSetup.RunFramesUntil(() => content != null));
+				ancientOne = content.AncientOnesByDevelopmentState((DevelopmentState)~0)[0];
+				foreach (string id in new[] { "TALONS_UNPAID", "TALONS_PAID", ancientOne.FigureNumber })
 				{
+					bool talons = id != ancientOne.FigureNumber;
 					ParseObject sku = new ParseObject("SKU");
-					sku["json"] = "{\"skuId\":\"" + id + "\",\"uiRep\":{\"name\":\"100 Talons\",\"description\":\"talons\"},\"type\":\"AppStorePurchase\"," +
-						"\"faction\":\"Faction_None\",\"arcanum\":\"Codex_None\",\"vcPrice\":-1,\"epPrice\":-1,\"unlocks\":[]," +
+					sku["json"] = "{\"skuId\":\"" + id + "\",\"uiRep\":{\"name\":\"" + (talons ? "100 Talons" : id) + "\",\"description\":\"talons\"},\"type\":\"" + (talons ? "AppStorePurchase" : "AncientOne") + "\"," +
+						"\"faction\":\"Faction_None\",\"arcanum\":\"Codex_None\",\"vcPrice\":" + (talons ? "-1" : "100") + ",\"epPrice\":-1,\"unlocks\":[" + (talons ? "" : "\"" + id + "\"") + "]," +
 						"\"availableFrom\":\"2000-01-01\",\"availableTo\":\"-\",\"cashValue\":0.99,\"cashType\":\"USD\",\"vcAward\":100}";
 					sku.SaveAsync().Wait();
 				}
@@ -38,10 +46,12 @@ namespace Game.Tests
 		}
 
 		private readonly IAP iap;
+		private readonly AncientOneMetaData ancientOne;
 
 		public PurchaseTests(Shop shop)
 		{
 			iap = shop.iap;
+			ancientOne = shop.ancientOne;
 		}
 
 		private bool? Buy(Account account, string skuId, out string message)
@@ -83,6 +93,35 @@ namespace Game.Tests
 			Assert.Contains("can't be verified", message);
 			Assert.DoesNotContain("ERROR:", message);
 			Assert.Equal(before, account.VCWalletBalance);
+		}
+
+		// In the lobby, an army that holds a figure the player doesn't own asks for it to be bought;
+		// without the talons for it, buying offers more talons and nothing is spent.
+		[Fact]
+		public void LobbyArmyWithAnUnownedFigureAsksForItToBeBought()
+		{
+			Account player = AccountTests.Player();
+			string army = GameModelTests.SaveArmies(player)[0];
+			ArmyMakeup makeup = player.GetSavedArmies().Find(a => a.ArmyName == army).Makeup;
+			makeup.uiRep.name = "Lobby with " + ancientOne.FigureNumber;
+			makeup.selectedAncientOnes = new[] { ancientOne.FigureNumber };
+			makeup.buildPointValue += ancientOne.TotalBuildPoints;
+			if (player.GetSavedArmies().Find(a => a.ArmyName == makeup.uiRep.name) == null)
+			{
+				GameModelTests.SaveArmy(player, makeup);
+			}
+			int balance = player.VCWalletBalance;
+			ScenarioLobbyPositionModuleV7 positions = GameModelTests.HostS001(player);
+			positions.AllPlayerPositions[0].OnClicked();
+			MapBuilderTests.Find<ScenarioLobbyAccountSignInModuleV7>().ConfirmUsePrimaryAccountClicked();
+
+			PurchaseScenarioConfirmPopup offer = GameModelTests.ChooseArmy<PurchaseScenarioConfirmPopup>(makeup.uiRep.name);
+			Assert.Contains(offer.GetComponentsInChildren<UILabel>(), l => l.text.Contains("Spend 100T"));
+			offer.ConfirmClicked();
+
+			Assert.NotNull(MapBuilderTests.Find<InsufficientFundsPopup>());
+			Assert.Equal(balance, player.VCWalletBalance);
+			Assert.False(positions.AllPlayerPositions[0].IsReady);
 		}
 	}
 }

@@ -68,6 +68,38 @@ namespace Game.Tests
 			return text.ToString();
 		}
 
+		// The device that scanned a host's game code for position 2 starts the QR join game: its
+		// lobby seats the signed-in player there, takes a saved army, and shows the player code that
+		// the host scans, under the invite's security code; done, the device returns to the menu.
+		[Fact]
+		public void JoinTakesTheInvitedPositionAndAnswersWithThePlayerCode()
+		{
+			Account player = AccountTests.Player();
+			string army = GameModelTests.SaveArmies(player)[0];
+			string code = QRCodeStream.GetRandomSecurityCode();
+			// what the join screen's confirmation does with the scanned invite
+			ServerManager.WriteQRInviteData(new QRCodeScenarioInvite(new Scenario { scenarioID = "S001" }, 1, code).ToCompactData());
+			GameModelTests.LaunchGame(player, ServerManager.QR_JOIN_SERVERNAME, ServerManager.QR_JOIN_SCENARIONAME, 1);
+			ScenarioLobbyPositionModuleV7 positions = null;
+			Assert.True(TestSetup.RunFramesUntil(() => (positions = MapBuilderTests.Find<ScenarioLobbyPositionModuleV7>()) != null
+				&& positions.AllPlayerPositions.Length == 2 && positions.AllPlayerPositions[1].PlayerName == player.Username), "invited position not taken");
+
+			QRCodeGeneratorModule playerCode = GameModelTests.ChooseArmy<QRCodeGeneratorModule>(army);
+			QRCodeStreamReader reader = new QRCodeStreamReader(QRCODE_READER_MODE.SCANNING_PLAYER_CODE, code);
+			UITexture shown = System.Array.Find(playerCode.GetComponentsInChildren<UITexture>(), t => t.enabled && t.mainTexture != null);
+			while (reader.Status != QRCodeStreamReader.READER_STATUS.COMPLETE)
+			{
+				Assert.Equal(QRCodeStreamReader.READ_STATUS.OK, reader.Read(Scan((Texture2D)shown.mainTexture)));
+				playerCode.ScannedCodeClicked();
+			}
+
+			QRCodeScenarioJoin join = QRCodeScenarioJoin.FromCompactData(reader.Data);
+			Assert.Equal(1, join.PlayerPosition);
+			Assert.Equal(player.Username, join.PlayerName);
+			Assert.Equal(army, join.OptionalArmyMakeup.Value.uiRep.name);
+			Assert.True(TestSetup.RunFramesUntil(() => MapBuilderTests.Find<MainMenuModuleV7>() != null, 10), "main menu not reached");
+		}
+
 		[Fact]
 		public void ScenarioInviteReadsBackThroughQRCodes()
 		{
