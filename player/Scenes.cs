@@ -74,6 +74,41 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/ArmyDeploymentModuleV6", typeof(ArmyDeploymentModuleV6), typeof(NetworkView));
 		foreach (Type popup in new Type[] { typeof(NoStylusPopup), typeof(BannerClipSelectPopupV7), typeof(InsufficientFundsPopup), typeof(PurchaseConfirmPopup), typeof(PurchaseScenarioConfirmPopup), typeof(SaveGamePopup) })
 			Resources.RegisterPrefab("UIPrefabs/" + popup.Name, popup, typeof(UIPanel));
+
+		// the account screen: one page for each of its sub-states, each page showing its own
+		// title; the log-in, sign-up and edit pages' text fields
+		Resources.RegisterArrayLength(typeof(AccountSignInModuleV7), "AccountPages", 7);
+		Resources.RegisterArrayLength(typeof(AccountSignInModuleV7), "titleLabel", 7);
+		Resources.RegisterParent(typeof(AccountSignInModuleV7), "titleLabel", "AccountPages");
+		Resources.RegisterArrayLength(typeof(AccountSignInModuleV7), "InputFieldsLogin", 2);
+		Resources.RegisterArrayLength(typeof(AccountSignInModuleV7), "InputFieldsCreateAccount", 5);
+		Resources.RegisterArrayLength(typeof(AccountSignInModuleV7), "InputFieldsEditAccount", 5);
+
+		// a widget anchor's prefab holds the widget that its typed Widget asks for
+		foreach (Type anchor in typeof(UIWidgetAnchor).Assembly.GetTypes())
+		{
+			if (anchor.IsSubclassOf(typeof(UIWidgetAnchor)) && anchor.GetProperty("Widget") != null)
+				Resources.RegisterAsset(anchor, "prefab", anchor.GetProperty("Widget").PropertyType.Name);
+		}
+
+		// the credits screen reads the shipped credits text
+		Resources.RegisterAsset(typeof(CreditsModuleV7), "creditsSource", "Credits");
+
+		// the map builder's capture zone boxes, one for each of eight armies, as the deployment
+		// popup's; a region's four occupancy marks and three cover values (warsprite, ogre, titan)
+		foreach (string box in new string[] { "armyButtons", "armyVPInputs", "armySelectedIcons", "armyUnselectedIcons", "armyRootObjects" })
+			Resources.RegisterArrayLength(typeof(MapBuilderCapturePopupModuleV7), box, 8);
+		Resources.RegisterArrayLength(typeof(RegionInfoWidgetV7), "occupySprites", 4);
+		foreach (string cover in new string[] { "coverCircles", "coverValues", "coverText" })
+			Resources.RegisterArrayLength(typeof(RegionCoverInfoWidgetV7), cover, 3);
+
+		// a move bar holds its mesh, which is stretched to the length of each step
+		Resources.RegisterFinish<GameObject>(typeof(MapFlood), "moveBarPrefab", (flood, bar) =>
+		{
+			GameObject mesh = new GameObject("Mesh");
+			mesh.AddComponent<MeshRenderer>();
+			mesh.transform.SetParent(bar.transform, false);
+		});
 	}
 
 	/// <summary>

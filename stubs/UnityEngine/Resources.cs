@@ -54,6 +54,11 @@ namespace UnityEngine
 		static readonly Dictionary<FieldInfo, int> registeredLengths = new Dictionary<FieldInfo, int>();
 		static readonly HashSet<FieldInfo> registeredEmpty = new HashSet<FieldInfo>();
 		static readonly Dictionary<FieldInfo, Type[]> registeredHolders = new Dictionary<FieldInfo, Type[]>();
+		static readonly Dictionary<FieldInfo, FieldInfo> registeredParents = new Dictionary<FieldInfo, FieldInfo>();
+		static readonly HashSet<FieldInfo> registeredOwnObject = new HashSet<FieldInfo>();
+		static readonly Dictionary<string, string> registeredAssets = new Dictionary<string, string>();
+		static readonly Dictionary<FieldInfo, object> registeredValues = new Dictionary<FieldInfo, object>();
+		static readonly Dictionary<FieldInfo, Action<Component, object>> registeredFinishes = new Dictionary<FieldInfo, Action<Component, object>>();
 
 		// For the host (the player, tests): the prefab at this path holds these components, built
 		// as a prefab named after a component is. The game's scripts never call this.
@@ -71,14 +76,14 @@ namespace UnityEngine
 		// this many entries (as the shipped prefab does) instead of one. Set before the prefab loads.
 		public static void RegisterArrayLength(Type component, string field, int length)
 		{
-			registeredLengths[component.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)] = length;
+			registeredLengths[FieldOf(component, field)] = length;
 		}
 
 		// For the host: a prefab's stored reference in this field of the component stays empty (the
 		// scripts set it at run time); an array of them holds its registered length of empty slots.
 		public static void RegisterEmptyReference(Type component, string field)
 		{
-			registeredEmpty.Add(component.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic));
+			registeredEmpty.Add(FieldOf(component, field));
 		}
 
 		// For the host: a prefab's stored reference in this field of the component is an object
@@ -86,7 +91,49 @@ namespace UnityEngine
 		// instead of right under the component's object. Set before the prefab loads.
 		public static void RegisterHolder(Type component, string field, params Type[] holder)
 		{
-			registeredHolders[component.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)] = holder;
+			registeredHolders[FieldOf(component, field)] = holder;
+		}
+
+		// For the host: a prefab's stored references in this field of the component sit under the
+		// objects of its other field (entry by entry where both are arrays, as each page of a screen
+		// holds its own title), instead of right under the component's object.
+		public static void RegisterParent(Type component, string field, string parentField)
+		{
+			registeredParents[FieldOf(component, field)] = FieldOf(component, parentField);
+		}
+
+		// For the host: a prefab's stored reference in this field of the component is a component
+		// of the component's own object (a list row that is its own button).
+		public static void RegisterOwnObject(Type component, string field)
+		{
+			registeredOwnObject.Add(FieldOf(component, field));
+		}
+
+		// For the host: a prefab's stored reference in this field of the component (of this class,
+		// the field maybe inherited) is the asset at this path: a shipped text asset, or a prefab of
+		// its own, as Load gives them.
+		public static void RegisterAsset(Type component, string field, string path)
+		{
+			registeredAssets[component.FullName + "." + field] = path;
+		}
+
+		// For the host: a prefab's stored value (data, not a reference) in this field of the component.
+		public static void RegisterValue(Type component, string field, object value)
+		{
+			registeredValues[FieldOf(component, field)] = value;
+		}
+
+		// For the host: what a prefab stores on the object made for this field of the component
+		// beyond its references (a child, list items, the handler its events call), set by the
+		// host once the object is made; it is handed the component and the field's value.
+		public static void RegisterFinish<T>(Type component, string field, Action<Component, T> finish)
+		{
+			registeredFinishes[FieldOf(component, field)] = (c, value) => finish(c, (T)value);
+		}
+
+		static FieldInfo FieldOf(Type component, string field)
+		{
+			return component.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 		}
 
 		public static Object Load(string path)
@@ -374,13 +421,31 @@ namespace UnityEngine
 							treeLinks.Add(f);
 						continue;
 					}
-					if (IsReferenceType(ft))
+					object before = f.GetValue(c);
+					string asset;
+					object value;
+					if (registeredAssets.TryGetValue(c.GetType().FullName + "." + f.Name, out asset))
+					{
+						if (before as Object == null)
+							f.SetValue(c, Load(asset, ft));
+					}
+					else if (registeredValues.TryGetValue(f, out value))
+					{
+						if (before == null || (before is ICollection && ((ICollection)before).Count == 0))
+							f.SetValue(c, value);
+					}
+					else if (registeredOwnObject.Contains(f))
+					{
+						if (before as Object == null)
+							f.SetValue(c, go.GetComponent(ft) ?? go.AddComponent(ft));
+					}
+					else if (IsReferenceType(ft))
 					{
 						Object current = f.GetValue(c) as Object;
 						if (current == null)
 						{
 							Type[] holder;
-							GameObject under = registeredHolders.TryGetValue(f, out holder) ? MakeHolder(go, f.Name, holder, depth, path) : go;
+							GameObject under = registeredHolders.TryGetValue(f, out holder) ? MakeHolder(go, f.Name, holder, depth, path) : Parent(c, f, 0, go);
 							Object made = MakeReference(under, f.Name, ft, depth, path);
 							if (made != null)
 								f.SetValue(c, made);
@@ -394,13 +459,13 @@ namespace UnityEngine
 							int length;
 							if (!registeredLengths.TryGetValue(f, out length))
 								length = 1;
-							Object made = MakeReference(go, f.Name, element, depth, path);
+							Object made = MakeReference(Parent(c, f, 0, go), f.Name, element, depth, path);
 							if (made != null)
 							{
 								Array many = Array.CreateInstance(element, length);
 								many.SetValue(made, 0);
 								for (int i = 1; i < length; i++)
-									many.SetValue(MakeReference(go, f.Name, element, depth, path), i);
+									many.SetValue(MakeReference(Parent(c, f, i, go), f.Name, element, depth, path), i);
 								f.SetValue(c, many);
 							}
 						}
@@ -440,6 +505,9 @@ namespace UnityEngine
 							}
 						}
 					}
+					Action<Component, object> finish;
+					if (registeredFinishes.TryGetValue(f, out finish) && !Equals(before, f.GetValue(c)))
+						finish(c, f.GetValue(c));
 				}
 				foreach (FieldInfo link in treeLinks)
 					FillTreeLink(c, link);
@@ -495,6 +563,22 @@ namespace UnityEngine
 					list.Add(o);
 				link.SetValue(c, list);
 			}
+		}
+
+		// The object a reference of this field is placed under: the registered parent field's
+		// object (its entry of that index, where it is an array), else the component's own.
+		static GameObject Parent(Component c, FieldInfo f, int index, GameObject go)
+		{
+			FieldInfo parentField;
+			if (!registeredParents.TryGetValue(f, out parentField))
+				return go;
+			object parent = parentField.GetValue(c);
+			Array many = parent as Array;
+			if (many != null)
+				parent = index < many.Length ? many.GetValue(index) : null;
+			Component component = parent as Component;
+			GameObject found = component != null ? component.gameObject : parent as GameObject;
+			return found != null ? found : go;
 		}
 
 		static bool IsReferenceType(Type t)

@@ -3,8 +3,10 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Accounts: the game's AccountManager runs its sign-up and log-in jobs against the backend
-	// and keeps the accounts that succeed.
+	// Accounts: from the main menu the player opens the account screen, types into its fields and
+	// presses its buttons; the game's AccountManager runs the sign-up, log-in and edit jobs
+	// against the backend and keeps the accounts that succeed, and a password reset is asked for
+	// by email.
 	public class AccountTests
 	{
 		internal const string Password = "secret-1";
@@ -16,12 +18,57 @@ namespace Game.Tests
 			Assert.True(TestSetup.RunFramesUntil(() => AccountManager.Instance.IsCurrentJobFinished()), "job did not finish");
 		}
 
+		// The account screen, opened from the main menu (a game in progress is left first).
+		private static AccountSignInModuleV7 OpenScreen()
+		{
+			TestSetup.Boot();
+			GameModelTests.LeaveGame();
+			MainMenuModuleV7 menu = null;
+			Assert.True(TestSetup.RunFramesUntil(() => (menu = LazySingletonBehavior<UIManager>.Instance.Root as MainMenuModuleV7) != null
+				&& !AccountManager.Instance.WaitingForActiveUserSwitch()), "main menu not up");
+			menu.OnAccountSettingsPress();
+			return MapBuilderTests.Find<AccountSignInModuleV7>();
+		}
+
+		// Typing into the shown page's text fields of that group, in order.
+		private static void Type(AccountSignInModuleV7 screen, string fields, params string[] text)
+		{
+			UIInput[] inputs = Array.FindAll(screen.GetComponentsInChildren<UIInput>(true), i => i.name == fields);
+			for (int i = 0; i < text.Length; i++)
+			{
+				inputs[i].value = text[i];
+			}
+		}
+
+		// The page's confirm button pressed: the waiting popup shows the job's outcome (header and
+		// message) until its OK is pressed.
+		private static string Confirm(Action press)
+		{
+			press();
+			MainMenuAccountJobWaitingV6 waiting = MapBuilderTests.Find<MainMenuAccountJobWaitingV6>();
+			Assert.NotNull(waiting);
+			UILabel[] labels = waiting.GetComponentsInChildren<UILabel>();
+			UILabel header = Array.Find(labels, l => l.name == "headerLabelSmall");
+			UILabel message = Array.Find(labels, l => l.name == "messageLabelSmall");
+			Assert.True(TestSetup.RunFramesUntil(() => Array.Exists(waiting.GetComponentsInChildren<UnityEngine.Transform>(), t => t.name == "smallOK")), "job did not finish");
+			string outcome = header.text + ": " + message.text;
+			waiting.HandleOK();
+			UnityEngine.EngineLoop.RunFrame();
+			return outcome;
+		}
+
 		internal static Account SignUp(string name)
 		{
-			AccountManager manager = AccountManager.Instance;
-			RunJob(() => manager.RegisterAccount(name, name + "@example.com", Password, "12345"));
-			Assert.True(manager.JobSuccess(), manager.JobStatus());
-			return manager.GetAccountByUserName(name);
+			AccountSignInModuleV7 screen = OpenScreen();
+			if (AccountManager.PrimaryAccount != null)
+			{
+				screen.ConfirmSignOutClicked();
+			}
+			screen.GotoCreateAccountClicked();
+			Type(screen, "InputFieldsCreateAccount", name, Password, Password, name + "@example.com", "12345");
+			screen.Over13ConfirmationClicked();
+			Assert.Equal("SUCCESS!: Account Created Succesfully!", Confirm(screen.ConfirmCreateAccountClicked));
+			return AccountManager.Instance.GetAccountByUserName(name);
 		}
 
 		// The signed-in player: the primary account, the one that holds a session.
@@ -30,17 +77,31 @@ namespace Game.Tests
 			return AccountManager.PrimaryAccount ?? SignUp("Fay");
 		}
 
+		private static string SignIn(string name, string password)
+		{
+			AccountSignInModuleV7 screen = OpenScreen();
+			screen.GotoLogIntoExisitingAccountClicked();
+			Type(screen, "InputFieldsLogin", name, password);
+			return Confirm(screen.ConfirmSignIntoExistingClicked);
+		}
+
+		private static void SignOut()
+		{
+			OpenScreen().ConfirmSignOutClicked();
+			Assert.Null(AccountManager.PrimaryAccount);
+		}
+
 		[Fact]
 		public void SignUpThenLogInWithThePassword()
 		{
 			AccountManager manager = AccountManager.Instance;
 			Account created = SignUp("Ada");
-			manager.SignOut(created);
+			Assert.Same(created, AccountManager.PrimaryAccount);
+			SignOut();
 			Assert.Null(manager.GetAccountByUserName("Ada"));
 
-			RunJob(() => manager.SignIn("Ada", Password));
+			Assert.Equal("SUCCESS!: User Logged In!", SignIn("Ada", Password));
 
-			Assert.True(manager.JobSuccess(), manager.JobStatus());
 			Account signedIn = manager.GetAccountByUserName("Ada");
 			Assert.Equal(created.ID, signedIn.ID);
 			Assert.Equal("ada@example.com", signedIn.Email);
@@ -49,45 +110,74 @@ namespace Game.Tests
 		[Fact]
 		public void LogInIsRefusedForAWrongPasswordOrAUserAlreadyIn()
 		{
-			AccountManager manager = AccountManager.Instance;
-			Account created = SignUp("Bea");
+			SignUp("Bea");
 
-			RunJob(() => manager.SignIn("bea", Password));
-			Assert.False(manager.JobSuccess());
-			Assert.Equal("User Already Logged In", manager.JobStatus());
+			Assert.Equal("SIGN IN FAILED: User Already Logged In", SignIn("bea", Password));
 
-			manager.SignOut(created);
-			RunJob(() => manager.SignIn("Bea", "wrong-password"));
-			Assert.False(manager.JobSuccess());
-			Assert.Equal(AccountLogInJob.INVALID_LOGIN_INFORMATION_MESSAGE, manager.JobStatus());
-			Assert.Null(manager.GetAccountByUserName("Bea"));
+			SignOut();
+			Assert.Equal("SIGN IN FAILED: " + AccountLogInJob.INVALID_LOGIN_INFORMATION_MESSAGE, SignIn("Bea", "wrong-password"));
+			Assert.Null(AccountManager.Instance.GetAccountByUserName("Bea"));
 		}
 
 		[Fact]
 		public void SignUpIsRefusedForATakenNameOrEmail()
 		{
-			AccountManager manager = AccountManager.Instance;
 			SignUp("Cid");
+			AccountSignInModuleV7 screen = OpenScreen();
+			screen.ConfirmSignOutClicked();
+			screen.GotoCreateAccountClicked();
 
-			RunJob(() => manager.RegisterAccount("CID", "other@example.com", Password, "12345"));
-			Assert.False(manager.JobSuccess());
-			Assert.Equal("Username Taken!", manager.JobStatus());
+			Type(screen, "InputFieldsCreateAccount", "CID", Password, Password, "other@example.com", "12345");
+			screen.Over13ConfirmationClicked();
+			Assert.Equal("ACCOUNT CREATION FAILED: Username Taken!", Confirm(screen.ConfirmCreateAccountClicked));
 
-			RunJob(() => manager.RegisterAccount("Dee", "cid@example.com", Password, "12345"));
-			Assert.False(manager.JobSuccess());
-			Assert.Contains("already registered", manager.JobStatus());
+			Type(screen, "InputFieldsCreateAccount", "Dee", Password, Password, "cid@example.com", "12345");
+			Assert.Contains("already registered", Confirm(screen.ConfirmCreateAccountClicked));
 		}
 
 		[Fact]
 		public void SignUpIsRefusedForBadInput()
 		{
-			AccountManager manager = AccountManager.Instance;
+			AccountSignInModuleV7 screen = OpenScreen();
+			if (AccountManager.PrimaryAccount != null)
+			{
+				screen.ConfirmSignOutClicked();
+			}
+			screen.GotoCreateAccountClicked();
+			Type(screen, "InputFieldsCreateAccount", "Eve", Password, Password, "not-an-email", "12345");
 
-			RunJob(() => manager.RegisterAccount("Eve", "not-an-email", Password, "12345"));
-			Assert.StartsWith("Invalid Email Format!", manager.JobStatus());
-			RunJob(() => manager.RegisterAccount("Eve", "eve@example.com", "abc", "12345"));
-			Assert.StartsWith("Invalid Password Format!", manager.JobStatus());
-			Assert.False(manager.JobSuccess());
+			// without the age confirmation ticked nothing is sent
+			screen.ConfirmCreateAccountClicked();
+			Assert.StartsWith("You must be over 13", Array.Find(MapBuilderTests.Find<Popup>().GetComponentsInChildren<UILabel>(), l => l.name == "messageLabelSmall").text);
+			MapBuilderTests.PressOK();
+
+			screen.Over13ConfirmationClicked();
+			Assert.StartsWith("ACCOUNT CREATION FAILED: Invalid Email Format!", Confirm(screen.ConfirmCreateAccountClicked));
+			Type(screen, "InputFieldsCreateAccount", "Eve", "abc", "abc", "eve@example.com");
+			Assert.StartsWith("ACCOUNT CREATION FAILED: Invalid Password Format!", Confirm(screen.ConfirmCreateAccountClicked));
+			Assert.Null(AccountManager.Instance.GetAccountByUserName("Eve"));
+		}
+
+		[Fact]
+		public void EditedPasswordSignsInAndAPasswordResetIsSent()
+		{
+			SignUp("Gus");
+			AccountSignInModuleV7 screen = OpenScreen();
+			screen.GotoEditAccountClicked();
+			Type(screen, "InputFieldsEditAccount", Password, "secret-2", "secret-2");
+			Assert.Equal("SUCCESS!: Account Updated!", Confirm(screen.ConfirmEditAccountSaveClicked));
+			SignOut();
+
+			Assert.StartsWith("SIGN IN FAILED", SignIn("Gus", Password));
+			Assert.Equal("SUCCESS!: User Logged In!", SignIn("Gus", "secret-2"));
+
+			screen = OpenScreen();
+			screen.ConfirmSignOutClicked();
+			screen.GotoForgotPasswordClicked();
+			Type(screen, "InputFieldsForgotPassword", "nobody@example.com");
+			Assert.Equal("FAILED TO RESET PASSWORD: Invalid Email Address", Confirm(screen.ConfirmForgotPasswordRequestClicked));
+			Type(screen, "InputFieldsForgotPassword", "gus@example.com");
+			Assert.Equal("SUCCESS!: Password Reset Request Sent", Confirm(screen.ConfirmForgotPasswordRequestClicked));
 		}
 	}
 }
