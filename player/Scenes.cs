@@ -59,6 +59,8 @@ public static class Scenes
 			Resources.RegisterArrayLength(typeof(MapBuilderDeploymentPopupModuleV7), box, 8);
 		foreach (string box in new string[] { "PlayerTabButtons", "PlayerTabObjects", "PlayerTabBackgrounds", "PlayerTabFrames", "PlayerTabLabels", "AllianceButtons", "allianceButtonObjects", "allianceSelectedIcons", "allianceButtonBackgrounds", "allianceButtonFrames" })
 			Resources.RegisterArrayLength(typeof(MapBuilderScenarioDataTabModuleV7), box, 8);
+		// where the army tab bar sits for two to eight armies
+		Resources.RegisterArrayLength(typeof(MapBuilderScenarioDataTabModuleV7), "TabOffsetPositions", 7);
 
 		// the army creator's faction choice: the labels of its three factions
 		foreach (string labels in new string[] { "chooseFactionTheLabels", "chooseFactionTitleLabels", "chooseFactionDescriptionLabels", "chooseFactionUsesGolemsLabels" })
@@ -91,6 +93,9 @@ public static class Scenes
 				Resources.RegisterAsset(anchor, "prefab", anchor.GetProperty("Widget").PropertyType.Name);
 		}
 
+		// the main menu's advertisement shows the shipped default ad until the server's ads are in
+		Resources.RegisterValue(typeof(MainMenuModuleV7), "defaultAdImage", new string[] { "Ad_Default" });
+
 		// the credits screen reads the shipped credits text
 		Resources.RegisterAsset(typeof(CreditsModuleV7), "creditsSource", "Credits");
 
@@ -108,6 +113,60 @@ public static class Scenes
 			GameObject mesh = new GameObject("Mesh");
 			mesh.AddComponent<MeshRenderer>();
 			mesh.transform.SetParent(bar.transform, false);
+		});
+
+		// list rows that are their own button: a press finds the row on the pressed button
+		Resources.RegisterOwnObject(typeof(SelectScenarioListItemWidgetV7), "button");
+		Resources.RegisterOwnObject(typeof(MainMenuListItemWidgetV7), "button");
+
+		// a tab bar's tab is pressed on its "Background", a button that tells the bar, and the bar
+		// sends its message to the screen that holds it
+		Resources.RegisterFinish<GameObject[]>(typeof(TabManagerModuleV7), "tabButtons", (bar, tabs) =>
+		{
+			foreach (GameObject tab in tabs)
+			{
+				GameObject background = new GameObject("Background");
+				background.transform.SetParent(tab.transform, false);
+				background.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)bar, "OnTabButton"));
+			}
+		});
+		Resources.RegisterEmptyReference(typeof(TabManagerModuleV7), "messageTarget");
+		TabMessage(typeof(SelectScenarioScenarioModuleV7), "scenarioTabManager", "OnFilterValueChange");
+		TabMessage(typeof(ArmyBuilderArmyModuleV7), "armyTabManager", "FilterArmies");
+		TabMessage(typeof(ArmyBuilderGolemModuleV7), "golemTabManager", "FilterGolemSet");
+
+		// drop-down lists: the scenario list's filters (army points and players) show their choice
+		// on the screen's labels and refilter the list; the scenario data tab's player count
+		// reshapes its army tabs
+		DropDown(typeof(SelectScenarioScenarioModuleV7), "apvPopup", "apValueDropdownLabel", "OnFilterValueChange", "500", "1000", "2000", "3000");
+		DropDown(typeof(SelectScenarioScenarioModuleV7), "numPlayersPopup", "numPlayersDropdownLabel", "OnFilterValueChange", "2", "3", "4");
+		DropDown(typeof(MapBuilderScenarioDataTabModuleV7), "numberOfPlayersDropdown", null, "OnNumberOfPlayersDropdownSelectionChanged");
+	}
+
+	// The tab bar in this field of the screen sends it this message when a tab is pressed.
+	private static void TabMessage(Type screen, string field, string message)
+	{
+		Resources.RegisterFinish<TabManagerModuleV7>(screen, field, (owner, bar) =>
+		{
+			bar.messageTarget = owner.gameObject;
+			bar.message = message;
+		});
+	}
+
+	// The drop-down list in this field of the screen offers these items, the first one chosen,
+	// shows its choice on the screen's label of that name (or its own) and calls the screen's
+	// handler when it changes.
+	private static void DropDown(Type screen, string field, string label, string handler, params string[] items)
+	{
+		Resources.RegisterFinish<UIPopupList>(screen, field, (owner, list) =>
+		{
+			list.items.AddRange(items);
+			if (label != null)
+				list.textLabel = owner.transform.Find(label).GetComponent<UILabel>();
+			// the stored choice, shown on the label before any handler is wired
+			if (items.Length > 0)
+				list.value = items[0];
+			list.onChange.Add(new EventDelegate((MonoBehaviour)owner, handler));
 		});
 	}
 

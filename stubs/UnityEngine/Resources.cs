@@ -472,20 +472,27 @@ namespace UnityEngine
 					}
 					else if (ft.IsArray)
 					{
-						// a data array that a prefab carries (slots, names, offsets) gets one blank entry
+						// a data array that a prefab carries (slots, names, offsets) gets one blank
+						// entry, or the length the host registered for it
 						Array current = f.GetValue(c) as Array;
 						if (current == null || current.Length == 0)
 						{
-							Array one = Array.CreateInstance(element, 1);
-							if (element == typeof(string))
-								one.SetValue("", 0);
-							else if (!element.IsValueType && !element.IsAbstract && element.GetConstructor(Type.EmptyTypes) != null)
+							int length;
+							if (!registeredLengths.TryGetValue(f, out length))
+								length = 1;
+							Array many = Array.CreateInstance(element, length);
+							for (int i = 0; i < length; i++)
 							{
-								object item = Activator.CreateInstance(element);
-								SerializedData.ApplyDefaults(item, 1);
-								one.SetValue(item, 0);
+								if (element == typeof(string))
+									many.SetValue("", i);
+								else if (!element.IsValueType && !element.IsAbstract && element.GetConstructor(Type.EmptyTypes) != null)
+								{
+									object item = Activator.CreateInstance(element);
+									SerializedData.ApplyDefaults(item, 1);
+									many.SetValue(item, i);
+								}
 							}
-							f.SetValue(c, one);
+							f.SetValue(c, many);
 						}
 					}
 					else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) && IsReferenceType(element))

@@ -71,10 +71,15 @@ namespace Game.Tests
 			return AccountManager.Instance.GetAccountByUserName(name);
 		}
 
-		// The signed-in player: the primary account, the one that holds a session.
+		// The signed-in player: the primary account, the one that holds a session (Fay signs in,
+		// or up the first time).
 		internal static Account Player()
 		{
-			return AccountManager.PrimaryAccount ?? SignUp("Fay");
+			if (AccountManager.PrimaryAccount == null && !SignIn("Fay", Password).StartsWith("SUCCESS"))
+			{
+				SignUp("Fay");
+			}
+			return AccountManager.PrimaryAccount;
 		}
 
 		private static string SignIn(string name, string password)

@@ -7,8 +7,9 @@ using Xunit;
 namespace Game.Tests
 {
 	// The scenario creator: from the main menu a signed-in player opens the map builder, drags a
-	// tile and a deployment zone onto the map, names the scenario and saves it to the account;
-	// the load list shows it and loading it puts the tile and the zone back.
+	// tile onto the map, picks three armies on the scenario data tab, drags a deployment zone for
+	// them, names the scenario and saves it to the account; the load list shows it and pressing
+	// it (and OK) puts the tile, the zone and the armies back.
 	public class MapBuilderTests
 	{
 		internal static T Find<T>() where T : Component
@@ -69,6 +70,8 @@ namespace Game.Tests
 			DragRight(tile, tile.OnHoverOver, tile.TileSelected);
 			map.HandleRelease();
 			Tile placed = Assert.Single(map.createdTiles);
+			tray.scenarioDataTab.ToggleExpanded();
+			Array.Find(tray.scenarioDataTab.GetComponentsInChildren<UIPopupList>(), l => l.name == "numberOfPlayersDropdown").value = "3";
 			tray.zonesTab.ToggleExpanded();
 			MapBuilderZoneIconWidgetV7 zone = Array.Find(tray.zonesTab.GetComponentsInChildren<MapBuilderZoneIconWidgetV7>(), z => z.GetComponentInChildren<UILabel>().text == "Deployment Zone");
 			DragRight(zone, zone.OnHoverOver, zone.ItemSelected);
@@ -76,6 +79,8 @@ namespace Game.Tests
 			MapBuilderDeploymentPopupModuleV7 armies = Find<MapBuilderDeploymentPopupModuleV7>();
 			armies.ToggleArmyBox(0);
 			armies.ToggleArmyBox(1);
+			Assert.False(map.ValidateDeploymentZones());
+			armies.ToggleArmyBox(2);
 			armies.ClosePopup();
 			Assert.True(map.ValidateDeploymentZones());
 
@@ -88,9 +93,10 @@ namespace Game.Tests
 			SelectScenarioListItemWidgetV7 saved = null;
 			Assert.True(TestSetup.RunFramesUntil(() => (saved = Array.Find(UnityEngine.Object.FindObjectsOfType<SelectScenarioListItemWidgetV7>(),
 				r => r.data is Scenario && ((Scenario)r.data).ScenarioName == "Test Skirmish")) != null, 10), "saved scenario not listed");
-			// what the row's press does once confirmed
-			builder.LoadScenario((Scenario)saved.data);
+			saved.SendMessage("OnClick");
+			PressOK();
 			Assert.True(TestSetup.RunFramesUntil(() => map.createdTiles.Count == 1 && map.createdTiles[0] != placed && map.createdZones.Count == 1, 5), "scenario not loaded back");
+			Assert.Equal(3, builder.ActiveScenario.numberOfArmies);
 
 			tray.menuTab.DiscardAndExitClicked();
 			PressOK();
