@@ -59,8 +59,6 @@ public static class Scenes
 			Resources.RegisterArrayLength(typeof(MapBuilderDeploymentPopupModuleV7), box, 8);
 		foreach (string box in new string[] { "PlayerTabButtons", "PlayerTabObjects", "PlayerTabBackgrounds", "PlayerTabFrames", "PlayerTabLabels", "AllianceButtons", "allianceButtonObjects", "allianceSelectedIcons", "allianceButtonBackgrounds", "allianceButtonFrames" })
 			Resources.RegisterArrayLength(typeof(MapBuilderScenarioDataTabModuleV7), box, 8);
-		// where the army tab bar sits for two to eight armies
-		Resources.RegisterArrayLength(typeof(MapBuilderScenarioDataTabModuleV7), "TabOffsetPositions", 7);
 
 		// the army creator's faction choice: the labels of its three factions
 		foreach (string labels in new string[] { "chooseFactionTheLabels", "chooseFactionTitleLabels", "chooseFactionDescriptionLabels", "chooseFactionUsesGolemsLabels" })
@@ -141,6 +139,8 @@ public static class Scenes
 		DropDown(typeof(SelectScenarioScenarioModuleV7), "apvPopup", "apValueDropdownLabel", "OnFilterValueChange", "500", "1000", "2000", "3000");
 		DropDown(typeof(SelectScenarioScenarioModuleV7), "numPlayersPopup", "numPlayersDropdownLabel", "OnFilterValueChange", "2", "3", "4");
 		DropDown(typeof(MapBuilderScenarioDataTabModuleV7), "numberOfPlayersDropdown", null, "OnNumberOfPlayersDropdownSelectionChanged");
+		// where that army tab bar sits for two to eight armies
+		Resources.RegisterArrayLength(typeof(MapBuilderScenarioDataTabModuleV7), "TabOffsetPositions", 7);
 	}
 
 	// The tab bar in this field of the screen sends it this message when a tab is pressed.

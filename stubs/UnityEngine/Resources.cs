@@ -72,8 +72,9 @@ namespace UnityEngine
 			}
 		}
 
-		// For the host: a prefab's stored array of references in this field of the component holds
-		// this many entries (as the shipped prefab does) instead of one. Set before the prefab loads.
+		// For the host: a prefab's stored array (of references or of data) in this field of the
+		// component holds this many entries (as the shipped prefab does) instead of one. Set before
+		// the prefab loads.
 		public static void RegisterArrayLength(Type component, string field, int length)
 		{
 			registeredLengths[FieldOf(component, field)] = length;
@@ -385,11 +386,12 @@ namespace UnityEngine
 		// Fills the stored GameObject, Transform and component references of each script of the
 		// object with new blank child objects (for a scene, the player builds objects the same
 		// way; an array of them gets one, or the length the host registered for it), and gives a
-		// stored data array one blank entry. Filling goes down until a class would repeat on its
-		// own path, to a bounded depth. A reference to a singleton stays empty; so does a link to
-		// a script's own class (a tree's parent), while a list of such links (a tree's children)
-		// holds the objects of that class filled for the script's other fields or placed right
-		// under its object.
+		// stored data array one blank entry (or its registered length), as the host declared
+		// (where a reference sits, its own object, an asset, a value, what a made object carries).
+		// Filling goes down until a class would repeat on its own path, to a bounded depth. A
+		// reference to a singleton stays empty; so does a link to a script's own class (a tree's
+		// parent), while a list of such links (a tree's children) holds the objects of that class
+		// filled for the script's other fields or placed right under its object.
 		internal static void FillReferences(GameObject go, int depth)
 		{
 			FillReferences(go, depth, new List<Type>());

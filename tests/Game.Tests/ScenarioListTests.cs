@@ -3,9 +3,9 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Hosting: from the main menu a signed-in player presses HOST and picks a shipped scenario
-	// from the list, by its tabs and its army point and player filters; pressing a row selects
-	// the scenario and shows its data.
+	// Hosting: from the main menu a signed-in player presses HOST (and NEW GAME where games are
+	// saved) and picks a shipped scenario from the list, by its tabs and its army point and
+	// player filters; pressing a row selects the scenario and shows its data.
 	public class ScenarioListTests
 	{
 		private static string[] Shown(SelectScenarioScenarioModuleV7 list)
@@ -24,8 +24,16 @@ namespace Game.Tests
 			MainMenuModuleV7 menu = MapBuilderTests.MainMenu(AccountTests.Player());
 			menu.OnHostPress();
 			SelectScenarioScenarioModuleV7 list = null;
-			Assert.True(TestSetup.RunFramesUntil(() => (list = MapBuilderTests.Find<SelectScenarioScenarioModuleV7>()) != null
-				&& list.GetComponentsInChildren<SelectScenarioListItemWidgetV7>(true).Length >= 2), "scenario list not loaded");
+			Assert.True(TestSetup.RunFramesUntil(() =>
+			{
+				// with games saved, HOST lists them first, beside NEW GAME
+				MainMenuPlayModuleV7 saved = MapBuilderTests.Find<MainMenuPlayModuleV7>();
+				if (saved != null)
+				{
+					saved.NewGameClicked();
+				}
+				return (list = MapBuilderTests.Find<SelectScenarioScenarioModuleV7>()) != null && list.GetComponentsInChildren<SelectScenarioListItemWidgetV7>(true).Length >= 2;
+			}), "scenario list not loaded");
 			TabManagerModuleV7 tabs = list.GetComponentInChildren<TabManagerModuleV7>();
 			UIPopupList[] filters = list.GetComponentsInChildren<UIPopupList>();
 			UIPopupList players = Array.Find(filters, f => f.name == "numPlayersPopup");

@@ -24,8 +24,11 @@ namespace Game.Tests
 		{
 			if (!TestSetup.Boot())
 			{
-				// booted by an earlier test, which may have left the menu
+				// booted by an earlier test, which may have left the menu: the scene loads again
+				// and its menu takes the place of the one shown
+				UIModule shown = LazySingletonBehavior<UIManager>.Instance.Root;
 				Loader.LoadScene("MainMenu");
+				Assert.True(TestSetup.RunFramesUntil(() => LazySingletonBehavior<UIManager>.Instance.Root is MainMenuModuleV7 && LazySingletonBehavior<UIManager>.Instance.Root != shown, 10));
 			}
 
 			UILabel account = null;
