@@ -5,7 +5,8 @@ using Xunit;
 namespace Game.Tests
 {
 	// A game: the host's GameModel builds the scenario's map from the shipped data, takes two
-	// armies, deploys them and lets the army whose turn it is move a golem.
+	// armies, deploys them and lets the army whose turn it is move a golem through its movement
+	// screen.
 	public class GameModelTests
 	{
 		internal static Golem FirstGolem(Army army)
@@ -103,11 +104,18 @@ namespace Game.Tests
 			GameModel model = StartGame();
 			Army first = model.GetArmyByIndex(0);
 
-			// the first army's golem moves two regions on, for an action point
+			// the first army's golem moves two regions on, for an action point: the stylus reads
+			// the golem's move code, the region is tapped, the game asks to confirm, and confirm is
+			// pressed
 			Golem mover = FirstGolem(first);
 			Region target = model.activeMap.GetRegionFromIndex(2, 1);
 			int ap = first.CurrentAP;
-			model.UseAbility(mover.PID, mover.GetGolemMovement(0).PID, target.PID, Rules.NEEDS_DIE_ROLL, false, false, ServerManager.hostPlayer);
+			model.SendObjectSelectMessage(mover, FakePen.FAKE_PEN_DEVICE_NAME, new OIDCode(mover.OIDCode + OIDCode.GOLEM_MOVE_ONE_START - 1));
+			// the map darkens where the golem can't go
+			Assert.True(TestSetup.RunFramesUntil(() => System.Array.Exists(Object.FindObjectsOfType<RegionFlood>(), r => r.regionMaterial.color == MapFlood.darkenColor), 5), "no movement area");
+			model.SendObjectSelectMessage(target, FakePen.FAKE_PEN_DEVICE_NAME, null);
+			Assert.True(TestSetup.RunFramesUntil(() => System.Array.Exists(Object.FindObjectsOfType<UILabel>(), l => l.text == "CONFIRM 1 AP TO WALK"), 5), "no move prompt");
+			LazySingletonBehavior<UIManager>.Instance.DeployMessage(new ButtonMessage(FakePen.FAKE_PEN_DEVICE_NAME, (int)ButtonTypes.Confirm));
 
 			Assert.True(TestSetup.RunFramesUntil(() => mover.CurrentLocation == target, 5), mover + " did not move");
 			Assert.True(TestSetup.RunFramesUntil(() => first.CurrentAP < ap, 2), "the move cost no action point");
