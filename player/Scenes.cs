@@ -51,8 +51,8 @@ public static class Scenes
 		// the map builder's regions and zones are centred on theirs, a zone lying over the tiles.
 		Resources.RegisterPrefab("Prefabs/MapBuilder/Region", region => TouchArea(region, Vector3.zero), typeof(RegionRepresentation));
 		Resources.RegisterPrefab("Prefabs/MapBuilder/Zone", zone => TouchArea(zone, new Vector3(0f, 10f, 0f)), typeof(MapBuilderZone));
-		Resources.RegisterReference(typeof(MapBuilderMapModuleV7), "mapRegionPrefab", "Prefabs/MapBuilder/Region");
-		Resources.RegisterReference(typeof(MapBuilderMapModuleV7), "mapZonePrefab", "Prefabs/MapBuilder/Zone");
+		Resources.RegisterAsset(typeof(MapBuilderMapModuleV7), "mapRegionPrefab", "Prefabs/MapBuilder/Region");
+		Resources.RegisterAsset(typeof(MapBuilderMapModuleV7), "mapZonePrefab", "Prefabs/MapBuilder/Zone");
 
 		// the game screen's player tabs: one per player army, up to four
 		Resources.RegisterArrayLength(typeof(GameSuperviewModuleV7), "playerTabBannerWidgetAnchors", 4);
@@ -90,6 +90,100 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/ArmyDeploymentModuleV6", typeof(ArmyDeploymentModuleV6), typeof(NetworkView));
 		foreach (Type popup in new Type[] { typeof(NoStylusPopup), typeof(BannerClipSelectPopupV7), typeof(InsufficientFundsPopup), typeof(PurchaseConfirmPopup), typeof(PurchaseScenarioConfirmPopup), typeof(SaveGamePopup) })
 			Resources.RegisterPrefab("UIPrefabs/" + popup.Name, popup, typeof(UIPanel));
+
+		// the account screen: one page for each of its sub-states, each page showing its own
+		// title; the log-in, sign-up and edit pages' text fields
+		Resources.RegisterArrayLength(typeof(AccountSignInModuleV7), "AccountPages", 7);
+		Resources.RegisterArrayLength(typeof(AccountSignInModuleV7), "titleLabel", 7);
+		Resources.RegisterParent(typeof(AccountSignInModuleV7), "titleLabel", "AccountPages");
+		Resources.RegisterArrayLength(typeof(AccountSignInModuleV7), "InputFieldsLogin", 2);
+		Resources.RegisterArrayLength(typeof(AccountSignInModuleV7), "InputFieldsCreateAccount", 5);
+		Resources.RegisterArrayLength(typeof(AccountSignInModuleV7), "InputFieldsEditAccount", 5);
+
+		// a widget anchor's prefab holds the widget that its typed Widget asks for
+		foreach (Type anchor in typeof(UIWidgetAnchor).Assembly.GetTypes())
+		{
+			if (anchor.IsSubclassOf(typeof(UIWidgetAnchor)) && anchor.GetProperty("Widget") != null)
+				Resources.RegisterAsset(anchor, "prefab", anchor.GetProperty("Widget").PropertyType.Name);
+		}
+
+		// the main menu's advertisement shows the shipped default ad until the server's ads are in
+		Resources.RegisterValue(typeof(MainMenuModuleV7), "defaultAdImage", new string[] { "Ad_Default" });
+
+		// the credits screen reads the shipped credits text
+		Resources.RegisterAsset(typeof(CreditsModuleV7), "creditsSource", "Credits");
+
+		// the map builder's capture zone boxes, one for each of eight armies, as the deployment
+		// popup's; a region's four occupancy marks and three cover values (warsprite, ogre, titan)
+		foreach (string box in new string[] { "armyButtons", "armyVPInputs", "armySelectedIcons", "armyUnselectedIcons", "armyRootObjects" })
+			Resources.RegisterArrayLength(typeof(MapBuilderCapturePopupModuleV7), box, 8);
+		Resources.RegisterArrayLength(typeof(RegionInfoWidgetV7), "occupySprites", 4);
+		foreach (string cover in new string[] { "coverCircles", "coverValues", "coverText" })
+			Resources.RegisterArrayLength(typeof(RegionCoverInfoWidgetV7), cover, 3);
+
+		// a move bar holds its mesh, which is stretched to the length of each step
+		Resources.RegisterFinish<GameObject>(typeof(MapFlood), "moveBarPrefab", (flood, bar) =>
+		{
+			GameObject mesh = new GameObject("Mesh");
+			mesh.AddComponent<MeshRenderer>();
+			mesh.transform.SetParent(bar.transform, false);
+		});
+
+		// list rows that are their own button: a press finds the row on the pressed button
+		Resources.RegisterOwnObject(typeof(SelectScenarioListItemWidgetV7), "button");
+		Resources.RegisterOwnObject(typeof(MainMenuListItemWidgetV7), "button");
+
+		// a tab bar's tab is pressed on its "Background", a button that tells the bar, and the bar
+		// sends its message to the screen that holds it
+		Resources.RegisterFinish<GameObject[]>(typeof(TabManagerModuleV7), "tabButtons", (bar, tabs) =>
+		{
+			foreach (GameObject tab in tabs)
+			{
+				GameObject background = new GameObject("Background");
+				background.transform.SetParent(tab.transform, false);
+				background.AddComponent<UIButton>().onClick.Add(new EventDelegate((MonoBehaviour)bar, "OnTabButton"));
+			}
+		});
+		Resources.RegisterEmptyReference(typeof(TabManagerModuleV7), "messageTarget");
+		TabMessage(typeof(SelectScenarioScenarioModuleV7), "scenarioTabManager", "OnFilterValueChange");
+		TabMessage(typeof(ArmyBuilderArmyModuleV7), "armyTabManager", "FilterArmies");
+		TabMessage(typeof(ArmyBuilderGolemModuleV7), "golemTabManager", "FilterGolemSet");
+
+		// drop-down lists: the scenario list's filters (army points and players) show their choice
+		// on the screen's labels and refilter the list; the scenario data tab's player count
+		// reshapes its army tabs
+		DropDown(typeof(SelectScenarioScenarioModuleV7), "apvPopup", "apValueDropdownLabel", "OnFilterValueChange", "500", "1000", "2000", "3000");
+		DropDown(typeof(SelectScenarioScenarioModuleV7), "numPlayersPopup", "numPlayersDropdownLabel", "OnFilterValueChange", "2", "3", "4");
+		DropDown(typeof(MapBuilderScenarioDataTabModuleV7), "numberOfPlayersDropdown", null, "OnNumberOfPlayersDropdownSelectionChanged");
+		// where that army tab bar sits for two to eight armies
+		Resources.RegisterArrayLength(typeof(MapBuilderScenarioDataTabModuleV7), "TabOffsetPositions", 7);
+	}
+
+	// The tab bar in this field of the screen sends it this message when a tab is pressed.
+	private static void TabMessage(Type screen, string field, string message)
+	{
+		Resources.RegisterFinish<TabManagerModuleV7>(screen, field, (owner, bar) =>
+		{
+			bar.messageTarget = owner.gameObject;
+			bar.message = message;
+		});
+	}
+
+	// The drop-down list in this field of the screen offers these items, the first one chosen,
+	// shows its choice on the screen's label of that name (or its own) and calls the screen's
+	// handler when it changes.
+	private static void DropDown(Type screen, string field, string label, string handler, params string[] items)
+	{
+		Resources.RegisterFinish<UIPopupList>(screen, field, (owner, list) =>
+		{
+			list.items.AddRange(items);
+			if (label != null)
+				list.textLabel = owner.transform.Find(label).GetComponent<UILabel>();
+			// the stored choice, shown on the label before any handler is wired
+			if (items.Length > 0)
+				list.value = items[0];
+			list.onChange.Add(new EventDelegate((MonoBehaviour)owner, handler));
+		});
 	}
 
 	/// <summary>
