@@ -63,7 +63,8 @@ namespace UnityEngine
 		{
 			get
 			{
-				Assembly a = Assembly.GetEntryAssembly();
+				// the player's (the program that registered the scenes), also when a test host runs it
+				Assembly a = EngineLoop.Player ?? Assembly.GetEntryAssembly();
 				Version v = a == null ? null : a.GetName().Version;
 				return v == null ? "0.0" : v.ToString();
 			}

@@ -34,7 +34,11 @@ namespace UnityEngine
 		public static void RegisterScene(string name, Action entry)
 		{
 			scenes[name] = entry;
+			Player = entry.Method.DeclaringType.Assembly;
 		}
+
+		// The assembly of the player that registered the scenes.
+		internal static System.Reflection.Assembly Player { get; private set; }
 
 		internal static void Register(Component c)
 		{

@@ -109,12 +109,26 @@ namespace Game.Tests
 			ServerManager.LaunchGame();
 		}
 
-		// The signed-in player hosts the shipped scenario S001 and gets the game's lobby. The
-		// scenario list throws on its players drop-down on the stand-ins today, so this starts at
-		// the call that its BEGIN press makes.
+		// The signed-in player hosts the shipped scenario S001 and gets the game's lobby: HOST (and
+		// NEW GAME where games are saved), the BATTLES tab, the scenario's row, BEGIN.
 		internal static ScenarioLobbyPositionModuleV7 HostS001(Account player)
 		{
-			LaunchGame(player, player.Username + ":S001", "S001~100*0*1*0*Plains Skirmish*S001", 2);
+			MapBuilderTests.MainMenu(player).OnHostPress();
+			SelectScenarioScenarioModuleV7 list = null;
+			Assert.True(TestSetup.RunFramesUntil(() =>
+			{
+				MainMenuPlayModuleV7 saved = MapBuilderTests.Find<MainMenuPlayModuleV7>();
+				if (saved != null)
+				{
+					saved.NewGameClicked();
+				}
+				return (list = MapBuilderTests.Find<SelectScenarioScenarioModuleV7>()) != null;
+			}), "no scenario list");
+			ScenarioListTests.PressTab(list.GetComponentInChildren<TabManagerModuleV7>(), Scenario.ListType.LIST_MULTIPLAYER);
+			SelectScenarioListItemWidgetV7 row = null;
+			Assert.True(TestSetup.RunFramesUntil(() => (row = System.Array.Find(list.GetComponentsInChildren<SelectScenarioListItemWidgetV7>(), r => ((Scenario)r.data).scenarioID == "S001")) != null), "S001 not listed");
+			row.SendMessage("OnClick");
+			list.OnBeginScenarioPress();
 			ScenarioLobbyPositionModuleV7 positions = null;
 			Assert.True(TestSetup.RunFramesUntil(() => (positions = MapBuilderTests.Find<ScenarioLobbyPositionModuleV7>()) != null && positions.AllPlayerPositions.Length == 2), "no lobby");
 			return positions;

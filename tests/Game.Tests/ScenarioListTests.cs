@@ -13,7 +13,7 @@ namespace Game.Tests
 			return Array.ConvertAll(list.GetComponentsInChildren<SelectScenarioListItemWidgetV7>(), r => r.name);
 		}
 
-		private static void PressTab(TabManagerModuleV7 tabs, Scenario.ListType tab)
+		internal static void PressTab(TabManagerModuleV7 tabs, Scenario.ListType tab)
 		{
 			tabs.tabButtons[(int)tab].transform.Find("Background").SendMessage("OnClick");
 		}
