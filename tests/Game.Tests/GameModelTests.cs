@@ -49,7 +49,8 @@ namespace Game.Tests
 			if (Network.isServer)
 			{
 				GameRoot.ExitGame();
-				Assert.True(TestSetup.RunFramesUntil(() => LazySingletonBehavior<UIManager>.Instance.GetFirstChild<MainMenuModuleV7>() != null, 10), "main menu not reached");
+				// a player leaves once the turn's autosave is written
+				Assert.True(TestSetup.RunFramesUntil(() => LazySingletonBehavior<UIManager>.Instance.GetFirstChild<MainMenuModuleV7>() != null && !SaveManager.SaveInProgress, 10), "main menu not reached");
 			}
 		}
 

@@ -96,6 +96,7 @@ namespace Game.Tests
 			Assert.True(TestSetup.RunFramesUntil(() => Array.Exists(UnityEngine.Object.FindObjectsOfType<UILabel>(), l => l.text == "Save File Error" && l.GetComponentInParent<Popup>() != null), 5), "no message");
 			Assert.False(BackgroundManager.IsLoading);
 			Assert.NotNull(LazySingletonBehavior<UIManager>.Instance.GetFirstChild<MainMenuModuleV7>());
+			SaveManager.DeleteSave(row.SaveHeader.FileName);
 		}
 
 		[Fact]
