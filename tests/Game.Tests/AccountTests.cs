@@ -90,7 +90,7 @@ namespace Game.Tests
 			return Confirm(screen.ConfirmSignIntoExistingClicked);
 		}
 
-		private static void SignOut()
+		internal static void SignOut()
 		{
 			OpenScreen().ConfirmSignOutClicked();
 			Assert.Null(AccountManager.PrimaryAccount);

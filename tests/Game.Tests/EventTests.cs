@@ -7,12 +7,13 @@ using Xunit;
 namespace Game.Tests
 {
 	// Events: the main menu's events screen lists the events the backend holds as hosted by the
-	// signed-in player, under their headings; one is hosted from its row and ended, and is then
-	// listed as past.
+	// signed-in player, under their headings; one is hosted from its row, which starts it on the
+	// backend, counts a game result read for it once, and is ended, which stops hosting it and
+	// lists it as past.
 	public class EventTests
 	{
 		// An event running now, on the backend, hosted by the signed-in player.
-		private static void HostedEvent(string name)
+		private static string HostedEvent(string name)
 		{
 			ParseObject golemEvent = new ParseObject("GolemEvent");
 			foreach (string text in new[] { "location", "address", "scenarioUnlockCode", "calendarLocation", "hostName" })
@@ -26,6 +27,26 @@ namespace Game.Tests
 			golemEvent["owner"] = ParseUser.CurrentUser;
 			System.Threading.Tasks.Task saved = golemEvent.SaveAsync();
 			Assert.True(TestSetup.RunFramesUntil(() => saved.IsCompleted, 5) && !saved.IsFaulted, "event not saved");
+			return golemEvent.ObjectId;
+		}
+
+		// The event as the backend holds it now.
+		private static ParseObject OnBackend(string id)
+		{
+			System.Threading.Tasks.Task<ParseObject> fetched = ParseObject.GetQuery("GolemEvent").GetAsync(id, System.Threading.CancellationToken.None);
+			Assert.True(TestSetup.RunFramesUntil(() => fetched.IsCompleted, 5) && !fetched.IsFaulted, "event not fetched");
+			return fetched.Result;
+		}
+
+		// What the events screen's scan does with a game result code it read (no camera is
+		// attached here): the code that a player's device shows after a game of its active event.
+		private static GolemEventManager.EventEndGameResult ReadGameResult(string eventId, string gameId, string playerId)
+		{
+			GolemEventManager events = LazySingletonBehavior<GolemEventManager>.Instance;
+			events.SetEventAsActive(eventId, string.Empty);
+			string code = GolemEventManager.GenerateEndGameQRData(3, gameId, new List<string> { playerId });
+			events.SetEventAsActive(null, null);
+			return events.HandleEndGameQRData(code);
 		}
 
 		// The list as the table lays it out, below the account's header: each heading, and each
@@ -42,15 +63,14 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void AnEndedEventIsListedAsPastAndNotHostedAgain()
+		public void AHostedEventCountsAGameResultOnceAndIsListedAsPastOnceEnded()
 		{
 			Account player = AccountTests.Player();
 			MainMenuModuleV7 menu = MapBuilderTests.MainMenu(player);
 			// the menu's ping hands the backend session to the player, whose events are listed
 			MainMenuModuleV7.OnMainMenuPing();
 			Assert.True(TestSetup.RunFramesUntil(() => ParseUser.CurrentUser != null && ParseUser.CurrentUser.ObjectId == player.ID, 10), "session not the player's");
-			HostedEvent("Open Day");
-			HostedEvent("League Night");
+			string openDay = HostedEvent("Open Day"), leagueNight = HostedEvent("League Night");
 			player.SyncEvents();
 			Assert.True(TestSetup.RunFramesUntil(() => !player.SyncingEvents, 5), "events not synced");
 
@@ -62,10 +82,22 @@ namespace Game.Tests
 			// HOST EVENT on the first row, then END EVENT on it, confirmed
 			events.GetComponentsInChildren<IdleHostEventWidget>()[0].IdleButtonClicked();
 			Assert.Equal(new[] { "Currently Hosting", listed[1], "Events Ready to be Hosted", listed[2] }, Rows(events));
+			string hosted = listed[1] == "Open Day" ? openDay : leagueNight;
+			Assert.True(TestSetup.RunFramesUntil(() => OnBackend(hosted).Get<bool>("started"), 5), "event not started on the backend");
+
+			// a game's result read twice counts once
+			Assert.True(ReadGameResult(hosted, "game-1", player.ID).Valid);
+			Assert.True(TestSetup.RunFramesUntil(() => Convert.ToInt32(OnBackend(hosted)["gamesCompleted"]) == 1, 5), "game not counted");
+			Assert.Equal("This game result was already scanned.", ReadGameResult(hosted, "game-1", player.ID).Message);
+
 			events.GetComponentInChildren<ActiveHostEventWidget>().EndEventClicked();
 			MapBuilderTests.PressOK();
 
 			Assert.Equal(new[] { "Events Ready to be Hosted", listed[2], "Past Hosted Events", listed[1] }, Rows(events));
+			Assert.True(TestSetup.RunFramesUntil(() => OnBackend(hosted).Get<bool>("ended"), 5), "event not ended on the backend");
+			Assert.Equal("This game result is not for an event you are hosting.", ReadGameResult(hosted, "game-2", player.ID).Message);
+			Assert.Equal(1, Convert.ToInt32(OnBackend(hosted)["gamesCompleted"]));
+			events.CloseButtonClicked();
 		}
 	}
 }

@@ -5,7 +5,8 @@ namespace Game.Tests
 {
 	// Hosting: from the main menu a signed-in player presses HOST (and NEW GAME where games are
 	// saved) and picks a shipped scenario from the list, by its tabs and its army point and
-	// player filters; pressing a row selects the scenario and shows its data.
+	// player filters; pressing a row selects the scenario and shows its data. JOIN needs an
+	// account.
 	public class ScenarioListTests
 	{
 		private static string[] Shown(SelectScenarioScenarioModuleV7 list)
@@ -55,6 +56,22 @@ namespace Game.Tests
 			list.GetComponentInChildren<SelectScenarioListItemWidgetV7>().SendMessage("OnClick");
 			Assert.Contains(list.GetComponentsInChildren<UILabel>(), l => l.name == "r_scenarioTitleLabel" && l.text == "Plains Skirmish");
 			list.OnBack();
+		}
+
+		[Fact]
+		public void JoinWithNoAccountSaysAnAccountIsNeeded()
+		{
+			MainMenuModuleV7 menu = MapBuilderTests.MainMenu(AccountTests.Player());
+			AccountTests.SignOut();
+
+			menu.OnJoinPress();
+
+			Popup popup = MapBuilderTests.Find<Popup>();
+			Assert.NotNull(popup);
+			Assert.Contains(popup.GetComponentsInChildren<UILabel>(), l => l.text == "Account Needed!");
+			Assert.Null(MapBuilderTests.Find<JoinMenuModule>());
+			MapBuilderTests.PressOK();
+			AccountTests.Player();
 		}
 	}
 }
