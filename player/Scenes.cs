@@ -155,6 +155,8 @@ public static class Scenes
 		DropDown(typeof(SelectScenarioScenarioModuleV7), "apvPopup", "apValueDropdownLabel", "OnFilterValueChange", "500", "1000", "2000", "3000");
 		DropDown(typeof(SelectScenarioScenarioModuleV7), "numPlayersPopup", "numPlayersDropdownLabel", "OnFilterValueChange", "2", "3", "4");
 		DropDown(typeof(MapBuilderScenarioDataTabModuleV7), "numberOfPlayersDropdown", null, "OnNumberOfPlayersDropdownSelectionChanged");
+		// the settings screen's volume slider calls its handler when it changes
+		Resources.RegisterFinish<UISlider>(typeof(SettingsModuleV7), "volumeSlider", (settings, slider) => slider.onChange.Add(new EventDelegate((MonoBehaviour)settings, "OnVolumeChanged")));
 		// where that army tab bar sits for two to eight armies
 		Resources.RegisterArrayLength(typeof(MapBuilderScenarioDataTabModuleV7), "TabOffsetPositions", 7);
 	}

@@ -1,4 +1,5 @@
 // Stands in for the NGUI UI toolkit: a bar showing a value from 0 to 1 by the size of its foreground.
+using System.Collections.Generic;
 using UnityEngine;
 
 public class UIProgressBar : MonoBehaviour {
@@ -6,6 +7,7 @@ public class UIProgressBar : MonoBehaviour {
 
 	public UIWidget foregroundWidget;
 	public UIWidget backgroundWidget;
+	public List<EventDelegate> onChange = new List<EventDelegate>();
 
 	[SerializeField] protected FillDirection mFill = FillDirection.LeftToRight;
 	[SerializeField] protected float mValue = 1f;
@@ -24,7 +26,7 @@ public class UIProgressBar : MonoBehaviour {
 	protected bool isInverted { get { return mFill == FillDirection.RightToLeft || mFill == FillDirection.BottomToTop; } }
 
 	/// <summary>
-	/// The value, kept within 0 and 1; a change redraws the bar.
+	/// The value, kept within 0 and 1; a change redraws the bar and fires onChange.
 	/// </summary>
 	public float value {
 		get { return mValue; }
@@ -33,6 +35,7 @@ public class UIProgressBar : MonoBehaviour {
 			if( mValue != v ) {
 				mValue = v;
 				ForceUpdate();
+				EventDelegate.Execute( onChange );
 			}
 		}
 	}

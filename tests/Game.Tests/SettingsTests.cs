@@ -27,7 +27,6 @@ namespace Game.Tests
 			// closed (a second press of the menu button) and opened again
 			settings.OnAutoSaveGamePressed();
 			Named<UISlider>(settings, "volumeSlider").value = 0.5f;
-			settings.OnVolumeChanged();
 			menu.OnHamburgerPress();
 			menu.OnHamburgerPress();
 			settings = MapBuilderTests.Find<SettingsModuleV7>();
@@ -37,7 +36,6 @@ namespace Game.Tests
 			Assert.Equal(0.5f, Named<UISlider>(settings, "volumeSlider").value);
 			settings.OnAutoSaveGamePressed();
 			Named<UISlider>(settings, "volumeSlider").value = volume;
-			settings.OnVolumeChanged();
 			menu.OnHamburgerPress();
 		}
 
