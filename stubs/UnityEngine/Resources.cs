@@ -455,8 +455,7 @@ namespace UnityEngine
 					}
 					else if (IsReferenceType(ft))
 					{
-						Object current = f.GetValue(c) as Object;
-						if (current == null)
+						if (before as Object == null)
 						{
 							Type[] holder;
 							GameObject under = registeredHolders.TryGetValue(f, out holder) ? MakeHolder(go, f.Name, holder, depth, path) : Parent(c, f, 0, go);
@@ -467,7 +466,7 @@ namespace UnityEngine
 					}
 					else if (ft.IsArray && IsReferenceType(element))
 					{
-						Array current = f.GetValue(c) as Array;
+						Array current = before as Array;
 						if (current == null || current.Length == 0)
 						{
 							int length;
@@ -488,7 +487,7 @@ namespace UnityEngine
 					{
 						// a data array that a prefab carries (slots, names, offsets) gets one blank
 						// entry, or the length the host registered for it
-						Array current = f.GetValue(c) as Array;
+						Array current = before as Array;
 						if (current == null || current.Length == 0)
 						{
 							int length;
@@ -511,7 +510,7 @@ namespace UnityEngine
 					}
 					else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) && IsReferenceType(element))
 					{
-						IList current = f.GetValue(c) as IList;
+						IList current = before as IList;
 						if (current == null || current.Count == 0)
 						{
 							Object made = MakeReference(go, f.Name, element, depth, path);

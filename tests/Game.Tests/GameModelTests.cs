@@ -114,17 +114,7 @@ namespace Game.Tests
 		// NEW GAME where games are saved), the BATTLES tab, the scenario's row, BEGIN.
 		internal static ScenarioLobbyPositionModuleV7 HostS001(Account player)
 		{
-			MapBuilderTests.MainMenu(player).OnHostPress();
-			SelectScenarioScenarioModuleV7 list = null;
-			Assert.True(TestSetup.RunFramesUntil(() =>
-			{
-				MainMenuPlayModuleV7 saved = MapBuilderTests.Find<MainMenuPlayModuleV7>();
-				if (saved != null)
-				{
-					saved.NewGameClicked();
-				}
-				return (list = MapBuilderTests.Find<SelectScenarioScenarioModuleV7>()) != null;
-			}), "no scenario list");
+			SelectScenarioScenarioModuleV7 list = ScenarioListTests.OpenList(player);
 			ScenarioListTests.PressTab(list.GetComponentInChildren<TabManagerModuleV7>(), Scenario.ListType.LIST_MULTIPLAYER);
 			SelectScenarioListItemWidgetV7 row = null;
 			Assert.True(TestSetup.RunFramesUntil(() => (row = System.Array.Find(list.GetComponentsInChildren<SelectScenarioListItemWidgetV7>(), r => ((Scenario)r.data).scenarioID == "S001")) != null), "S001 not listed");

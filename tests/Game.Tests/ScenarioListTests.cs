@@ -19,15 +19,14 @@ namespace Game.Tests
 			tabs.tabButtons[(int)tab].transform.Find("Background").SendMessage("OnClick");
 		}
 
-		[Fact]
-		public void TheHostPicksAShippedBattleByTabAndFilter()
+		// HOST on the main menu (and NEW GAME where games are saved: HOST lists them first), once the
+		// list holds the shipped scenarios.
+		internal static SelectScenarioScenarioModuleV7 OpenList(Account player)
 		{
-			MainMenuModuleV7 menu = MapBuilderTests.MainMenu(AccountTests.Player());
-			menu.OnHostPress();
+			MapBuilderTests.MainMenu(player).OnHostPress();
 			SelectScenarioScenarioModuleV7 list = null;
 			Assert.True(TestSetup.RunFramesUntil(() =>
 			{
-				// with games saved, HOST lists them first, beside NEW GAME
 				MainMenuPlayModuleV7 saved = MapBuilderTests.Find<MainMenuPlayModuleV7>();
 				if (saved != null)
 				{
@@ -35,6 +34,13 @@ namespace Game.Tests
 				}
 				return (list = MapBuilderTests.Find<SelectScenarioScenarioModuleV7>()) != null && list.GetComponentsInChildren<SelectScenarioListItemWidgetV7>(true).Length >= 2;
 			}), "scenario list not loaded");
+			return list;
+		}
+
+		[Fact]
+		public void TheHostPicksAShippedBattleByTabAndFilter()
+		{
+			SelectScenarioScenarioModuleV7 list = OpenList(AccountTests.Player());
 			TabManagerModuleV7 tabs = list.GetComponentInChildren<TabManagerModuleV7>();
 			UIPopupList[] filters = list.GetComponentsInChildren<UIPopupList>();
 			UIPopupList players = Array.Find(filters, f => f.name == "numPlayersPopup");
