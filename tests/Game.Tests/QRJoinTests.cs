@@ -29,7 +29,9 @@ namespace Game.Tests
 					grey[(h - 1 - y) * w + x] = (byte)((c.r * 299 + c.g * 587 + c.b * 114) / 1000);
 				}
 			}
-			BarcodeReaderGeneric reader = new BarcodeReaderGeneric { Options = new DecodingOptions { PossibleFormats = new List<BarcodeFormat> { BarcodeFormat.QR_CODE } } };
+			// read as the clean picture it is: ZXing's search for a code in a camera's frame misses
+			// about one clean code in a hundred, which made the tests fail at random
+			BarcodeReaderGeneric reader = new BarcodeReaderGeneric { Options = new DecodingOptions { PureBarcode = true, PossibleFormats = new List<BarcodeFormat> { BarcodeFormat.QR_CODE } } };
 			Result read = reader.Decode(new RGBLuminanceSource(grey, w, h, RGBLuminanceSource.BitmapFormat.Gray8));
 			return read == null ? null : read.Text;
 		}
