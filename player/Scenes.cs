@@ -54,6 +54,15 @@ public static class Scenes
 		Resources.RegisterAsset(typeof(MapBuilderMapModuleV7), "mapRegionPrefab", "Prefabs/MapBuilder/Region");
 		Resources.RegisterAsset(typeof(MapBuilderMapModuleV7), "mapZonePrefab", "Prefabs/MapBuilder/Zone");
 
+		// A golem's body, on the golem layer, fills the quarter of its region that it stands on.
+		Resources.RegisterPrefab("Prefabs/GolemPrefabs/GolemRepresentation", body =>
+		{
+			body.layer = LayerHelper.Golem;
+			BoxCollider box = body.AddComponent<BoxCollider>();
+			box.center = new Vector3(0f, 24f, 0f);
+			box.size = new Vector3(48f, 48f, 48f);
+		}, typeof(GolemRepresentation));
+
 		// the game screen's player tabs: one per player army, up to four
 		Resources.RegisterArrayLength(typeof(GameSuperviewModuleV7), "playerTabBannerWidgetAnchors", 4);
 
@@ -148,6 +157,7 @@ public static class Scenes
 		TabMessage(typeof(SelectScenarioScenarioModuleV7), "scenarioTabManager", "OnFilterValueChange");
 		TabMessage(typeof(ArmyBuilderArmyModuleV7), "armyTabManager", "FilterArmies");
 		TabMessage(typeof(ArmyBuilderGolemModuleV7), "golemTabManager", "FilterGolemSet");
+		TabMessage(typeof(GameSuperviewModuleV7), "armyTabManager", "ViewArmy");
 
 		// drop-down lists: the scenario list's filters (army points and players) show their choice
 		// on the screen's labels and refilter the list; the scenario data tab's player count
@@ -159,6 +169,8 @@ public static class Scenes
 		Resources.RegisterFinish<UISlider>(typeof(SettingsModuleV7), "volumeSlider", (settings, slider) => slider.onChange.Add(new EventDelegate((MonoBehaviour)settings, "OnVolumeChanged")));
 		// where that army tab bar sits for two to eight armies
 		Resources.RegisterArrayLength(typeof(MapBuilderScenarioDataTabModuleV7), "TabOffsetPositions", 7);
+		// the loading label shows with the loading screen's other parts
+		Resources.RegisterParent(typeof(BackgroundManager), "loadText", "loadElements");
 	}
 
 	// The tab bar in this field of the screen sends it this message when a tab is pressed.

@@ -700,7 +700,7 @@ public class GolemAbilityModuleV6 : UIModule
             MovementType movementType = golem.GetGolemMovementType(0);
             gameModel.activeMap.FindPath(MovementFloodComplete, golem,
                                           movementType, 1, 0,
-                                          golem.MoveIsDiagonal(movementType));
+                                          golem.MoveIsDiagonal(movementType), null, true);
         }
         else
         {

@@ -207,17 +207,30 @@ public class GolemEventManager : LazySingletonBehavior<GolemEventManager>
 		{
 			UpdateBackendEvent(trackedEvent.ID, "ended");
 			// the account's copy ends too, so the event is listed as past and not hosted again
-			Account account = AccountManager.PrimaryAccount;
-			int index = account.MyHostedEvents.FindIndex(hosted => hosted.ID == trackedEvent.ID);
-			if (index >= 0)
-			{
-				Hashtable ended = account.MyHostedEvents[index].ToHashtable();
-				ended["endedEvent"] = true;
-				account.MyHostedEvents[index] = new GolemEvent(ended);
-				account.Save();
-			}
+			Hashtable ended = new Hashtable();
+			ended["endedEvent"] = true;
+			UpdateHostedEvent(trackedEvent.ID, ended);
 		}
 		Save();
+	}
+
+	/// <summary>
+	/// The account's copy of an event it hosts takes these values, and the account is saved.
+	/// </summary>
+	private static void UpdateHostedEvent(string eventID, Hashtable values)
+	{
+		Account account = AccountManager.PrimaryAccount;
+		int index = account == null ? -1 : account.MyHostedEvents.FindIndex(hosted => hosted.ID == eventID);
+		if (index >= 0)
+		{
+			Hashtable updated = account.MyHostedEvents[index].ToHashtable();
+			foreach (DictionaryEntry value in values)
+			{
+				updated[value.Key] = value.Value;
+			}
+			account.MyHostedEvents[index] = new GolemEvent(updated);
+			account.Save();
+		}
 	}
 
 	private static bool IsHostedByMe(GolemEvent golemEvent)
@@ -322,7 +335,13 @@ public class GolemEventManager : LazySingletonBehavior<GolemEventManager>
 		if (!TaskUtil.TaskSuccess(saveTask, out error))
 		{
 			log.Warn("Couldn't record game " + gameId + " for event " + eventID + ": " + error);
+			yield break;
 		}
+		// the account's copy shows the counts in the event's stats
+		Hashtable counts = new Hashtable();
+		counts["gamesCompleted"] = (double)games.Count;
+		counts["uniquePlayers"] = (double)allPlayers.Count;
+		UpdateHostedEvent(eventID, counts);
 	}
 
 	private static List<object> StoredList(ParseObject parseObject, string key)

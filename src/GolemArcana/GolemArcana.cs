@@ -178,7 +178,8 @@ namespace GolemArcana
 		AbilityKeyword_Indirect,
 		AbilityKeyword_Magic,
 		AbilityKeyword_Natural,
-		AbilityKeyword_None = -1
+		// the keyword a golem charges with: an ability that reaches only its own region
+		AbilityKeyword_None = AbilityKeyword_Melee
 	}
 
 	public enum AbilityType {

@@ -417,7 +417,11 @@ namespace UnityEngine
 					continue;
 				path.Add(c.GetType());
 				List<FieldInfo> treeLinks = new List<FieldInfo>();
-				foreach (FieldInfo f in SerializedData.Fields(c.GetType()))
+				// a field whose objects hold another field's is filled first
+				List<FieldInfo> fields = new List<FieldInfo>(SerializedData.Fields(c.GetType()));
+				List<FieldInfo> parents = fields.FindAll(f => registeredParents.ContainsValue(f));
+				parents.AddRange(fields.FindAll(f => !parents.Contains(f)));
+				foreach (FieldInfo f in parents)
 				{
 					Type ft = f.FieldType;
 					Type element = ft.IsArray ? ft.GetElementType() : ft.IsGenericType ? ft.GetGenericArguments()[0] : ft;

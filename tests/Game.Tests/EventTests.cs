@@ -87,7 +87,7 @@ namespace Game.Tests
 
 			// a game's result read twice counts once
 			Assert.True(ReadGameResult(hosted, "game-1", player.ID).Valid);
-			Assert.True(TestSetup.RunFramesUntil(() => Convert.ToInt32(OnBackend(hosted)["gamesCompleted"]) == 1, 5), "game not counted");
+			Assert.True(TestSetup.RunFramesUntil(() => player.MyHostedEvents.Find(e => e.ID == hosted).GamesCompleted == 1, 5), "game not counted");
 			Assert.Equal("This game result was already scanned.", ReadGameResult(hosted, "game-1", player.ID).Message);
 
 			events.GetComponentInChildren<ActiveHostEventWidget>().EndEventClicked();
@@ -97,6 +97,10 @@ namespace Game.Tests
 			Assert.True(TestSetup.RunFramesUntil(() => OnBackend(hosted).Get<bool>("ended"), 5), "event not ended on the backend");
 			Assert.Equal("This game result is not for an event you are hosting.", ReadGameResult(hosted, "game-2", player.ID).Message);
 			Assert.Equal(1, Convert.ToInt32(OnBackend(hosted)["gamesCompleted"]));
+			// the past event's stats count the game and its player
+			Array.Find(events.GetComponentsInChildren<IdleHostEventWidget>(), w => Array.Exists(w.GetComponentsInChildren<UILabel>(), l => l.text == listed[1])).IdleButtonClicked();
+			Assert.Contains(MapBuilderTests.Find<Popup>().GetComponentsInChildren<UILabel>(), l => l.text.StartsWith("Unique Players: 1\nGames Completed: 1\n"));
+			MapBuilderTests.PressOK();
 			events.CloseButtonClicked();
 		}
 	}

@@ -350,16 +350,25 @@ namespace Game.Tests
 			Assert.True(TestSetup.RunFramesUntil(() => theirs.CurrentLocation == near && model.CanControl(mine), 5), "not placed");
 			int health = theirs.CurrentHealth;
 
-			// the melee ability's targeting, as its screen holds it: the golem is tapped, then confirmed
-			AbilityTargetingModuleV6 targeting = AbilityTargetingModuleV6.CreateMe();
-			LazySingletonBehavior<UIManager>.Instance.Root.AddChild(targeting);
-			targeting.SetData(mine.GetAbility(0));
-			targeting.HandleMessage(new ObjectSelectMessage(theirs, null));
-			Assert.True(targeting.IsCharging);
-			Assert.True(targeting.OnConfirm(Rules.SKIP_DIE_ROLL));
+			// the stylus reads the golem's melee ability, the map lights where it can charge, their
+			// golem is tapped on the board and the charge confirmed
+			model.SendObjectSelectMessage(mine, FakePen.FAKE_PEN_DEVICE_NAME, new OIDCode(mine.OIDCode + OIDCode.GOLEM_ATTACK_ONE_START - 1));
+			Assert.True(TestSetup.RunFramesUntil(() => System.Array.Exists(Object.FindObjectsOfType<RegionFlood>(), r => r.regionMaterial.color == MapFlood.darkenColor), 5), "no charge area");
+			Assert.NotEqual(MapFlood.darkenColor, MapBuilderTests.Find<MapFlood>().GetRegionFlood(near).regionMaterial.color);
+			Vector3 onGolem = MapBuilderTests.Find<FocusCameraV5>().thisCamera.WorldToScreenPoint(theirs.GameRep.thisTransform.position + new Vector3(0f, 24f, 0f));
+			Input.SetMousePosition(onGolem);
+			LazySingletonBehavior<UIManager>.Instance.DeployMessage(new UIGestureMessage(UIGestures.GestureType.TAP, 0f, onGolem, onGolem, Screen.dpi));
+			Assert.True(TestSetup.RunFramesUntil(() => System.Array.Exists(Object.FindObjectsOfType<UILabel>(), l => l.text == "CONFIRM 3 AP STONE FIST"), 5), "no charge prompt");
+			LazySingletonBehavior<UIManager>.Instance.DeployMessage(new ButtonMessage(FakePen.FAKE_PEN_DEVICE_NAME, (int)ButtonTypes.Confirm));
 
 			Assert.True(TestSetup.RunFramesUntil(() => model.lastTargetInfo != null && model.lastTargetInfo.chargeData != null, 5), "no charge");
 			Assert.Equal(model.activeMap.GetRegionFromIndex(1, 1), model.lastTargetInfo.chargeData.adjacentRegion);
+			// the results are confirmed: the golem moves in, into the charged region where its golem
+			// was pushed out, else beside it
+			GolemAbilityTargetingInfoModuleV6 results = MapBuilderTests.Find<GolemAbilityTargetingInfoModuleV6>();
+			Assert.True(TestSetup.RunFramesUntil(() => results.GetResultsStage == GolemAbilityTargetingInfoModuleV6.ResultsStage.RESULTS_END, 5), "no results");
+			LazySingletonBehavior<UIManager>.Instance.DeployMessage(new ButtonMessage(FakePen.FAKE_PEN_DEVICE_NAME, (int)ButtonTypes.Confirm));
+			Assert.True(TestSetup.RunFramesUntil(() => mine.CurrentLocation == (theirs.CurrentLocation == near ? model.lastTargetInfo.chargeData.adjacentRegion : near), 5), "did not charge in");
 			Assert.True(theirs.CurrentHealth < health);
 		}
 
