@@ -419,9 +419,9 @@ namespace UnityEngine
 				List<FieldInfo> treeLinks = new List<FieldInfo>();
 				// a field whose objects hold another field's is filled first
 				List<FieldInfo> fields = new List<FieldInfo>(SerializedData.Fields(c.GetType()));
-				List<FieldInfo> parents = fields.FindAll(f => registeredParents.ContainsValue(f));
-				parents.AddRange(fields.FindAll(f => !parents.Contains(f)));
-				foreach (FieldInfo f in parents)
+				List<FieldInfo> ordered = fields.FindAll(f => registeredParents.ContainsValue(f));
+				ordered.AddRange(fields.FindAll(f => !registeredParents.ContainsValue(f)));
+				foreach (FieldInfo f in ordered)
 				{
 					Type ft = f.FieldType;
 					Type element = ft.IsArray ? ft.GetElementType() : ft.IsGenericType ? ft.GetGenericArguments()[0] : ft;
