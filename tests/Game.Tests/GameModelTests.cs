@@ -355,9 +355,7 @@ namespace Game.Tests
 			model.SendObjectSelectMessage(mine, FakePen.FAKE_PEN_DEVICE_NAME, new OIDCode(mine.OIDCode + OIDCode.GOLEM_ATTACK_ONE_START - 1));
 			Assert.True(TestSetup.RunFramesUntil(() => System.Array.Exists(Object.FindObjectsOfType<RegionFlood>(), r => r.regionMaterial.color == MapFlood.darkenColor), 5), "no charge area");
 			Assert.NotEqual(MapFlood.darkenColor, MapBuilderTests.Find<MapFlood>().GetRegionFlood(near).regionMaterial.color);
-			Vector3 onGolem = MapBuilderTests.Find<FocusCameraV5>().thisCamera.WorldToScreenPoint(theirs.GameRep.thisTransform.position + new Vector3(0f, 24f, 0f));
-			Input.SetMousePosition(onGolem);
-			LazySingletonBehavior<UIManager>.Instance.DeployMessage(new UIGestureMessage(UIGestures.GestureType.TAP, 0f, onGolem, onGolem, Screen.dpi));
+			MapBuilderTests.TapOnMap(theirs.GameRep.thisTransform.position + new Vector3(0f, 24f, 0f));
 			Assert.True(TestSetup.RunFramesUntil(() => System.Array.Exists(Object.FindObjectsOfType<UILabel>(), l => l.text == "CONFIRM 3 AP STONE FIST"), 5), "no charge prompt");
 			LazySingletonBehavior<UIManager>.Instance.DeployMessage(new ButtonMessage(FakePen.FAKE_PEN_DEVICE_NAME, (int)ButtonTypes.Confirm));
 

@@ -46,6 +46,14 @@ namespace Game.Tests
 			EngineLoop.RunFrame();
 		}
 
+		// A tap on the board at this point of the world, as the map's camera shows it.
+		internal static void TapOnMap(Vector3 world)
+		{
+			Vector3 at = Find<FocusCameraV5>().thisCamera.WorldToScreenPoint(world);
+			Input.SetMousePosition(at);
+			LazySingletonBehavior<UIManager>.Instance.DeployMessage(new UIGestureMessage(UIGestures.GestureType.TAP, 0f, at, at, Screen.dpi));
+		}
+
 		// A press on a list row, then a move of the pointer to the right of it, as a drag starts.
 		private static void DragRight(MonoBehaviour row, Action hoverOver, Action dragged)
 		{
@@ -101,8 +109,7 @@ namespace Game.Tests
 
 			// a tap on the tile (away from the zone on it) selects it, so its delete button removes it
 			EngineLoop.RunFrame();
-			Vector3 onTile = Find<FocusCameraV5>().thisCamera.WorldToScreenPoint(map.createdTiles[0].regions[0].GameRep.thisTransform.position);
-			LazySingletonBehavior<UIManager>.Instance.DeployMessage(new UIGestureMessage(UIGestures.GestureType.TAP, 0f, onTile, onTile, Screen.dpi));
+			TapOnMap(map.createdTiles[0].regions[0].GameRep.thisTransform.position);
 			map.DeleteTile();
 			Assert.Empty(map.createdTiles);
 
