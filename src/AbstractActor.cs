@@ -160,7 +160,8 @@ public abstract class AbstractActor : IOIDCodeSource
             // Constructs share their relic's description key format rather than one of their own.
             if (this is Construct || this is Relic)
             {
-                return ContentStrings.T(string.Format("relic_{0}_desc", this.figureNumber), Name, figureNumber);
+                string number = this is Construct ? (this as Construct).ParentRelic.FigureNumber : this.figureNumber;
+                return ContentStrings.T(string.Format("relic_{0}_desc", number), Name, number);
             }
             return Name;
         }
