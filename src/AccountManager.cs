@@ -339,7 +339,7 @@ public class AccountManager : LazySingletonBehavior<AccountManager>
 
     public bool WaitingForActiveUserSwitch()
     {
-        return becomeActiveUserJob != null && becomeActiveUserJob.IsFinished;
+        return becomeActiveUserJob != null && !becomeActiveUserJob.IsFinished;
     }
 
     public Account GetAccountById(string accountId)
