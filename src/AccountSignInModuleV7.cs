@@ -204,10 +204,9 @@ public class AccountSignInModuleV7 : UIModule {
 		log.Debug("GoToPageViewAccount");
 		SetCurrentPage(SUB_STATES.VIEW_ACCOUNT);
 
-		// These labels read the primary account, not currentAccount; GetPrimaryAccount must be
-		// non-null here.
-		userNameLabel.text = Localize.Strings.T("ACCOUNT: {0}", AccountManager.Instance.GetPrimaryAccount().Username);
-		talonBalanceLabel.text = Localize.Strings.T("TALON BALANCE: {0}", AccountManager.Instance.GetPrimaryAccount().VCWalletBalance.ToString());
+		// These labels read the seat's account, currentAccount.
+		userNameLabel.text = Localize.Strings.T("ACCOUNT: {0}", currentAccount.Username);
+		talonBalanceLabel.text = Localize.Strings.T("TALON BALANCE: {0}", currentAccount.VCWalletBalance.ToString());
 
 		SetAllInputFieldsToEmpty();
 	}
@@ -353,9 +352,9 @@ public class AccountSignInModuleV7 : UIModule {
 			AddChild(Popup.CreateMe(Localize.Strings.T("Unable to Add Player"), Localize.Strings.T("Guest Username cannot be empty."), null, null, Popup.PopupSize.Small, true));
 			return;
 		}
-		// The id sent below is a fresh GetNextLocalPlayerID call, not this playerId value.
+		// The id sent below is the seat's playerId, or a fresh local id when none is assigned.
 		playerId = (playerId == "-1") ? ServerManager.GetNextLocalPlayerID() : playerId;
-		UIManager.Instance.DeployMessage(new PlayerPositionMessage("Guest", ServerManager.GetNextLocalPlayerID(), localPlayerName, armyIndex, PlayerPositionMessage.State.SELECT));
+		UIManager.Instance.DeployMessage(new PlayerPositionMessage("Guest", playerId, localPlayerName, armyIndex, PlayerPositionMessage.State.SELECT));
 		SoundManager.PlaySound(SoundConstants.SFX_ACTION_INITIATE_00);
 		Pool();
 	}
@@ -490,7 +489,9 @@ public class AccountSignInModuleV7 : UIModule {
 			// filled again.
 			UIManager.Instance.DeployMessage(new PlayerPositionMessage(currentAccount.ID, playerId, currentAccount.Username, armyIndex, PlayerPositionMessage.State.DESELECT));
 			AccountManager.Instance.SignOut(currentAccount);
+			currentAccount = null;
 			GotoLogIntoExisitingAccountClicked();
+			subStateStack.Pop();
 		}
 		else {
 			log.Error("SignOut clicked in an invalid state! " + subState);
@@ -523,9 +524,10 @@ public class AccountSignInModuleV7 : UIModule {
 		savedParent.AddChild(newQrDialog);
 		// Shown player number is 1-based: PlayerPosition 2 reads "Player 3".
 		newQrDialog.Initialize(3, scenarioInvite.ToCompactData(), headerText, string.Format(scanCodeSummaryText, scenarioInvite.PlayerPosition + 1), imageText, true);
+		var invite = scenarioInvite;
 		newQrDialog.SetCancelledCallback(() => {
 			// Cancelling the QR dialog frees the reserved seat again with an empty id and "-1".
-			UIManager.Instance.DeployMessage(new PlayerPositionMessage(string.Empty, "-1", string.Empty, scenarioInvite.PlayerPosition, PlayerPositionMessage.State.DESELECT));
+			UIManager.Instance.DeployMessage(new PlayerPositionMessage(string.Empty, "-1", string.Empty, invite.PlayerPosition, PlayerPositionMessage.State.DESELECT));
 		});
 		newQrDialog.SetDoneCallback(() => {
 			string infoText = Localize.Strings.T("Invitation Handoff Complete!");
@@ -589,6 +591,7 @@ public class AccountSignInModuleV7 : UIModule {
 		playerId = "-1";
 		armyIndex = -1;
 		over13AgeConfirmation = false;
+		scenarioInvite = null;
 		base.OnPooled();
 
 		if (closeCallback != null) {
