@@ -475,6 +475,7 @@ namespace ActionEngine
                 "\t\t{\n" +
                 "\t\t\ttry{ \n" +
                 "\t\t\t\treflector.Set(instance, index == null ? -1 : (int)index[0], value);\n" +
+                "\t\t\t\tif( pi.GetSetMethod() != null ) return;\n" +
                 "\t\t\t} catch( System.Exception e ) {\n" +
                 "\t\t\t\tDebug.LogError(\"Reflective Property Set Exception \"+e.Message+\"\\n\"+e.StackTrace);\n" +
                 "\t\t\t\treturn;\n" +
@@ -525,6 +526,7 @@ namespace ActionEngine
                 "\t\t{\n" +
                 "\t\t\ttry{ \n" +
                 "\t\t\t\treflector.Set(instance, index == null ? -1 : (int)index[0], value);\n" +
+                "\t\t\t\tif( !fi.IsLiteral && !fi.IsInitOnly ) return;\n" +
                 "\t\t\t} catch( System.Exception e ) {\n" +
                 "\t\t\t\tDebug.LogError(\"Reflective Field Get Exception \"+e.Message+\"\\n\"+e.StackTrace);\n" +
                 "\t\t\t\treturn;\n" +
@@ -668,7 +670,7 @@ namespace ActionEngine
 
                 // The generated line looks the member up again at runtime with the same binding
                 // flags, so the emitted flags must still find it.
-                string s = @"memberCaptures.Add(" + GetMethodInfoGetter(currentMember, exposed) + ", " + GetCaptureConstructor(currentMember, typeCapture == null ? defaultCapture : typeCapture) + ");";
+                string s = @"memberCaptures[" + GetMethodInfoGetter(currentMember, exposed) + "] = " + GetCaptureConstructor(currentMember, typeCapture == null ? defaultCapture : typeCapture) + ";";
                 actionCaptures.Add(s);
 
                 if( currentMember.MemberType == MemberTypes.Method )
@@ -742,7 +744,7 @@ namespace ActionEngine
             ActionCapture noCapture = null;
 
             List<MemberInfo> members = new List<MemberInfo>(type.GetFields(flags));
-            members.AddRange(type.GetProperties(flags));
+            members.AddRange(System.Array.FindAll(type.GetProperties(flags), p => p.GetIndexParameters().Length == 0));
 
             for( int mIdx = 0; mIdx < members.Count; mIdx++ )
             {
@@ -866,11 +868,11 @@ namespace ActionEngine
                     if( isVoid )
                     {
                         // Instance calls cast the object to the declaring type. Static calls use
-                        // the declaring type's full name.
+                        // the declaring type's printable name.
                         if (isInstance)
                             reflector.AppendLine(string.Format("\t\t\t(instance as {0}){1}", method.DeclaringType.PrintableName(true), GetTypedCall(method)));
                         else
-                            reflector.AppendLine("\t\t\t" + method.DeclaringType.FullName + GetTypedCall(method));
+                            reflector.AppendLine("\t\t\t" + method.DeclaringType.PrintableName(true) + GetTypedCall(method));
 
                         reflector.AppendLine("\t\t\treturn null;");
                     }
@@ -879,7 +881,7 @@ namespace ActionEngine
                         if (isInstance)
                             reflector.AppendLine(string.Format("\t\t\treturn (instance as {0}){1}", method.DeclaringType.PrintableName(true), GetTypedCall(method)));
                         else
-                            reflector.AppendLine("\t\t\treturn " + method.DeclaringType.FullName + GetTypedCall(method));
+                            reflector.AppendLine("\t\t\treturn " + method.DeclaringType.PrintableName(true) + GetTypedCall(method));
                     }
                     reflector.AppendLine("\t\t}");
                     return;
@@ -903,7 +905,7 @@ namespace ActionEngine
             if (mi is PropertyInfo)
             {
                 PropertyInfo prop = mi as PropertyInfo;
-                canRead = prop.CanRead;
+                canRead = prop.CanRead && prop.GetGetMethod() != null;
                 isInstance = IsPropertyStatic(mi as PropertyInfo, flags) == false;
             }
             else if (mi is FieldInfo)
@@ -923,16 +925,16 @@ namespace ActionEngine
             if (canRead)
             {
                 if (isInstance)
-                    body = string.Format("\t\t\treturn (instance as {0}).{1}", mi.DeclaringType.PrintableName(true), mi.Name);
+                    body = string.Format("(instance as {0}).{1}", mi.DeclaringType.PrintableName(true), mi.Name);
                 else
-                    body = "\t\t\treturn " + mi.DeclaringType.FullName+ "." + mi.Name;
+                    body = mi.DeclaringType.PrintableName(true) + "." + mi.Name;
 
-                // Whether [index] is appended depends on the reflected type being a non-string
-                // enumerable, not on the member's own type.
-                if (mi.ReflectedType.IsNonStringEnumerable())
-                    body += "[index];";
+                // Whether the index is used depends on the member's own type being a non-string
+                // enumerable. A negative index returns the whole value.
+                if ((mi is PropertyInfo ? (mi as PropertyInfo).PropertyType : (mi as FieldInfo).FieldType).IsNonStringEnumerable())
+                    body = "\t\t\treturn index < 0 ? (object)" + body + " : ((object)" + body + " as IList)[index];";
                 else
-                    body += ";";
+                    body = "\t\t\treturn " + body + ";";
             }
             else
                 body = "\t\t\t//Member Does not Support Read\n\t\t\treturn null;";
@@ -986,10 +988,11 @@ namespace ActionEngine
                 if (isInstance)
                     body = string.Format("\t\t\t(instance as {0}).{1}", mi.DeclaringType.PrintableName(true), mi.Name);
                 else
-                    body = "\t\t\t" + mi.DeclaringType.FullName + "." + mi.Name;
+                    body = "\t\t\t" + mi.DeclaringType.PrintableName(true) + "." + mi.Name;
 
-                if (mi.ReflectedType.IsNonStringEnumerable())
-                    body += string.Format("[index] = ({0})value;", type.PrintableName(true));
+                // A negative index assigns the whole value. Otherwise one element is written.
+                if (type.IsNonStringEnumerable())
+                    body = string.Format("\t\t\tif (index < 0) {0} = ({1})value; else ((object){0} as IList)[index] = value;", body.Trim(), type.PrintableName(true));
                 else
                     body += string.Format(" = ({0})value;", type.PrintableName(true));                       
             }
@@ -1011,21 +1014,20 @@ namespace ActionEngine
         }
 
         /// <summary>
-        /// Prefers the public getter, then the public setter. With no public accessor found it
-        /// returns false, meaning instance. Only when neither CanRead nor CanWrite holds are the
-        /// binding flags used.
+        /// Prefers the getter, then the setter, whether public or not. Only when neither CanRead
+        /// nor CanWrite holds are the binding flags used.
         /// </summary>
         private static bool IsPropertyStatic(PropertyInfo pi, BindingFlags flags)
         {
             if ( pi.CanRead )
             {
-                MethodInfo getter = pi.GetGetMethod();
+                MethodInfo getter = pi.GetGetMethod(true);
                 return getter != null && getter.IsStatic;
             }
 
             if ( pi.CanWrite )
             {
-                MethodInfo setter = pi.GetSetMethod();
+                MethodInfo setter = pi.GetSetMethod(true);
                 return setter != null && setter.IsStatic;
             }
 
@@ -1074,42 +1076,41 @@ namespace ActionEngine
         }
 
         /// <summary>
-        /// Matches by substring of the printed full name, and the first hit in this order wins.
-        /// Reordering the checks changes which converter a type receives. The returned text ends
-        /// with an open parenthesis that the caller closes.
+        /// Matches the printed full name exactly. The returned text ends with an open parenthesis
+        /// that the caller closes.
         /// </summary>
         private static string GetPrimitiveConverter(System.Type type)
         {
             string printed = type.PrintableName(true);
-            if( printed.Contains("Boolean") )
+            if( printed == "System.Boolean" )
                 return "Convert.ToBoolean(";
-            else if( printed.Contains("Byte") )
+            else if( printed == "System.Byte" )
                 return "Convert.ToByte(";
-            else if( printed.Contains("Char") )
+            else if( printed == "System.Char" )
                 return "Convert.ToChar(";
-            else if( printed.Contains("DateTime") )
+            else if( printed == "System.DateTime" )
                 return "Convert.ToDateTime(";
-            else if( printed.Contains("Decimal") )
+            else if( printed == "System.Decimal" )
                 return "Convert.ToDecimal(";
-            else if( printed.Contains("Double") )
+            else if( printed == "System.Double" )
                 return "Convert.ToDouble(";
-            else if( printed.Contains("Int16") )
+            else if( printed == "System.Int16" )
                 return "Convert.ToInt16(";
-            else if( printed.Contains("Int32") )
+            else if( printed == "System.Int32" )
                 return "Convert.ToInt32(";
-            else if( printed.Contains("Int64") )
+            else if( printed == "System.Int64" )
                 return "Convert.ToInt64(";
-            else if( printed.Contains("SByte") )
+            else if( printed == "System.SByte" )
                 return "Convert.ToSByte(";
-            else if( printed.Contains("Single") )
+            else if( printed == "System.Single" )
                 return "Convert.ToSingle(";
-            else if( printed.Contains("String") )
+            else if( printed == "System.String" )
                 return "Convert.ToString(";
-            else if( printed.Contains("UInt16") )
+            else if( printed == "System.UInt16" )
                 return "Convert.ToUInt16(";
-            else if( printed.Contains("UInt32") )
+            else if( printed == "System.UInt32" )
                 return "Convert.ToUInt32(";
-            else if( printed.Contains("UInt64") )
+            else if( printed == "System.UInt64" )
                 return "Convert.ToUInt64(";
             return null;
 		}
@@ -1270,7 +1271,7 @@ namespace ActionEngine
                 typeName += parameters[i].ParameterType.PrintableName(false);
             }
 
-            return mi.DeclaringType.PrintableName(false) + mi.Name + typeName + returnType;
+            return mi.DeclaringType.PrintableName(false) + mi.Name + typeName + (string.IsNullOrEmpty(returnType) ? string.Empty : "__" + returnType);
 		}
 
         /// <summary>
@@ -1423,20 +1424,27 @@ namespace ActionEngine
                 // emptiness check below skips them as well as null defaults.
                 if (param.DefaultValue != null)
                 {
-                    string value = param.DefaultValue.ToString();
+                    string value = System.Convert.ToString(param.DefaultValue, System.Globalization.CultureInfo.InvariantCulture);
                     if (string.IsNullOrEmpty(value))
                         continue;
 
                     string format = " new DefaultParameterValue({0}, \"{1}\", {2})";
-                    // String defaults are wrapped in quotes but not escaped.
+                    // String defaults are wrapped in quotes and escaped.
                     if (param.DefaultValue is string)
+                    {
                         format = " new DefaultParameterValue({0}, \"{1}\", \"{2}\")";
+                        value = Utilities.EscapedString(value);
+                    }
                     
                     if( param.DefaultValue.GetType().IsEnum )
                     {
                         // Enum defaults are qualified with their type, for example
                         // "Game.Mode.Fast".
                         value = string.Format("{0}.{1}", param.DefaultValue.GetType().PrintableName(true), value);
+                    }
+                    else if( param.DefaultValue is char )
+                    {
+                        value = "(char)" + ((int)(char)param.DefaultValue).ToString();
                     }
                     else if( param.DefaultValue.GetType().IsValueType )
                     {
@@ -1532,7 +1540,7 @@ namespace ActionEngine
             else if (type.IsGenericParameter)
             {
                 // Open generic parameters print as object, since no concrete type is known.
-                return asType ? "System.object" : "Systemobject";
+                return asType ? "System.Object" : "SystemObject";
             }
 
             return ConvertNameToPrintable(type.FullName, asType);
