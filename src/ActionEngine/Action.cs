@@ -93,9 +93,9 @@ namespace ActionEngine {
             } else if (useFallback) {
                 concat.Add(Name);
             }
-            // children is not null-checked here, so calling this on an action with no children
-            // throws; ChildCount treats null as zero but this loop does not.
-            for (int i = 0; i < children.Length; i++) {
+            // ChildCount treats null children as zero, so an action with no children
+            // yields only its own entry.
+            for (int i = 0; i < ChildCount; i++) {
                 var child = children[i];
                 if (!string.IsNullOrEmpty(child.ShortDescription)) {
                     // Only the children are de-duplicated; the node's own entry is added
