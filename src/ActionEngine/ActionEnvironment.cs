@@ -413,6 +413,9 @@ namespace ActionEngine {
                     // classes in them are not declared.
                     log.Warn("Error getting types in assembly (this is probably safe to ignore): "+assembly.FullName+": "+re.Message);
                 }
+				catch(ArgumentException) {
+					throw;
+				}
 				catch (Exception e) {
 					log.Error("Error getting types in assembly: "+assembly.FullName+": "+e.Message);
 				}
