@@ -173,7 +173,11 @@ namespace ActionEngine {
         /// Reset will clear all state of the action, and allow it to be run once again.
         /// </summary>
 		public void Reset() {
+			if(coroutine != null) {
+				coroutine.Cancel();
+			}
 			coroutine = null;
+			currentYieldInstruction = null;
 			// Clearing the stack drops any half-run actions, but actions keep their own counters,
 			// such as CompositeAction's currentChild.
 			stack.Clear();
