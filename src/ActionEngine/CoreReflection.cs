@@ -30,7 +30,7 @@ namespace ActionEngine {
 			{
 				return AOTEmitter.TryFastInvokePropertyGet(property, source, parms);
 			}
-			MethodInfo method = type.GetMethod(field);
+			MethodInfo method = type.GetMethod(field, Type.EmptyTypes);
 			if (method != null)
 			{
 				return AOTEmitter.TryFastInvokeMethod(method, source, null);
