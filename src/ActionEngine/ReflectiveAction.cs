@@ -309,10 +309,8 @@ namespace ActionEngine {
 				{
 					int defaults = 0;
 					object pDefault = null;
-					// This loop starts at Length minus inputs.Length, not at inputs.Length, so it
-					// checks a different range than the fill loop below; with 2 inputs for 5
-					// parameters it checks 3 and 4 while 2 to 4 are filled.
-					for (int i = invokeParamInfos.Length - inputs.Length; i < invokeParamInfos.Length; i++)
+					// This loop checks the same range as the fill loop below.
+					for (int i = inputs.Length; i < invokeParamInfos.Length; i++)
 					{
 						pDefault = AOTEmitter.TryFastDefaultValueGet(method.Name, invokeParamInfos[i].Name);
 						
@@ -457,16 +455,19 @@ namespace ActionEngine {
 				}
 				else if (parameterInfo2.ParameterType.IsPrimitive && type == typeof(double))
 				{
-					if (parameterInfo2.ParameterType == typeof(int) || parameterInfo2.ParameterType == typeof(float) || parameterInfo2.ParameterType == typeof(double))
+					if (parameterInfo2.ParameterType == typeof(int))
 					{
 						children[i] = new IntValue((int)Math.Floor((double)obj));
+					}
+					else
+					{
+						children[i] = CreateTypedValueAction(Convert.ChangeType(obj, parameterInfo2.ParameterType), parameterInfo2.ParameterType);
 					}
 				}
 				else if (type == typeof(ArrayList))
 				{
 					ArrayList arrayList = (ArrayList)obj;
-					// An empty array, an unknown element type, or a primitive other than int,
-					// float or double leaves that child null.
+					// An empty array or an unknown element type leaves that child null.
 					if (arrayList.Count == 0)
 					{
 						Action.log.Warn("Empty Arraylist recieved for " + name + "." + parameterInfo2.Name);
