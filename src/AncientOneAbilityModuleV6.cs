@@ -53,6 +53,10 @@ public class AncientOneAbilityModuleV6 : UIModule
     public void SetData(AncientOne ancientOne, Ability ability, AncientOneInfoCarouselV6 carousel = null)
     {
         this.ancientOne = ancientOne;
+        if (this.targetingModule != null && this.ability != ability)
+        {
+            this.targetingModule.SetData(ability);
+        }
         this.ability = ability;
         if (carousel != null)
         {
@@ -378,7 +382,7 @@ public class AncientOneAbilityModuleV6 : UIModule
                 }
             }
         }
-        else
+        else if (targetingModule.CanSelectCurrentTarget())
         {
             ancientOne.Army.OnAncientOneUsed();
 
@@ -453,6 +457,7 @@ public class AncientOneAbilityModuleV6 : UIModule
     protected override void OnPooled()
     {
         ClearPreviewTargeting();
+        ShutdownTargetingAndSelection();
         displacementHelper.Reset();
 
         if (mapFlood != null)
