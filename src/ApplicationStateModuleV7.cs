@@ -191,9 +191,8 @@ public class ApplicationStateModuleV7 : UIModule {
 
 	private int HandleDevState() {
 		int active = DebugModule.activeDevelopmentStates;
-		// Compares with the untranslated constants while the list holds translated text, so these
-		// cases only match where the translation matches exactly.
-		switch (popupList.value) {
+		// Maps the translated list text back to the untranslated constants before comparing.
+		switch (ToStateKey(popupList.value)) {
 			case RELEASE_VALUE: {
 				active = releaseState;
 				notificationSection.SetActive(false);
@@ -228,6 +227,14 @@ public class ApplicationStateModuleV7 : UIModule {
 		return active;
 	}
 
+	private string ToStateKey(string value) {
+		if (value == releaseLocValue) return RELEASE_VALUE;
+		if (value == betaLocValue) return BETA_VALUE;
+		if (value == alphaLocValue) return ALPHA_VALUE;
+		if (value == devLocValue) return DEVELOPMENT_VALUE;
+		return value;
+	}
+
 	private IEnumerator HideSelection() {
 		// Input is disabled first so no selection happens during the fade.
 		optionsCollider.enabled = false;
@@ -238,6 +245,7 @@ public class ApplicationStateModuleV7 : UIModule {
 			mainWidget.alpha -= .05f;
 			yield return new WaitForSeconds(.0025f);
 		}
+		optionsCollider.enabled = true;
 		ShowOptions(false);
 	}
 }
