@@ -325,8 +325,9 @@ public class ArmyBuilderAncientModuleV7 : UIModule
 		ClearAllData();
 		dataSection.SetActive(false);
 				
-		// The handler is added on every SetData call, so repeated calls attach ReloadSKUData more
-		// than once.
+		// The handler is removed before it is added, so repeated SetData calls attach
+		// ReloadSKUData only once.
+		IAP.Instance.GolemSKUDataReloaded -= ReloadSKUData;
 		IAP.Instance.GolemSKUDataReloaded += ReloadSKUData;
 		// SKU data is processed before metadata loads, because CanShowAncient and
 		// CreateAncientItem look figures up in ancientSKUInfo.
@@ -620,6 +621,7 @@ public class ArmyBuilderAncientModuleV7 : UIModule
 	{
 		buyButton.SetActive(false);
 		StopAllCoroutines();
+		IAP.Instance.GolemSKUDataReloaded -= ReloadSKUData;
 		// Pending loads are stopped when the module is pooled, so their callbacks don't fill a
 		// reused module.
 		for (int i=0; i<bufferedProcesses.Count; i++)
@@ -860,11 +862,11 @@ public class ArmyBuilderAncientModuleV7 : UIModule
 		List<SKU> allSKUs = IAP.Instance.GetAllSKUs();
 		ancientSKUInfo.Clear();
 		iapSKUInfo.Clear();
-		// Note that this reload keys ancients from Bundle SKUs, while ProcessSKUData uses
-		// AncientOne SKUs. Both use Dictionary.Add, so a figure unlocked by two SKUs throws.
+		// Like ProcessSKUData, this reload keys ancients from AncientOne SKUs. Both use
+		// Dictionary.Add, so a figure unlocked by two SKUs throws.
 		foreach (SKU foo in allSKUs)
 		{
-			if (foo.Type == SKU.GolemSKUType.Bundle)
+			if (foo.Type == SKU.GolemSKUType.AncientOne)
 			{
 				List<string> items = foo.GetItemUnlocks();
 				foreach (string item in items)
@@ -878,8 +880,8 @@ public class ArmyBuilderAncientModuleV7 : UIModule
 			}
 		}
 		
-		// This appends list items without clearing the existing ones first; a full rebuild happens
-		// only through MetaDataLoadedCallback.
+		// The existing list items are pooled first, so the list is rebuilt rather than appended.
+		Clear();
 		DisplayAncients();
 	}
 	
