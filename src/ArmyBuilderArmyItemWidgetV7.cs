@@ -63,6 +63,8 @@ public class ArmyBuilderArmyItemWidgetV7 : MonoBehaviour
         // Assume valid until CheckKnightPurchaseStatus proves otherwise, so no warning flashes
         // before the crew is complete.
         knightsAreValid = true;
+        knightStatusChecked = false;
+        warningIcon.enabled = false;
 
         SetIsGolemUpdated(false);
         SetIsKnightUpdated(false);
@@ -74,6 +76,10 @@ public class ArmyBuilderArmyItemWidgetV7 : MonoBehaviour
 
         editButtonLabel.text = Localize.Strings.T("REMOVE");
         g_totalLabel.text = Localize.Strings.T("TOTAL");
+        g_classLabel.enabled = true;
+        g_golemAPLabel.enabled = true;
+        g_totalLabel.enabled = true;
+        g_totalAPLabel.enabled = true;
 
         // Anchors create their widget lazily, so a reused entry keeps its existing widget instead
         // of creating a second one.
@@ -111,6 +117,9 @@ public class ArmyBuilderArmyItemWidgetV7 : MonoBehaviour
         SetIsAncientMissing(false);
 
         a_classLabel.text = Localize.Strings.T("AO");
+        a_ancient.enabled = true;
+        a_classLabel.enabled = true;
+        a_totalAPLabel.enabled = true;
 
         if (!a_ancientPortraitAnchor.ObjectCreated)
         {
