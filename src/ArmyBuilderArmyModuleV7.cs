@@ -810,8 +810,14 @@ public class ArmyBuilderArmyModuleV7 : UIModule
     /// </summary>
     protected override void OnPooled()
     {
-        oidManager.OnOIDCodeRead -= new OIDCodeRead(HandleScan);
-        oidManager.OnButtonClicked -= new ButtonEvent(ButtonClicked);
+        StopCoroutine("LoadSKUData");
+        IAP.Instance.GolemSKUDataReloaded -= ReloadSKUData;
+
+        if (oidManager != null)
+        {
+            oidManager.OnOIDCodeRead -= new OIDCodeRead(HandleScan);
+            oidManager.OnButtonClicked -= new ButtonEvent(ButtonClicked);
+        }
         oidManager = null;
 
         for (int i = 0; i < bufferedProcesses.Count; i++)
@@ -1037,6 +1043,10 @@ public class ArmyBuilderArmyModuleV7 : UIModule
                 if (deletingTempComponents)
                 {
                     armyReferences.Remove(armyRef);
+
+                    ArmyBuilderListItemWidgetV7 deadUnit = selectedArmy;
+                    DeselectArmy();
+                    DeleteArmyItemFromList(deadUnit);
                 }
 
                 SetIsModified(false);
@@ -1711,22 +1721,21 @@ public class ArmyBuilderArmyModuleV7 : UIModule
         else
         {
             CreateGolemItem(golem);
-            // Records figures added this session; Add throws if the same figure id is already
-            // recorded.
-            tempAddedArmyItems.Add(golem.FigureNumber, string.Empty);
+            // Records figures added this session; a figure id added again keeps a single entry.
+            tempAddedArmyItems[golem.FigureNumber] = string.Empty;
 
             if (golem.knights.Count > 0)
             {
                 foreach (GolemArcana.Knight knight in golem.knights)
                 {
                     string k = knight.FigureNumber;
-                    tempAddedArmyItems.Add(k, string.Empty);
+                    tempAddedArmyItems[k] = string.Empty;
                 }
             }
 
             if (golem.CarriedRelic != null)
             {
-                tempAddedArmyItems.Add(golem.CarriedRelic.FigureNumber, string.Empty);
+                tempAddedArmyItems[golem.CarriedRelic.FigureNumber] = string.Empty;
             }
         }
     }
