@@ -410,7 +410,7 @@ public class ArmyBuilderGolemModuleV7 : UIModule
     public void AttemptToSelectValkaliMask (int oidCode)
     {
         // Only golems with OIDCode 70 accept mask selection. Any other golem ignores the call.
-        if (golem.OIDCode == 70)
+        if (golem != null && masks != null && golem.OIDCode == 70)
         {
             foreach (Hashtable mask in masks)
             {
