@@ -110,15 +110,17 @@ public class ArmyObjectiveCarouselV7 : UIModule {
       GolemArcana.Army currentArmy = armies[i];
       // The world army and the local participant's own army are skipped; the local army only
       // appears on the status page.
-      if (currentArmy == model.WorldArmy || currentArmy == model.participant.Army) {
+      bool skipped = currentArmy == model.WorldArmy || currentArmy == model.participant.Army;
+      if (skipped && (i < armies.Count - 1 || pendingArmies.Count == 0)) {
         continue;
       }
 
-      pendingArmies.Add(currentArmy);
+      if (!skipped) {
+        pendingArmies.Add(currentArmy);
+      }
       // A page is flushed at two armies or at the last index. Example: four armies with one
       // skipped leaves three, giving a page of two and a page of one. If the skipped army is last,
-      // a lone pending army is flushed only because i reaches the last index before the skip
-      // check.
+      // a lone pending army is still flushed at the last index.
       if (pendingArmies.Count == 2 || i == armies.Count - 1) {
         GolemArcana.Army left = null;
         if (pendingArmies.Count > 0) {
@@ -130,7 +132,7 @@ public class ArmyObjectiveCarouselV7 : UIModule {
           right = pendingArmies[1];
         }
 
-        // left is never null here since a flush only happens right after an Add.
+        // left is never null here since a flush only happens with at least one pending army.
         participantIds.Add(left.AccountID);
         if (right != null) {
           participantIds.Add(right.AccountID);
@@ -312,7 +314,7 @@ public class ArmyObjectiveCarouselV7 : UIModule {
     bool readyToExit = false;
     bool warnedOnce = false;
     while (readyToExit == false) {
-      while (ChildCount > 0) {
+      while (ChildCount > (infoCarousel != null ? 1 : 0)) {
         yield return null;
       }
 
