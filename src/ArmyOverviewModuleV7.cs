@@ -97,9 +97,8 @@ public class ArmyOverviewModuleV7 : UIModule {
     needsRefresh = true;
     if (overrideArmy == null) {
       gameRoot = UIManager.Instance.Root as GameRoot;
-      // gameRoot is dereferenced before its null check here and in Refresh, so that check guards
-      // only the HUD line.
-      gameModel = gameRoot.GetGameModel();
+      // gameRoot is null checked before it is dereferenced here and in Refresh.
+      gameModel = gameRoot != null ? gameRoot.GetGameModel() : null;
       if (gameRoot != null) {
         gameRoot.GetHudScreenBranch().HUDModule.Hidden = false;
       }
@@ -119,12 +118,12 @@ public class ArmyOverviewModuleV7 : UIModule {
 
   private void Refresh() {
     gameRoot = UIManager.Instance.Root as GameRoot;
-    gameModel = gameRoot.GetGameModel();
+    gameModel = gameRoot != null ? gameRoot.GetGameModel() : null;
     if (gameRoot != null) {
       gameRoot.GetHudScreenBranch().HUDModule.Hidden = true;
     }
     
-    GolemArcana.Army army = overrideArmy == null ? gameModel.GetArmy(gameModel.CurrentArmy) : overrideArmy;
+    GolemArcana.Army army = overrideArmy == null ? (gameModel != null ? gameModel.GetArmy(gameModel.CurrentArmy) : null) : overrideArmy;
     
     // needsRefresh stays true while no army is found, so the next visibility change tries again.
     if (army != null) {
