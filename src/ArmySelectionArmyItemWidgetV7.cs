@@ -99,6 +99,7 @@ public class ArmySelectionArmyItemWidgetV7 : MonoBehaviour
 
 		// Forces a fresh ownership check on the next LateUpdate.
 		knightStatusChecked = false;
+		this.warningIcon.enabled = false;
     }
 	
 	/// <summary>
@@ -132,12 +133,13 @@ public class ArmySelectionArmyItemWidgetV7 : MonoBehaviour
 
     /// <summary>
     /// Both golem and ancient must end up null for LateUpdate to leave this static view untouched;
-    /// only the golem is cleared here, so a row that last held an ancient keeps redrawing it.
+    /// both are cleared here, since rows can be reused.
     /// </summary>
     public void SetMissingGolemData(ArmySelectionArmyModuleV7 parentModule) 
 	{		
 		this.parentModule = parentModule;
         this.golem = null;
+		this.ancient = null;
 		this.SetIsGolemMissing(true);
 		this.SetIsKnightMissing(false);
 		this.SetIsRelicMissing(false);
@@ -159,6 +161,7 @@ public class ArmySelectionArmyItemWidgetV7 : MonoBehaviour
 	public void SetMissingAncientData(ArmySelectionArmyModuleV7 parentModule) 
 	{		
 		this.parentModule = parentModule;
+		this.golem = null;
 		this.ancient = null;
 		this.SetIsAncientMissing(true);
 		
@@ -243,8 +246,8 @@ public class ArmySelectionArmyItemWidgetV7 : MonoBehaviour
 			totalAP += this.HandleG_Relic();
 			this.HandleG_Total(totalAP);
 			
-			// A golem with no knights is never checked, so the warning keeps whatever state it
-			// last had.
+			// A golem with no knights is never checked; SetData hides the warning for a new
+			// entry.
 			if(knightStatusChecked == false && golem.KnightCount > 0)
 			{
 				this.CheckKnightPurchaseStatus();
