@@ -54,6 +54,7 @@ public class ArmySelectionArmyModuleV7 : UIModule
     private ArmyBuilderListItemWidgetV7 selectedArmy = null;
     private ArmyMakeup selectedMakeup = new ArmyMakeup();
     private ActionEngine.ActionEnvironment environment;
+    private int selectionVersion = 0;
 
     public int armyPointValue = 0;
     public GolemArcana.Faction faction = GolemArcana.Faction.Faction_None;
@@ -387,6 +388,7 @@ public class ArmySelectionArmyModuleV7 : UIModule
 		// An owner is required to count as imported; a reference with no owner is treated as not
 		// imported.
 		bool wasQRImported = (armyRef.Owner != null && armyRef.Owner.IsImport);
+        int selection = this.selectionVersion;
 
         this.faction = this.selectedMakeup.declaredFaction;
         switch (this.faction)
@@ -445,7 +447,10 @@ public class ArmySelectionArmyModuleV7 : UIModule
                                 }
 
                                 var data = (Hashtable) fastJSON.JSON.Parse(System.Text.Encoding.UTF8.GetString(bytes));
-                                this.CreateAncientItem(data, wasQRImported);
+                                if (selection == this.selectionVersion)
+                                {
+                                    this.CreateAncientItem(data, wasQRImported);
+                                }
 
                                 // The same path can be queued twice before the first load
                                 // finishes, so the add is guarded against a duplicate key.
@@ -496,7 +501,10 @@ public class ArmySelectionArmyModuleV7 : UIModule
 
                                 var data = (Hashtable) fastJSON.JSON.Parse(System.Text.Encoding.UTF8.GetString
                                                                            (bytes));
-                                this.CreateGolemItem(data, _golemSel, wasQRImported);
+                                if (selection == this.selectionVersion)
+                                {
+                                    this.CreateGolemItem(data, _golemSel, wasQRImported);
+                                }
 
                                 if (!this.LoadedGolems.ContainsKey(url))
                                 {
@@ -526,6 +534,7 @@ public class ArmySelectionArmyModuleV7 : UIModule
     /// </summary>
     private void DeselectArmy()
     {
+        ++this.selectionVersion;
         if (this.selectedArmy != null)
         {
             this.selectedArmy.SetOff();
