@@ -69,8 +69,8 @@ public static class BackendUtilities {
             isValid = false;
         }
 
-        // Runs even after an earlier failure, so a null username throws here.
-        if (!username.Trim().Equals(username)) {
+        // Runs even after an earlier failure, except for a null username.
+        if (username != null && !username.Trim().Equals(username)) {
             //Fallback for whitespace the above didn't catch (e.g. tabs or line breaks).
             lastError = Localize.Strings.T("Please remove any leading or trailing whitespace characters.");
             isValid = false;
