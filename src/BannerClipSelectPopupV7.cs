@@ -17,6 +17,7 @@ public class BannerClipSelectPopupV7 : UIModule
 	
 	private UIPanel basePanel;
 	private int basePanelDepth;
+	private float okButtonBaseX;
 	
 	public static BannerClipSelectPopupV7 CreateMe(System.Action confirmCallback, System.Action cancelCallback)
 	{
@@ -31,12 +32,13 @@ public class BannerClipSelectPopupV7 : UIModule
 		// The prefab's own panel depth is kept once, as an offset added to the depth of the module
 		// below.
 		basePanelDepth = basePanel.depth;
+		okButtonBaseX = okButton.transform.localPosition.x;
 	}
 	
 	public void SetPopupInfo(bool isConfirmation, BannerClip bannerClipNumber, string title, string details)
 	{
-		// In info mode the cancel button is hidden and OK moves to x = 0, which stays set on a
-		// reused instance.
+		// In info mode the cancel button is hidden and OK moves to x = 0; confirmation mode
+		// restores both on a reused instance.
 		if (!isConfirmation)
 		{
 			cancelButton.SetActive(false);
@@ -44,6 +46,13 @@ public class BannerClipSelectPopupV7 : UIModule
 			newPosition.x = 0;
 			
 			okButton.transform.localPosition = newPosition;
+		}
+		else
+		{
+			cancelButton.SetActive(true);
+			Vector3 basePosition = okButton.transform.localPosition;
+			basePosition.x = okButtonBaseX;
+			okButton.transform.localPosition = basePosition;
 		}
 		titleLabel.text = title;
 		detailsLabel.text = details;
