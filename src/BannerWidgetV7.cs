@@ -82,6 +82,11 @@ public class BannerWidgetV7 : UIModuleWidget {
             maskMaterial = new Material(Shader.Find("Custom/Transparent Colored Masked"));
             initialized = true;
         }
+        frameLoaded = false;
+        maskLoaded = false;
+        patternLoaded = false;
+        colorLoaded = false;
+        sigilLoaded = false;
 		this.isPrint = isPrint;
         this.frameIndex = frameIndex;
         this.patternIndex = patternIndex;
@@ -114,6 +119,10 @@ public class BannerWidgetV7 : UIModuleWidget {
             int armyFactionIndex = (int)armyFaction + BannerUtils.FACTION_INDEX_OFFSET;
             this.sigilIndex = armyFactionIndex;
             BannerUtils.GetBannerData(armyFactionIndex, BannerPart.BannerPart_Sigil, SigilDataLoaded);
+        }
+        else
+        {
+            sigilLoaded = true;
         }
 
         if(colorIndex >= 0)
