@@ -66,10 +66,13 @@ public class Billboard : MonoBehaviour
             camTransform = billboardCam.transform;
         }
 
-        billboardTransform = this.transform;
-        // Captured whenever the camera is set, so calling this after scaling has been applied
-        // records the scaled size as the new base.
-        initialScale = billboardTransform.localScale;
+        if (billboardTransform == null)
+        {
+            billboardTransform = this.transform;
+            // Captured only the first time the camera is set, so later calls keep the original
+            // size as the base.
+            initialScale = billboardTransform.localScale;
+        }
     }
 
     public void DoBillboard()
