@@ -173,7 +173,7 @@ public class CallToActionWidget : UIModuleWidget
     {
         // Hiding during an auto-hide only cancels the pending re-show. The representation is
         // already inactive, so once the popups close it stays hidden.
-        if (autoHidden == AutoHideState.AutoHidden)
+        if (autoHidden != AutoHideState.NotAutoHidden)
         {
             autoHidden = AutoHideState.NotAutoHidden;
         }
