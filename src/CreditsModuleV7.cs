@@ -51,7 +51,7 @@ public class CreditsModuleV7 : UIModule
 
       if (listItems != null)
       {
-        for (int i = 1; i < listItems.active.Count; i++ )
+        for (int i = 0; i < listItems.active.Count; i++ )
         {
           total += listItems.active[i].GetHeight();
           if (i < count - 1)
