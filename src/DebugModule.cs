@@ -1016,7 +1016,7 @@ public class DebugModule : UIModule
         else
         {
             result = !Input.GetKeyUp(KeyCode.LeftControl);
-            if (!result)
+            if (result)
             {
                 result = !Input.GetKeyUp(KeyCode.RightControl);
             }
