@@ -36,9 +36,10 @@ public class DeleteArmyFromCloudJob : BackendJob {
         var token = cts.Token;
 
         var t = armyToDestroy.DeleteAsync(token);
-        // The start time is taken once when the loop begins, since the call is evaluated only at
+        // The start time is taken once before the loop begins, so every check measures from
         // that point.
-        while(WaitForTask(t, Time.timeSinceLevelLoad, cts)) {
+        float startTime = Time.timeSinceLevelLoad;
+        while(WaitForTask(t, startTime, cts)) {
             yield return null;
         }
         
