@@ -127,6 +127,9 @@ public class DiceInputModuleV6 : UIModule {
     /// place still unset, e.g. "7-" after the first digit.
     /// </summary>
     private void SetInputValue( int val ) {
+        if( !canControl ) {
+            return;
+        }
         SoundManager.PlaySound( SoundConstants.SFX_STYLUS_POSITIVE_TAP_01 );
 
         if( tensActive ) {
