@@ -82,6 +82,7 @@ public class DisplacementHelper {
 					ResetPush();
 					TryPush();
 				} else if(teleportMessages.Count > 0) {
+					ResetPush();
 					ResetTeleport();
 					TryTeleport();
 				} else {
@@ -158,13 +159,15 @@ public class DisplacementHelper {
 
 	private bool NeedsDisplacement {
 		get {
-			// Reading this property dequeues one entry, so each check consumes one ability result
-			// even when it needs no displacement.
-			if(resultsTargetInfo.Count == 0) {
-				return false;
+			// Reading this property dequeues entries until one needs displacement, consuming the
+			// ability results that need none along the way.
+			while(resultsTargetInfo.Count > 0) {
+				GolemArcana.TargetingInfo results = resultsTargetInfo.Dequeue();
+				if(results != null && ((results.pushData != null && results.pushData.Count > 0) || (results.teleportData != null && results.teleportData.Count > 0))) {
+					return true;
+				}
 			}
-			GolemArcana.TargetingInfo results = resultsTargetInfo.Dequeue();
-			return results != null && ((results.pushData != null && results.pushData.Count > 0) || (results.teleportData != null && results.teleportData.Count > 0));
+			return false;
 		}
 	}
 
@@ -206,6 +209,10 @@ public class DisplacementHelper {
                 //see if we can handle another message, if not we're done
                 if(pushMessages.Count > 0) {
                     ContinuePush();
+                }
+                else if(teleportMessages.Count > 0) {
+                    ResetPush();
+                    TryTeleport();
                 }
                 else {
 					SetState(State.Execute);
