@@ -250,7 +250,7 @@ public class EndGameResultsModule : UIModule
     {
       return (results == null) ? 
         new List<string>() : 
-        results.AllParticipants.ConvertAll<string>(delegate(Army a) { return a.AccountID; });
+        results.AllParticipants.ConvertAll<string>(delegate(Army a) { return (a == null) ? string.Empty : a.AccountID; });
     }
   }
 
