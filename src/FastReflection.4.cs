@@ -1300,7 +1300,7 @@ public partial class FastReflection : FastReflectionBase
 		}
 		public override void Set(object instance, int index, object value)
 		{
-			(instance as GolemArcana.AddGameRule).Duration = (int)value;
+			(instance as GolemArcana.ModStat).Duration = (int)value;
 		}
 	}
 
