@@ -19,8 +19,7 @@ public class FirstPlayModuleV7 : UIModule
     
    
     /// <summary>
-    /// Never assigned in the shown code; CreateMe does not store its argument, so OnPooled skips
-    /// the callback.
+    /// Assigned by CreateMe; OnPooled invokes it when it is set.
     /// </summary>
     private OnPooledCallback onPooledCallback = null;
 	
@@ -65,6 +64,7 @@ public class FirstPlayModuleV7 : UIModule
     public static FirstPlayModuleV7 CreateMe(OnPooledCallback onPooledCallback)
     {
         FirstPlayModuleV7 module = UIModule.GetModuleByType<FirstPlayModuleV7>(FirstPlayModuleV7.prefabName);
+        module.onPooledCallback = onPooledCallback;
         return module;
     }
     
