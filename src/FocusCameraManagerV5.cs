@@ -342,10 +342,10 @@ public class FocusCameraManagerV5
 
                 float YHalfAngle = focusCamera.thisCamera.fieldOfView * .5f;
                 float aspect = focusCamera.thisCamera.aspect;
-                // Horizontal half angle is approximated as vertical half angle times aspect, not
-                // via atan(tan * aspect). With a 60 degree field of view and 16:9 aspect this
-                // gives 30 * 1.78, about 53.3 degrees.
-                float XHalfAngle = YHalfAngle * aspect;
+                // Horizontal half angle is derived from the vertical half angle via
+                // atan(tan * aspect). With a 60 degree field of view and 16:9 aspect this
+                // gives about 45.7 degrees.
+                float XHalfAngle = Mathf.Atan(Mathf.Tan(YHalfAngle * Mathf.Deg2Rad) * aspect) * Mathf.Rad2Deg;
 
                 // Distance at which half the vertical-axis size fills the horizontal half angle:
                 // zoom = (size / 2) / tan(halfAngle). For example, a size of 3200 with a 30 degree
@@ -359,9 +359,8 @@ public class FocusCameraManagerV5
                     data.forcedZoom = YleftSideTempZoom;
                 }
 
-                // This overwrites the choice above. The final zoom depends only on the X-axis fit,
-                // floored at 1500, and the Y-axis result is not used.
-                data.forcedZoom = Mathf.Max(XleftSideTempZoom, 1500);
+                // The final zoom is the larger of the two axis fits chosen above, floored at 1500.
+                data.forcedZoom = Mathf.Max(data.forcedZoom, 1500);
 
                 data.tempOffsetX = .045f;
                 data.tempOffsetY = 0f;
@@ -376,6 +375,8 @@ public class FocusCameraManagerV5
                 focusCamera.projTransY = data.tempOffsetY;
             } else {
                 focusCamera.FixedRotation(false);
+                data.IsFixedZoom = false;
+                focusCamera.SetZoomLevel(data.Zoom, -1f, -1f);
                 focusCamera.projTransX = FocusCameraV5.DEFAULT_TRANS_X;
                 focusCamera.projTransY = FocusCameraV5.DEFAULT_TRANS_Y;
             }
@@ -503,6 +504,18 @@ public class FocusCameraManagerV5
     private IEnumerator WanderToGolem(UIModule module)
     {
         Army army = null;
+
+        bool anyActiveArmy = false;
+        for (int i = 0; i < this.gameModel.Armies.Count; i++) {
+            Army candidate = this.gameModel.GetArmyByIndex(i);
+            if (candidate != null && candidate != this.gameModel.WorldArmy && candidate != this.gameModel.participant.Army && candidate.BattleState == Army.ArmyBattleState.ArmyBattleState_Active) {
+                anyActiveArmy = true;
+                break;
+            }
+        }
+        if (!anyActiveArmy) {
+            yield break;
+        }
 
         while (army == null) {
             army = this.gameModel.GetArmyByIndex(UnityEngine.Random.Range(0, this.gameModel.Armies.Count));
