@@ -242,6 +242,8 @@ public partial class GameModel : MonoBehaviour
                             string statsFile = ContentManager.Instance.GetJSONDataFileByName(golem.golemStatsFile);
                             ContentManager.Instance.LoadContentAsync(statsFile, (string url, byte[] bytes) =>
                             {
+                                try
+                                {
                                 golem.LoadJSONFromFile(statsFile, bytes, environment, this);
                                 golem.PID = _uid;
                                 golem.deductionOID = GetNextOID();
@@ -254,11 +256,14 @@ public partial class GameModel : MonoBehaviour
                                 string asset = ContentManager.Instance.GetAssetBundleByName(golem.Prefab);
                                 ContentManager.Instance.LoadAssetbundleAsync(asset, (string bundleUrl, AssetBundle bundle) =>
                                 {
+                                    try
+                                    {
                                     // Instantiate golem game object
                                     Object prefab = ContentManager.LoadGolemPrefab(golem.Prefab, bundle);
                                     if (prefab == null)
                                     {
                                         log.Error("Could not load Golem Prefab " + golem.Prefab);
+                                        throw new System.Exception("Could not load Golem Prefab " + golem.Prefab);
                                     }
 
                                     bodyGO = (GameObject)Instantiate(prefab);
@@ -321,8 +326,18 @@ public partial class GameModel : MonoBehaviour
                                     }
 
                                     ContentManager.Instance.FinishBufferedProcess();
+                                    }
+                                    catch (System.Exception ex)
+                                    {
+                                        HandleGolemCreationException(ex, _figureNumber, _uid, _armyID, golem, bodyGO);
+                                    }
 
                                 }, true);
+                                }
+                                catch (System.Exception ex)
+                                {
+                                    HandleGolemCreationException(ex, _figureNumber, _uid, _armyID, golem, bodyGO);
+                                }
                             }, null, true);
                         }
                         catch (System.Exception ex)
@@ -349,6 +364,21 @@ public partial class GameModel : MonoBehaviour
         {
             thisNetworkView.RPC("CreateGolem", RPCMode.Server, figureNumber, armyID, uid, flagNumber, asDummy, ServerManager.hostPlayer);
         }
+    }
+
+    private void HandleGolemCreationException(System.Exception ex, string figureNumber, int uid, int armyID, Golem golem, GameObject bodyGO)
+    {
+        log.Error("CreateGolem GOLEM CREATION EXCEPTION [" + figureNumber + "] " + ex.Message + "\n\n" + ex.StackTrace + "\n\n");
+        UIManager.Instance.Root.AddChild(Popup.CreateMe("ERROR", "Unable to create Golem OID#: " + figureNumber + "\n" + ex.Message, null, null, Popup.PopupSize.Small, true));
+        allGolems.Remove(uid);
+        Army army = GetArmy(armyID);
+        army.RemoveParticipant(golem);
+        if (bodyGO != null)
+        {
+            Destroy(bodyGO);
+        }
+        totalGolemCount -= 1;
+        ContentManager.Instance.FinishBufferedProcess();
     }
 
     [RPC]
@@ -378,6 +408,7 @@ public partial class GameModel : MonoBehaviour
                         if (golem == null)
                         {
                             log.Error("Trying to add knight to null golem " + _golemId);
+                            ContentManager.Instance.FinishBufferedProcess();
                             return;
                         }
                         Knight knight = new Knight(golem);
@@ -524,6 +555,7 @@ public partial class GameModel : MonoBehaviour
                             if (golem == null)
                             {
                                 log.Error("Trying to add relic to null golem " + _golemId);
+                                ContentManager.Instance.FinishBufferedProcess();
                                 return;
                             }
                             Relic relic = new Relic(this);
@@ -608,6 +640,7 @@ public partial class GameModel : MonoBehaviour
                         if (parentRelic == null)
                         {
                             log.Error("Trying to create construct but parent relic was null! " + _parentRelicId);
+                            ContentManager.Instance.FinishBufferedProcess();
                             return;
                         }
 
@@ -615,6 +648,7 @@ public partial class GameModel : MonoBehaviour
                         if (spawnRegion == null)
                         {
                             log.Error("Trying to create construct but spawn region was null! " + _regionId);
+                            ContentManager.Instance.FinishBufferedProcess();
                             return;
                         }
 
@@ -687,6 +721,7 @@ public partial class GameModel : MonoBehaviour
                                 }
                                 totalGolemCount -= 1;
 
+                                ContentManager.Instance.FinishBufferedProcess();
                                 throw ex;
                             }
 
@@ -720,6 +755,7 @@ public partial class GameModel : MonoBehaviour
                         if (combatParticipant == null)
                         {
                             log.Error("Could not find CombatParticipant to set abilityIDs for: " + combatParticipantId);
+                            ContentManager.Instance.FinishBufferedProcess();
                             return;
                         }
                         Ability ability = combatParticipant.GetAbility(abilityIndex);
