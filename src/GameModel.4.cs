@@ -272,11 +272,13 @@ public partial class GameModel : MonoBehaviour
             // if colossus displacement destroys obstacles, set the movement ability
             if (colossusDisplaceLargeObliterate)
             {
-                SetColossusObliterateMoveAbility(golem.PID, displaceMovement.PID, Network.player.guid);
+                if (!Network.isClient)
+                    SetColossusObliterateMoveAbility(golem.PID, displaceMovement.PID, Network.player.guid);
                 displaceMovement = golem.colossusObliterateAbilityForDisplacement;
             }
 
-            UseAbility(golem.PID, displaceMovement.PID, regionID, 100, false, true, Network.player.guid);
+            if (!Network.isClient)
+                UseAbility(golem.PID, displaceMovement.PID, regionID, 100, false, true, Network.player.guid);
 
             if (Network.isServer)
             {
@@ -370,7 +372,8 @@ public partial class GameModel : MonoBehaviour
     public void SetPrimaryDieRoll(int dieRoll, string sendingPlayer)
     {
         if (sendingPlayer == ServerManager.hostPlayer) {
-            RollDice(dieRoll, sendingPlayer);
+            if (!Network.isClient)
+                RollDice(dieRoll, sendingPlayer);
 
             if (Network.isServer)
             {

@@ -123,6 +123,7 @@ namespace UnityEngine
 		}
 
 		public static bool isServer { get { return peer == NetworkPeerType.Server; } }
+		public static bool isClient { get { return peer == NetworkPeerType.Client; } }
 		public static NetworkPeerType peerType { get { return peer; } }
 
 		// no peers are ever connected
