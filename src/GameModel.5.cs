@@ -324,7 +324,7 @@ public partial class GameModel : MonoBehaviour {
 						Relic relic = matchingRelics [ i ];
 						if ( relic.Army == currentArmy ) {
 							relic.ConfirmOwnership ();
-							SendObjectSelectMessage ( ( ICombatParticipant ) relic, device, code );
+							SendObjectSelectMessage ( relic.Golem, device, code );
 							HandleOIDScanTriggers ();
 							return;
 						}
