@@ -363,7 +363,7 @@ public partial class GameModel : MonoBehaviour {
                 int bKnights = b.GetKnightCount();
                 if (aKnights == bKnights) {
                     if (a.GetAncientOnesCount() == b.GetAncientOnesCount()) {
-                        return UnityEngine.Random.Range(0, 1) == 1 ? 1 : -1;
+                        return a.PlayerNumber.CompareTo(b.PlayerNumber);
                     }
                     return a.GetAncientOnesCount().CompareTo(b.GetAncientOnesCount());
                 }
