@@ -12,6 +12,8 @@ public class GenericPortraitWidgetV7 : UIModuleWidget {
 
     protected TextureManager.TextureType type;
 
+    private int requestId;
+
     public void SetData(UIRep uiRep) {
 		GetTexture(uiRep.icon);
 
@@ -73,6 +75,7 @@ public class GenericPortraitWidgetV7 : UIModuleWidget {
 
     protected void GetTexture(string icon)
     {
+        int id = ++requestId;
         // An empty icon hides the portrait instead of requesting a texture.
         if (string.IsNullOrEmpty(icon) && portrait != null)
         {
@@ -81,6 +84,10 @@ public class GenericPortraitWidgetV7 : UIModuleWidget {
         }
         TextureManager.RequestTextureByType(type, icon, (texture) =>
         {
+            if (id != requestId)
+            {
+                return;
+            }
             // A failed load hides the portrait so a stale image is not left showing.
             if (texture == null)
             {
