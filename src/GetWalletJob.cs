@@ -75,6 +75,12 @@ public class GetWalletJob : BackendJob
 				yield return null;
 			}
 
+			// A cancel or timeout already stopped the job, so its message is kept.
+			if (IsFinished)
+			{
+				yield break;
+			}
+
 			if (queryTask.IsFaulted)
 			{
 				log.Warn("Could not query for user's missing wallet");
