@@ -144,6 +144,8 @@ public class GolemAbilityDeepDiveInfoModuleV6 : UIModule
             apIndex++;
         }
 
+        ClearUnusedAnchors(apInfoAnchors, apIndex);
+
         rangeLabel.text = Localize.Strings.T("RANGE");
 
         int rangeIndex = 0;
@@ -218,6 +220,8 @@ public class GolemAbilityDeepDiveInfoModuleV6 : UIModule
             rangeIndex++;
         }
 
+        ClearUnusedAnchors(rangeInfoAnchors, rangeIndex);
+
         accuracyLabel.text = Localize.Strings.T("ACCURACY");
 
         int accuracyIndex = 0;
@@ -288,6 +292,8 @@ public class GolemAbilityDeepDiveInfoModuleV6 : UIModule
             accuracyWidget.Widget.SetData(Localize.Strings.T("Net Accuracy"), (netValue + Rules.BASE_TO_HIT).ToString(), true);
             accuracyIndex++;
         }
+
+        ClearUnusedAnchors(accuracyInfoAnchors, accuracyIndex);
 
         damageLabel.text = Localize.Strings.T("DAMAGE");
 
@@ -387,6 +393,19 @@ public class GolemAbilityDeepDiveInfoModuleV6 : UIModule
 
             damageWidget.Widget.SetData(Localize.Strings.T("Net Damage"), ability.CurrentBaseDamage.ToString(), true);
             damageIndex++;
+        }
+
+        ClearUnusedAnchors(damageInfoAnchors, damageIndex);
+    }
+
+    private static void ClearUnusedAnchors(DeepDiveInfoWidgetAnchorV6[] anchors, int usedCount)
+    {
+        for (int i = usedCount; i < anchors.Length; i++)
+        {
+            if (anchors[i].ObjectCreated)
+            {
+                anchors[i].Widget.SetData(string.Empty, string.Empty, false);
+            }
         }
     }
 
