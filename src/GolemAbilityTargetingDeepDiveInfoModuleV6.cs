@@ -374,6 +374,8 @@ public class GolemAbilityTargetingDeepDiveInfoModuleV6 : UIModule
             }
         }
 
+        ClearUnusedAnchors( accuracyInfoAnchors, accuracyCounter );
+
         // Dodge
         dodgeLabel.text = Strings.T( "DODGE" );
         // Add contents to dodgeCounter
@@ -905,6 +907,20 @@ public class GolemAbilityTargetingDeepDiveInfoModuleV6 : UIModule
             }
             anchor.Widget.SetData( Strings.T( "Net Armor" ), netArmor.ToString(), true );
             ++armorCounter;
+        }
+    }
+
+    /// <summary>
+    /// Rows left over from a previous target with more history are cleared.
+    /// </summary>
+    private static void ClearUnusedAnchors( DeepDiveInfoWidgetAnchorV6[] anchors, int usedCount )
+    {
+        for( int i = usedCount; i < anchors.Length; ++i )
+        {
+            if( anchors[ i ].ObjectCreated )
+            {
+                anchors[ i ].Widget.SetData( string.Empty, string.Empty, false );
+            }
         }
     }
 
