@@ -570,14 +570,21 @@ public class GolemAbilityTargetingInfoModuleV6 : UIModule
 		{
 			if (previewTargetInfo != null)
 			{
+				int num = 0;
 				for (int i = 0; i < previewTargetInfo.Targets.Count; i++)
 				{
-					if (i >= infoAnchors.Length)
+					if (num >= infoAnchors.Length)
 					{
 						break;
 					}
-					GolemTargetingInfoWidgetAnchorV6 golemTargetingInfoWidgetAnchorV = infoAnchors[i];
+					Golem golem = previewTargetInfo.Targets[i].target as Golem;
+					if (golem == null || (previewTargetInfo.Targets.Count > infoAnchors.Length && golem is Construct))
+					{
+						continue;
+					}
+					GolemTargetingInfoWidgetAnchorV6 golemTargetingInfoWidgetAnchorV = infoAnchors[num];
 					golemTargetingInfoWidgetAnchorV.Widget.SetTargetingInfo(previewTargetInfo, previewTargetInfo.Targets[i]);
+					num++;
 				}
 			}
 			resultsStage = ResultsStage.TARGETING;
@@ -970,11 +977,16 @@ public class GolemAbilityTargetingInfoModuleV6 : UIModule
 			// golem targets.
 			if (!found)
 			{
-				// Once every anchor is used, any remaining targets are skipped entirely and
-				// results end early.
+				// Once every anchor is used, remaining unmatched targets get no widget, and their
+				// held deaths are released.
 				if (infoCount >= infoAnchors.Length)
 				{
-					break;
+					Golem skippedGolem = resultsTargetInfo.Targets[i].target as Golem;
+					if (resultsTargetInfo.Targets[i].Killed && skippedGolem != null)
+					{
+						skippedGolem.PauseDeath = false;
+					}
+					continue;
 				}
 				TargetingInfo.TargetInfo tinfo = resultsTargetInfo.Targets[i];
 				Golem target = tinfo.target as Golem;
@@ -996,6 +1008,10 @@ public class GolemAbilityTargetingInfoModuleV6 : UIModule
 					prefab3.transform.localPosition = Vector3.zero;
 					prefab3.transform.localScale = Vector3.one;
 					PlayHitResultSound(ability.Owner, tinfo.target, resultsTargetInfo.primaryDieRoll, tinfo.cachedToHit);
+				}
+				if (tinfo.Killed && target != null)
+				{
+					target.PauseDeath = false;
 				}
 				yield return new WaitForSeconds(1f);
 			}
