@@ -56,6 +56,7 @@ public class GolemAccuracyDamageWidgetV6 : UIModuleWidget
         // Resets the hit, miss and death markers, and drops any earlier results, so a reused
         // widget goes back to the live preview.
         this.damageDeathIcon.enabled = false;
+        this.damageLabel.enabled = true;
 
         this.targetInfo = null;
         this.tinfo = null;
