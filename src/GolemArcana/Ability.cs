@@ -540,10 +540,9 @@ namespace GolemArcana {
 								Statistic<bool> statistic = new Statistic<bool>( (bool)value );
 								field.SetValue( this, statistic );
 							} else if( fieldType == typeof( Statistic<int> ) ) {
-								// Integer statistics loaded here are clamped to 0..int.MaxValue,
-								// so data cannot set negative values. This overrides ranges such
-								// as -1 for UsesPerRound.
-								Statistic<int> statistic = new Statistic<int>( (int)(double)value, 0, int.MaxValue );
+								// Integer statistics loaded here accept the full int range, so
+								// data can set negative values such as -1 for UsesPerRound.
+								Statistic<int> statistic = new Statistic<int>( (int)(double)value, int.MinValue, int.MaxValue );
 								field.SetValue( this, statistic );
 							} else if( fieldType == typeof( StatisticSimple<bool> ) ) {
 								StatisticSimple<bool> statistic = new StatisticSimple<bool>( (bool)value );
@@ -1119,8 +1118,8 @@ namespace GolemArcana {
 		private Stack<ScenarioTrigger> abilityCompleteTriggers;
 		private bool OnAbilityCompleteTriggers( ActionInvocation ai ) {
 			if( !evaluationStepMask.Contains( AbilityEvaluationStep.TriggerEvaluation ) && runState != RunState.DryRun ) {
-				// Triggers are fetched once and popped one per pass. A used-up stack is kept and
-				// not fetched again, so later activations fire none.
+				// Triggers are fetched once per activation and popped one per pass. The stack is
+				// reset to null when this step ends.
 				if( abilityCompleteTriggers == null ) {
 					if( Owner != null && activeModel != null && activeModel.activeScenario != null ) {
 						abilityCompleteTriggers = activeModel.activeScenario.GetAbilityCompleteTriggersForParticipant( Owner );
@@ -1139,6 +1138,7 @@ namespace GolemArcana {
 					return true;
 				}
 			}
+			abilityCompleteTriggers = null;
 			currentEvaluationStep = AbilityEvaluationStep.IncrementUsage;
 			return false;
 		}
