@@ -78,6 +78,7 @@ namespace GolemArcana
                     ai.Invoke(mod);
                     return;
                 }
+                ai.Return(true);
             }
         }
 
