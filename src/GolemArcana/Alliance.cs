@@ -91,10 +91,12 @@ namespace GolemArcana {
         }
 
         /// <summary>
-        /// Clears the army's alliance link too, since this goes through RemoveFromAllies.
+        /// Clears the army's alliance link too when it was an ally, since that goes through RemoveFromAllies.
         /// </summary>
         public void BecomeNeutral(Army army) {
-            RemoveFromAllies(army);
+            if (IsAlly(army.GUID)) {
+                RemoveFromAllies(army);
+            }
             RemoveFromEnemies(army);
         }
     }
