@@ -950,10 +950,10 @@ namespace GolemArcana
       if (targetGolem.Army.AreAllDead())
       {
         killedValue += vRule.armyDestructionBonus;
-        if (killedValue > 0)
+        if (vRule.armyDestructionBonus > 0)
         {
           vpMessage = Localize.Strings.T("Destroyed Army: {0}", targetGolem.Army.ArmyName);
-          ModifyVictoryPoints(killedValue, vpMessage);
+          ModifyVictoryPoints(vRule.armyDestructionBonus, vpMessage);
         }
       }
       return killedValue;
