@@ -224,9 +224,12 @@ namespace GolemArcana {
         public CaptureZone(int armyCount, string name = "", int x = int.MinValue, int z = int.MaxValue) {
             this.name = name;
             this.position = new GridPoint(x, z);
-            // The array starts with armyCount default entries, all with applicableArmyIdx 0, so a
-            // lookup for army 0 matches them until they are replaced.
+            // The array starts with armyCount placeholder entries, all with applicableArmyIdx -1,
+            // so no army lookup matches them until they are replaced.
             this.captureData = new CaptureRule[armyCount];
+            for(int i = 0; i < armyCount; ++i) {
+                this.captureData[i].applicableArmyIdx = -1;
+            }
         }
         
         /// <summary>
@@ -283,9 +286,8 @@ namespace GolemArcana {
                 return;    
             }
             
-            // The new array is sized for exactly one removal; if no rule matches armyIdx the last
-            // element is dropped, and if two or more match the copy overruns the array and throws.
-            CaptureRule[] newCaptureData = new CaptureRule[this.captureData.Length - 1];
+            // The new array is sized for the rules that do not match armyIdx.
+            CaptureRule[] newCaptureData = new CaptureRule[this.captureData.Length - this.captureData.Count(r => r.applicableArmyIdx == armyIdx)];
             int index = 0;
             
             for(int i = 0; i < this.captureData.Length; ++i) {
