@@ -25,6 +25,7 @@ namespace GolemArcana
         //These are updated after we find the charge path
 
         private List<Region> chargePath = new List<Region>();
+        private bool chargePathReady;
         private Dictionary<Golem, Region> targetDisplacementActions = new Dictionary<Golem, Region>();
 
 
@@ -47,8 +48,8 @@ namespace GolemArcana
         }        
 
         /// <summary>
-        /// Waits one frame, then requests a path with a callback and polls until it fills
-        /// chargePath. An empty path result never ends this loop.
+        /// Waits one frame, then requests a path with a callback and polls until the callback
+        /// has delivered its result into chargePath, even when that result is empty.
         /// </summary>
         IEnumerator DelayForChargePath() {
             yield return null;
@@ -57,13 +58,14 @@ namespace GolemArcana
 
             gameModel.activeMap.FindPath(this.FinishChargePath, attacker, moveType, 1, 0, attacker.MoveIsDiagonal(moveType), targetRegion, true);
 
-            while (this.chargePath.Count < 1) {                
+            while (!this.chargePathReady) {                
                 yield return null;
             }
         }
 
         void FinishChargePath(PathResult path) {
             chargePath = path.regionList;
+            chargePathReady = true;
         }
 
         public override void Continue(ActionInvocation ai, object result) {
@@ -142,6 +144,7 @@ namespace GolemArcana
         void PerformCharge(ActionInvocation ai) {
             targetDisplacementActions.Clear();
             chargePath.Clear();
+            chargePathReady = false;
             ai.Yield(gameModel.StartCoroutine(DelayForChargePath()));            
         }
 
