@@ -75,6 +75,8 @@ namespace GolemArcana
 			if (targetRegion == null)
 			{
 				log.Warn("Getting A NULL Region!");
+				ai.Return(false);
+				return;
 			}
 
 			if (targetInfo.ActiveGolem != (Parent as Golem))
