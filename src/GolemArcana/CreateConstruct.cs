@@ -63,6 +63,7 @@ namespace GolemArcana
             parentRelic = null;
             createdConstruct = null;
             targetRegion = null;
+            hasStartedPassive = false;
 
             // The first Continue receives the relic from getTarget.
             ai.Invoke(this.getTarget);
