@@ -58,6 +58,7 @@ namespace GolemArcana
             GetOperation(json);
             GetAmount(environment, json);
             GetValueIsDynamic(json);
+            GetAgesOnTurn(json);
         }
 
         /// <summary>
