@@ -121,7 +121,7 @@ namespace GolemArcana
                 target = result as ICombatParticipant;
                 // If the duration is still null here, getDuration must exist, because GetDuration
                 // always sets one or the other.
-                if (duration == null)
+                if (duration == null && target != null)
                 {
                     ai.Invoke(getDuration);
                     return;
