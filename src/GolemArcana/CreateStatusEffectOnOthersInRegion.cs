@@ -17,6 +17,8 @@ namespace GolemArcana
         private ICombatParticipant attacker;
         private AbilityTargetAffiliationType affiliationType;
         private List<ICombatParticipant> targets;
+        private bool targetFetched;
+        private bool attackerFetched;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="CreateStatusEffectOnOthersInRegion"/> class.
@@ -59,6 +61,8 @@ namespace GolemArcana
         override public void Start(ActionEngine.ActionInvocation ai)
         {
             attacker = null;
+            targetFetched = false;
+            attackerFetched = false;
             // Reset for each run, because ProcessNextTarget sets it to null when it finishes.
             targets = new List<ICombatParticipant>();
             base.Start(ai);
@@ -73,14 +77,16 @@ namespace GolemArcana
         {
             // The order is target, then attacker, then duration. The attacker is always fetched,
             // even when the duration is fixed.
-            if (target == null)
+            if (!targetFetched)
             {
+                targetFetched = true;
                 target = result as ICombatParticipant;
                 ai.Invoke(getAttacker);
                 return;
             }
-            else if (attacker == null)
+            else if (!attackerFetched)
             {
+                attackerFetched = true;
                 attacker = result as ICombatParticipant;
                 if (duration == null)
                 {
