@@ -2045,7 +2045,7 @@ namespace GolemArcana
 				relic.Army = army;
 
 				//Handle OnArtifactDropoff triggers
-				if (activeModel.activeScenario.CheckIfRelicIsArtifact(relic))
+				if (activeModel != null && activeModel.activeScenario != null && activeModel.activeScenario.CheckIfRelicIsArtifact(relic))
 				{
 					Stack<ScenarioTrigger> triggers = activeModel.activeScenario.GetTriggersForEvent(StatusEffectEvent.StatusEffectEvent_OnArtifactDropoff);
 					while (triggers.Count > 0)
