@@ -90,8 +90,8 @@ namespace GolemArcana
                 ai.Return(true);
                 return;
             }
-            // These checks are not exclusive. One pass can invoke up to four sub-actions, one from
-            // each queue, and each later return runs InvokeNext again.
+            // These checks are exclusive. One pass invokes a single sub-action from one queue,
+            // and its return runs InvokeNext again.
             if (genericDamageEffects.Count > 0)
             {
                 StatusEffect statusEffect = genericDamageEffects[0];
@@ -101,19 +101,19 @@ namespace GolemArcana
                 // to this action
                 ai.Invoke(statusEffect.SetCurrentEvent(StatusEffectEvent.StatusEffectEvent_OnDamageFromAny, null));
             }
-            if (specificDamageEffects.Count > 0)
+            else if (specificDamageEffects.Count > 0)
             {
                 StatusEffect statusEffect = specificDamageEffects[0];
                 specificDamageEffects.RemoveAt(0);
                 // The event passed must match the queue that was chosen in the constructor.
                 ai.Invoke(statusEffect.SetCurrentEvent(damageFromSelf ? StatusEffectEvent.StatusEffectEvent_OnDamageFromSelf : StatusEffectEvent.StatusEffectEvent_OnDamageFromOther, null));
             }
-            if (genericTriggers.Count > 0)
+            else if (genericTriggers.Count > 0)
             {
                 var trigger = genericTriggers.Pop();
                 ai.Invoke(trigger);
             }
-            if (specificTriggers.Count > 0)
+            else if (specificTriggers.Count > 0)
             {
                 var trigger = specificTriggers.Pop();
                 ai.Invoke(trigger);
