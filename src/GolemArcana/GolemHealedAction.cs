@@ -71,15 +71,15 @@ namespace GolemArcana
                 ai.Return(true);
                 return;
             }
-            // Both checks can fire in the same pass, so one effect and one trigger may both be
-            // invoked before the next Continue.
+            // Only one effect or trigger is invoked per pass; the next one runs on the
+            // following Continue.
             if (healedEffects.Count > 0)
             {
                 StatusEffect statusEffect = healedEffects[0];
                 healedEffects.RemoveAt(0);
                 ai.Invoke(statusEffect.SetCurrentEvent(StatusEffectEvent.StatusEffectEvent_OnHealed, null));
             }
-            if (healedTriggers.Count > 0)
+            else if (healedTriggers.Count > 0)
             {
                 var trigger = healedTriggers.Pop();
                 ai.Invoke(trigger);
