@@ -69,13 +69,13 @@ namespace GolemArcana
                 ai.Return(true);
                 return;
             }
-            // These checks are not exclusive, so one effect and one trigger may both be invoked in
-            // a single pass.
+            // Only one effect or one trigger is invoked in a single pass; effects run before triggers.
             if (hurtEffects.Count > 0)
             {
                 StatusEffect statusEffect = hurtEffects[0];
                 hurtEffects.RemoveAt(0);
                 ai.Invoke(statusEffect.SetCurrentEvent(StatusEffectEvent.StatusEffectEvent_OnHurt, null));
+                return;
             }
             if (hurtTriggers.Count > 0)
             {
