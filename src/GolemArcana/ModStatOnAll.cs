@@ -69,8 +69,8 @@ namespace GolemArcana
 			}
 			else if ( !value.HasValue )
 			{
-				// Unlike the base class, a null value result is not replaced with 0 here.
-				value = (int)result;
+				// As in the base class, a null value result is replaced with 0 here.
+				value = result == null ? 0 : (int)result;
 			}
 
 			if ( nextAction != null )
