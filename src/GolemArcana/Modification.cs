@@ -408,7 +408,7 @@ namespace GolemArcana
                 // results count as passing.
                 if( result == null || ( result is bool && Outcome.ToBool( result ) == false ) )
                 {
-                    if( ChildCount > 0 && ai.IsTraceEnabled )
+                    if( ChildCount > 0 && CurrentChild < ChildCount && ai.IsTraceEnabled )
                         ai.Trace( string.Format( "Not evaluating StatMod {0} Event(s) because condition {1} failed for: ", Name, children[CurrentChild].Name ) );
 
                     TriedGetValue = false;
