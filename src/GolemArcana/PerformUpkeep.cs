@@ -63,6 +63,7 @@ namespace GolemArcana
 			showedFloatieVP = false;
 			showedFloatieEffects = false;
 			gainedSomeMana = false;
+			stage = Stage.NONE;
 
 			gameModel = GameModelAccessors.Model;
             
