@@ -96,11 +96,11 @@ namespace GolemArcana
 
 		/// <summary>
 		/// Called first with the target result and then, when getDistance is set, with the distance
-		/// result; target being non-null tells the two calls apart.
+		/// result; target or targets being set tells the two calls apart.
 		/// </summary>
 		public override void Continue(ActionInvocation ai, object result)
 		{
-			if (target == null)
+			if (target == null && targets == null)
 			{
 				// The target result may be a single golem or a region; a region pushes every golem
 				// standing in it.
