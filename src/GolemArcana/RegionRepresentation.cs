@@ -292,8 +292,11 @@ namespace GolemArcana
 				}
 
 				// A region that is both a mana well and a capture point gets the capture icon; the
-				// mana icon made just above is replaced without being destroyed.
+				// mana icon made just above is destroyed and replaced.
 				if (reg.IsCapturePoint) {
+					if (mapLayoutIcon != null) {
+						Object.Destroy(mapLayoutIcon);
+					}
 					mapLayoutIcon = Object.Instantiate(Resources.Load("Prefabs/Environment/MapIconCapturePoint", typeof(GameObject))) as GameObject;
 					isOverridden = true;
 				}
