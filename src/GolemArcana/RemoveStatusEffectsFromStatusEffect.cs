@@ -81,6 +81,12 @@ namespace GolemArcana
 			if (owner == null)
 			{
 				owner = result as ICombatParticipant;
+				if (owner == null)
+				{
+					log.Warn("RemoveStatusEffectsFromStatusEffect could not find an owner");
+					ai.Return(true);
+					return;
+				}
 				ai.Invoke(getSource);
 				return;
 			}
