@@ -18,6 +18,7 @@ namespace GolemArcana
 		private ICombatParticipant owner = null;
 		private Action getOwner = null;
 		private Ability source = null;
+		private bool sourceResolved = false;
 		private Action getSource = null;
 		private StatusEffect seSource = null;
 		private Action getSESource = null;
@@ -76,6 +77,7 @@ namespace GolemArcana
 		{
 			owner = null;
 			source = null;
+			sourceResolved = false;
 			seSource = null;
 			effects.Clear();
 			index = 0;
@@ -94,8 +96,9 @@ namespace GolemArcana
 				ai.Invoke(getSource);
 				return;
 			}
-			if (source == null)
+			if (!sourceResolved)
 			{
+				sourceResolved = true;
 				source = result as Ability;
 				ai.Invoke(getSESource);
 				return;
