@@ -28,7 +28,8 @@ namespace GolemArcana
             {
                 SetEnvironmentVariables();
 
-                using (FileStream fileStream = new FileStream(path, FileMode.Create))
+                string tempPath = path + ".tmp";
+                using (FileStream fileStream = new FileStream(tempPath, FileMode.Create))
                 {
                     using (GZipStream gzipStream = new GZipStream(fileStream, CompressionMode.Compress))
                     {
@@ -46,6 +47,10 @@ namespace GolemArcana
                     }
                     fileStream.Close();
                 }
+                if (File.Exists(path))
+                    File.Replace(tempPath, path, null);
+                else
+                    File.Move(tempPath, path);
                 // Save Completed
                 return true;
             }
