@@ -223,6 +223,7 @@ namespace GolemArcana
             {
                 if(unmoddable) {return;}
                 baseValue = value; 
+                isDirty = true;
             }
         }
 
@@ -302,7 +303,7 @@ namespace GolemArcana
             {
                 // IsStatisticDirty receives lastDirtyTick by reference, so each statistic keeps
                 // its own view of the last dirty tick.
-                isDirty = Modification.IsStatisticDirty(ref lastDirtyTick);
+                isDirty = Modification.IsStatisticDirty(ref lastDirtyTick) || isDirty;
             }
         }
 
