@@ -504,7 +504,7 @@ namespace GolemArcana
                     log.Error(String.Format("Status Effect {0} was tracking a target, but cannot clear it due to a NULL GameModel", name));
                 }
             }
-            else if(Model != null)
+            else if(currentEventTarget == null && Model != null)
             {
                 TargetingInfo info = Model.CurrentTargetInfo;
                 if (info != null)
