@@ -7,9 +7,9 @@ namespace GolemArcana {
 
         [ActionEngine.ActionCapture(Note = "Tests to see if the Combat Participant is being affected by a Status Effect from a particular source", Category = "Condition")]
         public static bool ContainsStatusEffectFrom(ICombatParticipant owner, Ability source) {
-            // Returns true when HasStatusEffectsTargetingOwner returns false, the inverse of that
+            // Returns true when HasStatusEffectsTargetingOwner returns true, matching that
             // call's result.
-            return (owner.Army.HasStatusEffectsTargetingOwner(owner, source) == false);
+            return owner.Army.HasStatusEffectsTargetingOwner(owner, source);
         }
 
         [ActionEngine.ActionCapture(Note = "Changes the Target of the given status effect", Category = "Verb")]
