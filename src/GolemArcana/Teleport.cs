@@ -52,7 +52,7 @@ namespace GolemArcana {
             // result that is not a Golem leaves it null.
             if (target == null) {
                 target = result as Golem;
-                if (!target.Alive) {
+                if (target == null || !target.Alive) {
                     log.Info("Teleport failed, target is dead!");
                     ai.Return(false);
                     return;
