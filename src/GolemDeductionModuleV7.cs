@@ -187,6 +187,15 @@ public class GolemDeductionModuleV7 : UIModule
     /// </summary>
     private void Reset()
     {
+        // Subscribed before any auto-select can pool the module; the handler is removed first so
+        // that a cancel calling Reset again leaves only one attached.
+        OIDManager oidManager = SceneSingletonBehavior<OIDManager>.Instance;
+        if (oidManager != null)
+        {
+            oidManager.OnOIDCodeRead -= HandleOnOIDCodeRead;
+            oidManager.OnOIDCodeRead += HandleOnOIDCodeRead;
+        }
+
         // clear lists
         currentGolemSet.Clear();
         currentRegionSet.Clear();
@@ -252,13 +261,6 @@ public class GolemDeductionModuleV7 : UIModule
         }
 
 
-        // Subscribed on every Reset, and a cancel calls Reset again, so more than one handler may
-        // be attached. OnPooled removes only one of them.
-        OIDManager oidManager = SceneSingletonBehavior<OIDManager>.Instance;
-        if (oidManager != null)
-        {
-            oidManager.OnOIDCodeRead += HandleOnOIDCodeRead;
-        }
     }
 
     /// <summary>
