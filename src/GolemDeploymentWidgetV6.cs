@@ -282,7 +282,7 @@ public class GolemDeploymentWidgetV6 : UIModuleWidget
             bool selectable = false;
             
             // The golem's own number stays enabled even though it appears in the used list. This
-            // relies on selectedBannerNumber, which is set only in SetData.
+            // relies on selectedBannerNumber, which SetData and SetFlagNumber keep current.
             if (i != (this.selectedBannerNumber - 1)) // always allow current banner number to remain selectable.
             { 
                 foreach (int number in usedBannerNumbers)
@@ -309,6 +309,7 @@ public class GolemDeploymentWidgetV6 : UIModuleWidget
     public void SetFlagNumber(int number)
     {
         this.golem.FlagNumber = number;
+        this.selectedBannerNumber = number;
         SelectBannerNumber(number);
         this.bannerWidgetAnchor.Widget.SetData(golem);
         // The module is told about the change so other cards can disable this number.
