@@ -184,8 +184,8 @@ public class GolemEvent {
     }
 
     /// <summary>
-    /// Fields are joined with commas and nothing is escaped, so a comma inside any field shifts
-    /// every later field when parsed back.
+    /// Fields are joined with commas; commas inside the name, location, host name and calendar
+    /// location are written as %2C so the fields split back cleanly.
     /// </summary>
     public string ToQRText() {
 
@@ -199,12 +199,12 @@ public class GolemEvent {
             id + "," +
             hostID + "," +
             scenarioUnlockCode + "," +
-            name + "," +
-            location + "," +
-            hostName + "," +
+            EscapeQRField(name) + "," +
+            EscapeQRField(location) + "," +
+            EscapeQRField(hostName) + "," +
             ArmyReference.DateTimeToString(startTime) + "," +
             ArmyReference.DateTimeToString(endTime) + "," +
-            calendarLocation;
+            EscapeQRField(calendarLocation);
         return usefulEventData;
     }
 
@@ -222,14 +222,14 @@ public class GolemEvent {
             hashtable.Add("id", split[i++]);
             hashtable.Add("hostID", split[i++]);
             hashtable.Add("scenarioUnlockCode", split[i++]);
-            hashtable.Add("name", split[i++]);
-            hashtable.Add("location", split[i++]);
-            hashtable.Add("hostName", split[i++]);
+            hashtable.Add("name", UnescapeQRField(split[i++]));
+            hashtable.Add("location", UnescapeQRField(split[i++]));
+            hashtable.Add("hostName", UnescapeQRField(split[i++]));
             // Dates stay as strings here; the DateTime overload of GetValueFromTableIfKeyExists
             // converts them back with StringToDateTime.
             hashtable.Add("startTime", split[i++]);
             hashtable.Add("endTime", split[i++]);
-            hashtable.Add("calendarLocation", split[i++]);
+            hashtable.Add("calendarLocation", UnescapeQRField(split[i++]));
             golemEvent = new GolemEvent(hashtable);
 
         } catch (Exception) {
@@ -241,6 +241,20 @@ public class GolemEvent {
     #endregion GolemEventConversions
 
     #region UtilityFunctions
+
+    private static string EscapeQRField(string value) {
+        if (String.IsNullOrEmpty(value)) {
+            return value;
+        }
+        return value.Replace(",", "%2C");
+    }
+
+    private static string UnescapeQRField(string value) {
+        if (String.IsNullOrEmpty(value)) {
+            return value;
+        }
+        return value.Replace("%2C", ",");
+    }
 
     private void AddValueToHashtable(string key, Hashtable table, string value) {
         //Only add the hashtable if the value is different from the default
