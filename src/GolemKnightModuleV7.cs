@@ -948,7 +948,7 @@ public class GolemKnightModuleV7 : UIModule
 	{
 		// This reads previewTargetInfo, which is only set once a target has been previewed. One
 		// effect is played per golem target, one second apart, and then the success sound.
-		for(int i=0; i < previewTargetInfo.Targets.Count; ++i)
+		for(int i=0; previewTargetInfo != null && i < previewTargetInfo.Targets.Count; ++i)
 		{
 			if(previewTargetInfo.Targets[i].target is Golem)
 			{
