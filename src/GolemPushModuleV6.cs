@@ -104,6 +104,12 @@ public class GolemPushModuleV6 : UIModule
                     this.directedRegion = directedRegion;
                 }
             }
+            else if (pushBehavior == PushBehavior.PushBehavior_Drag && directedRegion == null)
+            {
+                // With no attacker to drag towards, the target stays put.
+                directedRegion = target.CurrentLocation;
+                this.directedRegion = directedRegion;
+            }
 
             UpdateMovementPath(directedRegion, false);
 
@@ -208,7 +214,7 @@ public class GolemPushModuleV6 : UIModule
             PushRegionSelected(message.Region);
             // With confirm held, the tap is sent a second time, which matches the first one and so
             // commits at once.
-            if(lastRegionSelected != null && message.ConfirmHeld == true)
+            if(lastRegionSelected != null && message.ConfirmHeld == true && directedRegion == null)
             {
                 PushRegionSelected(lastRegionSelected);
             }
