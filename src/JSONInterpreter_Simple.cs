@@ -30,16 +30,27 @@ public class JSONInterpreter_Simple
 			}
 
 			Type fieldType = targetField.FieldType;
+			if (jsonValue == null)
+			{
+				logger.Warn("Null value for field " + jsonKey);
+				continue;
+			}
 			Type jsonType = jsonValue.GetType();
 
 
 			// recurse into any structs/objects encountered
 			if (jsonType == typeof(Hashtable))
 			{
-				// A nested table is applied to the same target, not to the field's own object, so
-				// its keys must be fields of target itself. After recursion the table is still
-				// assigned to the field, which throws unless the field can hold a Hashtable.
-				Interpret((Hashtable)jsonValue, target);
+				// A nested table is applied to the field's own object, which is then stored back
+				// into the field (needed for structs, which are copied when read).
+				object fieldValue = targetField.GetValue(target);
+				if (fieldValue == null)
+				{
+					fieldValue = Activator.CreateInstance(fieldType);
+				}
+				Interpret((Hashtable)jsonValue, fieldValue);
+				targetField.SetValue(target, fieldValue);
+				continue;
 			}
 			else if (fieldType != jsonType)
 			{
