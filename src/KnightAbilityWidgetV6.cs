@@ -110,7 +110,7 @@ public class KnightAbilityWidgetV6 : UIModuleWidget
 		
 		// Both range displays are hidden first each frame, so a target type or keyword that
 		// matches no branch below leaves nothing shown.
-		if (rangeType.enabled && rangeLabel.enabled)
+		if (rangeType.enabled || rangeLabel.enabled)
 		{
 			rangeType.enabled = rangeLabel.enabled = false;
 		}
