@@ -62,6 +62,11 @@ public class KnightOverviewModuleV6 : UIModule
 
             index++;
         }   
+
+        for (; index < abilityAnchors.Length; index++)
+        {
+            abilityAnchors[index].DestroyCreatedObject();
+        }
     }
 
     void Refresh()
