@@ -94,11 +94,11 @@ public class LoadGameEntryListItemV7 : MonoBehaviour {
         {
             //check for all guest game to allow load
             canLoad = SaveHeader.AllGuestGame;
-            if (!canLoad && account != null)
+            if (!canLoad)
             {
                 foreach (PlayerState player in SaveHeader.PlayerStates)
                 {
-                    if (account.ID == player.accountId)
+                    if (account != null && account.ID == player.accountId)
                     {
                         canLoad = true;
                         break;
