@@ -62,6 +62,8 @@ public class MainMenuPlayModuleV7 : UIModule
 
 	void OnDestroy()
 	{
+		HaltLoading();
+
 		if(listEntries != null)
 		{
 			listEntries.Clear();
