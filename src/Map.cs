@@ -103,8 +103,9 @@ public class Map : MonoBehaviour
     {
         mapRef = new MapReference();
         isInitialized = false;
-        // pidRegions is not cleared here, so PID lookups can still return regions from the
+        // pidRegions is cleared here too, so PID lookups cannot return regions from the
         // previous map.
+        pidRegions.Clear();
         mapRegions = new Region[1,1];
         mapTiles.Clear();
         oidRegions.Clear();
@@ -451,9 +452,9 @@ public class Map : MonoBehaviour
     {
         // Reset map to empty state
         this.mapRegions = new Region[width, depth];
-        // Only the OID table is emptied; PID entries from the old array remain until they are
-        // overwritten.
+        // Both the OID and PID tables are emptied along with the array.
         this.oidRegions.Clear();
+        this.pidRegions.Clear();
     }
 
     public IEnumerable<Region> AllRegions
@@ -511,9 +512,8 @@ public class Map : MonoBehaviour
                 // Dereferences centerRegion, so x,z must resolve to a region or this throws; a
                 // null neighbour is skipped before this line.
                 int distFromCenter = IsoMath.ChessStepDistance(centerRegion.worldGridPos, neighbor.worldGridPos);
-                // Chess-step distance for any cell in the square never exceeds distance, so this
-                // test drops nothing and diagonal cells stay in the list.
-                if (orthogonalOnly && distFromCenter > distance)
+                // When orthogonal-only, cells off both the center row and column are dropped.
+                if (orthogonalOnly && (distFromCenter > distance || (hOffset != 0 && wOffset != 0)))
                     continue;
 
                 regionsList.Add(neighbor);
