@@ -54,6 +54,7 @@ public class MapBuilderManaWellPopupModuleV7 : MapBuilderPopupModuleV7
 		// Small-side mana is always kept equal to large-side mana.
 		manaRule.largeSideMana = mana;
 		manaRule.smallSideMana = mana;
+		largeManaLabel.text = mana.ToString();
 	}
 	
 	public void SetDegrades(bool degrades) {
