@@ -134,6 +134,9 @@ public class MapBuilderMapModuleV7 : UIModule
 
     public void InitCamera() {                          
 
+            if (focusCamera != null)
+                UnityEngine.Object.Destroy(focusCamera.gameObject);
+
             Camera newCamera = new GameObject(typeof(FocusCameraV5).Name).AddComponent<Camera>();
             newCamera.transform.parent = this.gameObject.transform;
 
@@ -1325,6 +1328,15 @@ public class MapBuilderMapModuleV7 : UIModule
             }
             
             // Both lists are emptied when the module is pooled.
+            if (mapHighlight != null)
+            {
+                mapHighlight.transform.parent = null;
+                mapHighlight.SetActive(false);
+            }
+            for (int i = 0; i < createdTiles.Count; i++)
+                Destroy(createdTiles[i].gameObject);
+            for (int i = 0; i < createdZones.Count; i++)
+                Destroy(createdZones[i].gameObject);
             createdTiles.Clear();
             createdZones.Clear();
 
