@@ -383,9 +383,8 @@ public class MapBuilderScenarioDataTabModuleV7 : MapBuilderTabModuleV7
 	}
 
 	public void ToggleAllianceBox (int idx) {
-		// Index idx is used both as the array slot and as the bit, so only the selected army's own
-		// bit in its own entry is tested.
-		bool isChecked = (allianceBitfield[idx] & (1 << idx)) != 0;
+		// Bit idx is tested in the entry of the army whose tab is shown.
+		bool isChecked = (allianceBitfield[selectedTab] & (1 << idx)) != 0;
 		SetAllianceBoxChecked(idx, !isChecked);
 	}
 
@@ -393,10 +392,10 @@ public class MapBuilderScenarioDataTabModuleV7 : MapBuilderTabModuleV7
 		allianceSelectedIcons[idx].SetActive(isChecked);
 		if (isChecked) {
 			// Set this bit to 1.
-			allianceBitfield[idx] = allianceBitfield[idx] | (1 << idx);
+			allianceBitfield[selectedTab] = allianceBitfield[selectedTab] | (1 << idx);
 		} else {
 			// set to 0.
-			allianceBitfield[idx] = allianceBitfield[idx] & ~(1 << idx);
+			allianceBitfield[selectedTab] = allianceBitfield[selectedTab] & ~(1 << idx);
 		}
 	}
 
