@@ -84,7 +84,18 @@ public class MapBuilderTitleBarModuleV7 : UIModule
     
     public void LoadClicked()
     {
+        EnsureLoadModule();
         loadModule.ToggleExpanded();
+    }
+
+    private void EnsureLoadModule()
+    {
+        if (loadModule == null)
+        {
+            loadModule = MapBuilderLoadScenarioTabModuleV7.CreateMe();
+            AddChild(loadModule);
+            loadModule.SetData();
+        }
     }
 
     public void ExitClicked()
@@ -135,15 +146,18 @@ public class MapBuilderTitleBarModuleV7 : UIModule
 
     public void RefreshScenarioList()
     {
+        EnsureLoadModule();
         loadModule.SetData();
     }
 
     protected override void OnPooled()
     {
-        // Assumes Start has run; the load tray is pooled with the bar and created again on the
-        // next Start.
-        loadModule.Pool();
-        loadModule = null;
+        // The load tray is pooled with the bar and created again when it is next needed.
+        if (loadModule != null)
+        {
+            loadModule.Pool();
+            loadModule = null;
+        }
         base.OnPooled();
     }
 
