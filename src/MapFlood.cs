@@ -55,7 +55,7 @@ public class MapFlood : MonoBehaviour
 
     /// <summary>
     /// Destroys every flood created so far and drops the grid, so the next Initialize must allocate
-    /// a new one. Null cells are passed to Destroy as well.
+    /// a new one. Null cells are skipped.
     /// </summary>
     private void CleanUp()
     {
@@ -69,7 +69,8 @@ public class MapFlood : MonoBehaviour
                 for (int y = 0; y < mapDepth; y++)
                 {
                     RegionFlood currentFlood = regionFloods[x, y];
-                    Destroy(currentFlood);
+                    if (currentFlood != null)
+                        Destroy(currentFlood.gameObject);
                 }
             }
 
