@@ -357,7 +357,10 @@ public class NewRuntimeManifest
         }
 
         log.Debug("Downloaded Data To Updated Data Stomp Complete!");
-        updatedManifest = downloadedManifest;
+        if (filesCopied == filesReadyForCopy.Count)
+        {
+            updatedManifest = downloadedManifest;
+        }
         filesReadyForCopy = null;
         downloadedManifest = null;
         ready = true;
@@ -454,7 +457,10 @@ public class NewRuntimeManifest
         }
 
         log.Debug("Downloaded Data To Updated Data Stomp Complete!");
-        updatedManifest = downloadedManifest;
+        if (filesCopied == filesReadyForCopy.Count)
+        {
+            updatedManifest = downloadedManifest;
+        }
         filesReadyForCopy = null;
         downloadedManifest = null;
         ready = true;
@@ -753,42 +759,6 @@ public class NewRuntimeManifest
 
         bool justCopyCoreManifestData = true;
 
-        if (filesToBeDeleted.Count > 0)
-        {
-            log.Debug("Removing " + filesToBeDeleted.Count + " file(s)");
-            currentMessage = Localize.Strings.T("NEED TO REMOVE {0} OLD FILES(S)", new object[] { filesToBeDeleted.Count.ToString() });
-            justCopyCoreManifestData = false;
-
-            foreach (FileEntry fileEntry in filesToBeDeleted)
-            {
-                if (fileEntry.BaseLocation.Contains("DefaultData"))
-                {
-                    log.Debug("Can't Actually Delete " + fileEntry.LocalFileName + " because it's in the Default Data Folder. It will be removed formt he manifest later.");
-                    continue;
-                }
-
-                try
-                {
-                    currentMessage = Localize.Strings.T("REMOVING OLD FILE: {0}", new object[] { Path.GetFileNameWithoutExtension(fileEntry.LocalFileName) });
-                    string fileToDelete = Utilities.CombineAsPath(fileEntry.BaseLocation, fileEntry.LocalFileName);
-                    if (!IsPathInsideDirectory(fileToDelete, fileEntry.BaseLocation))
-                    {
-                        log.Warn("Not Removing File Outside Its Data Directory: " + fileEntry.LocalFileName);
-                        continue;
-                    }
-                    File.Delete(fileToDelete);
-                }
-                catch ( Exception e )
-                {
-                    log.Warn("Failed To Clean Up File That Is No Longer Needed!\n" + e.ToString());
-                }
-            }
-        }
-        else
-        {
-            log.Debug("No Files To Be Removed");
-        }
-
         if (filesForDownload.Count > 0)
         {
             log.Debug("Downloading " + filesForDownload.Count + " file(s)");
@@ -829,6 +799,42 @@ public class NewRuntimeManifest
         else
         {
             log.Debug("No Files To Be Downloaded");
+        }
+
+        if (filesToBeDeleted.Count > 0)
+        {
+            log.Debug("Removing " + filesToBeDeleted.Count + " file(s)");
+            currentMessage = Localize.Strings.T("NEED TO REMOVE {0} OLD FILES(S)", new object[] { filesToBeDeleted.Count.ToString() });
+            justCopyCoreManifestData = false;
+
+            foreach (FileEntry fileEntry in filesToBeDeleted)
+            {
+                if (fileEntry.BaseLocation.Contains("DefaultData"))
+                {
+                    log.Debug("Can't Actually Delete " + fileEntry.LocalFileName + " because it's in the Default Data Folder. It will be removed formt he manifest later.");
+                    continue;
+                }
+
+                try
+                {
+                    currentMessage = Localize.Strings.T("REMOVING OLD FILE: {0}", new object[] { Path.GetFileNameWithoutExtension(fileEntry.LocalFileName) });
+                    string fileToDelete = Utilities.CombineAsPath(fileEntry.BaseLocation, fileEntry.LocalFileName);
+                    if (!IsPathInsideDirectory(fileToDelete, fileEntry.BaseLocation))
+                    {
+                        log.Warn("Not Removing File Outside Its Data Directory: " + fileEntry.LocalFileName);
+                        continue;
+                    }
+                    File.Delete(fileToDelete);
+                }
+                catch ( Exception e )
+                {
+                    log.Warn("Failed To Clean Up File That Is No Longer Needed!\n" + e.ToString());
+                }
+            }
+        }
+        else
+        {
+            log.Debug("No Files To Be Removed");
         }
 
         if (justCopyCoreManifestData)
