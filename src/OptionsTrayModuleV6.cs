@@ -545,7 +545,7 @@ public class OptionsTrayModuleV6 : UIModule
 	void DidSave()
 	{
 		SetOnscreen( false );
-		screenBlocker.enabled = true;
+		screenBlocker.enabled = onscreen;
 		savePopup = null;
 	}
 	
