@@ -216,6 +216,7 @@ public class Popup : UIModule
 	{
 		this.header = this.message = null;
 		this.okCallback = this.cancelCallback = null;
+		this.messageCallback = null;
 	}
 
 	private void Reset()
