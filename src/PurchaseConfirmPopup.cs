@@ -166,7 +166,7 @@ public class PurchaseConfirmPopup : UIModule
 		if (sku.Count == 1)
 		{
 			// For a single SKU the localized item name is passed as a third argument.
-			promptLabel.text = Localize.Strings.T("Spend {0}T on the {0} {1}?", new object[] {price, type, Localize.Strings.T(sku[0].UIRep.name.Trim())});
+			promptLabel.text = Localize.Strings.T("Spend {0}T on the {1} {2}?", new object[] {price, type, Localize.Strings.T(sku[0].UIRep.name.Trim())});
 		}
 		else
 		{
