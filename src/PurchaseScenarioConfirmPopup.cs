@@ -75,6 +75,8 @@ public class PurchaseScenarioConfirmPopup : UIModule
 	protected override void OnPooled()
 	{
 		ClearCallbacks();
+		confirmButtonLabel.text = Localize.Strings.T("YES");
+		useEPButton.SetActive(false);
 		base.OnPooled();
 	}
 	
