@@ -295,6 +295,8 @@ public class QRCodeGeneratorModule : UIModule
     /// </summary>
     private void OnInitialized(bool useStream, string securityCode, int channel, bool usingPrederminedSecurityCode = false)
     {
+        DestroyGeneratedTextures();
+
         if (useStream)
         {
             if (qrStreamWriter == null)
@@ -485,9 +487,29 @@ public class QRCodeGeneratorModule : UIModule
     protected override void OnPooled()
     {
         qrStreamWriter = null;
-        generatedTextures = null;
+        DestroyGeneratedTextures();
         generatedPackets = null;
 
         base.OnPooled();
+    }
+
+    private void DestroyGeneratedTextures()
+    {
+        if (generatedTextures == null)
+        {
+            return;
+        }
+
+        qrCodeTexture.mainTexture = null;
+
+        foreach (Texture2D texture in generatedTextures)
+        {
+            if (texture != null)
+            {
+                UnityEngine.Object.Destroy(texture);
+            }
+        }
+
+        generatedTextures = null;
     }
 }
