@@ -173,6 +173,8 @@ public class QRCodeReader : MonoBehaviour
 		
 		if(ReaderTexture == null)
 		{
+			started = false;
+
 			if(onReaderStartedCallback != null)
 			{
 				onReaderStartedCallback(false);
