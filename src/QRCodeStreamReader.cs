@@ -99,7 +99,7 @@ public class QRCodeStreamReader : QRCodeStream
 			return READ_STATUS.ERROR;
 		}
 
-		if(streamPackets != null && (decodedPacket.totalPackets != RequiredPacketCount || decodedPacket.totalPackets != streamPackets.Length))
+		if(streamPackets != null && (decodedPacket.totalPackets != RequiredPacketCount || decodedPacket.totalPackets != streamPackets.Length || decodedPacket.transmissionCode != transmissionCode))
 		{
 			return READ_STATUS.BAD_SEQUENCE;
 		}
