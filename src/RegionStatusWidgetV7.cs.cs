@@ -88,6 +88,7 @@ public class RegionStatusWidgetV7 : UIModuleWidget
                 this.bannerWidgetAnchor.CreateObject();
             }
 
+            this.bannerWidgetAnchor.Widget.gameObject.SetActive(true);
             this.bannerWidgetAnchor.Widget.SetData(construct);
             this.playerNameLabel.text = ServerManager.playerData[construct.Army.playerId].name;
         }
@@ -98,8 +99,8 @@ public class RegionStatusWidgetV7 : UIModuleWidget
                 this.bannerWidgetAnchor.CreateObject();
             }
 
-            // Construct mode does not reactivate the banner here, so after a hide it stays
-            // inactive until another SetData turns it on.
+            // Construct mode reactivates the banner itself, so hiding it here does not carry
+            // over to a later construct SetData.
             this.bannerWidgetAnchor.Widget.gameObject.SetActive(false);
         }
     }
