@@ -73,21 +73,29 @@ public class RuntimeManifest
         foreach (KeyValuePair<string, ManifestEntry> kvp in secondaryContentManifest.entries)
         {
             ManifestEntryContainer entryContainer;
-            // Keys already known keep their existing entry object; keys new to the download are
-            // added with the download's base location.
+            // Keys already known keep their container, with a copy of its entry so the default
+            // manifest stays as it was for the next reset; keys new to the download are added
+            // with the download's base location.
             if (primaryEntries.TryGetValue(kvp.Key, out entryContainer))
             {
+                ManifestEntry mergedEntry = new ManifestEntry(entryContainer.entry.FileName, entryContainer.entry.FileTag, entryContainer.entry.FileSuffix);
+                foreach (KeyValuePair<string, FileEntry> defaultFileEntry in entryContainer.entry.SubEntries)
+                {
+                    mergedEntry.SubEntries[defaultFileEntry.Key] = defaultFileEntry.Value;
+                }
+                entryContainer.entry = mergedEntry;
+
                 // The sub-entries are copied to a list first so the dictionary is not written to
                 // while it is being enumerated.
                 List<KeyValuePair<string, FileEntry>> tempFileEntryList = new List<KeyValuePair<string, FileEntry>>();
-                foreach (KeyValuePair<string, FileEntry> secondaryFileEntry in entryContainer.entry.SubEntries)
+                foreach (KeyValuePair<string, FileEntry> secondaryFileEntry in kvp.Value.SubEntries)
                 {
                     tempFileEntryList.Add(secondaryFileEntry);
                 }
 
-                // The values written back come from the existing entry itself, so the file entries
-                // stay as they were; only the base location moves to the downloaded manifest, and
-                // only if the entry has at least one sub-entry.
+                // The values written back come from the downloaded entry, so its file entries replace
+                // the existing ones; the base location moves to the downloaded manifest, and only if
+                // the downloaded entry has at least one sub-entry.
                 foreach (KeyValuePair<string, FileEntry> fileEntry in tempFileEntryList)
                 {
                     entryContainer.baseLocation = secondaryContentManifest.BaseLocation;
