@@ -192,7 +192,8 @@ public class ScenarioLobbyAccountSignInModuleV7 : UIModule
         {
             case SUB_STATES.PLAYER_ACCOUNT_CHOICE:
                 {
-                    string username = LazySingletonBehavior<AccountManager>.Instance.GetPrimaryAccount().Username;
+                    Account primaryAccount = LazySingletonBehavior<AccountManager>.Instance.GetPrimaryAccount();
+                    string username = (primaryAccount != null) ? primaryAccount.Username : string.Empty;
                     usePrimaryAccountText.text = Localize.Strings.T("USE ") + username;
                     useGuestAccountText.text = Localize.Strings.T("GUEST of ") + username;
                     loginButtonText.text = Localize.Strings.T("LOGIN to your account");
@@ -361,7 +362,7 @@ public class ScenarioLobbyAccountSignInModuleV7 : UIModule
         {
             // A fresh local ID is taken only when the seat has none, which is marked by "-1".
             playerId = ((playerId == "-1") ? ServerManager.GetNextLocalPlayerID() : playerId);
-            LazySingletonBehavior<UIManager>.Instance.DeployMessage(new PlayerPositionMessage("Guest", ServerManager.GetNextLocalPlayerID(), value, armyIndex, PlayerPositionMessage.State.SELECT));
+            LazySingletonBehavior<UIManager>.Instance.DeployMessage(new PlayerPositionMessage("Guest", playerId, value, armyIndex, PlayerPositionMessage.State.SELECT));
             SoundManager.PlaySound(SoundConstants.SFX_ACTION_INITIATE_00);
             Pool();
         }
