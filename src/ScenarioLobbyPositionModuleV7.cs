@@ -144,22 +144,22 @@ public class ScenarioLobbyPositionModuleV7 : UIModule
    			
 			int[] offsets = new int[count];
 			
-			// Summaries fill the front of the array and infos follow, so the sum depends on this
-			// order and not on the order the widgets were added.
-			for(int i = 0; i < positionSummaries.active.Count; ++i)
+			// Infos fill the front of the array and summaries follow, matching the order the
+			// widgets are added in.
+			for(int i = 0; i < positionInfos.active.Count; ++i)
 			{
-				offsets[i] = positionSummaries.active[i].OffsetY;
+				offsets[i] = positionInfos.active[i].OffsetY;
 			}
 			
-			int infosOffset = positionSummaries.active.Count;
-			for(int i = 0; i < positionInfos.active.Count; ++i){
-				offsets[i+infosOffset] = positionInfos.active[i].OffsetY;
+			int summariesOffset = positionInfos.active.Count;
+			for(int i = 0; i < positionSummaries.active.Count; ++i){
+				offsets[i+summariesOffset] = positionSummaries.active[i].OffsetY;
 			}
 			
 			int totalOffset = 0;
 			// The last entry is left out of the sum, so the offset is where the newest widget
-			// (already in the active list when this runs) begins. Example: summaries 40 and 60
-			// plus one info widget of 80 gives 40 + 60 = 100.
+			// (already in the active list when this runs) begins. Example: one info widget of 80
+			// plus summaries 40 and 60 gives 80 + 40 = 120.
 			for(int i = 0; i < count - 1; ++i)
 			{
 				totalOffset+=offsets[i];
@@ -1351,9 +1351,11 @@ public class ScenarioLobbyPositionModuleV7 : UIModule
 			
 			SetRightPanelVisible(true);
 			
-			// Goes straight on to the select action, so clicking a ready position calls back into
-			// this method through OnSelectPositionClicked.
-			OnSelectPositionClicked();
+			// Goes straight on to the select action for a position that is not ready yet.
+			if(!widget.IsReady)
+			{
+				OnSelectPositionClicked();
+			}
 		}
 		else
 		{
