@@ -124,6 +124,7 @@ public class ScenarioOverviewModuleV7 : UIModule
 		
 		Scenario currentScenario = gameModel.activeScenario;
 		
+		this.listItems.PoolAllActive();
 		List<Army> armies = gameModel.Armies;
 		for( int i = 0; i < armies.Count; ++i )
 		{
