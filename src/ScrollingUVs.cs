@@ -62,7 +62,7 @@ public class ScrollingUVs : MonoBehaviour
 
                 // Rows restart at 1 rather than 0, since the vertical offset is taken from the top
                 // as 1 minus iY rows.
-                if (iY / yFrames == 1)
+                if (iY > yFrames)
                 {
                     iY = 1;
                 }
@@ -75,11 +75,11 @@ public class ScrollingUVs : MonoBehaviour
 	void LateUpdate ()
 	{
 	    // Move the offset
-	    uvOffset += frameOffset + uvAnimationRate*Time.deltaTime;
+	    uvOffset += uvAnimationRate*Time.deltaTime;
 
         if (GetComponent<Renderer>().enabled)
         {
-            GetComponent<Renderer>().materials[materialIndex].SetTextureOffset(textureName, uvOffset);
+            GetComponent<Renderer>().materials[materialIndex].SetTextureOffset(textureName, frameOffset + uvOffset);
         }
 	}
 }
