@@ -33,6 +33,7 @@ public class ServerManager : SceneSingletonBehavior<ServerManager>
     public static string hostPlayer;
 
     private static bool isHotseatGame = false;
+    private static bool serverStopped = false;
 
     [System.NonSerialized]
     public static GolemArcana.GolemSaveFile loadFromSave;
@@ -101,6 +102,9 @@ public class ServerManager : SceneSingletonBehavior<ServerManager>
             MasterServer.UnregisterHost();
             serverHostData = null;
             log.Info ("Server stopped");
+            // The disconnect message this sends back is not a lost connection.
+            serverStopped = true;
+            Network.Disconnect();
         }
     }
 
@@ -254,6 +258,11 @@ public class ServerManager : SceneSingletonBehavior<ServerManager>
     private void OnDisconnectedFromServer(NetworkDisconnection info)
     {
         log.Info ("ServerManager OnDisconnectedFromServer");
+        if (serverStopped)
+        {
+            serverStopped = false;
+            return;
+        }
         isHotseatGame = false;
         ShutdownServer();
         if (UIManager.ShowRemotePlayFeatures) {
@@ -316,7 +325,8 @@ public class ServerManager : SceneSingletonBehavior<ServerManager>
     {
         if(UIManager.ShowRemotePlayFeatures)
         {
-            string playerName = playerData[player.guid].name;
+            PlayerData disconnectedData;
+            string playerName = playerData.TryGetValue(player.guid, out disconnectedData) ? disconnectedData.name : Localize.Strings.T("Anonymous");
             log.Info ("ServerManager OnPlayerDisconnected:" + player.guid + " " + playerName);
 
             Network.RemoveRPCs (player);
