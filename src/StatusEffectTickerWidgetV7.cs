@@ -231,7 +231,7 @@ public class StatusEffectTickerWidgetV7 : UIModuleWidget {
         // A vertical list stacks items in one column; zero columns lays everything out in a single
         // row for horizontal scrolling.
         this.tickerTable.columns = this.isVertical ? 1 : 0;
-        this.tickerTable.transform.localPosition = new UnityEngine.Vector3((float) -(width / 2), (float) (height / 2), 0.0f);
+        this.tickerTable.transform.localPosition = new UnityEngine.Vector3((float) -(this.rootWidget.width / 2), (float) (this.rootWidget.height / 2), 0.0f);
         this.rootWidget.SetDirty();
         // The scroll bar is resized to the new root dimensions whenever manual scrolling is
         // active.
