@@ -117,6 +117,8 @@ public class StylusEditModuleV7 : UIModule
         oidManager.OnButtonUp -= HandleOnButtonUp;
         oidManager.OnButtonClicked -= HandleOnButtonClicked;
         oidManager.OnOIDCodeRead -= HandleOnCodeRead;
+        oidManager.OnNameChanged -= NameChanged;
+        oidManager.OnPinChanged -= PinChanged;
     }
 
     private void HandleOnDeviceDisconnected(string device)
@@ -246,7 +248,7 @@ public class StylusEditModuleV7 : UIModule
             log.Debug("Renaming " + device.name + " to " + newName);
 
             // Renamed waits until NameChanged nulls newName. After more than 5 seconds of frame
-            // time it shows a timeout popup and stops, and the handler stays subscribed.
+            // time it unsubscribes the handler, shows a timeout popup and stops.
             oidManager.OnNameChanged += NameChanged;
             oidManager.ChangeName(device.name, newName);
 
@@ -259,6 +261,7 @@ public class StylusEditModuleV7 : UIModule
                             () => { Pool(); },
                             null, Popup.PopupSize.Small);
 
+                    oidManager.OnNameChanged -= NameChanged;
                     yield break;
                 }
 
@@ -288,6 +291,7 @@ public class StylusEditModuleV7 : UIModule
                             () => { Pool(); },
                             null, Popup.PopupSize.Small);
 
+                    oidManager.OnPinChanged -= PinChanged;
                     yield break;
                 }
                 yield return null;
