@@ -175,6 +175,8 @@ public class StylusManagerV7 : UIModule
 
 		// Devices that are neither Paired nor Reconnecting are not listed here; they only show up
 		// later through discovery events.
+		if (oidManager != null)
+		{
 		log.Debug(string.Format("Initializing, querying {0} connected devices for state", oidManager.ConnectedDeviceCount));
 
 		// query our currently connected devices to get started
@@ -189,6 +191,7 @@ public class StylusManagerV7 : UIModule
                 AddReconnectingDevice(device);
             }
         });
+		}
 
         // The help text shows only when the query found nothing to list.
         helpText.gameObject.SetActive(listItems.Count == 0);
