@@ -141,7 +141,7 @@ public class Tile : MonoBehaviour {
 		tmpPoint = rotateGridPoint (tmpPoint, orientationRad);
 		tmpPoint -= centerOffset;
 
-		if (tmpPoint.x < 0 || tmpPoint.x > tileRef.depth || tmpPoint.y < 0 || tmpPoint.y > tileRef.width)
+		if (tmpPoint.x < 0 || tmpPoint.x >= tileRef.width || tmpPoint.y < 0 || tmpPoint.y >= tileRef.depth)
 		{
 			// Points outside the tile give GridPoint.invalid instead of throwing.
 			return GridPoint.invalid;
