@@ -36,6 +36,7 @@ public class UIInfoCarousel : UIModule {
         this.hasIdleState = hasIdleState;
         modules.Clear();
         bookmarks.Clear();
+        delegates.Clear();
     }
 
     public int AddUIModule(UIModule module)
