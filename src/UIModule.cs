@@ -174,6 +174,7 @@ public class UIModule : MonoBehaviour
 	/// </summary>
 	public UIModule AddChild(UIModule module)
 	{
+		module.DetachFromParent();
 		int indexToStartAt = this.children.Count;
 		for (int i = this.children.Count - 1; i >= 0; i--)
 		{
