@@ -53,7 +53,7 @@ public class VersionNumberModule : UIModule {
 	/// </summary>
 	private void Update()
 	{
-		if(versionLabel.enabled == ToggleDebug.DEBUG_ENABLED)
+		if(niceVersionEnabled && versionLabel.enabled == ToggleDebug.DEBUG_ENABLED)
 		{
 			versionLabel.enabled = !ToggleDebug.DEBUG_ENABLED;
 		}
