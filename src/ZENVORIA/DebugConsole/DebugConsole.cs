@@ -614,7 +614,7 @@ namespace ZENVORIA.DebugConsole {
             for (int i = messages.Count - 1; i >= 0; i--) {
                 Message msg = messages[i];
                 if (msg.level >= threshold) {
-                    writer.WriteLine(string.Format("{0,5} {1}", FormatHelper.ToString(msg.level), msg.message));
+                    writer.WriteLine(string.Format("{0,5} {1}", FormatHelper.ToString(msg.level), msg.fullText));
                 }
             }
         }
