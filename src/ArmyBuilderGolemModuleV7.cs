@@ -1218,8 +1218,9 @@ public class ArmyBuilderGolemModuleV7 : UIModule
         }
         g_RelicPortraitAnchor.Widget.ThisGameObject.SetActive(false);
 
-        // The handler is added on every SetData call and never removed here, so repeated calls
-        // subscribe ReloadSKUData more than once.
+        // The handler is removed before it is added, so repeated SetData calls attach
+        // ReloadSKUData only once.
+        SceneSingletonBehavior<IAP>.Instance.GolemSKUDataReloaded -= ReloadSKUData;
         SceneSingletonBehavior<IAP>.Instance.GolemSKUDataReloaded += ReloadSKUData;
         ProcessSKUData();
 
@@ -1992,6 +1993,7 @@ public class ArmyBuilderGolemModuleV7 : UIModule
         // Coroutines and pending loads are stopped before the rows are pooled. This keeps late
         // callbacks from filling a pooled module.
         StopAllCoroutines();
+        SceneSingletonBehavior<IAP>.Instance.GolemSKUDataReloaded -= ReloadSKUData;
 
         for (int i = 0; i < bufferedProcesses.Count; i++)
         {

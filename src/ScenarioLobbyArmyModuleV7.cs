@@ -138,6 +138,7 @@ public class ScenarioLobbyArmyModuleV7 : UIModule
         environment = SceneSingletonBehavior<ActionEnvironment>.Instance;
 
         // Get available skus
+        IAP.Instance.GolemSKUDataReloaded -= ReloadSKUData;
         IAP.Instance.GolemSKUDataReloaded += ReloadSKUData;
         StartCoroutine(LoadSKUData());
 
@@ -721,6 +722,7 @@ public class ScenarioLobbyArmyModuleV7 : UIModule
 
     protected override void OnPooled()
     {
+        IAP.Instance.GolemSKUDataReloaded -= ReloadSKUData;
         armyContentsItemsPool.PoolAllActive();
 
         armyReferences.Clear();
