@@ -70,6 +70,15 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AFractionReachesAFloatParameter()
+		{
+			ActionEngine.Action action = env.CreateActionFromJson(Json(
+				"{\"call\":\"CompareFloats\",\"params\":{\"a\":0.5,\"b\":0,\"comparison\":\"EvaluationType_GreaterThan\"}}"));
+
+			Assert.Equal(true, new ActionInvocation(env, action).RunImmediate());
+		}
+
+		[Fact]
 		public void OutcomeStopsAtAFalseConditionWithoutRunningEvents()
 		{
 			// the event would throw (an enumeration compare on a number) if it ran
