@@ -63,6 +63,7 @@ public class ScenarioLobbyArmyModuleV7 : UIModule
 
     private Account workingAccount;
     private ArmyBuilderListItemWidgetV7 selectedArmy;
+    private int selectionVersion = 0;
     private ArmyBuilderListItemWidgetV7 confirmedArmy;
 
     [NonSerialized] private ArmyMakeupRule makeupRule;
@@ -421,6 +422,7 @@ public class ScenarioLobbyArmyModuleV7 : UIModule
         // Pools the previous contents and clears CurrentGolems and CurrentAncients; it must run
         // before the new load adds to those lists.
         DeselectArmy();
+        int selection = selectionVersion;
 
         selectedArmy = widgetSource;
         selectedArmy.SetOn();
@@ -525,7 +527,10 @@ public class ScenarioLobbyArmyModuleV7 : UIModule
                         }
                         Hashtable json = (Hashtable)JSON.Parse(System.Text.Encoding.UTF8.GetString(bytes));
 
-                        CreateAncientItem(json, wasQRImported);
+                        if (selection == selectionVersion)
+                        {
+                            CreateAncientItem(json, wasQRImported);
+                        }
                         // The cache is keyed by the url returned from the load, while the lookup
                         // uses id; the ContainsKey guard stops a duplicate key throwing when two
                         // queued loads return the same url.
@@ -594,7 +599,10 @@ public class ScenarioLobbyArmyModuleV7 : UIModule
                         }
                         Hashtable json = (Hashtable)JSON.Parse(System.Text.Encoding.UTF8.GetString(bytes));
 
-                        CreateGolemItem(json, _golemSel, wasQRImported);
+                        if (selection == selectionVersion)
+                        {
+                            CreateGolemItem(json, _golemSel, wasQRImported);
+                        }
                         if (LoadedGolems.ContainsKey(url) == false)
                         {
                             LoadedGolems.Add(url, json);
@@ -620,6 +628,7 @@ public class ScenarioLobbyArmyModuleV7 : UIModule
 
     private void DeselectArmy()
     {
+        ++selectionVersion;
         if (selectedArmy != null)
         {
             selectedArmy.SetOff();
