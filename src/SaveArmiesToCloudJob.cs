@@ -94,7 +94,8 @@ public class SaveArmiesToCloudJob : BackendJob {
                 var token = cts.Token;
 
                 var saveTask = armyToSave.SaveAsync(token);
-                while(WaitForTask(saveTask, Time.timeSinceLevelLoad, cts)) {
+                float startTime = Time.timeSinceLevelLoad;
+                while(WaitForTask(saveTask, startTime, cts)) {
                     yield return null;
                 }
 
