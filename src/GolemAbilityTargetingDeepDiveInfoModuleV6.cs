@@ -437,6 +437,7 @@ public class GolemAbilityTargetingDeepDiveInfoModuleV6 : UIModule
                 ++dodgeCounter;
             }
         }
+        ClearUnusedAnchors( dodgeInfoAnchors, dodgeCounter );
 
         // Cover
         coverLabel.text = Strings.T( "COVER" );
@@ -626,6 +627,7 @@ public class GolemAbilityTargetingDeepDiveInfoModuleV6 : UIModule
             anchor.Widget.SetData( Strings.T( "Net Cover" ), netCover.ToString(), true );
             ++coverCounter;
         }
+        ClearUnusedAnchors( coverInfoAnchors, coverCounter );
 
 
         // To Damage
@@ -748,6 +750,7 @@ public class GolemAbilityTargetingDeepDiveInfoModuleV6 : UIModule
             anchor.Widget.SetData( Strings.T( "Final Damage" ), totalDamage.ToString(), true );
             ++topDamageCounter;
         }
+        ClearUnusedAnchors( topDamageInfoAnchors, topDamageCounter );
 
         damageLabel.text = Strings.T( "DAMAGE" );
         int damageCounter = 0;
@@ -837,6 +840,7 @@ public class GolemAbilityTargetingDeepDiveInfoModuleV6 : UIModule
             anchor.Widget.SetData( Strings.T( "Net Damage" ), netDamage.ToString(), true );
             ++damageCounter;
         }
+        ClearUnusedAnchors( damageInfoAnchors, damageCounter );
 
         armorLabel.text = Strings.T( "ARMOR" );
         int armorCounter = 0;
@@ -908,6 +912,7 @@ public class GolemAbilityTargetingDeepDiveInfoModuleV6 : UIModule
             anchor.Widget.SetData( Strings.T( "Net Armor" ), netArmor.ToString(), true );
             ++armorCounter;
         }
+        ClearUnusedAnchors( armorInfoAnchors, armorCounter );
     }
 
     /// <summary>
