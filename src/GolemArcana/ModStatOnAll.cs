@@ -104,7 +104,7 @@ namespace GolemArcana
 			}
 			target = targets[index];
 			Modification modification = ProcessNextStat(ai, targets[index]);
-			if (modification == null)
+			while (modification == null && index < targets.Length)
 			{
 				index++;
 				statNameIndex = 0;
