@@ -93,6 +93,11 @@ namespace GolemArcana
 			if (owner == null)
 			{
 				owner = result as ICombatParticipant;
+				if (owner == null)
+				{
+					ai.Return(true);
+					return;
+				}
 				ai.Invoke(getSource);
 				return;
 			}
