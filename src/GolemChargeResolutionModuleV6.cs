@@ -310,7 +310,7 @@ public class GolemChargeResolutionModuleV6 : UIModule
             ChargeRegionSelected(message.Region);
             // Also handle directly the case where the user began his drag on a region but then
             // switches to 2 fingered rotation, which causes the first region to not be registered
-            if (lastRegionSelected != null && message.ConfirmHeld)
+            if (lastRegionSelected != null && message.ConfirmHeld && this.directedRegion == null)
             {
                 ChargeRegionSelected(lastRegionSelected);
             }

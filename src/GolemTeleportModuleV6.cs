@@ -151,12 +151,12 @@ public class GolemTeleportModuleV6 : UIModule
 
     void HandleObjectSelectMessage(ObjectSelectMessage message)
     {
-        // Unlike push, taps are still handled after a destination is set, so a further double tap
-        // can send another displacement.
+        // Unlike push, taps are still handled after a destination is set; the resend for a held
+        // confirm is skipped once the first call has set one.
         if(isAttackerOwner && message.IsRegion)
         {
             TeleportRegionSelected(message.Region);
-            if(lastRegionSelected != null && message.ConfirmHeld == true)
+            if(lastRegionSelected != null && message.ConfirmHeld == true && directedRegion == null)
             {
                 TeleportRegionSelected(lastRegionSelected);
             }
