@@ -61,6 +61,8 @@ public class PurchaseConfirmPopup : UIModule
 	protected override void OnPooled()
 	{
 		ClearCallbacks();
+		confirmButtonLabel.text = Localize.Strings.T("CONFIRM");
+		useEPButton.SetActive(false);
 		base.OnPooled();
 	}
 	
