@@ -81,6 +81,13 @@ namespace Game.Tests
 			Tile placed = Assert.Single(map.createdTiles);
 			tray.scenarioDataTab.ToggleExpanded();
 			Array.Find(tray.scenarioDataTab.GetComponentsInChildren<UIPopupList>(), l => l.name == "numberOfPlayersDropdown").value = "3";
+			// army 0 takes army 1 as its ally; army 1's own tab shows none of that
+			UIButton[] buttons = tray.scenarioDataTab.GetComponentsInChildren<UIButton>(true);
+			UIButton.current = Array.FindAll(buttons, b => b.name == "AllianceButtons")[1];
+			tray.scenarioDataTab.OnAllianceBoxClicked();
+			UIButton.current = Array.FindAll(buttons, b => b.name == "PlayerTabButtons")[1];
+			tray.scenarioDataTab.OnTabClicked();
+			Assert.DoesNotContain(tray.scenarioDataTab.GetComponentsInChildren<Transform>(true), t => t.name == "allianceSelectedIcons" && t.gameObject.activeSelf);
 			tray.zonesTab.ToggleExpanded();
 			MapBuilderZoneIconWidgetV7 zone = Array.Find(tray.zonesTab.GetComponentsInChildren<MapBuilderZoneIconWidgetV7>(), z => z.GetComponentInChildren<UILabel>().text == "Deployment Zone");
 			DragRight(zone, zone.OnHoverOver, zone.ItemSelected);
