@@ -340,7 +340,7 @@ public partial class GameModel : MonoBehaviour {
     /// <summary>
     /// Used to sort armies.  Returnes 1 if a is more important than b
     /// </summary>
-    private int sv(Army a, Army b) {
+    private int CompareArmies(Army a, Army b) {
         // the world should always be last
         if (a.GUID == WorldArmy.GUID) { return -1; }
         if (b.GUID == WorldArmy.GUID) { return 1; }
