@@ -40,22 +40,22 @@ public class MapOverviewModuleV6 : UIModule
 	
 	protected override void HandleVisibility()
 	{
-		bool enabled = SetRepresentationActive(Visible);
+		bool changed = SetRepresentationActive(Visible);
 		
 		// Refresh must run before ShowHideMapIcons, because the icon pass returns early until
 		// gameModel has been set.
-		if (enabled && Visible)
+		if (changed && Visible)
 		{
 			Refresh();
 			ShowHideMapIcons(true);
 		}
-		else if (enabled && !Visible) 
+		else if (changed && !Visible) 
 		{
 			ShowHideMapIcons(false);
 			HideFloods();
 		}
 		
-		if (enabled && representationOn)
+		if (changed && representationOn)
 		{
 				StartCoroutine(HandleVisibilityTriggers());
 		}

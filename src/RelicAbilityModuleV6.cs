@@ -191,8 +191,8 @@ public class RelicAbilityModuleV6 : UIModule
 	/// </summary>
 	protected override void HandleVisibility()
 	{
-		bool flag = SetRepresentationActive(Visible);
-		if (flag && Visible)
+		bool changed = SetRepresentationActive(Visible);
+		if (changed && Visible)
 		{
 			DummyDryRun();
 			Refresh();
@@ -213,7 +213,7 @@ public class RelicAbilityModuleV6 : UIModule
 				}
 			}
 		}
-		if (flag && representationOn)
+		if (changed && representationOn)
 		{
 			StartCoroutine(HandleVisibilityTriggers());
 		}

@@ -404,12 +404,12 @@ public class ScenarioLobbyAccountJobWaitingV7 : UIModule
 
     protected override void HandleVisibility()
     {
-        bool reallyStop = SetRepresentationActive(Visible);
-        if (reallyStop && Visible)
+        bool changed = SetRepresentationActive(Visible);
+        if (changed && Visible)
         {
             Refresh();
         }
-        if (reallyStop && representationOn)
+        if (changed && representationOn)
         {
             StartCoroutine(HandleVisibilityTriggers());
         }

@@ -59,12 +59,12 @@ public class ScenarioOverviewModuleV6 : UIModule
 	/// </summary>
 	protected override void HandleVisibility()
 	{
-		bool flag = SetRepresentationActive(Visible);
-		if (flag && Visible)
+		bool changed = SetRepresentationActive(Visible);
+		if (changed && Visible)
 		{
 			Refresh();
 		}
-		if (flag && representationOn)
+		if (changed && representationOn)
 		{
 			StartCoroutine(HandleVisibilityTriggers());
 		}

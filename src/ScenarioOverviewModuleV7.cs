@@ -53,12 +53,12 @@ public class ScenarioOverviewModuleV7 : UIModule
 	
 	protected override void HandleVisibility()
 	{
-		bool isOn = SetRepresentationActive( this.Visible );
+		bool changed = SetRepresentationActive( this.Visible );
 		
 		// Refresh only runs when the representation was switched on and the module is meant to be
 		// visible, so the list is rebuilt each time the screen is shown.
-		if( isOn && this.Visible ) Refresh();
-		if( isOn && this.representationOn ) StartCoroutine(HandleVisibilityTriggers());
+		if( changed && this.Visible ) Refresh();
+		if( changed && this.representationOn ) StartCoroutine(HandleVisibilityTriggers());
 	}
 	
 	public override void HandleMessage(UIMessage coreMessage)

@@ -631,14 +631,14 @@ public class SelectScenarioScenarioModuleV7 : UIModule
 
     protected override void HandleVisibility()
     {
-        bool shown = SetRepresentationActive(Visible);
+        bool changed = SetRepresentationActive(Visible);
 
-        if (shown && Visible)
+        if (changed && Visible)
         {
             Refresh();
         }
 
-        if (shown && representationOn)
+        if (changed && representationOn)
         {
             StartCoroutine(HandleVisibilityTriggers());
         }
