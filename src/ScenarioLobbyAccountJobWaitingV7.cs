@@ -215,42 +215,42 @@ public class ScenarioLobbyAccountJobWaitingV7 : UIModule
     /// </summary>
     private void Update()
     {
-        AccountManager instance = LazySingletonBehavior<AccountManager>.Instance;
-        string text = string.Empty;
-        bool flag;
-        bool flag2;
-        string text2;
+        AccountManager accountManager = LazySingletonBehavior<AccountManager>.Instance;
+        string localMessage = string.Empty;
+        bool isJobFinished;
+        bool jobSucceeded;
+        string jobStatusMessage;
         // A null job means the popup was pooled and reused without Init, so the AccountManager job
         // is polled instead.
         if (comingFromSubState == ScenarioLobbyAccountSignInModuleV7.SUB_STATES.FORGOT_PASSWORD && forgotPasswordJob != null)
         {
-            flag = forgotPasswordJob.IsFinished;
-            flag2 = false;
-            if (flag)
+            isJobFinished = forgotPasswordJob.IsFinished;
+            jobSucceeded = false;
+            if (isJobFinished)
             {
-                flag2 = !forgotPasswordJob.Failed;
+                jobSucceeded = !forgotPasswordJob.Failed;
             }
-            text2 = forgotPasswordJob.Message;
+            jobStatusMessage = forgotPasswordJob.Message;
         }
         else
         {
-            flag = instance.IsCurrentJobFinished();
-            flag2 = false;
-            if (flag)
+            isJobFinished = accountManager.IsCurrentJobFinished();
+            jobSucceeded = false;
+            if (isJobFinished)
             {
-                flag2 = instance.JobSuccess();
+                jobSucceeded = accountManager.JobSuccess();
             }
-            text2 = instance.JobStatus();
+            jobStatusMessage = accountManager.JobStatus();
         }
         // While running, the message is the dot frame followed by the job's status text on the
         // next line.
-        if (!flag)
+        if (!isJobFinished)
         {
-            text = GetDotDotDot() + "\n";
+            localMessage = GetDotDotDot() + "\n";
         }
         else if (!jobFinishedHandled)
         {
-            if (flag2)
+            if (jobSucceeded)
             {
                 header = "SUCCESS!";
                 // This uses += so any handlers the caller added are kept and run before the lobby
@@ -284,7 +284,7 @@ public class ScenarioLobbyAccountJobWaitingV7 : UIModule
             }
             jobFinishedHandled = true;
         }
-        message = text + text2;
+        message = localMessage + jobStatusMessage;
         Refresh();
     }
 
