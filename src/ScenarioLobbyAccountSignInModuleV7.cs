@@ -154,7 +154,7 @@ public class ScenarioLobbyAccountSignInModuleV7 : UIModule
         numberOfArmies = numArmies;
         this.scenarioName = scenarioName;
         SetAllInputFieldsToEmpty();
-        bool flag = checkForLocalAccount && currentAccount == null;
+        bool loginLocalState = checkForLocalAccount && currentAccount == null;
         this.unavailableIDs = unavailableIDs;
         this.closeCallback = closeCallback;
         log.Debug("Initializing SignIn Module for player: " + currentAccount + ", playerid: " + playerId + ", armyindex: " + armyIndex);
@@ -162,7 +162,7 @@ public class ScenarioLobbyAccountSignInModuleV7 : UIModule
         {
             log.Debug("SignIn Module has current account: " + currentAccount.Username);
         }
-        if (flag || currentAccount == null)
+        if (loginLocalState || currentAccount == null)
         {
             GoToPageLogInToExisitingAccount();
         }
@@ -236,22 +236,22 @@ public class ScenarioLobbyAccountSignInModuleV7 : UIModule
     {
         SetCurrentPage(SUB_STATES.PLAYER_ACCOUNT_CHOICE);
         Account primaryAccount = LazySingletonBehavior<AccountManager>.Instance.GetPrimaryAccount();
-        bool flag = primaryAccount != null;
-        bool flag2 = true;
+        bool hasPrimaryAccount = primaryAccount != null;
+        bool shouldShowPrimaryAccountOption = true;
         // The primary account is offered only when no other seat already uses its ID; otherwise
         // only the guest option is shown.
-        if (flag && unavailableIDs != null)
+        if (hasPrimaryAccount && unavailableIDs != null)
         {
             foreach (string unavailableID in unavailableIDs)
             {
                 if (unavailableID == primaryAccount.ID)
                 {
-                    flag2 = false;
+                    shouldShowPrimaryAccountOption = false;
                     break;
                 }
             }
         }
-        if (flag && flag2)
+        if (hasPrimaryAccount && shouldShowPrimaryAccountOption)
         {
             // This overwrites the "USE " text set in SetCurrentPage with the formatted version.
             usePrimaryAccountText.text = Localize.Strings.T("USE: {0}", primaryAccount.Username);
@@ -382,12 +382,12 @@ public class ScenarioLobbyAccountSignInModuleV7 : UIModule
     /// </summary>
     public void ConfirmSignIntoExistingClicked()
     {
-        bool flag = string.IsNullOrEmpty(InputFieldUserName.value);
-        bool flag2 = string.IsNullOrEmpty(InputFieldPassword.value);
-        if (flag || flag2)
+        bool username_Empty = string.IsNullOrEmpty(InputFieldUserName.value);
+        bool password_Empty = string.IsNullOrEmpty(InputFieldPassword.value);
+        if (username_Empty || password_Empty)
         {
             log.Warn("ConfirmSignIntoExistingClicked username/password is empty!");
-            string message = (flag ? Localize.Strings.T("Must enter a Username\n") : string.Empty) + (flag2 ? Localize.Strings.T("Must enter a Password\n") : string.Empty);
+            string message = (username_Empty ? Localize.Strings.T("Must enter a Username\n") : string.Empty) + (password_Empty ? Localize.Strings.T("Must enter a Password\n") : string.Empty);
             AddChild(Popup.CreateMe(Localize.Strings.T("Unable to Log In"), message, null, null, Popup.PopupSize.Small));
         }
         else if (LazySingletonBehavior<AccountManager>.Instance.AlreadyLoggedIn(InputFieldUserName.value))
