@@ -244,16 +244,16 @@ public class StatusEffectTickerWidgetV7 : UIModuleWidget {
     /// </summary>
     public void AddEffectsFromAbility(GolemArcana.ICombatParticipant target, GolemArcana.Ability source) {
         this.target = target;
-        System.Collections.Generic.List<GolemArcana.StatusEffect> list1 = target.Army.CopyStatusEffectsForSource(source);
-        for (int index = 0; index < list1.Count; ++index) {
-            if (!this.TrackingStatusEffect(list1[index])) {
-                this.statusEffects.Add(list1[index]);
+        System.Collections.Generic.List<GolemArcana.StatusEffect> armyEffects = target.Army.CopyStatusEffectsForSource(source);
+        for (int index = 0; index < armyEffects.Count; ++index) {
+            if (!this.TrackingStatusEffect(armyEffects[index])) {
+                this.statusEffects.Add(armyEffects[index]);
             }
         }
-        System.Collections.Generic.List<GolemArcana.Modification> list2 = target.Mods;
-        for (int index = 0; index < list2.Count; ++index) {
-            if (list2[index].Source == source && !this.TrackingStatusEffect((GolemArcana.StatusEffect) list2[index])) {
-                this.statusEffects.Add((GolemArcana.StatusEffect) list2[index]);
+        System.Collections.Generic.List<GolemArcana.Modification> mods = target.Mods;
+        for (int index = 0; index < mods.Count; ++index) {
+            if (mods[index].Source == source && !this.TrackingStatusEffect((GolemArcana.StatusEffect) mods[index])) {
+                this.statusEffects.Add((GolemArcana.StatusEffect) mods[index]);
             }
         }
     }
@@ -273,7 +273,7 @@ public class StatusEffectTickerWidgetV7 : UIModuleWidget {
 
     public void AddCurrentEffectsForParticipant(GolemArcana.ICombatParticipant target, bool ignorePassive = false) {
         this.target = target;
-        System.Collections.Generic.List<GolemArcana.StatusEffect> list1 = target.ActiveModel.CopyAllTargetedStatusEffects(target, true);
+        System.Collections.Generic.List<GolemArcana.StatusEffect> targetedEffects = target.ActiveModel.CopyAllTargetedStatusEffects(target, true);
         GolemArcana.Golem golem = target as GolemArcana.Golem;
         GolemArcana.Ability ability = (GolemArcana.Ability) null;
         // The passive ability is singled out for hiding only when the caller asks for it and the
@@ -282,37 +282,37 @@ public class StatusEffectTickerWidgetV7 : UIModuleWidget {
         if (ignorePassive && golem != null && (!(golem is GolemArcana.Construct) && golem.passiveAbility != null) && golem.passiveAbility.IsValid) {
             ability = golem.passiveAbility;
         }
-        System.Collections.Generic.List<GolemArcana.Modification> list2 = target.Mods;
+        System.Collections.Generic.List<GolemArcana.Modification> mods = target.Mods;
         // Modifications from every ability, and for golems from every knight and that knight's
         // abilities, are gathered into one list before filtering.
         GolemArcana.Ability[] allAbilities = target.GetAllAbilities();
         if (allAbilities != null) {
             for (int index = 0; index < allAbilities.Length; ++index) {
-                list2.AddRange((System.Collections.Generic.IEnumerable<GolemArcana.Modification>) allAbilities[index].Mods);
+                mods.AddRange((System.Collections.Generic.IEnumerable<GolemArcana.Modification>) allAbilities[index].Mods);
             }
         }
         if (golem != null && !(golem is GolemArcana.Construct)) {
             foreach (GolemArcana.Knight golemArcanaKnight in golem.GetAllKnights()) {
-                list2.AddRange((System.Collections.Generic.IEnumerable<GolemArcana.Modification>) golemArcanaKnight.Mods);
+                mods.AddRange((System.Collections.Generic.IEnumerable<GolemArcana.Modification>) golemArcanaKnight.Mods);
                 GolemArcana.Ability[] abilityArray = golemArcanaKnight.GetAllAbilities();
                 for (int index = 0; index < abilityArray.Length; ++index) {
-                    list2.AddRange((System.Collections.Generic.IEnumerable<GolemArcana.Modification>) abilityArray[index].Mods);
+                    mods.AddRange((System.Collections.Generic.IEnumerable<GolemArcana.Modification>) abilityArray[index].Mods);
                 }
             }
         }
         // Modifications are added before targeted status effects, so they appear first in the
         // ticker.
-        for (int index = 0; index < list2.Count; ++index) {
-            if ((ability != list2[index].Source || this.IgnoreSkipPassive(list2[index].ShortDescription)) && !this.ForceSkipAsPassive(list2[index].ShortDescription)) {
-                if (!this.TrackingStatusEffect((GolemArcana.StatusEffect) list2[index]) && this.StatusEffectAppliesToCurrentTarget((GolemArcana.StatusEffect) list2[index])) {
-                    this.statusEffects.Add((GolemArcana.StatusEffect) list2[index]);
+        for (int index = 0; index < mods.Count; ++index) {
+            if ((ability != mods[index].Source || this.IgnoreSkipPassive(mods[index].ShortDescription)) && !this.ForceSkipAsPassive(mods[index].ShortDescription)) {
+                if (!this.TrackingStatusEffect((GolemArcana.StatusEffect) mods[index]) && this.StatusEffectAppliesToCurrentTarget((GolemArcana.StatusEffect) mods[index])) {
+                    this.statusEffects.Add((GolemArcana.StatusEffect) mods[index]);
                 }
             }
         }
-        for (int index = 0; index < list1.Count; ++index) {
-            if ((ability != list1[index].Source || this.IgnoreSkipPassive(list1[index].ShortDescription)) && !this.ForceSkipAsPassive(list1[index].ShortDescription)) {
-                if (!this.TrackingStatusEffect(list1[index]) && this.StatusEffectAppliesToCurrentTarget(list1[index])) {
-                    this.statusEffects.Add(list1[index]);
+        for (int index = 0; index < targetedEffects.Count; ++index) {
+            if ((ability != targetedEffects[index].Source || this.IgnoreSkipPassive(targetedEffects[index].ShortDescription)) && !this.ForceSkipAsPassive(targetedEffects[index].ShortDescription)) {
+                if (!this.TrackingStatusEffect(targetedEffects[index]) && this.StatusEffectAppliesToCurrentTarget(targetedEffects[index])) {
+                    this.statusEffects.Add(targetedEffects[index]);
                 }
             }
         }
@@ -438,20 +438,20 @@ public class StatusEffectTickerWidgetV7 : UIModuleWidget {
 
     private void AddRegionEffects(Region region) {
         // A mana well is listed only when it exists, is active, and its state is not Off.
-        bool flag1 = region.ManaWell != null && region.ManaWell.isActive.Current && !(region.ManaWell.manaState.Current == ManaWell.ManaWellState.ManaWellState_Off);
-        bool flag2 = false;
-        bool flag3 = region.ActiveConstruct != null;
-        bool flag4 = region.IsCapturePoint;
-        if (flag1) {
+        bool hasActiveManaWell = region.ManaWell != null && region.ManaWell.isActive.Current && !(region.ManaWell.manaState.Current == ManaWell.ManaWellState.ManaWellState_Off);
+        bool hasRelic = false;
+        bool hasConstruct = region.ActiveConstruct != null;
+        bool isCapturePoint = region.IsCapturePoint;
+        if (hasActiveManaWell) {
             this.AddItem((GolemArcana.StatusEffect) null, region, RegionStatusWidgetV7.RegionStatusType.RegionStatusType_ManaWell);
         }
-        if (flag2) {
+        if (hasRelic) {
             this.AddItem((GolemArcana.StatusEffect) null, region, RegionStatusWidgetV7.RegionStatusType.RegionStatusType_Relic);
         }
-        if (flag3) {
+        if (hasConstruct) {
             this.AddItem((GolemArcana.StatusEffect) null, region, RegionStatusWidgetV7.RegionStatusType.RegionStatusType_Construct);
         }
-        if (!flag4) {
+        if (!isCapturePoint) {
             return;
         }
         this.AddItem((GolemArcana.StatusEffect) null, region, RegionStatusWidgetV7.RegionStatusType.RegionStatusType_Capture);
@@ -466,20 +466,20 @@ public class StatusEffectTickerWidgetV7 : UIModuleWidget {
         if (region == null) {
             return num;
         }
-        bool flag1 = region.ManaWell != null && region.ManaWell.isActive.Current && !(region.ManaWell.manaState.Current == ManaWell.ManaWellState.ManaWellState_Off);
-        bool flag2 = false;
-        bool flag3 = region.ActiveConstruct != null;
-        bool flag4 = region.IsCapturePoint;
-        if (flag1) {
+        bool hasActiveManaWell = region.ManaWell != null && region.ManaWell.isActive.Current && !(region.ManaWell.manaState.Current == ManaWell.ManaWellState.ManaWellState_Off);
+        bool hasRelic = false;
+        bool hasConstruct = region.ActiveConstruct != null;
+        bool isCapturePoint = region.IsCapturePoint;
+        if (hasActiveManaWell) {
             ++num;
         }
-        if (flag2) {
+        if (hasRelic) {
             ++num;
         }
-        if (flag3) {
+        if (hasConstruct) {
             ++num;
         }
-        if (flag4) {
+        if (isCapturePoint) {
             ++num;
         }
         return num;
@@ -513,12 +513,12 @@ public class StatusEffectTickerWidgetV7 : UIModuleWidget {
             // This count includes effects that SupportsTickerDescription filtered out, so it can
             // be larger than tickerItems.Count.
             int totalEffectsCount = this.TotalEffectsCount;
-            int num1 = totalEffectsCount * this.defaultHeight;
-            int num2 = (totalEffectsCount - 1) * 15;
+            int rowsHeight = totalEffectsCount * this.defaultHeight;
+            int gapsHeight = (totalEffectsCount - 1) * 15;
             // Vertical lists skip scrolling when every row fits. With 3 effects and a
             // defaultHeight of 150, this is 3*150 + 2*15 = 480; a root height above 480 sets the
             // speed to zero.
-            if (num1 + num2 < this.rootWidget.height) {
+            if (rowsHeight + gapsHeight < this.rootWidget.height) {
                 flag = false;
                 this.tickerSpeed = 0.0f;
             }
