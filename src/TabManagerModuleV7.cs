@@ -23,23 +23,23 @@ public class TabManagerModuleV7 : MonoBehaviour
   }
 
   /// <summary>
-  /// The clicked button is matched through each tab's "Background" child; if none matches, num
-  /// equals tabButtons.Length and the indexing below throws.
+  /// The clicked button is matched through each tab's "Background" child; if none matches,
+  /// clickedIndex equals tabButtons.Length and the indexing below throws.
   /// </summary>
   public void OnTabButton()
   {
     if (this.tabsLocked)
       return;
     UIButton current = UIButton.current;
-    int num = 0;
+    int clickedIndex = 0;
     foreach (GameObject tabButton in this.tabButtons)
     {
       if ((UnityEngine.Object) tabButton.transform.FindChild("Background").gameObject.GetComponent<UIButton>() == (UnityEngine.Object) current)
         break;
-      ++num;
+      ++clickedIndex;
     }
     this.DeactivateAllButtons();
-    this.activeTab = num;
+    this.activeTab = clickedIndex;
     this.tabButtons[this.activeTab].GetComponent<TabButtonModuleV7>().SwitchButton(true);
     // The message is sent only when a target has been assigned.
     if (!((UnityEngine.Object) this.messageTarget != (UnityEngine.Object) null))
@@ -57,10 +57,10 @@ public class TabManagerModuleV7 : MonoBehaviour
     this.activeTab = index;
     this.DeactivateAllButtons();
     this.tabButtons[this.activeTab].GetComponent<TabButtonModuleV7>().SwitchButton(true);
-    for (int index1 = 0; index1 < this.tabButtons.Length; ++index1)
+    for (int i = 0; i < this.tabButtons.Length; ++i)
     {
-      if (index1 != this.activeTab)
-        this.tabButtons[index1].gameObject.SetActive(false);
+      if (i != this.activeTab)
+        this.tabButtons[i].gameObject.SetActive(false);
     }
   }
 
@@ -91,14 +91,14 @@ public class TabManagerModuleV7 : MonoBehaviour
   /// </summary>
   public void SetUsedTabs(int total)
   {
-    int num = 0;
+    int tabIndex = 0;
     foreach (GameObject tabButton in this.tabButtons)
     {
-      if (num < total)
+      if (tabIndex < total)
         tabButton.SetActive(true);
       else
         tabButton.SetActive(false);
-      ++num;
+      ++tabIndex;
     }
   }
 }
