@@ -25,14 +25,14 @@ public class VictoryConditionsPopupV7 : UIModule
   public void SetData(string title, ArmyMakeupRule armyMakeupRule)
   {
     this.titleLabel.text = title;
-    string empty = string.Empty;
+    string descriptions = string.Empty;
     if (armyMakeupRule.descriptions != null)
     {
       for (int index = 0; index < armyMakeupRule.descriptions.Length; ++index)
-        empty += string.Format("- {0}\n", (object) Localize.Strings.T(armyMakeupRule.descriptions[index]));
+        descriptions += string.Format("- {0}\n", (object) Localize.Strings.T(armyMakeupRule.descriptions[index]));
     }
     // Only the trailing newline is trimmed; with no descriptions the label is set to empty.
-    string str = empty.TrimEnd(new char[1] { '\n' });
+    string str = descriptions.TrimEnd(new char[1] { '\n' });
     this.descriptionLabel.text = str;
     this.descriptionLabel.Update();
   }
