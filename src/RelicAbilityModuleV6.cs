@@ -413,24 +413,24 @@ public class RelicAbilityModuleV6 : UIModule
 				{
 					cost = ability.CalculateCost(0);
 				}
-				int num = 0;
-				string text = string.Empty;
+				int costAmount = 0;
+				string costUnit = string.Empty;
 				// Only the first non-zero cost is shown, in the order AP, HP, mana; with no cost
 				// the prompt reads 0 and an empty unit.
 				if (cost.apCost.Current > 0)
 				{
-					num = cost.apCost.Current;
-					text = Localize.Strings.T("AP");
+					costAmount = cost.apCost.Current;
+					costUnit = Localize.Strings.T("AP");
 				}
 				else if (cost.hpCost.Current > 0)
 				{
-					num = cost.hpCost.Current;
-					text = Localize.Strings.T("HP");
+					costAmount = cost.hpCost.Current;
+					costUnit = Localize.Strings.T("HP");
 				}
 				else if (cost.manaCost.Current > 0)
 				{
-					num = cost.manaCost.Current;
-					text = Localize.Strings.T("MANA");
+					costAmount = cost.manaCost.Current;
+					costUnit = Localize.Strings.T("MANA");
 				}
 				List<Region> list = new List<Region>();
 				list.Add(target.CurrentLocation);
@@ -438,7 +438,7 @@ public class RelicAbilityModuleV6 : UIModule
 				{
 					mapFlood.ConstructMovementLinePath(list, Color.white);
 				}
-				callToActionWidget.SetData(Localize.Strings.T("CONFIRM {0} {1} {2}", num, text, AbilityName()), CallToActionWidget.ActionType.ActionType_Neutral, CallToActionWidget.IconType.IconType_Confirm);
+				callToActionWidget.SetData(Localize.Strings.T("CONFIRM {0} {1} {2}", costAmount, costUnit, AbilityName()), CallToActionWidget.ActionType.ActionType_Neutral, CallToActionWidget.IconType.IconType_Confirm);
 				// The preview is set before the info child is created because that child reads
 				// previewTargetInfo.
 				SetPreviewTargeting(target);
@@ -610,9 +610,9 @@ public class RelicAbilityModuleV6 : UIModule
 	{
 		// Any one of these four shortfall flags makes the ability unaffordable; other status flags
 		// are ignored.
-		Rules.AbilityUseStatus abilityUseStatus = Rules.AbilityUseStatus.NOT_ENOUGH_AP | Rules.AbilityUseStatus.NOT_ENOUGH_HP | Rules.AbilityUseStatus.NOT_ENOUGH_MANA | Rules.AbilityUseStatus.NOT_ENOUGH_USES_LEFT;
-		Rules.AbilityUseStatus abilityUseStatus2 = Rules.GetAbilityUseStatus(ability);
-		return (abilityUseStatus & abilityUseStatus2) == Rules.AbilityUseStatus.OK;
+		Rules.AbilityUseStatus statusToCheck = Rules.AbilityUseStatus.NOT_ENOUGH_AP | Rules.AbilityUseStatus.NOT_ENOUGH_HP | Rules.AbilityUseStatus.NOT_ENOUGH_MANA | Rules.AbilityUseStatus.NOT_ENOUGH_USES_LEFT;
+		Rules.AbilityUseStatus status = Rules.GetAbilityUseStatus(ability);
+		return (statusToCheck & status) == Rules.AbilityUseStatus.OK;
 	}
 
 	private bool CanPlaceConstruct(Region region)
@@ -635,9 +635,9 @@ public class RelicAbilityModuleV6 : UIModule
 		{
 			mapFlood.ClearAllRegionFloods();
 		}
-		int current = ability.range.Current;
+		int range = ability.range.Current;
 		List<Region> list = new List<Region>();
-		if (CanAfford() && current > 0)
+		if (CanAfford() && range > 0)
 		{
 			list = gameModel.activeMap.GetNeighborRegions(golem.CurrentLocation, ability.range.Current);
 		}
@@ -651,12 +651,12 @@ public class RelicAbilityModuleV6 : UIModule
 		}
 		// PathResult takes one GridPathData per region, so the two lists must stay the same
 		// length.
-		List<GridPathData> list2 = new List<GridPathData>();
+		List<GridPathData> pathData = new List<GridPathData>();
 		for (int i = 0; i < list.Count; i++)
 		{
-			list2.Add(new GridPathData());
+			pathData.Add(new GridPathData());
 		}
-		PathResult path = new PathResult(list, list2, true);
+		PathResult path = new PathResult(list, pathData, true);
 		FloodComplete(path);
 	}
 
