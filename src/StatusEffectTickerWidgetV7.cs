@@ -105,7 +105,7 @@ public class StatusEffectTickerWidgetV7 : UIModuleWidget {
                 this.scrollBarBackground.SetDirty();
                 this.scrollBarRoot.transform.localPosition = new UnityEngine.Vector3((float) (this.rootWidget.width - 16), 0.0f);
                 // Only the bar that matches the movement axis is bound to the scroll view.
-                this.tickerScrollView.horizontalScrollBar = (UIScrollBar) null;
+                this.tickerScrollView.horizontalScrollBar = null;
                 this.tickerScrollView.verticalScrollBar = this.scrollBar;
             }
             else {
@@ -116,13 +116,13 @@ public class StatusEffectTickerWidgetV7 : UIModuleWidget {
                 this.scrollBarBackground.SetDirty();
                 this.scrollBarRoot.transform.localPosition = new UnityEngine.Vector3(0.0f, (float) (this.rootWidget.height - 28) * -1f);
                 this.tickerScrollView.horizontalScrollBar = this.scrollBar;
-                this.tickerScrollView.verticalScrollBar = (UIScrollBar) null;
+                this.tickerScrollView.verticalScrollBar = null;
             }
         }
         else {
             this.scrollBarRoot.SetActive(false);
-            this.tickerScrollView.horizontalScrollBar = (UIScrollBar) null;
-            this.tickerScrollView.verticalScrollBar = (UIScrollBar) null;
+            this.tickerScrollView.horizontalScrollBar = null;
+            this.tickerScrollView.verticalScrollBar = null;
         }
     }
 
@@ -135,25 +135,25 @@ public class StatusEffectTickerWidgetV7 : UIModuleWidget {
     private bool TrackingStatusEffect(GolemArcana.StatusEffect se) {
         // Effects count as already tracked when both their Source and their ShortDescription
         // match. This stops the same effect from being added twice across repeated Add calls.
-        System.Collections.Generic.List<GolemArcana.StatusEffect> list = this.statusEffects.FindAll((System.Predicate<GolemArcana.StatusEffect>) (x => {
+        System.Collections.Generic.List<GolemArcana.StatusEffect> list = this.statusEffects.FindAll(x => {
             if (x.Source == se.Source) {
                 return true;
             }
             else {
                 return false;
             }
-        }));
+        });
         if (list == null || list.Count == 0) {
             return false;
         }
-        GolemArcana.StatusEffect statusEffect = list.Find((System.Predicate<GolemArcana.StatusEffect>) (x => {
+        GolemArcana.StatusEffect statusEffect = list.Find(x => {
             if (x.ShortDescription == se.ShortDescription) {
                 return true;
             }
             else {
                 return false;
             }
-        }));
+        });
         return statusEffect != null;
     }
 
@@ -172,7 +172,7 @@ public class StatusEffectTickerWidgetV7 : UIModuleWidget {
 
     private bool StatusEffectAppliesToCurrentTarget(GolemArcana.Modification mod) {
         if (mod.conditionalDescription != null) {
-            return this.EvaluateConditionalDescription(mod.conditionalDescription, (GolemArcana.StatusEffect) mod);
+            return this.EvaluateConditionalDescription(mod.conditionalDescription, mod);
         }
         else {
             return mod.Evaluate(this.target);
@@ -252,8 +252,8 @@ public class StatusEffectTickerWidgetV7 : UIModuleWidget {
         }
         System.Collections.Generic.List<GolemArcana.Modification> mods = target.Mods;
         for (int index = 0; index < mods.Count; ++index) {
-            if (mods[index].Source == source && !this.TrackingStatusEffect((GolemArcana.StatusEffect) mods[index])) {
-                this.statusEffects.Add((GolemArcana.StatusEffect) mods[index]);
+            if (mods[index].Source == source && !this.TrackingStatusEffect(mods[index])) {
+                this.statusEffects.Add(mods[index]);
             }
         }
     }
@@ -275,7 +275,7 @@ public class StatusEffectTickerWidgetV7 : UIModuleWidget {
         this.target = target;
         System.Collections.Generic.List<GolemArcana.StatusEffect> targetedEffects = target.ActiveModel.CopyAllTargetedStatusEffects(target, true);
         GolemArcana.Golem golem = target as GolemArcana.Golem;
-        GolemArcana.Ability ability = (GolemArcana.Ability) null;
+        GolemArcana.Ability ability = null;
         // The passive ability is singled out for hiding only when the caller asks for it and the
         // target is a non-Construct golem whose passive is valid. Otherwise ability stays null,
         // and no Source is filtered.
@@ -288,15 +288,15 @@ public class StatusEffectTickerWidgetV7 : UIModuleWidget {
         GolemArcana.Ability[] allAbilities = target.GetAllAbilities();
         if (allAbilities != null) {
             for (int index = 0; index < allAbilities.Length; ++index) {
-                mods.AddRange((System.Collections.Generic.IEnumerable<GolemArcana.Modification>) allAbilities[index].Mods);
+                mods.AddRange(allAbilities[index].Mods);
             }
         }
         if (golem != null && !(golem is GolemArcana.Construct)) {
             foreach (GolemArcana.Knight golemArcanaKnight in golem.GetAllKnights()) {
-                mods.AddRange((System.Collections.Generic.IEnumerable<GolemArcana.Modification>) golemArcanaKnight.Mods);
+                mods.AddRange(golemArcanaKnight.Mods);
                 GolemArcana.Ability[] abilityArray = golemArcanaKnight.GetAllAbilities();
                 for (int index = 0; index < abilityArray.Length; ++index) {
-                    mods.AddRange((System.Collections.Generic.IEnumerable<GolemArcana.Modification>) abilityArray[index].Mods);
+                    mods.AddRange(abilityArray[index].Mods);
                 }
             }
         }
@@ -304,8 +304,8 @@ public class StatusEffectTickerWidgetV7 : UIModuleWidget {
         // ticker.
         for (int index = 0; index < mods.Count; ++index) {
             if ((ability != mods[index].Source || this.IgnoreSkipPassive(mods[index].ShortDescription)) && !this.ForceSkipAsPassive(mods[index].ShortDescription)) {
-                if (!this.TrackingStatusEffect((GolemArcana.StatusEffect) mods[index]) && this.StatusEffectAppliesToCurrentTarget((GolemArcana.StatusEffect) mods[index])) {
-                    this.statusEffects.Add((GolemArcana.StatusEffect) mods[index]);
+                if (!this.TrackingStatusEffect(mods[index]) && this.StatusEffectAppliesToCurrentTarget((GolemArcana.StatusEffect) mods[index])) {
+                    this.statusEffects.Add(mods[index]);
                 }
             }
         }
@@ -322,8 +322,8 @@ public class StatusEffectTickerWidgetV7 : UIModuleWidget {
         }
         // Prefix and suffix actions are taken without the duplicate or passive filtering applied
         // to effects.
-        this.prefSufActions.AddRange((System.Collections.Generic.IEnumerable<AbstractActor.PrefixSuffixAction>) abstractActor.CurrentPrefixActions);
-        this.prefSufActions.AddRange((System.Collections.Generic.IEnumerable<AbstractActor.PrefixSuffixAction>) abstractActor.CurrentSuffixActions);
+        this.prefSufActions.AddRange(abstractActor.CurrentPrefixActions);
+        this.prefSufActions.AddRange(abstractActor.CurrentSuffixActions);
     }
 
     public override void LateUpdate() {
@@ -369,10 +369,10 @@ public class StatusEffectTickerWidgetV7 : UIModuleWidget {
         // Both real items and spacers are destroyed here, and the table is relaid out so the view
         // starts from an empty state.
         for (int index = 0; index < this.tickerItems.Count; ++index) {
-            UnityEngine.Object.Destroy((UnityEngine.Object) this.tickerItems[index].ThisGameObject);
+            UnityEngine.Object.Destroy(this.tickerItems[index].ThisGameObject);
         }
         for (int index = 0; index < this.bufferItems.Count; ++index) {
-            UnityEngine.Object.Destroy((UnityEngine.Object) this.bufferItems[index].ThisGameObject);
+            UnityEngine.Object.Destroy(this.bufferItems[index].ThisGameObject);
         }
         this.tickerItems.Clear();
         this.bufferItems.Clear();
@@ -443,18 +443,18 @@ public class StatusEffectTickerWidgetV7 : UIModuleWidget {
         bool hasConstruct = region.ActiveConstruct != null;
         bool isCapturePoint = region.IsCapturePoint;
         if (hasActiveManaWell) {
-            this.AddItem((GolemArcana.StatusEffect) null, region, RegionStatusWidgetV7.RegionStatusType.RegionStatusType_ManaWell);
+            this.AddItem(null, region, RegionStatusWidgetV7.RegionStatusType.RegionStatusType_ManaWell);
         }
         if (hasRelic) {
-            this.AddItem((GolemArcana.StatusEffect) null, region, RegionStatusWidgetV7.RegionStatusType.RegionStatusType_Relic);
+            this.AddItem(null, region, RegionStatusWidgetV7.RegionStatusType.RegionStatusType_Relic);
         }
         if (hasConstruct) {
-            this.AddItem((GolemArcana.StatusEffect) null, region, RegionStatusWidgetV7.RegionStatusType.RegionStatusType_Construct);
+            this.AddItem(null, region, RegionStatusWidgetV7.RegionStatusType.RegionStatusType_Construct);
         }
         if (!isCapturePoint) {
             return;
         }
-        this.AddItem((GolemArcana.StatusEffect) null, region, RegionStatusWidgetV7.RegionStatusType.RegionStatusType_Capture);
+        this.AddItem(null, region, RegionStatusWidgetV7.RegionStatusType.RegionStatusType_Capture);
     }
 
     /// <summary>
@@ -496,7 +496,7 @@ public class StatusEffectTickerWidgetV7 : UIModuleWidget {
         for (int index = 0; index < this.statusEffects.Count; ++index) {
             GolemArcana.StatusEffect effect = this.statusEffects[index];
             if (StatusEffectDescriptionWidgetV7.SupportsTickerDescription(effect)) {
-                this.AddItem(effect, (Region) null, RegionStatusWidgetV7.RegionStatusType.RegionStatusType_StatusEffect);
+                this.AddItem(effect, null, RegionStatusWidgetV7.RegionStatusType.RegionStatusType_StatusEffect);
             }
         }
         for (int index = 0; index < this.prefSufActions.Count; ++index) {
@@ -532,7 +532,7 @@ public class StatusEffectTickerWidgetV7 : UIModuleWidget {
         }
         // The scroll view is reset only after the table has laid out the new children, because
         // resetting earlier would measure the old bounds.
-        this.tickerTable.onReposition = (UITable.OnReposition) (() => this.tickerScrollView.ResetPosition());
+        this.tickerTable.onReposition = () => this.tickerScrollView.ResetPosition();
         this.tickerTable.repositionNow = true;
         this.tickerScrollView.RestrictWithinBounds(false);
         // tickerSize is rebuilt from zero on every refresh; LateUpdate reads it as the wrap
