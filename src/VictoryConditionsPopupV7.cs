@@ -29,11 +29,10 @@ public class VictoryConditionsPopupV7 : UIModule
     if (armyMakeupRule.descriptions != null)
     {
       for (int index = 0; index < armyMakeupRule.descriptions.Length; ++index)
-        descriptions += string.Format("- {0}\n", (object) Localize.Strings.T(armyMakeupRule.descriptions[index]));
+        descriptions += string.Format("- {0}\n", Localize.Strings.T(armyMakeupRule.descriptions[index]));
     }
     // Only the trailing newline is trimmed; with no descriptions the label is set to empty.
-    string str = descriptions.TrimEnd(new char[1] { '\n' });
-    this.descriptionLabel.text = str;
+    this.descriptionLabel.text = descriptions.TrimEnd(new char[1] { '\n' });
     this.descriptionLabel.Update();
   }
 }
