@@ -34,7 +34,7 @@ public class TabManagerModuleV7 : MonoBehaviour
     int clickedIndex = 0;
     foreach (GameObject tabButton in this.tabButtons)
     {
-      if ((UnityEngine.Object) tabButton.transform.FindChild("Background").gameObject.GetComponent<UIButton>() == (UnityEngine.Object) current)
+      if (tabButton.transform.FindChild("Background").gameObject.GetComponent<UIButton>() == current)
         break;
       ++clickedIndex;
     }
@@ -42,7 +42,7 @@ public class TabManagerModuleV7 : MonoBehaviour
     this.activeTab = clickedIndex;
     this.tabButtons[this.activeTab].GetComponent<TabButtonModuleV7>().SwitchButton(true);
     // The message is sent only when a target has been assigned.
-    if (!((UnityEngine.Object) this.messageTarget != (UnityEngine.Object) null))
+    if (!(this.messageTarget != null))
       return;
     this.messageTarget.SendMessage(this.message);
   }
