@@ -538,7 +538,7 @@ public class MapBuilderMapModuleV7 : UIModule
                 Region region = new Region();                              
                 UnityEngine.Object newRegion = UnityEngine.Object.Instantiate(mapRegionPrefab, Vector3.zero, Quaternion.identity);
 				GameObject go = (GameObject)newRegion;
-                RegionRepresentation rr2 = go.GetComponent<RegionRepresentation>() as RegionRepresentation;
+                RegionRepresentation rr2 = go.GetComponent<RegionRepresentation>();
                 region.GameRep = rr2;
                 rr2.parentActor = region;
                 region.parentTile = tile;
