@@ -125,7 +125,7 @@ public class AccountManager : LazySingletonBehavior<AccountManager>
             }
         }
         // Temporarily enable dev state after building data for any dev accounts.
-        if (account != null && account == primaryAccount && account.CurrentDevState != (int)GolemArcana.ServerConstants.DevState.NONE )
+        if (account != null && account == primaryAccount && account.CurrentDevState != GolemArcana.ServerConstants.DevState.NONE )
         {
             DebugModule.activeDevelopmentStates = account.CurrentDevState;
         }
