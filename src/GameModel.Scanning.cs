@@ -372,9 +372,9 @@ public partial class GameModel : MonoBehaviour {
 			ControlCardMessage controlCardMessage = new ControlCardMessage ( code, device, oidManager.GetButtonHeld ( device ) );
 			LazySingletonBehavior<UIManager>.Instance.DeployMessage ( controlCardMessage );
 		} else if ( code.CodeType == OIDCodeType.OIDCode_BannerClip ) {
-			int clipIndex = ( code.ActualCode - 89601 ) / 25;
+			int clipIndex = ( code.ActualCode - OIDCode.BANNER_CLIP_START ) / 25;
 			BannerClip bannerClip = ( BannerClip ) ( clipIndex + 1 );
-			int bannerNumber = ( code.ActualCode - 89601 ) % 25 + 1;
+			int bannerNumber = ( code.ActualCode - OIDCode.BANNER_CLIP_START ) % 25 + 1;
 			Debug.Log ( "Banner clip = " + clipIndex.ToString () + " -- Banner number = " + bannerNumber.ToString () );
 			for ( int i = 0; i < armies.Count; i++ ) {
 				if ( armies [ i ].BannerClip == bannerClip ) {

@@ -279,9 +279,9 @@ public class GolemDeductionModuleV7 : UIModule
         {
             // Codes are grouped in blocks of 25 from the base value. For example, code 89627 gives
             // offset 26, clip index 1 (enum value 2) and banner number 2.
-            int iuclip = (parsedMessage.ActualCode - 89601)/25;
+            int iuclip = (parsedMessage.ActualCode - OIDCode.BANNER_CLIP_START)/25;
             BannerClip bannerClip = (BannerClip)(iuclip+1);
-            int bannerNumber = ((parsedMessage.ActualCode - 89601) % 25)+1;
+            int bannerNumber = ((parsedMessage.ActualCode - OIDCode.BANNER_CLIP_START) % 25)+1;
 
             Debug.Log("Banner clip = " + iuclip + " -- Banner number = " + bannerNumber);
 

@@ -434,7 +434,7 @@ namespace GolemArcana
 				// Each banner clip owns a block of 25 ids after the start value, and flag numbers
 				// index within the block starting at 1. Example: clip 2, flag 3 gives 89601 + 25 +
 				// 2 = 89628.
-				int startingBannerOffset = 89601;// Hexadecimal Value 0x15E01
+				int startingBannerOffset = OIDCode.BANNER_CLIP_START;
 				int bannerOffset = ((int)this.myGolem.Army.BannerClip - 1) * 25;// 25 OIDs Are Reserved For Each Banner
 				int golemOffset = this.myGolem.FlagNumber - 1;
 
