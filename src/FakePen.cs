@@ -4,9 +4,6 @@
 /// </summary>
 public static class FakePen
 {
-	/// <summary>
-	/// Also written out as a literal by the HUD's fake stylus codes.
-	/// </summary>
 	public const string FAKE_PEN_DEVICE_NAME = "FAKE_STYLUS";
 
 	/// <summary>

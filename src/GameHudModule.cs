@@ -46,7 +46,7 @@ public class GameHudModule : UIModule {
 
         if(GUI.Button(new Rect(OnGUIScaleHack.ScreenWidthHack / 2 - 150, OnGUIScaleHack.ScreenHeightHack - 50, 150, 50),
             "Ancient Ones")) {
-            OIDManager.ForceOIDCode("FAKE_STYLUS", 89504);
+            OIDManager.ForceOIDCode(FakePen.FAKE_PEN_DEVICE_NAME, 89504);
         }
 
         if(GUI.Button(new Rect(0, OnGUIScaleHack.ScreenHeightHack - 50, 100, 50), "Exit")) {
@@ -95,7 +95,7 @@ public class GameHudModule : UIModule {
 
             if(GUI.Button(new Rect(OnGUIScaleHack.ScreenWidthHack - 100, OnGUIScaleHack.ScreenHeightHack - 50, 100, 50),
                 "End Turn")) {
-                OIDManager.ForceOIDCode("FAKE_STYLUS", 89515);
+                OIDManager.ForceOIDCode(FakePen.FAKE_PEN_DEVICE_NAME, 89515);
             }
 
             GUI.enabled = true;
