@@ -141,9 +141,9 @@ public class GameSuperviewModuleV7 : UIModule
         else
         {
             SetOverviewState(OverViewState.OFF);
-            // Closing also forwards button 2 from the fake pen, so the rest of the game reacts as
+            // Closing also forwards the cancel button from the fake pen, so the rest of the game reacts as
             // if a pen button was pressed.
-            OIDManager.DoOnButtonClicked(FakePen.FAKE_PEN_DEVICE_NAME, 2);
+            OIDManager.DoOnButtonClicked(FakePen.FAKE_PEN_DEVICE_NAME, (int)ButtonTypes.Cancel);
         }
     }
 
