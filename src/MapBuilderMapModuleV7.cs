@@ -401,12 +401,12 @@ public class MapBuilderMapModuleV7 : UIModule
             sp.z = focusCamera.thisTransform.position.y;
             sp = focusCamera.thisCamera.ScreenToWorldPoint(sp);
 
-            Vector3 gp = GridDraw.GetNearestGridPosition(sp, 100);
+            Vector3 gp = GridDraw.GetNearestGridPosition(sp, Tile.TILE_SCALE);
 
             // One grid cell is 100 world units, so a snapped x of 300 becomes cell 3. The int cast
             // truncates toward zero.
-            int x = (int)(gp.x / 100f);
-            int y = (int)(gp.z / 100f);
+            int x = (int)(gp.x / Tile.TILE_SCALE);
+            int y = (int)(gp.z / Tile.TILE_SCALE);
             GridPoint touchedGrid = new GridPoint(x, y);
 
             //offset from user's touch to tile origin
@@ -549,12 +549,12 @@ public class MapBuilderMapModuleV7 : UIModule
 
                 region.InitializeInstance(rr, null, -1, null);
                 
-                rr2.thisTransform.localPosition = new Vector3(xOffset * 100, 5, zOffset * 100);
+                rr2.thisTransform.localPosition = new Vector3(xOffset * Tile.TILE_SCALE, 5, zOffset * Tile.TILE_SCALE);
 
                 Vector3 temp = region.GameRep.thisTransform.position;
                 // The world grid cell is the region's world position divided by the 100-unit cell
                 // size.
-                GridPoint worldGridPos = new GridPoint(temp / 100f);
+                GridPoint worldGridPos = new GridPoint(temp / Tile.TILE_SCALE);
                 GridPoint tileGridPos = new GridPoint(xOffset, zOffset);
                 region.setPosition(worldGridPos, tileGridPos);
 
@@ -591,8 +591,8 @@ public class MapBuilderMapModuleV7 : UIModule
                 Region r = t.regions[i];
                 Vector3 temp = r.GameRep.thisTransform.position;                
                 Vector3 temp2 = r.GameRep.thisTransform.localPosition;
-                GridPoint worldGridPos = new GridPoint(temp/100f);
-                GridPoint tileGridPos = new GridPoint(temp2/100f);
+                GridPoint worldGridPos = new GridPoint(temp/Tile.TILE_SCALE);
+                GridPoint tileGridPos = new GridPoint(temp2/Tile.TILE_SCALE);
                 r.setPosition(worldGridPos, tileGridPos);
             }
         }       
@@ -1079,10 +1079,10 @@ public class MapBuilderMapModuleV7 : UIModule
             currentScreenPos.z = (focusCamera.thisTransform.position.y);
             Vector3 sp = cam.ScreenToWorldPoint(currentScreenPos);
 
-            Vector3 gp = GridDraw.GetNearestGridPosition(sp, 100);
+            Vector3 gp = GridDraw.GetNearestGridPosition(sp, Tile.TILE_SCALE);
 
-            int x = (int)(gp.x / 100f);
-            int y = (int)(gp.z / 100f);
+            int x = (int)(gp.x / Tile.TILE_SCALE);
+            int y = (int)(gp.z / Tile.TILE_SCALE);
             GridPoint touchedGrid = new GridPoint(x, y);
 
             // Only the held tile is checked while dragging; the full-map check runs when it is
@@ -1101,10 +1101,10 @@ public class MapBuilderMapModuleV7 : UIModule
             currentScreenPos.z = (focusCamera.thisTransform.position.y);
 
             Vector3 sp = cam.ScreenToWorldPoint(currentScreenPos);
-            Vector3 gp = GridDraw.GetNearestGridPosition(sp, 100);
+            Vector3 gp = GridDraw.GetNearestGridPosition(sp, Tile.TILE_SCALE);
 
-            int x = (int)(gp.x / 100f);
-            int y = (int)(gp.z / 100f);
+            int x = (int)(gp.x / Tile.TILE_SCALE);
+            int y = (int)(gp.z / Tile.TILE_SCALE);
             GridPoint touchedGrid = new GridPoint(x, y);
                        
             if (ValidateZoneOverlap(draggingZone, touchedGrid))

@@ -135,7 +135,7 @@ public class MapBuilderZone : MonoBehaviour
         this.deploymentData.position = position;
         this.captureData.position = position;
         // Grid cells are placed 100 world units apart, e.g. point (2, 3) sits at x 200, z 300.
-        thisTransform.position = new Vector3(zoneLocation.x * 100, 0, zoneLocation.y * 100);
+        thisTransform.position = new Vector3(zoneLocation.x * Tile.TILE_SCALE, 0, zoneLocation.y * Tile.TILE_SCALE);
     }
 
     public void SetDeploymentData( DeploymentLocation otherLocation )
