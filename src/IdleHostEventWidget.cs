@@ -76,7 +76,7 @@ public class IdleHostEventWidget : UIModuleWidget {
       textColor = blueTextColor;
     }
     else {
-      afr.Error("invalid state");
+      log.Error("invalid state");
     }
     
     // The clear and share buttons are hidden on every idle entry, whatever the state.

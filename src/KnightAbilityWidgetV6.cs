@@ -95,7 +95,7 @@ public class KnightAbilityWidgetV6 : UIModuleWidget
 		}
 		else
 		{
-			afr.Error("KnightAbilityWidgetV6 could not find a valid cost to display");
+			log.Error("KnightAbilityWidgetV6 could not find a valid cost to display");
 			return;
 		}
 		

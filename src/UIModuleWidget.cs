@@ -44,7 +44,7 @@ public class UIModuleWidget : MonoBehaviour
 	}
 	public UIWidgetAnchor MyAnchor { get; set; }
 
-	protected ILog afr = Logger.GetLogger("UIModuleWidget");
+	protected ILog log = Logger.GetLogger("UIModuleWidget");
 
 	/* START OF MONOBEHAVIOR */
 	protected virtual void Awake()
@@ -89,7 +89,7 @@ public class UIModuleWidget : MonoBehaviour
 			// The sprite name is set even when the atlas lacks it; that case is only logged.
 			if (spriteObject.atlas != null && spriteObject.atlas.GetSprite(desiredSpriteName) == null)
 			{
-				afr.Error("The atlas for the current sprite object (" + spriteObject.name + ") does not contain a sprite named: " + desiredSpriteName);
+				log.Error("The atlas for the current sprite object (" + spriteObject.name + ") does not contain a sprite named: " + desiredSpriteName);
 			}
 		}
 	}
