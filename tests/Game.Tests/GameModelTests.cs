@@ -312,6 +312,14 @@ namespace Game.Tests
 			Assert.Equal(health, target.CurrentHealth);
 			Assert.Equal(true, Use(model, shooter, dart, target.PID, Rules.DEFAULT_DIE_ROLL_SUCCESS).Targets[0].success);
 			Assert.True(target.CurrentHealth < health);
+
+			// a hit that kills the first army's only golem scores the titan's kill and the army's
+			// destruction once each (S001: 10 and 10)
+			int points = second.VictoryPoints;
+			target.ModifyHealth(target.CurrentHealth - 1, Operation.Operation_Subtract);
+			Use(model, shooter, dart, target.PID, Rules.DEFAULT_DIE_ROLL_SUCCESS);
+			Assert.True(TestSetup.RunFramesUntil(() => second.VictoryPoints != points, 10), "the kill scored nothing");
+			Assert.Equal(points + 20, second.VictoryPoints);
 		}
 
 		[Fact]
