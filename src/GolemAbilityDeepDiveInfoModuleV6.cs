@@ -398,7 +398,10 @@ public class GolemAbilityDeepDiveInfoModuleV6 : UIModule
         ClearUnusedAnchors(damageInfoAnchors, damageIndex);
     }
 
-    private static void ClearUnusedAnchors(DeepDiveInfoWidgetAnchorV6[] anchors, int usedCount)
+    /// <summary>
+    /// Rows left over from a previous ability or target with more rows are cleared.
+    /// </summary>
+    internal static void ClearUnusedAnchors(DeepDiveInfoWidgetAnchorV6[] anchors, int usedCount)
     {
         for (int i = usedCount; i < anchors.Length; i++)
         {

@@ -374,7 +374,7 @@ public class GolemAbilityTargetingDeepDiveInfoModuleV6 : UIModule
             }
         }
 
-        ClearUnusedAnchors( accuracyInfoAnchors, accuracyCounter );
+        GolemAbilityDeepDiveInfoModuleV6.ClearUnusedAnchors( accuracyInfoAnchors, accuracyCounter );
 
         // Dodge
         dodgeLabel.text = Strings.T( "DODGE" );
@@ -437,7 +437,7 @@ public class GolemAbilityTargetingDeepDiveInfoModuleV6 : UIModule
                 ++dodgeCounter;
             }
         }
-        ClearUnusedAnchors( dodgeInfoAnchors, dodgeCounter );
+        GolemAbilityDeepDiveInfoModuleV6.ClearUnusedAnchors( dodgeInfoAnchors, dodgeCounter );
 
         // Cover
         coverLabel.text = Strings.T( "COVER" );
@@ -627,7 +627,7 @@ public class GolemAbilityTargetingDeepDiveInfoModuleV6 : UIModule
             anchor.Widget.SetData( Strings.T( "Net Cover" ), netCover.ToString(), true );
             ++coverCounter;
         }
-        ClearUnusedAnchors( coverInfoAnchors, coverCounter );
+        GolemAbilityDeepDiveInfoModuleV6.ClearUnusedAnchors( coverInfoAnchors, coverCounter );
 
 
         // To Damage
@@ -750,7 +750,7 @@ public class GolemAbilityTargetingDeepDiveInfoModuleV6 : UIModule
             anchor.Widget.SetData( Strings.T( "Final Damage" ), totalDamage.ToString(), true );
             ++topDamageCounter;
         }
-        ClearUnusedAnchors( topDamageInfoAnchors, topDamageCounter );
+        GolemAbilityDeepDiveInfoModuleV6.ClearUnusedAnchors( topDamageInfoAnchors, topDamageCounter );
 
         damageLabel.text = Strings.T( "DAMAGE" );
         int damageCounter = 0;
@@ -840,7 +840,7 @@ public class GolemAbilityTargetingDeepDiveInfoModuleV6 : UIModule
             anchor.Widget.SetData( Strings.T( "Net Damage" ), netDamage.ToString(), true );
             ++damageCounter;
         }
-        ClearUnusedAnchors( damageInfoAnchors, damageCounter );
+        GolemAbilityDeepDiveInfoModuleV6.ClearUnusedAnchors( damageInfoAnchors, damageCounter );
 
         armorLabel.text = Strings.T( "ARMOR" );
         int armorCounter = 0;
@@ -912,21 +912,7 @@ public class GolemAbilityTargetingDeepDiveInfoModuleV6 : UIModule
             anchor.Widget.SetData( Strings.T( "Net Armor" ), netArmor.ToString(), true );
             ++armorCounter;
         }
-        ClearUnusedAnchors( armorInfoAnchors, armorCounter );
-    }
-
-    /// <summary>
-    /// Rows left over from a previous target with more history are cleared.
-    /// </summary>
-    private static void ClearUnusedAnchors( DeepDiveInfoWidgetAnchorV6[] anchors, int usedCount )
-    {
-        for( int i = usedCount; i < anchors.Length; ++i )
-        {
-            if( anchors[ i ].ObjectCreated )
-            {
-                anchors[ i ].Widget.SetData( string.Empty, string.Empty, false );
-            }
-        }
+        GolemAbilityDeepDiveInfoModuleV6.ClearUnusedAnchors( armorInfoAnchors, armorCounter );
     }
 
     public override void HandleMessage( UIMessage coreMessage )
