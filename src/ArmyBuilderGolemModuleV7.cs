@@ -2840,10 +2840,10 @@ public class ArmyBuilderGolemModuleV7 : UIModule
         con.transform.parent = d_listRoot.transform;
         con.transform.localPosition = new Vector3(0f, offset, 0f);
         con.transform.localScale = Vector3.one;
-        var obj = con.GetComponent<ArmyBuilderGolemDataWidgetV7>();
-        golemData.Add(obj);
-        obj.SetData(d_scrollView, golem);
-        offset += obj.OffsetY;
+        var statsWidget = con.GetComponent<ArmyBuilderGolemDataWidgetV7>();
+        golemData.Add(statsWidget);
+        statsWidget.SetData(d_scrollView, golem);
+        offset += statsWidget.OffsetY;
 
         if (golem.passiveAbility != null && golem.passiveAbility.IsValid)
         {
@@ -2851,10 +2851,10 @@ public class ArmyBuilderGolemModuleV7 : UIModule
             con.transform.parent = d_listRoot.transform;
             con.transform.localPosition = new Vector3(0f, offset, 0f);
             con.transform.localScale = Vector3.one;
-            var obj0 = con.GetComponent<ArmyBuilderGolemDataWidgetV7>();
-            golemData.Add(obj0);
-            obj0.SetData(d_scrollView, golem, golem.passiveAbility, true);
-            offset += obj0.OffsetY;
+            var passiveWidget = con.GetComponent<ArmyBuilderGolemDataWidgetV7>();
+            golemData.Add(passiveWidget);
+            passiveWidget.SetData(d_scrollView, golem, golem.passiveAbility, true);
+            offset += passiveWidget.OffsetY;
         }
 
         for (int i = 0; i < golem.MovementCount; i++)
@@ -2869,10 +2869,10 @@ public class ArmyBuilderGolemModuleV7 : UIModule
             con.transform.parent = d_listRoot.transform;
             con.transform.localPosition = new Vector3(0f, offset, 0f);
             con.transform.localScale = Vector3.one;
-            var obj1 = con.GetComponent<ArmyBuilderGolemDataWidgetV7>();
-            golemData.Add(obj1);
-            obj1.SetData(d_scrollView, golem, data);
-            offset += obj1.OffsetY;
+            var movementWidget = con.GetComponent<ArmyBuilderGolemDataWidgetV7>();
+            golemData.Add(movementWidget);
+            movementWidget.SetData(d_scrollView, golem, data);
+            offset += movementWidget.OffsetY;
         }
         //if Valkali
         if (golem != null && masks != null)
@@ -2963,9 +2963,9 @@ public class ArmyBuilderGolemModuleV7 : UIModule
             con.transform.parent = d_listRoot.transform;
             con.transform.localPosition = new Vector3(0f, offset, 0f);
             con.transform.localScale = Vector3.one;
-            var obj2 = con.GetComponent<ArmyBuilderGolemDataWidgetV7>();
-            golemData.Add(obj2);
-            obj2.SetData(d_scrollView, golem, data);
+            var abilityWidget = con.GetComponent<ArmyBuilderGolemDataWidgetV7>();
+            golemData.Add(abilityWidget);
+            abilityWidget.SetData(d_scrollView, golem, data);
             if (golem != null && masks != null && golem.Name.Contains("Valkali"))
             {
                 bool isChecked = false;
@@ -2975,21 +2975,21 @@ public class ArmyBuilderGolemModuleV7 : UIModule
                 {
                     isChecked = true;
                 }
-                obj2.SetFigureNumberAndPoints(abilityFigureStrings[i], abilityBuildPoints[i], isChecked, abilityUIReps[i]);
+                abilityWidget.SetFigureNumberAndPoints(abilityFigureStrings[i], abilityBuildPoints[i], isChecked, abilityUIReps[i]);
             }
-            offset += obj2.OffsetY;
+            offset += abilityWidget.OffsetY;
         }
 
         con = Instantiate(golemDataPrefab) as GameObject;
         con.transform.parent = d_listRoot.transform;
         con.transform.localPosition = new Vector3(0f, offset, 0f);
         con.transform.localScale = Vector3.one;
-        var obj3 = con.GetComponent<ArmyBuilderGolemDataWidgetV7>();
-        golemData.Add(obj3);
+        var fictionWidget = con.GetComponent<ArmyBuilderGolemDataWidgetV7>();
+        golemData.Add(fictionWidget);
         string golemFiction = Localize.ContentStrings.T(
             string.Format("golem_{0}_fic", golem.FigureNumber), golem.Description, golem.FigureNumber);
-        obj3.SetData(d_scrollView, golem, golemFiction);
-        offset += obj3.OffsetY;
+        fictionWidget.SetData(d_scrollView, golem, golemFiction);
+        offset += fictionWidget.OffsetY;
 
         if (golem.golemClass == GolemClass.GolemClass_Colossus)
         {
@@ -3041,10 +3041,10 @@ public class ArmyBuilderGolemModuleV7 : UIModule
         con.transform.parent = d_listRoot.transform;
         con.transform.localPosition = new Vector3(0f, offset, 0f);
         con.transform.localScale = Vector3.one;
-        var obj = con.GetComponent<ArmyBuilderKnightDataWidgetV7>();
-        knightData.Add(obj);
-        obj.SetData(d_scrollView, knight);
-        offset += obj.OffsetY;
+        var statsWidget = con.GetComponent<ArmyBuilderKnightDataWidgetV7>();
+        knightData.Add(statsWidget);
+        statsWidget.SetData(d_scrollView, knight);
+        offset += statsWidget.OffsetY;
 
         if (knight.passiveAbility != null && knight.passiveAbility.IsValid)
         {
@@ -3052,10 +3052,10 @@ public class ArmyBuilderGolemModuleV7 : UIModule
             con.transform.parent = d_listRoot.transform;
             con.transform.localPosition = new Vector3(0f, offset, 0f);
             con.transform.localScale = Vector3.one;
-            var obj0 = con.GetComponent<ArmyBuilderKnightDataWidgetV7>();
-            knightData.Add(obj0);
-            obj0.SetData(d_scrollView, knight, knight.passiveAbility, true);
-            offset += obj0.OffsetY;
+            var passiveWidget = con.GetComponent<ArmyBuilderKnightDataWidgetV7>();
+            knightData.Add(passiveWidget);
+            passiveWidget.SetData(d_scrollView, knight, knight.passiveAbility, true);
+            offset += passiveWidget.OffsetY;
         }
 
         for (int i = 0; i < knight.AbilityCount; i++)
@@ -3070,22 +3070,22 @@ public class ArmyBuilderGolemModuleV7 : UIModule
             con.transform.parent = d_listRoot.transform;
             con.transform.localPosition = new Vector3(0f, offset, 0f);
             con.transform.localScale = Vector3.one;
-            var obj1 = con.GetComponent<ArmyBuilderKnightDataWidgetV7>();
-            knightData.Add(obj1);
-            obj1.SetData(d_scrollView, knight, data);
-            offset += obj1.OffsetY;
+            var abilityWidget = con.GetComponent<ArmyBuilderKnightDataWidgetV7>();
+            knightData.Add(abilityWidget);
+            abilityWidget.SetData(d_scrollView, knight, data);
+            offset += abilityWidget.OffsetY;
         }
 
         con = Instantiate(knightDataPrefab) as GameObject;
         con.transform.parent = d_listRoot.transform;
         con.transform.localPosition = new Vector3(0f, offset, 0f);
         con.transform.localScale = Vector3.one;
-        var obj2 = con.GetComponent<ArmyBuilderKnightDataWidgetV7>();
-        knightData.Add(obj2);
+        var fictionWidget = con.GetComponent<ArmyBuilderKnightDataWidgetV7>();
+        knightData.Add(fictionWidget);
         string knightFiction = Localize.ContentStrings.T(
             string.Format("knight_{0}_fic", knight.FigureNumber), knight.Description, knight.FigureNumber);
-        obj2.SetData(d_scrollView, knight, knightFiction);
-        offset += obj2.OffsetY;
+        fictionWidget.SetData(d_scrollView, knight, knightFiction);
+        offset += fictionWidget.OffsetY;
 
         d_scrollView.ResetPosition();
 
@@ -3203,11 +3203,11 @@ public class ArmyBuilderGolemModuleV7 : UIModule
             con.transform.parent = d_listRoot.transform;
             con.transform.localPosition = new Vector3(0f, offset, 0f);
             con.transform.localScale = Vector3.one;
-            var obj = con.GetComponent<ArmyBuilderRelicDataWidgetV7>();
-            relicData.Add(obj);
-            obj.SetData(d_scrollView, relic, data);
-            obj.SetPortrait(relic.uiRep);
-            offset += obj.OffsetY;
+            var abilityWidget = con.GetComponent<ArmyBuilderRelicDataWidgetV7>();
+            relicData.Add(abilityWidget);
+            abilityWidget.SetData(d_scrollView, relic, data);
+            abilityWidget.SetPortrait(relic.uiRep);
+            offset += abilityWidget.OffsetY;
         }
 
         if (construct != null)
@@ -3218,10 +3218,10 @@ public class ArmyBuilderGolemModuleV7 : UIModule
                 con.transform.parent = d_listRoot.transform;
                 con.transform.localPosition = new Vector3(0f, offset, 0f);
                 con.transform.localScale = Vector3.one;
-                var obj0 = con.GetComponent<ArmyBuilderRelicDataWidgetV7>();
-                relicData.Add(obj0);
-                obj0.SetData(d_scrollView, relic, construct, construct.passiveAbility, true);
-                offset += obj0.OffsetY;
+                var passiveWidget = con.GetComponent<ArmyBuilderRelicDataWidgetV7>();
+                relicData.Add(passiveWidget);
+                passiveWidget.SetData(d_scrollView, relic, construct, construct.passiveAbility, true);
+                offset += passiveWidget.OffsetY;
             }
 
             for (int i = 0; i < construct.AbilityCount; i++)
@@ -3236,10 +3236,10 @@ public class ArmyBuilderGolemModuleV7 : UIModule
                 con.transform.parent = d_listRoot.transform;
                 con.transform.localPosition = new Vector3(0f, offset, 0f);
                 con.transform.localScale = Vector3.one;
-                var obj1 = con.GetComponent<ArmyBuilderRelicDataWidgetV7>();
-                relicData.Add(obj1);
-                obj1.SetData(d_scrollView, relic, construct, data);
-                offset += obj1.OffsetY;
+                var constructAbilityWidget = con.GetComponent<ArmyBuilderRelicDataWidgetV7>();
+                relicData.Add(constructAbilityWidget);
+                constructAbilityWidget.SetData(d_scrollView, relic, construct, data);
+                offset += constructAbilityWidget.OffsetY;
             }
         }
 
@@ -3247,12 +3247,12 @@ public class ArmyBuilderGolemModuleV7 : UIModule
         con.transform.parent = d_listRoot.transform;
         con.transform.localPosition = new Vector3(0f, offset, 0f);
         con.transform.localScale = Vector3.one;
-        var obj2 = con.GetComponent<ArmyBuilderRelicDataWidgetV7>();
-        relicData.Add(obj2);
+        var fictionWidget = con.GetComponent<ArmyBuilderRelicDataWidgetV7>();
+        relicData.Add(fictionWidget);
         string relicFiction = Localize.ContentStrings.T(
             string.Format("relic_{0}_desc", relic.FigureNumber), relic.Description, relic.FigureNumber);
-        obj2.SetData(d_scrollView, relic, construct, relicFiction);
-        offset += obj2.OffsetY;
+        fictionWidget.SetData(d_scrollView, relic, construct, relicFiction);
+        offset += fictionWidget.OffsetY;
 
         d_scrollView.ResetPosition();
     }
