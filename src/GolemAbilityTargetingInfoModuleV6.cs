@@ -201,7 +201,7 @@ public class GolemAbilityTargetingInfoModuleV6 : UIModule
 		// Layer 0 keeps the flood out of the targeted-golem lighting layer.
 		mapFlood.gameObject.layer = 0;
 		UpdateMovementFlood();
-		int num = 0;
+		int anchorIndex = 0;
 		ResetLitGolems();
 		targetLightingObject.SetActive(false);
 		aoeTargetLightingObject.SetActive(false);
@@ -209,7 +209,7 @@ public class GolemAbilityTargetingInfoModuleV6 : UIModule
 		// targets get no widget.
 		for (int i = 0; i < previewTargetInfo.Targets.Count; i++)
 		{
-			if (num >= infoAnchors.Length)
+			if (anchorIndex >= infoAnchors.Length)
 			{
 				break;
 			}
@@ -224,7 +224,7 @@ public class GolemAbilityTargetingInfoModuleV6 : UIModule
 			{
 				continue;
 			}
-			GolemTargetingInfoWidgetAnchorV6 golemTargetingInfoWidgetAnchorV = infoAnchors[num];
+			GolemTargetingInfoWidgetAnchorV6 golemTargetingInfoWidgetAnchorV = infoAnchors[anchorIndex];
 			if (!golemTargetingInfoWidgetAnchorV.ObjectCreated)
 			{
 				golemTargetingInfoWidgetAnchorV.CreateObject();
@@ -234,7 +234,7 @@ public class GolemAbilityTargetingInfoModuleV6 : UIModule
 			golem.GameRep.transform.SetLayerInChildrenOnly(LayerHelper.TargetedGolemLighting);
 			litGolems.Add(golem);
 			golemTargetingInfoWidgetAnchorV.Widget.SetData(attacker, ability, golem, isCharging);
-			num++;
+			anchorIndex++;
 		}
 		// With several lit targets, the shared AoE light sits at the first target's position under
 		// this module. A single target gets its own light parented to it.
@@ -335,8 +335,8 @@ public class GolemAbilityTargetingInfoModuleV6 : UIModule
 
 	protected override void HandleVisibility()
 	{
-		bool flag = SetRepresentationActive(Visible);
-		if (flag && Visible)
+		bool changed = SetRepresentationActive(Visible);
+		if (changed && Visible)
 		{
 			Refresh();
 		}
@@ -353,7 +353,7 @@ public class GolemAbilityTargetingInfoModuleV6 : UIModule
 				mapFlood.gameObject.SetActive(false);
 			}
 		}
-		if (flag && representationOn)
+		if (changed && representationOn)
 		{
 			StartCoroutine(HandleVisibilityTriggers());
 		}
@@ -469,12 +469,12 @@ public class GolemAbilityTargetingInfoModuleV6 : UIModule
 						// Object selection before the roll is left to other handlers. After
 						// results, selecting a controllable object or a region closes this UI;
 						// anything else is consumed.
-						bool flag = resultsStage <= ResultsStage.TARGETING;
-						if (!flag)
+						bool beforeRoll = resultsStage <= ResultsStage.TARGETING;
+						if (!beforeRoll)
 						{
-							bool flag2 = gameModel.CanControl(objectSelectMessage.Target);
+							bool canControl = gameModel.CanControl(objectSelectMessage.Target);
 							bool isRegion = objectSelectMessage.IsRegion;
-							if (flag2 || isRegion)
+							if (canControl || isRegion)
 							{
 								gameModel.BroadcastUIDone(base.name);
 							}
@@ -570,10 +570,10 @@ public class GolemAbilityTargetingInfoModuleV6 : UIModule
 		{
 			if (previewTargetInfo != null)
 			{
-				int num = 0;
+				int anchorIndex = 0;
 				for (int i = 0; i < previewTargetInfo.Targets.Count; i++)
 				{
-					if (num >= infoAnchors.Length)
+					if (anchorIndex >= infoAnchors.Length)
 					{
 						break;
 					}
@@ -582,9 +582,9 @@ public class GolemAbilityTargetingInfoModuleV6 : UIModule
 					{
 						continue;
 					}
-					GolemTargetingInfoWidgetAnchorV6 golemTargetingInfoWidgetAnchorV = infoAnchors[num];
+					GolemTargetingInfoWidgetAnchorV6 golemTargetingInfoWidgetAnchorV = infoAnchors[anchorIndex];
 					golemTargetingInfoWidgetAnchorV.Widget.SetTargetingInfo(previewTargetInfo, previewTargetInfo.Targets[i]);
-					num++;
+					anchorIndex++;
 				}
 			}
 			resultsStage = ResultsStage.TARGETING;
@@ -748,10 +748,10 @@ public class GolemAbilityTargetingInfoModuleV6 : UIModule
 	{
 		// At RESULTS_END with nothing to displace, the player may leave by selecting another
 		// object, so the module is not locked there.
-		bool flag = resultsStage == ResultsStage.RESULTS_END && !HasAfterAffects();
-		flag = flag || resultsStage == ResultsStage.END;
-		bool flag2 = resultsStage < ResultsStage.DIEROLL;
-		return !flag && !flag2;
+		bool finished = resultsStage == ResultsStage.RESULTS_END && !HasAfterAffects();
+		finished = finished || resultsStage == ResultsStage.END;
+		bool beforeRoll = resultsStage < ResultsStage.DIEROLL;
+		return !finished && !beforeRoll;
 	}
 
 	/// <summary>
