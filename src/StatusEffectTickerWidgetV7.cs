@@ -79,14 +79,14 @@ public class StatusEffectTickerWidgetV7 : UIModuleWidget {
             if (this.tickerItems.Count > 1) {
                 return true;
             }
-            bool flag = false;
+            bool shouldScroll = false;
             if (this.tickerItems.Count > 0) {
                 StatusEffectDescriptionWidgetV7 descriptionWidgetV7 = this.tickerItems[0];
                 // A single item scrolls only when it is wider than two thirds of the root. For
                 // example, a 110-wide item in a 150-wide root gives 165 > 150, so it scrolls.
-                flag = (double) ((float) descriptionWidgetV7.Width * 1.5f) > (double) this.rootWidget.width;
+                shouldScroll = (double) ((float) descriptionWidgetV7.Width * 1.5f) > (double) this.rootWidget.width;
             }
-            return flag;
+            return shouldScroll;
         }
     }
 
@@ -194,15 +194,15 @@ public class StatusEffectTickerWidgetV7 : UIModuleWidget {
         // it.
         activeModel.PushTargetingInfoPreview(info);
         activeModel.PushTargetingInfo(info);
-        bool flag = false;
+        bool passed = false;
         ActionEngine.ActionInvocation actionInvocation = new ActionEngine.ActionInvocation(activeModel.Environment, description);
         actionInvocation.RunImmediate();
         // Both the invocation result and the description's own PassedConditionals must be true for
         // the effect to be listed.
-        flag = GolemArcana.Outcome.ToBool(actionInvocation.Result) && description.PassedConditionals;
+        passed = GolemArcana.Outcome.ToBool(actionInvocation.Result) && description.PassedConditionals;
         activeModel.RemoveTargetingInfo(info);
         activeModel.RemoveTargetingInfoPreview(info);
-        return flag;
+        return passed;
     }
 
     public void SetDefaultDimensions(int width, int height) {
@@ -345,11 +345,11 @@ public class StatusEffectTickerWidgetV7 : UIModuleWidget {
         }
         else if (this.representation.activeInHierarchy && this.ShouldTickerItemsScroll) {
             this.tickerScrollView.Scroll(UnityEngine.Time.smoothDeltaTime * this.tickerSpeed);
-            float num = this.tickerScrollView.movement == UIScrollView.Movement.Horizontal ? this.tickerPanel.clipOffset.x : this.tickerPanel.clipOffset.y;
+            float scrollOffset = this.tickerScrollView.movement == UIScrollView.Movement.Horizontal ? this.tickerPanel.clipOffset.x : this.tickerPanel.clipOffset.y;
             // Once the clip offset has travelled further than the summed item length in
             // tickerSize, the view is snapped back to its start, which makes the list loop like a
             // ticker.
-            if ((double) UnityEngine.Mathf.Abs(num) <= (double) this.tickerSize) {
+            if ((double) UnityEngine.Mathf.Abs(scrollOffset) <= (double) this.tickerSize) {
                 return;
             }
             this.tickerScrollView.Scroll(0.0f);
@@ -462,27 +462,27 @@ public class StatusEffectTickerWidgetV7 : UIModuleWidget {
     /// the number of region items added.
     /// </summary>
     private int GetRegionItemCount(Region region) {
-        int num = 0;
+        int count = 0;
         if (region == null) {
-            return num;
+            return count;
         }
         bool hasActiveManaWell = region.ManaWell != null && region.ManaWell.isActive.Current && !(region.ManaWell.manaState.Current == ManaWell.ManaWellState.ManaWellState_Off);
         bool hasRelic = false;
         bool hasConstruct = region.ActiveConstruct != null;
         bool isCapturePoint = region.IsCapturePoint;
         if (hasActiveManaWell) {
-            ++num;
+            ++count;
         }
         if (hasRelic) {
-            ++num;
+            ++count;
         }
         if (hasConstruct) {
-            ++num;
+            ++count;
         }
         if (isCapturePoint) {
-            ++num;
+            ++count;
         }
-        return num;
+        return count;
     }
 
     public void RefreshTicker(float newTickerSpeed) {
@@ -508,7 +508,7 @@ public class StatusEffectTickerWidgetV7 : UIModuleWidget {
         if (this.target is Region) {
             this.AddRegionEffects(this.target as Region);
         }
-        bool flag = this.ShouldTickerItemsScroll;
+        bool shouldScroll = this.ShouldTickerItemsScroll;
         if (this.tickerScrollView.movement == UIScrollView.Movement.Vertical) {
             // This count includes effects that SupportsTickerDescription filtered out, so it can
             // be larger than tickerItems.Count.
@@ -519,11 +519,11 @@ public class StatusEffectTickerWidgetV7 : UIModuleWidget {
             // defaultHeight of 150, this is 3*150 + 2*15 = 480; a root height above 480 sets the
             // speed to zero.
             if (rowsHeight + gapsHeight < this.rootWidget.height) {
-                flag = false;
+                shouldScroll = false;
                 this.tickerSpeed = 0.0f;
             }
         }
-        if (this.autoScroll && flag) {
+        if (this.autoScroll && shouldScroll) {
             // In auto-scroll mode, a 25-unit spacer goes in front of the list and a 100-unit
             // spacer goes after it, so the loop restarts with a gap instead of the last item
             // butting onto the first.
