@@ -331,21 +331,21 @@ public class RelicAbilityModuleV6 : UIModule
 					{
 						// Several shortfall flags can be set at once; HP beats mana beats uses
 						// left, and AP is kept only when none of those three is set.
-						string text = Localize.Strings.T("CANNOT AFFORD");
-						Rules.AbilityUseStatus abilityUseStatus = Rules.GetAbilityUseStatus(ability);
-						if ((abilityUseStatus & Rules.AbilityUseStatus.NOT_ENOUGH_AP) > Rules.AbilityUseStatus.OK)
+						string msg = Localize.Strings.T("CANNOT AFFORD");
+						Rules.AbilityUseStatus status = Rules.GetAbilityUseStatus(ability);
+						if ((status & Rules.AbilityUseStatus.NOT_ENOUGH_AP) > Rules.AbilityUseStatus.OK)
 						{
-							text = Localize.Strings.T("CANNOT AFFORD: NOT ENOUGH AP");
+							msg = Localize.Strings.T("CANNOT AFFORD: NOT ENOUGH AP");
 						}
-						if ((abilityUseStatus & Rules.AbilityUseStatus.NOT_ENOUGH_HP) > Rules.AbilityUseStatus.OK)
+						if ((status & Rules.AbilityUseStatus.NOT_ENOUGH_HP) > Rules.AbilityUseStatus.OK)
 						{
-							text = Localize.Strings.T("CANNOT AFFORD: NOT ENOUGH HP");
+							msg = Localize.Strings.T("CANNOT AFFORD: NOT ENOUGH HP");
 						}
-						else if ((abilityUseStatus & Rules.AbilityUseStatus.NOT_ENOUGH_MANA) > Rules.AbilityUseStatus.OK)
+						else if ((status & Rules.AbilityUseStatus.NOT_ENOUGH_MANA) > Rules.AbilityUseStatus.OK)
 						{
-							text = Localize.Strings.T("CANNOT AFFORD: NOT ENOUGH MANA");
+							msg = Localize.Strings.T("CANNOT AFFORD: NOT ENOUGH MANA");
 						}
-						else if ((abilityUseStatus & Rules.AbilityUseStatus.NOT_ENOUGH_USES_LEFT) > Rules.AbilityUseStatus.OK)
+						else if ((status & Rules.AbilityUseStatus.NOT_ENOUGH_USES_LEFT) > Rules.AbilityUseStatus.OK)
 						{
 							// Current uses per round decides the wording: above 1 names the count,
 							// below 1 means the ability is shut down, exactly 1 means once per
@@ -353,18 +353,18 @@ public class RelicAbilityModuleV6 : UIModule
 							int current = ability.UsesPerRound.Current;
 							if (current > 1)
 							{
-								text = Localize.Strings.T("CAN ONLY USE {0} TIMES PER ROUND", current);
+								msg = Localize.Strings.T("CAN ONLY USE {0} TIMES PER ROUND", current);
 							}
 							else if (current < 1)
 							{
-								text = Localize.Strings.T("ABILITY IS SHUT DOWN, CANNOT USE");
+								msg = Localize.Strings.T("ABILITY IS SHUT DOWN, CANNOT USE");
 							}
 							else
 							{
-								text = Localize.Strings.T("CAN ONLY USE ONCE PER ROUND");
+								msg = Localize.Strings.T("CAN ONLY USE ONCE PER ROUND");
 							}
 						}
-						callToActionWidget.SetData(text, CallToActionWidget.ActionType.ActionType_Negative, CallToActionWidget.IconType.IconType_None);
+						callToActionWidget.SetData(msg, CallToActionWidget.ActionType.ActionType_Negative, CallToActionWidget.IconType.IconType_None);
 					}
 				}
 			}
