@@ -393,10 +393,10 @@ namespace ActionEngine {
 			{
 				throw new FormatException("missing required element name: call");
 			}
-			string text = (string)json["call"];
-			if (!Name.Equals(text))
+			string actionType = (string)json["call"];
+			if (!Name.Equals(actionType))
 			{
-				throw new FormatException(string.Format("malformed call, was the action declared properly? (expecting {0}, got {1})", Name, text));
+				throw new FormatException(string.Format("malformed call, was the action declared properly? (expecting {0}, got {1})", Name, actionType));
 			}
 			// Properties and methods without a params object need no children.
 			if (!IsMethod || !json.ContainsKey("params"))
@@ -404,34 +404,34 @@ namespace ActionEngine {
 				return;
 			}
 			Hashtable hashtable = (Hashtable)json["params"];
-			int num = hashtable.Count;
-			if (num != invokeParamInfos.Length)
+			int paramCount = hashtable.Count;
+			if (paramCount != invokeParamInfos.Length)
 			{
 				UnityEngine.Debug.Log(string.Format("Attempting to add defaults from {0}, with {1} parameters", name, invokeParamInfos.Length));
 				
-				ParameterInfo[] array = invokeParamInfos;
-				for (int i = 0; i < array.Length; i++)
+				ParameterInfo[] paramInfos = invokeParamInfos;
+				for (int i = 0; i < paramInfos.Length; i++)
 				{
-					ParameterInfo parameterInfo = array[i];
-					object param_default = AOTEmitter.TryFastDefaultValueGet(text, parameterInfo.Name);
+					ParameterInfo parameterInfo = paramInfos[i];
+					object param_default = AOTEmitter.TryFastDefaultValueGet(actionType, parameterInfo.Name);
 					// Only primitive parameters missing from the JSON receive defaults, so
 					// non-primitive gaps still trigger the mismatch exception.
 					if (parameterInfo.ParameterType.IsPrimitive && param_default != null && !hashtable.ContainsKey(parameterInfo.Name))
 					{
-						Action.log.Info(text + " adding default for " + parameterInfo.Name + " " + param_default.ToString());
+						Action.log.Info(actionType + " adding default for " + parameterInfo.Name + " " + param_default.ToString());
 						hashtable.Add(parameterInfo.Name, param_default);
-						num++;
+						paramCount++;
 					}
 				}
-				if (num != invokeParamInfos.Length)
+				if (paramCount != invokeParamInfos.Length)
 				{
-					throw new FormatException(name + " parameter count mismatch. Expected " + invokeParamInfos.Length + ", recieved " + num);
+					throw new FormatException(name + " parameter count mismatch. Expected " + invokeParamInfos.Length + ", recieved " + paramCount);
 				}
 			}
 			// The hashtable is matched by parameter name, not by key order; child i always holds
 			// parameter i.
-			children = new Action[num];
-			for (int i = 0; i < num; i++)
+			children = new Action[paramCount];
+			for (int i = 0; i < paramCount; i++)
 			{
 				ParameterInfo parameterInfo2 = invokeParamInfos[i];
 				if (!hashtable.ContainsKey(parameterInfo2.Name))
@@ -482,15 +482,15 @@ namespace ActionEngine {
 						}
 						else if (type2 == typeof(Hashtable))
 						{
-							Action[] array2 = new Action[arrayList.Count];
-							int num2 = 0;
+							Action[] elementActions = new Action[arrayList.Count];
+							int j = 0;
 							// Each Hashtable element is built as a nested action and the results
 							// are wrapped into one array value.
 							foreach (Hashtable action in arrayList)
 							{
-								array2[num2++] = environment.CreateActionFromJson(action);
+								elementActions[j++] = environment.CreateActionFromJson(action);
 							}
-							children[i] = new ObjectArrayValue(array2);
+							children[i] = new ObjectArrayValue(elementActions);
 						}
 						else
 						{
