@@ -72,15 +72,15 @@ namespace ActionEngine {
 		{
 			// Ordering comparisons are not supported for strings; any comparison other than
 			// NotEqualTo is treated as EqualTo.
-			int num = string.Compare(a, b, caseInsensitive);
+			int compareResult = string.Compare(a, b, caseInsensitive);
 			switch (comparison)
 			{
 				case EvaluationType.EvaluationType_EqualTo:
-					return num == 0;
+					return compareResult == 0;
 				case EvaluationType.EvaluationType_NotEqualTo:
-					return num != 0;
+					return compareResult != 0;
 				default:
-					return num == 0;
+					return compareResult == 0;
 			}
 		}
 
@@ -88,7 +88,7 @@ namespace ActionEngine {
 		public static bool CompareObjects(object a, object b, CoreMath.EvaluationType comparison)
 		{
 			bool result;
-			bool flag;
+			bool negate;
 			// Only EqualTo and NotEqualTo are meaningful for arbitrary objects; every other
 			// comparison yields false.
 			switch (comparison)
@@ -107,7 +107,7 @@ namespace ActionEngine {
 						return a == null;
 					}
 					result = a.Equals(b);
-					flag = false;
+					negate = false;
 					break;
 				case EvaluationType.EvaluationType_NotEqualTo:
 					if (a == null)
@@ -121,14 +121,14 @@ namespace ActionEngine {
 						return a != null;
 					}
 					result = a.Equals(b);
-					flag = true;
+					negate = true;
 					break;
 				default:
 					return false;
 			}
 
 			bool retval = result;
-			return (flag ? !retval : retval);
+			return (negate ? !retval : retval);
 		}
 
 		[ActionCapture(Note = "Compare Enumeration to String", Category = "Verb")]
@@ -160,16 +160,16 @@ namespace ActionEngine {
 				return false;
 			}
 			
-			bool flag = enumerationValue.Equals(obj);
+			bool equal = enumerationValue.Equals(obj);
 			// Only EqualTo and NotEqualTo differ; ordering comparisons fall back to equality.
 			switch (comparison)
 			{
 				case EvaluationType.EvaluationType_EqualTo:
-					return flag;
+					return equal;
 				case EvaluationType.EvaluationType_NotEqualTo:
-					return !flag;
+					return !equal;
 				default:
-					return flag;
+					return equal;
 			}
 		}
 
