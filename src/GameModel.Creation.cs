@@ -61,18 +61,18 @@ public partial class GameModel : MonoBehaviour
                         if (!assignedKnight)
                         {
                             log.Warn("Golem " + golemPID + " was missing a knight! Creating a generic, but it should be defined in the army!");
-                            int num = UnityEngine.Random.Range(1, 13);
-                            string num2 = num.ToString();
-                            int num3 = 3 - num2.Length;
-                            string text = "K";
-                            for (int j = 0; j < num3; j++)
+                            int knightNumber = UnityEngine.Random.Range(1, 13);
+                            string digits = knightNumber.ToString();
+                            int padCount = 3 - digits.Length;
+                            string knightFigureNumber = "K";
+                            for (int j = 0; j < padCount; j++)
                             {
-                                text += "0";
+                                knightFigureNumber += "0";
                             }
-                            text += num2;
+                            knightFigureNumber += digits;
                             int knightID = ServerManager.GetNextUniqueID();
-                            log.Debug("Chose Random Generic Knight: " + text);
-                            CreateKnight(text, golemPID, knightID, sendingPlayer);
+                            log.Debug("Chose Random Generic Knight: " + knightFigureNumber);
+                            CreateKnight(knightFigureNumber, golemPID, knightID, sendingPlayer);
                         }
 
                         if (!string.IsNullOrEmpty(golemSelection.assignedRelic))
