@@ -151,11 +151,11 @@ namespace GolemArcana {
 					// Reflection requires the owner to have a FigureNumber property, or this line
 					// throws. The owner's name is used when that property is empty or is not a
 					// string.
-					string num = this.Owner.GetType().GetProperty("FigureNumber").GetValue( this.Owner, null ) as String;
-					if( String.IsNullOrEmpty(num) ) {
-						num = Owner.Name;
+					string figureNumber = this.Owner.GetType().GetProperty("FigureNumber").GetValue( this.Owner, null ) as String;
+					if( String.IsNullOrEmpty(figureNumber) ) {
+						figureNumber = Owner.Name;
 					}
-					return Localize.ContentStrings.T(this.customNameLocalization, this.StatModSourceName, num);
+					return Localize.ContentStrings.T(this.customNameLocalization, this.StatModSourceName, figureNumber);
 				}
 				else if( Owner is Construct ) {
 					Construct construct = Owner as Construct;
@@ -230,11 +230,11 @@ namespace GolemArcana {
 
 		public string StatModSourceDescriptionLocalize { get {
 				if (!String.IsNullOrEmpty(this.customDescriptionLocalization)) {
-					string num = this.Owner.GetType().GetProperty("FigureNumber").GetValue( this.Owner, null ) as String;
-					if( String.IsNullOrEmpty(num) ) {
-						num = Owner.Name;
+					string figureNumber = this.Owner.GetType().GetProperty("FigureNumber").GetValue( this.Owner, null ) as String;
+					if( String.IsNullOrEmpty(figureNumber) ) {
+						figureNumber = Owner.Name;
 					}
-					return Localize.ContentStrings.T(this.customDescriptionLocalization, this.StatModSourceName, num);
+					return Localize.ContentStrings.T(this.customDescriptionLocalization, this.StatModSourceName, figureNumber);
 				}
 				else if( Owner is Construct ) {
 					Construct construct = Owner as Construct;
