@@ -94,14 +94,14 @@ public class ScenarioOverviewModuleV6 : UIModule
 		}
 		Scenario activeScenario = gameModel.activeScenario;
 		List<Army> armies = gameModel.Armies;
-		int num = 0;
+		int slot = 0;
 		int i = 0;
-		// num counts shown armies and indexes the label arrays; armies past the last anchor are
-		// dropped, and the label arrays are indexed by num so they need at least as many entries
+		// slot counts shown armies and indexes the label arrays; armies past the last anchor are
+		// dropped, and the label arrays are indexed by slot so they need at least as many entries
 		// as playerAnchors.
 		for (int count = armies.Count; i < count; i++)
 		{
-			if (num >= playerAnchors.Length)
+			if (slot >= playerAnchors.Length)
 			{
 				break;
 			}
@@ -111,31 +111,31 @@ public class ScenarioOverviewModuleV6 : UIModule
 			{
 				continue;
 			}
-			PlayerInfoWidgetAnchorV6 playerInfoWidgetAnchorV = playerAnchors[num];
+			PlayerInfoWidgetAnchorV6 playerInfoWidgetAnchorV = playerAnchors[slot];
 			if (!playerInfoWidgetAnchorV.ObjectCreated)
 			{
 				playerInfoWidgetAnchorV.CreateObject();
 			}
 			playerInfoWidgetAnchorV.Widget.SetData(army);
-			vpLabels[num].text = army.VictoryPoints.ToString();
-			armyLabels[num].text = Localize.Strings.T("ARMY");
-			playerLabels[num].text = army.ArmyName;
-			objectivesLabels[num].text = Localize.Strings.T("OBJECTIVES");
-			string text = string.Empty;
+			vpLabels[slot].text = army.VictoryPoints.ToString();
+			armyLabels[slot].text = Localize.Strings.T("ARMY");
+			playerLabels[slot].text = army.ArmyName;
+			objectivesLabels[slot].text = Localize.Strings.T("OBJECTIVES");
+			string descriptions = string.Empty;
 			// Objectives are looked up by display slot, not by army index, since the world army is
 			// skipped; a slot with no rule shows an empty list.
-			if (activeScenario.victoryPointRules.ContainsKey(num))
+			if (activeScenario.victoryPointRules.ContainsKey(slot))
 			{
-				VictoryPointRule victoryPointRule = activeScenario.victoryPointRules[num];
+				VictoryPointRule victoryPointRule = activeScenario.victoryPointRules[slot];
 				for (int j = 0; j < victoryPointRule.descriptions.Length; j++)
 				{
-					text += string.Format("- {0}\n", victoryPointRule.descriptions[j]);
+					descriptions += string.Format("- {0}\n", victoryPointRule.descriptions[j]);
 				}
 			}
 			// Drops the newline after the last objective.
-			text = text.TrimEnd('\n');
-			objectivesListLabels[num].text = text;
-			num++;
+			descriptions = descriptions.TrimEnd('\n');
+			objectivesListLabels[slot].text = descriptions;
+			slot++;
 		}
 		scenarioLabel.text = Localize.Strings.T("SCENARIO");
 		scenarioNameLabel.text = Localize.Strings.T(activeScenario.uiRep.name);
