@@ -85,8 +85,8 @@ public class GolemHealthBarWidgetV6 : UIModuleWidget
                 float currentHealthPercentage = golem.CurrentHealthPercentage;
                 // Red shows health after a previewed hit and gray shows current health, e.g. 6 of
                 // 20 on a 200 px bar gives red 60 px.
-                float num = Mathf.Clamp01((float)potentialHealth / (float)baseHealth);
-                redBar.width = (int)(num * (float)barWidth);
+                float potentialHealthPercentage = Mathf.Clamp01((float)potentialHealth / (float)baseHealth);
+                redBar.width = (int)(potentialHealthPercentage * (float)barWidth);
                 grayBar.width = (int)(currentHealthPercentage * (float)barWidth);
             }
             else
