@@ -28,17 +28,17 @@ namespace GolemArcana
         {
             get
             {
-                bool flag = true;
+                bool allDone = true;
                 foreach (KeyValuePair<string, bool> pair in this.donePlayers)
                 {
                     if (!pair.Value)
                     {
-                        flag = false;
+                        allDone = false;
                         break;
                     }
                 }
-                Debug.LogWarning("Handshake.AllPlayersDone = " + flag);
-                return flag;
+                Debug.LogWarning("Handshake.AllPlayersDone = " + allDone);
+                return allDone;
             }
         }
 
