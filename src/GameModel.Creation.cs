@@ -484,6 +484,7 @@ public partial class GameModel : MonoBehaviour
                         if (army == null)
                         {
                             log.Error("Trying to add ancient one to null army " + _armyId);
+                            ContentManager.Instance.FinishBufferedProcess();
                             return;
                         }
 
@@ -792,6 +793,7 @@ public partial class GameModel : MonoBehaviour
                         if (golem == null)
                         {
                             log.Error("Could not find the Golem CombatParticipant to set GolemMovementAbility ID's for: " + combatParticipantId);
+                            ContentManager.Instance.FinishBufferedProcess();
                             return;
                         }
 
@@ -832,6 +834,7 @@ public partial class GameModel : MonoBehaviour
                         if (golem == null)
                         {
                             log.Error("Could not find the Golem CombatParticipant to set Charge ID for: " + combatParticipantId);
+                            ContentManager.Instance.FinishBufferedProcess();
                             return;
                         }
 
@@ -863,6 +866,7 @@ public partial class GameModel : MonoBehaviour
                         if (golem == null)
                         {
                             log.Error("Could not find the Golem CombatParticipant to set Charge ID for: " + combatParticipantId);
+                            ContentManager.Instance.FinishBufferedProcess();
                             return;
                         }
 
