@@ -145,6 +145,13 @@ public abstract class AbstractActor : IOIDCodeSource
     {
         get
         {
+            // Constructs share their relic's description key format rather than one of their own; a
+            // Construct is a Golem, so it is checked first, as in NameLocalize.
+            if (this is Construct || this is Relic)
+            {
+                string number = this is Construct ? (this as Construct).ParentRelic.FigureNumber : this.figureNumber;
+                return ContentStrings.T(string.Format("relic_{0}_desc", number), Name, number);
+            }
             if (this is Golem)
             {
                 return ContentStrings.T(string.Format("golem_{0}_fic", this.figureNumber), Name, figureNumber);
@@ -156,12 +163,6 @@ public abstract class AbstractActor : IOIDCodeSource
             if (this is AncientOne)
             {
                 return ContentStrings.T(string.Format("ancient_{0}_desc", this.figureNumber), Name, figureNumber);
-            }
-            // Constructs share their relic's description key format rather than one of their own.
-            if (this is Construct || this is Relic)
-            {
-                string number = this is Construct ? (this as Construct).ParentRelic.FigureNumber : this.figureNumber;
-                return ContentStrings.T(string.Format("relic_{0}_desc", number), Name, number);
             }
             return Name;
         }
