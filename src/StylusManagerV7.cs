@@ -565,7 +565,10 @@ public class StylusManagerV7 : UIModule
     public void OnClose()
     {
         FlushNonConnected();
-        oidManager.CancelPendingConnection();
+        if (oidManager != null)
+        {
+            oidManager.CancelPendingConnection();
+        }
 
         // Inside the lobby module, the parent is pooled instead of only this module.
         if (TreeParent is ScenarioLobbyStylusModuleV7)
