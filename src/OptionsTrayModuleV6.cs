@@ -514,7 +514,8 @@ public class OptionsTrayModuleV6 : UIModule
 				savePopup = SaveGamePopup.CreateMe( DidSave, DidNotSave );
 				gameRoot.GetHudScreenBranch().AddChild( savePopup );
 				// The blocker is switched off while the save popup is open, so the popup can
-				// receive touches; DidSave and DidNotSave switch it back on.
+				// receive touches; DidNotSave switches it back on, and DidSave leaves it as the
+				// closed tray sets it.
 				screenBlocker.enabled = false;
 			}
 			else
