@@ -45,7 +45,11 @@ public class JSONInterpreter_Scenario : MonoBehaviour
                 continue;
             }
             Type fieldType = scenarioField.FieldType;
-            // Throws if a JSON value is null, since GetType is called on it before any branch.
+            if (jsonValue == null)
+            {
+                logger.Warn("Null value for field " + jsonKey);
+                continue;
+            }
             Type jsonType = jsonValue.GetType();
 
             // The named keys below are matched before the generic enum and value-type branches, so
