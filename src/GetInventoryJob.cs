@@ -77,6 +77,11 @@ public class GetInventoryJob : BackendJob {
                 yield return null;
             }
 
+            // A cancel or timeout already stopped the job, so its message is kept.
+            if(IsFinished) {
+                yield break;
+            }
+
             // A faulted query is only logged; inventory stays null and the job ends with the
             // generic failure message.
             if(inventoryTask.IsFaulted) {
