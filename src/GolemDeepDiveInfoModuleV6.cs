@@ -132,6 +132,8 @@ public class GolemDeepDiveInfoModuleV6 : UIModule
             ++index;
         }
 
+        GolemAbilityDeepDiveInfoModuleV6.ClearUnusedAnchors( armorInfoAnchors, index );
+
         dodgeLabel.text = Localize.Strings.T("DODGE");
         index = 0;
         history = golem.GetStatisticDodge().History();
@@ -177,6 +179,7 @@ public class GolemDeepDiveInfoModuleV6 : UIModule
             anchor.Widget.SetData( Localize.Strings.T("Net Dodge"), armorValue.ToString(), true );
             ++index;
         }
+        GolemAbilityDeepDiveInfoModuleV6.ClearUnusedAnchors( dodgeInfoAnchors, index );
 
         if (this.golem.passiveAbility != null && this.golem.passiveAbility.IsValid)
         {

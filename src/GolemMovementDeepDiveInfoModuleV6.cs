@@ -144,6 +144,8 @@ public class GolemMovementDeepDiveInfoModuleV6 : UIModule
             ++anchorIndex;
         }
 
+        GolemAbilityDeepDiveInfoModuleV6.ClearUnusedAnchors(apInfoAnchors, anchorIndex);
+
         //Speed
         speedLabel.text = Localize.Strings.T("SPEED");
 
@@ -215,6 +217,8 @@ public class GolemMovementDeepDiveInfoModuleV6 : UIModule
             ++anchorIndex;
         }
 
+        GolemAbilityDeepDiveInfoModuleV6.ClearUnusedAnchors(speedInfoAnchors, anchorIndex);
+
         //Nimble
         nimbleLabel.text = Localize.Strings.T("NIMBLE");
 
@@ -265,6 +269,8 @@ public class GolemMovementDeepDiveInfoModuleV6 : UIModule
             anchor.Widget.SetData(Localize.Strings.T("Final Nimble"), (movement.canMoveDiagonally.Current) ? Localize.Strings.T("Yes") : Localize.Strings.T("No"), doAnimation: true);
             ++anchorIndex;
         }
+
+        GolemAbilityDeepDiveInfoModuleV6.ClearUnusedAnchors(nimbleInfoAnchors, anchorIndex);
     }
 
     /// <summary>
