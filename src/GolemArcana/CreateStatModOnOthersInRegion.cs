@@ -24,6 +24,8 @@ namespace GolemArcana
         AbilityTargetAffiliationType affiliationType;
         List<ICombatParticipant> targets;
         ICombatParticipant currentTarget;
+        bool targetFetched;
+        bool attackerFetched;
         
 
         /// <summary>
@@ -70,6 +72,8 @@ namespace GolemArcana
             running = false;
             currentTarget = null;
             attacker = null;
+            targetFetched = false;
+            attackerFetched = false;
             // A fresh list for each run, because ProcessNextTarget sets it to null when it
             // finishes.
             targets = new List<ICombatParticipant>();
@@ -85,15 +89,16 @@ namespace GolemArcana
         override public void Continue(ActionEngine.ActionInvocation ai, object result) 
         {
             nextAction = null;
-            // Each branch fills one value in order: target, attacker, duration, then value. A null
-            // field means that step has not returned yet.
-            if (target == null)
+            // Each branch fills one value in order: target, attacker, duration, then value.
+            if (!targetFetched)
             {
+                targetFetched = true;
                 target = result as ICombatParticipant;
                 nextAction = getAttacker;
             }
-            else if (attacker == null)
+            else if (!attackerFetched)
             {
+                attackerFetched = true;
                 attacker = result as ICombatParticipant;
                 // A fixed duration from JSON is already set, so getDuration is skipped and the
                 // value step comes next.
@@ -138,6 +143,12 @@ namespace GolemArcana
                 // Runs only once, after every input is known. It gathers every occupant of the
                 // target's region except the target itself, the attacker, empty slots and units
                 // that fail the affiliation check.
+                if (target == null || attacker == null)
+                {
+                    log.Error("CreateStatModOnOthersInRegion called with a NULL target or attacker");
+                    ai.Return(false);
+                    return;
+                }
                 Region location = target.CurrentLocation;
                 for (int i = 0; i < location.occupyingGolems.Length; ++i)
                 {
