@@ -187,9 +187,13 @@ namespace GolemArcana
 			nextAction = null;
 			if ( target == null )
 			{
-				// A result that is not an ICombatParticipant leaves target null, and the next
-				// result is then taken as the target again.
 				target = result as ICombatParticipant;
+				if ( target == null )
+				{
+					log.Error(Name + " got a NULL target");
+					ai.Return(false);
+					return;
+				}
 				if (getDuration != null)
 				{
 					nextAction = getDuration;

@@ -204,6 +204,12 @@ namespace GolemArcana
 			if ( target == null )
 			{
 				target = result as ICombatParticipant;
+				if ( target == null )
+				{
+					log.Error(Name + " got a NULL target");
+					ai.Return(false);
+					return;
+				}
 				if (getDuration != null)
 				{
 					nextAction = getDuration;
