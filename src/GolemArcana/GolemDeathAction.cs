@@ -122,7 +122,7 @@ namespace GolemArcana
                 ai.Return(true);
                 return;
             }
-            // Unlike the damage action, this else-if chain sends one reaction per pass, in this
+            // Like the damage action, this else-if chain sends one reaction per pass, in this
             // order: killing blow, death, death triggers, mana triggers.
             if (killingBlowEffects.Count > 0)
             {
