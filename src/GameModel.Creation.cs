@@ -330,6 +330,7 @@ public partial class GameModel : MonoBehaviour
                                     catch (System.Exception ex)
                                     {
                                         HandleGolemCreationException(ex, _figureNumber, _uid, _armyID, golem, bodyGO);
+                                        ContentManager.Instance.FinishBufferedProcess();
                                     }
 
                                 }, true);
@@ -337,22 +338,13 @@ public partial class GameModel : MonoBehaviour
                                 catch (System.Exception ex)
                                 {
                                     HandleGolemCreationException(ex, _figureNumber, _uid, _armyID, golem, bodyGO);
+                                    ContentManager.Instance.FinishBufferedProcess();
                                 }
                             }, null, true);
                         }
                         catch (System.Exception ex)
                         {
-                            log.Error("CreateGolem GOLEM CREATION EXCEPTION [" + _figureNumber + "] " + ex.Message + "\n\n" + ex.StackTrace + "\n\n");
-                            UIManager.Instance.Root.AddChild(Popup.CreateMe("ERROR", "Unable to create Golem OID#: " + _figureNumber + "\n" + ex.Message, null, null, Popup.PopupSize.Small, true));
-                            allGolems.Remove(uid);
-                            Army army = GetArmy(armyID);
-                            army.RemoveParticipant(golem);
-                            if (bodyGO != null)
-                            {
-                                Destroy(bodyGO);
-                            }
-                            totalGolemCount -= 1;
-
+                            HandleGolemCreationException(ex, _figureNumber, uid, armyID, golem, bodyGO);
                             throw ex;
                         }
 
@@ -378,7 +370,6 @@ public partial class GameModel : MonoBehaviour
             Destroy(bodyGO);
         }
         totalGolemCount -= 1;
-        ContentManager.Instance.FinishBufferedProcess();
     }
 
     [RPC]
