@@ -66,9 +66,14 @@ namespace ActionEngine {
 			hasFloatie = info.GetBoolean("hasConditionalDescription");
 			if (hasFloatie) { conditionalDescription = (ConditionalDescription)info.GetValue("conditionalDescription", typeof(ConditionalDescription)); }
 			
-			// the type goes by name: the runtime does not save a Type itself
+			// the type goes by name: the runtime does not save a Type itself; as for the save's
+			// own objects, only a type that a save may hold is looked up
 			string sourceTypeName = info.GetString("sourceType");
 			sourceType = sourceTypeName == null ? null : Type.GetType(sourceTypeName);
+			if (sourceType != null && !VersionDeserializationBinder.IsSavedType(sourceType))
+			{
+				throw new SerializationException("A save holds no actions on " + sourceTypeName);
+			}
 			bool hasInstance = info.GetBoolean("hasInstance");
 			if (hasInstance)
 			{

@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.Reflection;
 using System.IO;
 using System.Security.Cryptography;
@@ -233,21 +235,64 @@ namespace GolemArcana
 
 public sealed class VersionDeserializationBinder : SerializationBinder
 {
+    /// <summary>
+    /// The library types that a save holds besides the game's own types, enums and primitives.
+    /// </summary>
+    private static readonly Type[] SAVED_LIBRARY_TYPES = { typeof(string), typeof(Guid), typeof(DateTime), typeof(Nullable<>),
+        typeof(List<>), typeof(Stack<>), typeof(Dictionary<,>), typeof(KeyValuePair<,>), typeof(Hashtable), typeof(ArrayList) };
+
     public VersionDeserializationBinder() { }
     public override Type BindToType(string assemblyName, string typeName)
     {
         if (!string.IsNullOrEmpty(assemblyName) && !string.IsNullOrEmpty(typeName))
         {
             Type typeToDeserialize = null;
+            string savedAssemblyName = assemblyName;
             assemblyName = Assembly.GetExecutingAssembly().FullName;
 
-            // The following line of code returns the type.
+            // The following line of code returns the type; a library type is found in the
+            // assembly the save names.
             typeToDeserialize = System.Type.GetType(String.Format("{0}, {1}",
-                typeName, assemblyName));
+                typeName, assemblyName)) ?? System.Type.GetType(String.Format("{0}, {1}", typeName, savedAssemblyName));
 
-            return typeToDeserialize;
+            if (IsSavedType(typeToDeserialize))
+            {
+                return typeToDeserialize;
+            }
         }
 
-        return null;
+        // A null type would let the formatter load whatever the stream names.
+        throw new SerializationException("A save holds no " + typeName + ", " + assemblyName);
+    }
+
+    /// <summary>
+    /// Whether a save may hold the type: the game's own types, enums, primitives, the library
+    /// types above and their equality comparers, and arrays and generics of these alone.
+    /// </summary>
+    public static bool IsSavedType(Type type)
+    {
+        if (type == null)
+        {
+            return false;
+        }
+        if (type.IsArray)
+        {
+            return IsSavedType(type.GetElementType());
+        }
+        if (type.IsGenericType)
+        {
+            foreach (Type argument in type.GetGenericArguments())
+            {
+                if (!IsSavedType(argument))
+                {
+                    return false;
+                }
+            }
+            type = type.GetGenericTypeDefinition();
+        }
+        Type baseType = type.BaseType;
+        return type.Assembly == typeof(VersionDeserializationBinder).Assembly || type.IsEnum || type.IsPrimitive
+            || Array.IndexOf(SAVED_LIBRARY_TYPES, type) >= 0
+            || (type.Assembly == typeof(object).Assembly && baseType != null && baseType.IsGenericType && baseType.GetGenericTypeDefinition() == typeof(EqualityComparer<>));
     }
 }
