@@ -945,6 +945,10 @@ public class NewRuntimeManifest
                 try
                 {
                     log.Debug("Downloaded " + fileEntry.LocalFileName + " (" + fileDownload.bytesDownloaded + " bytes)");
+                    if (!string.Equals(CryptoUtil.MD5HashData(fileDownload.bytes), fileEntry.Hash, StringComparison.OrdinalIgnoreCase))
+                    {
+                        throw new IOException("File does not match its hash in the manifest: " + fileEntry.LocalFileName);
+                    }
                     string saveAs = Utilities.CombineAsPath(ContentManager.DownloadingDataDirectory, fileEntry.LocalFileName);
                     if (!IsPathInsideDirectory(saveAs, ContentManager.DownloadingDataDirectory))
                     {

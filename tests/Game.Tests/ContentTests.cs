@@ -9,7 +9,7 @@ namespace Game.Tests
 {
 	// Content updates: the content server may be a folder laid out like the shipped content. A
 	// newer manifest there, whose golem file changed, is downloaded and the main menu swaps the
-	// new file in for the shipped one.
+	// new file in for the shipped one; a file that doesn't match its hash is not taken.
 	public class ContentTests
 	{
 		[Fact]
@@ -38,7 +38,8 @@ namespace Game.Tests
 			byte[] changed = Encoding.UTF8.GetBytes(golemData.ToJsonString());
 			golem["hash"] = Convert.ToHexString(MD5.HashData(changed)).ToLowerInvariant();
 			Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(server, golemFile)));
-			File.WriteAllBytes(Path.Combine(server, golemFile), changed);
+			// first the server's file differs from its hash in the manifest
+			File.WriteAllBytes(Path.Combine(server, golemFile), Encoding.UTF8.GetBytes(golemData.ToJsonString() + " "));
 			Directory.CreateDirectory(Path.Combine(server, "1.2.4"));
 			File.WriteAllText(Path.Combine(server, "1.2.4", "Manifest.txt"), manifest.ToJsonString());
 
@@ -46,6 +47,12 @@ namespace Game.Tests
 			try
 			{
 				Assert.True(TestSetup.RunFramesUntil(() => content.Ready && !content.IsDownloadDataRoutineRunning() && LazySingletonBehavior<UIManager>.Instance.GetFirstChild<MainMenuModuleV7>() != null), "main menu not ready");
+				string shipped = content.RuntimeManifestVersion;
+				content.DoContentUpdate();
+				Assert.True(TestSetup.RunFramesUntil(() => content.ManagerStatus == "UNABLE TO DOWNLOAD ALL FILES NEEDED"), content.ManagerStatus);
+				Assert.Equal(shipped, content.RuntimeManifestVersion);
+
+				File.WriteAllBytes(Path.Combine(server, golemFile), changed);
 				content.DoContentUpdate();
 				Assert.True(TestSetup.RunFramesUntil(() => content.RuntimeManifestVersion == version && content.Ready), content.ManagerStatus);
 
