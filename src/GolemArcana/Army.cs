@@ -417,6 +417,7 @@ namespace GolemArcana
     public string GetArmyString()
     {
       List<string> ancientOnes = new List<string>();
+      List<string> golemAndKnightStrings = new List<string>();
 
       ForEachGolem(delegate(Golem g)
       {
@@ -430,8 +431,8 @@ namespace GolemArcana
         string golemAndKnightFigures = g.FigureNumber;
         for (int i = 0; i < knightStrings.Count; ++i)
           golemAndKnightFigures += knightStrings[i];
+        golemAndKnightStrings.Add(golemAndKnightFigures);
       });
-      List<string> golemAndKnightStrings = new List<string>();
       golemAndKnightStrings.Sort();
 
       ForEachAncientOne(ao =>
@@ -440,8 +441,8 @@ namespace GolemArcana
                         }
       );
       // Sorting makes the result independent of the order the unit dictionary enumerates in. Two
-      // armies with the same ancient figures give the same string whatever order the units were
-      // added in.
+      // armies with the same figures give the same string whatever order the units were added
+      // in.
       ancientOnes.Sort();
 
       string orderedArmy = string.Empty;
