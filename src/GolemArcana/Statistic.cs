@@ -135,10 +135,10 @@ namespace GolemArcana
                         mods.Add(mod);
                         continue;
                     }
-                    // A later mod replaces the held one if it has higher priority or a later tick.
-                    // For example, A (tick 5, priority 2) is replaced by B (tick 7, priority 1)
-                    // because B is newer.
-                    if ((mod.priority > current.priority) || (mod.creationTick > current.creationTick))
+                    // A later mod replaces the held one if it has higher priority, or the same
+                    // priority and a later tick. For example, A (tick 5, priority 2) stays over
+                    // B (tick 7, priority 1) although B is newer.
+                    if ((mod.priority > current.priority) || (mod.priority == current.priority && mod.creationTick > current.creationTick))
                     {//this mod is newer or higher priority
                         mods.Remove(current);
                         mods.Add(mod);
