@@ -394,7 +394,6 @@ public class DebugModule : UIModule
                 {
                     GUILayout.BeginHorizontal();
                     {
-                        UIManager.ShowRemotePlayFeatures = false;
                         updateEnableRemotePlay = GUILayout.Toggle(UIManager.ShowRemotePlayFeatures, "Enable remote play");
                         if (updateEnableRemotePlay != UIManager.ShowRemotePlayFeatures)
                         {

@@ -122,11 +122,11 @@ public class ScenarioOverviewModuleV6 : UIModule
 			playerLabels[slot].text = army.ArmyName;
 			objectivesLabels[slot].text = Localize.Strings.T("OBJECTIVES");
 			string descriptions = string.Empty;
-			// Objectives are looked up by display slot, not by army index, since the world army is
-			// skipped; a slot with no rule shows an empty list.
-			if (activeScenario.victoryPointRules.ContainsKey(slot))
+			// Objectives are looked up by the army's player number, not by display slot, since the
+			// world army is skipped; an army with no rule shows an empty list.
+			if (activeScenario.victoryPointRules.ContainsKey(army.PlayerNumber))
 			{
-				VictoryPointRule victoryPointRule = activeScenario.victoryPointRules[slot];
+				VictoryPointRule victoryPointRule = activeScenario.victoryPointRules[army.PlayerNumber];
 				for (int j = 0; j < victoryPointRule.descriptions.Length; j++)
 				{
 					descriptions += string.Format("- {0}\n", victoryPointRule.descriptions[j]);
